@@ -1,0 +1,37 @@
+using System.Drawing;
+
+namespace beldeVex.Lib.Controls.Forms
+{
+	/// <summary>
+	/// Base interface for all document views.
+	/// </summary>
+	public interface IDocumentView
+	{
+		#region ViewScrollPosition
+
+		/// <summary>
+		/// Get current view scroll position.
+		/// </summary>
+		Point ViewScrollPosition { get; }
+
+		#endregion
+
+		#region ViewMargin
+
+		/// <summary>
+		/// Get view margin.
+		/// </summary>
+		Point ViewMargin { get; }
+
+		#endregion
+
+		#region ViewScale
+
+		/// <summary>
+		/// Get current view scale.
+		/// </summary>
+		PointF ViewScale { get; }
+
+		#endregion
+	}
+}

@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+
+#pragma warning disable 618
+namespace Lanrotor.Common.Types
+{
+    /// <summary>
+    /// 渡された変数型の比較を行います。
+    /// 変数型はあわせて比較されます
+    /// </summary>
+    [Serializable]
+    [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
+    public partial class VariantComparer : IComparer<Variant>
+    {
+        /// <summary>
+        /// 渡された変数型の比較を行います。
+        /// 変数型はあわせて比較されます
+        /// </summary>
+        public static int Compare(Variant x, Variant y)
+        {
+            if (x.Type == y.Type)
+            {
+                switch (x.Type)
+                {
+                    case VariantType.Int32:
+                        // The subtraction can overflow for far-apart values, e.g. int.MinValue
+                        // minus 1 wraps positive and flips the sign.
+                        return Math.Sign(x.AsInt32() - y.AsInt32());
+                    case VariantType.Int64:
+                        return Math.Sign(x.AsInt64() - y.AsInt64());
+                    case VariantType.Single:
+                        // Math.Sign throws ArithmeticException on NaN, so comparing NaN values
+                        // throws.
+                        return Math.Sign(x.AsSingle() - y.AsSingle());
+                    case VariantType.Double:
+                        return Math.Sign(x.AsDouble() - y.AsDouble());
+                    case VariantType.Bool:
+                        var xInt = (x.AsBool() == true) ? 1 : 0;
+                        var yInt = (y.AsBool() == true) ? 1 : 0;
+                        return xInt - yInt;
+                    case VariantType.String:
+                        var xStr = x.AsString();
+                        var yStr = y.AsString();
+                        // Uses culture-sensitive, case-sensitive comparison; a null string here
+                        // throws.
+                        return xStr.CompareTo(yStr);
+                    case VariantType.Octets:
+                        var xBuf = x.AsOctets();
+                        var yBuf = y.AsOctets();
+                        // Compares byte by byte, and a shorter array that is a prefix of the other
+                        // sorts first.
+                        return Microsoft.FSharp.Collections.SeqModule.CompareWith(Microsoft.FSharp.Core.FuncConvert.FromFunc<byte, byte, int>((i1, i2) => i1 - i2), xBuf, yBuf);
+                    case VariantType.Void:
+                        return 0;
+                    default:
+                        return x.Type - y.Type;
+                }
+            }
+            else
+            {
+                // 型が違う場合は`Type`の定義順に優劣をつける
+                return x.Type - y.Type;
+            }
+        }
+    }
+}
+#pragma warning restore 618

@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+using System.Linq;
+using beldeVex.Presentation.Controls.GenericList.ViewModel;
+
+namespace beldeVex.Presentation.Controls.GenericList.ViewModel;
+
+/// <summary>
+/// One row's cell view models, built fresh for each viewport pass.
+/// </summary>
+public class RowViewModel : IRowViewModel 
+{
+    public RowViewModel()
+    {
+        CellList = new List<CellViewModel>();
+    }
+
+    #region INote Members
+
+    public int RowId { get; set; }
+
+    #endregion
+
+    #region IRowViewModel Members
+
+    /// <summary>
+    /// A copy, so adding to CellList afterwards does not change an array already returned.
+    /// </summary>
+    public ICellViewModel[] Cells
+    {
+        get
+        {
+            var arr = CellList.ToArray();
+            return arr;
+        }
+    }
+
+    #endregion
+
+    public List<CellViewModel> CellList { get; set; }
+}

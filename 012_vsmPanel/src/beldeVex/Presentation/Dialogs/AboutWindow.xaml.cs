@@ -1,0 +1,16 @@
+using System.Windows;
+
+namespace beldeVex.Presentation.Dialogs
+{
+    /// <summary>
+    /// Interaction logic for AboutWindow.xaml
+    /// </summary>
+    public partial class AboutWindow : Window
+    {
+        public AboutWindow()
+        {
+            // Loads the layout from AboutWindow.xaml.
+            InitializeComponent();
+        }
+    }
+}

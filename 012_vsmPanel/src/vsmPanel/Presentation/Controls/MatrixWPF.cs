@@ -1,0 +1,21 @@
+using System.Windows.Controls;
+
+namespace vsmPanel.Presentation.Controls
+{
+    /// <summary>
+    /// Tells whether a mixed state is shown, and if so, whether it is selected.
+    /// </summary>
+    public enum MixedMode
+    {
+        UnselectedMixedMode,
+        SelectedMixedMode,
+        None
+    }
+
+    public enum ScrollDimension
+    {
+        None,
+        Horizontal,
+        Vertical
+    }
+}

@@ -1,0 +1,10 @@
+namespace vsmPanel.PresentationBinding
+{
+    interface ITimerSink
+    {
+        /// <summary>
+        /// Called on each timer tick.
+        /// </summary>
+        void OnTimer();
+    }
+}

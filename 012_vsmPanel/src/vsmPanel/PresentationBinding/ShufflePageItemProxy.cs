@@ -1,0 +1,41 @@
+using vsmPanel.Dom;
+using vsmPanel.Presentation.Controls;
+
+namespace vsmPanel.PresentationBinding
+{
+    /// <summary>
+    /// Exposes a shuffle view model for binding; it stays null until CreateViewModel is called.
+    /// </summary>
+    public sealed class ShufflePageItemProxy : ShuffleViewPageItem
+    {
+        private ShuffleViewModel _viewModel;
+
+        internal ShufflePageItemProxy(
+            ProxyFactory factory, PanelProxy panel) :
+            base(factory, panel)
+        {
+        }
+
+        public ShuffleViewModel ViewModel
+        {
+            get
+            {
+                return _viewModel;
+            }
+            private set
+            {
+                SetProperty(ref _viewModel, value, "ViewModel");
+            }
+        }
+
+        public void CreateViewModel()
+        {
+            // Each call replaces the model with a new one backed by a mock server message.
+            ViewModel = new ShuffleViewModel()
+            {
+                PageItem = this,
+                ServerProxy = new MockServerShuffleMessage()
+            };
+        }
+    }
+}

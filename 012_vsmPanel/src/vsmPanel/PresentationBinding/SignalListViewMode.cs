@@ -1,0 +1,24 @@
+namespace vsmPanel.PresentationBinding
+{
+    /// <summary>
+    /// Sets which signals the list shows.
+    /// </summary>
+    public enum SignalListViewMode
+    {
+        Mixed,
+        Sources,
+        Targets,
+        PseudoDevices,
+        SourcesDragSource
+    }
+
+    /// <summary>
+    /// Sets which selection a drag and drop of a pseudo device also makes.
+    /// </summary>
+    public enum SignalListPseudoDeviceUseMode
+    {
+        DragAndDrop,
+        DragAndDropTargetSelection,
+        DragAndDropTargetSourceSelection
+    }
+}

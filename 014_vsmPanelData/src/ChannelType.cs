@@ -1,0 +1,10 @@
+namespace vsmPanel.Data;
+
+public enum ChannelType
+{
+    /// <summary>
+    /// Zero is Scheduling, so a default value means Scheduling.
+    /// </summary>
+    Scheduling = 0,
+    Reporting = 1
+}

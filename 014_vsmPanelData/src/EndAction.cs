@@ -1,0 +1,11 @@
+namespace vsmPanel.Data;
+
+public enum EndAction
+{
+    /// <summary>
+    /// Values start at 1; zero is not a defined action.
+    /// </summary>
+    Mute = 0x1,
+    MuteOrDefault = 0x2,
+    LeaveUnchanged = 0x3,
+}

@@ -1,0 +1,16 @@
+namespace vsmPanel.Data;
+
+[Flags]
+public enum EventStage
+{
+    /// <summary>
+    /// Flags: All combines the four stages; Invalid is the empty set.
+    /// </summary>
+    Invalid = 0x0,
+    Preroll = 0x1,
+    Begin = 0x2,
+    End = 0x4,
+    Release = 0x8,
+    
+    All = Preroll | Begin | End | Release,
+}

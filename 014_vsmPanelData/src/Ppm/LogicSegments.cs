@@ -1,0 +1,12 @@
+namespace vsmPanel.Data.Ppm;
+
+public enum LogicSegments
+{
+    /// <summary>
+    /// Implicit values from 0; names with a leading underscore stand for numeric segment counts.
+    /// </summary>
+    None,
+    _26,
+    _53,
+    Continuous
+}

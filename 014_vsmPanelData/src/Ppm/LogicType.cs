@@ -1,0 +1,16 @@
+namespace vsmPanel.Data.Ppm;
+
+public enum LogicType
+{
+    /// <summary>
+    /// Implicit values from 0, with None as default; reordering changes stored numbers.
+    /// </summary>
+    None,
+    AES,
+    BBC,
+    CBC,
+    Digital,
+    DIN,
+    Nordic,
+    VU
+}
