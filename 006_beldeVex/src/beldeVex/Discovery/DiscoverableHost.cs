@@ -8,9 +8,9 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 
-using beldeVex.Lib.Drawing;
+using vsmPanel.Lib.Drawing;
 
-namespace beldeVex.Discovery
+namespace vsmPanel.Discovery
 {
 	public class DiscoverableHost : IDisposable
 	{

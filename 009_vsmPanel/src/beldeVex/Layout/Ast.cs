@@ -1,4 +1,4 @@
-namespace beldeVex.Layout
+namespace vsmPanel.Layout
 {
     using System;
     using System.Collections;

@@ -6,11 +6,11 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Text;
-using beldeVex.Lib.Collections.Extensions;
-using beldeVex.Lib.Drawing;
-using beldeVex.Lib.Base;
+using vsmPanel.Lib.Collections.Extensions;
+using vsmPanel.Lib.Drawing;
+using vsmPanel.Lib.Base;
 
-namespace beldeVex.PresentationBinding;
+namespace vsmPanel.PresentationBinding;
 
 public partial class ImageMapRegion : ObservableObject
 {

@@ -6,14 +6,14 @@ using System.Windows.Media.Imaging;
 using System.IO;
 using System.Windows.Threading;
 
-using beldeVex.Core;
-using beldeVex.Dom;
+using vsmPanel.Core;
+using vsmPanel.Dom;
 
-namespace beldeVex.PresentationBinding;
+namespace vsmPanel.PresentationBinding;
 
 public partial class ImagePageItemProxy : ImagePageItem, IResourceSink
 {
-    internal ImagePageItemProxy(ProxyFactory factory, PanelProxy panel) : base((DomObjectFactory)factory, (beldeVex.Dom.Panel)panel)
+    internal ImagePageItemProxy(ProxyFactory factory, PanelProxy panel) : base((DomObjectFactory)factory, (vsmPanel.Dom.Panel)panel)
     {
         _isStream = false;
     }

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using CommunityToolkit.Mvvm.ComponentModel;
 using System.Windows.Controls;
-using beldeVex.Dom;
+using vsmPanel.Dom;
 
-namespace beldeVex.PresentationBinding
+namespace vsmPanel.PresentationBinding
 {
     public partial class NumPadViewModel : ObservableObject
     {

@@ -2,13 +2,13 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
-using beldeVex.Dom;
-using beldeVex.Lib;
-using beldeVex.Lib.Controls.Wpf;
-using beldeVex.Lib.Localization;
-using beldeVex.Services;
+using vsmPanel.Dom;
+using vsmPanel.Lib;
+using vsmPanel.Lib.Controls.Wpf;
+using vsmPanel.Lib.Localization;
+using vsmPanel.Services;
 
-namespace beldeVex.PresentationBinding
+namespace vsmPanel.PresentationBinding
 {
     public class PageItemProxy : PageItem
     {

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System;
 
-namespace beldeVex.Lib.Base;
+namespace vsmPanel.Lib.Base;
 
 /// <summary>
 /// The converter gives the "x;y" text form used by ToString and by settings.

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System;
 
-namespace beldeVex.Lib.Base;
+namespace vsmPanel.Lib.Base;
 
 /// <summary>
 /// Width and Height may be negative until Normalize is called; Right and Bottom are still X + Width

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System;
 
-namespace beldeVex.Lib.Base;
+namespace vsmPanel.Lib.Base;
 
 [TypeConverter(typeof(DoubleVectorConverter))]
 public struct DoubleVector

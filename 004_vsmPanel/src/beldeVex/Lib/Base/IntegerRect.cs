@@ -3,7 +3,7 @@ using System.Drawing;
 using System;
 using System.Globalization;
 
-namespace beldeVex.Lib.Base;
+namespace vsmPanel.Lib.Base;
 
 [TypeConverter(typeof(IntegerRectConverter))]
 public struct IntegerRect

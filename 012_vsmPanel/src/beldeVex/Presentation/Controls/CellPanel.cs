@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace beldeVex.Presentation.Controls;
+namespace vsmPanel.Presentation.Controls;
 
 class CellPanel : Panel
 {

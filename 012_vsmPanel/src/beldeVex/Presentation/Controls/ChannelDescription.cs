@@ -1,6 +1,6 @@
-using beldeVex.Data;
+using vsmPanel.Data;
 
-namespace beldeVex.Presentation.Controls;
+namespace vsmPanel.Presentation.Controls;
 
 /// <summary>
 /// A channel row on the timeline; equality and hash depend only on Rsn, so two descriptions of the

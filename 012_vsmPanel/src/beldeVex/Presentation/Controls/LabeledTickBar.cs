@@ -6,9 +6,9 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Media;
-using beldeVex.Lib.Extensions;
+using vsmPanel.Lib.Extensions;
 
-namespace beldeVex.Presentation.Controls
+namespace vsmPanel.Presentation.Controls
 {
 	public class LabeledTickBar : TickBar
 	{

@@ -1,5 +1,5 @@
-using beldeVex.Lib.Controls.Wpf;
-using beldeVex.Lib.Extensions;
+using vsmPanel.Lib.Controls.Wpf;
+using vsmPanel.Lib.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -8,7 +8,7 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
 
-namespace beldeVex.Presentation.Controls;
+namespace vsmPanel.Presentation.Controls;
 
 /// <summary>
 /// Draws the translucent orange rectangle and caption while an event edge is dragged; only

@@ -1,7 +1,7 @@
-using beldeVex.Data;
-using beldeVex.Lib.Drawing;
-using beldeVex.Lib.Extensions;
-using beldeVex.Presentation.Panels;
+using vsmPanel.Data;
+using vsmPanel.Lib.Drawing;
+using vsmPanel.Lib.Extensions;
+using vsmPanel.Presentation.Panels;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -12,7 +12,7 @@ using System.Windows.Media;
 using Color = System.Windows.Media.Color;
 using WpfColor = System.Windows.Media.Color;
 
-namespace beldeVex.Presentation.Controls;
+namespace vsmPanel.Presentation.Controls;
 /// <summary>
 /// Narrow vertical label left of a channel row; draws selected, collapsed or normal and toggles
 /// collapse on double click.

@@ -5,9 +5,9 @@ using System.Windows;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using CommunityToolkit.Mvvm.ComponentModel;
-using beldeVex.Data;
+using vsmPanel.Data;
 
-namespace beldeVex.Presentation.Controls
+namespace vsmPanel.Presentation.Controls
 {
     internal sealed class DragSourceSignalListItem : SignalListItem
     {

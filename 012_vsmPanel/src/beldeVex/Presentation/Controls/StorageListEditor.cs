@@ -7,16 +7,16 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using beldeVex.Data;
-using beldeVex.Dom;
-using beldeVex.Lib.Controls.Wpf;
-using beldeVex.Lib.Controls.Wpf.Extensions;
-using beldeVex.Lib.Extensions;
-using beldeVex.Presentation.Dialogs;
-using beldeVex.Presentation.State;
-using beldeVex.Remote.Messages;
+using vsmPanel.Data;
+using vsmPanel.Dom;
+using vsmPanel.Lib.Controls.Wpf;
+using vsmPanel.Lib.Controls.Wpf.Extensions;
+using vsmPanel.Lib.Extensions;
+using vsmPanel.Presentation.Dialogs;
+using vsmPanel.Presentation.State;
+using vsmPanel.Remote.Messages;
 
-namespace beldeVex.Presentation.Controls;
+namespace vsmPanel.Presentation.Controls;
 
 /// <summary>
 /// Lets the user manage the JavaHost storages.

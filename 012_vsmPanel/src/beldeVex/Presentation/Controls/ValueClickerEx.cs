@@ -10,10 +10,10 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using beldeVex.Lib.Collections.Extensions;
-using beldeVex.Lib.Controls.Wpf;
+using vsmPanel.Lib.Collections.Extensions;
+using vsmPanel.Lib.Controls.Wpf;
 
-namespace beldeVex.Presentation.Controls;
+namespace vsmPanel.Presentation.Controls;
 
 /// <summary>
 /// Represents a generic control to adjust the value by single clicks.

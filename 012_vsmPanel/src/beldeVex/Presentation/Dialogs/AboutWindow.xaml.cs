@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace beldeVex.Presentation.Dialogs
+namespace vsmPanel.Presentation.Dialogs
 {
     /// <summary>
     /// Interaction logic for AboutWindow.xaml

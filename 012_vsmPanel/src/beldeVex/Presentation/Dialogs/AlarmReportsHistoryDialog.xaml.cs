@@ -2,9 +2,9 @@ using System;
 using System.Windows;
 using System.Windows.Interop;
 using Lanrotor.Common.Validation;
-using beldeVex.Presentation.State;
+using vsmPanel.Presentation.State;
 
-namespace beldeVex.Presentation.Dialogs
+namespace vsmPanel.Presentation.Dialogs
 {
     /// <summary>
     /// Dialog displaying list of alarm reports

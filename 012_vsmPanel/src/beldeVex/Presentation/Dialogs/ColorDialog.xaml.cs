@@ -1,8 +1,8 @@
 using System.Windows;
 using System.Windows.Media;
-using beldeVex.Lib.Controls.Wpf.ColorPicker;
+using vsmPanel.Lib.Controls.Wpf.ColorPicker;
 
-namespace beldeVex.Presentation.Dialogs
+namespace vsmPanel.Presentation.Dialogs
 {
     /// <summary>
     /// Interaction logic for ColorDialog.xaml

@@ -5,9 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using beldeVex.Presentation.WindowsForms;
+using vsmPanel.Presentation.WindowsForms;
 
-namespace beldeVex.Presentation.Dialogs
+namespace vsmPanel.Presentation.Dialogs
 {
     public partial class ExportSchedulerDialog : Window
     {

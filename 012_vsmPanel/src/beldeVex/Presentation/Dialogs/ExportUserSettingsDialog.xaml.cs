@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace beldeVex.Presentation.Dialogs;
+namespace vsmPanel.Presentation.Dialogs;
 
 public partial class ExportUserSettingsDialog : Window
 {
@@ -12,7 +12,7 @@ public partial class ExportUserSettingsDialog : Window
             nameof(OutputFilename),
             typeof(string),
             typeof(ExportUserSettingsDialog),
-            new FrameworkPropertyMetadata("beldeVex.Settings.Overrides.IGNORE.json"));
+            new FrameworkPropertyMetadata("vsmPanel.Settings.Overrides.IGNORE.json"));
     
     public string OutputFilename
     {

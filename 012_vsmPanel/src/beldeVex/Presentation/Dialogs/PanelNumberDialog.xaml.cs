@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace beldeVex.Presentation.Dialogs;
+namespace vsmPanel.Presentation.Dialogs;
 
 public partial class PanelNumberDialog : Window
 {

@@ -1,6 +1,6 @@
 using System;
 
-namespace beldeVex.Presentation.Panels
+namespace vsmPanel.Presentation.Panels
 {
     /// <summary>
     /// Can be used to check if an <see cref="System.Int32"/> falls within a range of integers

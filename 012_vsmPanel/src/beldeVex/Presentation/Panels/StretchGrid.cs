@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace beldeVex.Presentation.Panels
+namespace vsmPanel.Presentation.Panels
 {
     /// <summary>
     /// Custom grid that is intended to be data-bound to the value that represents either the number of rows or columns

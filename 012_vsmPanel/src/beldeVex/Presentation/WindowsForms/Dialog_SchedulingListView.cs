@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using beldeVex.Data;
-using beldeVex.Lib.Extensions;
+using vsmPanel.Data;
+using vsmPanel.Lib.Extensions;
 
-namespace beldeVex.Presentation.WindowsForms;
+namespace vsmPanel.Presentation.WindowsForms;
 
 /// <summary>
 /// Dialog_CommandList のその他
@@ -90,7 +90,7 @@ public class Dialog_SchedulingListView : Form
         this._buttonOK = new global::System.Windows.Forms.Button();
         this._label1 = new global::System.Windows.Forms.Label();
         this._panel = new global::System.Windows.Forms.Panel();
-        this._schedulingListView = new beldeVex.Presentation.WindowsForms.SchedulingListView(null);
+        this._schedulingListView = new vsmPanel.Presentation.WindowsForms.SchedulingListView(null);
         this._panel.SuspendLayout();
         this.SuspendLayout();
         // 

@@ -8,15 +8,15 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Data;
 using System.Windows.Forms.Integration;
-using beldeVex.Core;
-using beldeVex.Data;
-using beldeVex.Lib.Controls.Wpf;
-using beldeVex.Lib.Controls.Wpf.Extensions;
-using beldeVex.Lib.Interop;
-using beldeVex.Presentation.State;
-using beldeVex.Presentation.XamlHelpers;
+using vsmPanel.Core;
+using vsmPanel.Data;
+using vsmPanel.Lib.Controls.Wpf;
+using vsmPanel.Lib.Controls.Wpf.Extensions;
+using vsmPanel.Lib.Interop;
+using vsmPanel.Presentation.State;
+using vsmPanel.Presentation.XamlHelpers;
 
-namespace beldeVex.Presentation.WindowsForms;
+namespace vsmPanel.Presentation.WindowsForms;
 
 /// <summary>
 /// EmbeddedControlWrapper: WindowsFormsHostのクラス

@@ -3,9 +3,9 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using beldeVex.Presentation.WindowsForms.Extensions;
+using vsmPanel.Presentation.WindowsForms.Extensions;
 
-namespace beldeVex.Presentation.WindowsForms
+namespace vsmPanel.Presentation.WindowsForms
 {
     /// <summary>
     /// Enumの値の一覧表示を目的としたListBox 

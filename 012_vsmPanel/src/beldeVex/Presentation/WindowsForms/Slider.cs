@@ -1,12 +1,12 @@
-using beldeVex.Lib;
-using beldeVex.Lib.Controls.Forms.Drawing;
+using vsmPanel.Lib;
+using vsmPanel.Lib.Controls.Forms.Drawing;
 using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
-namespace beldeVex.Presentation.WindowsForms
+namespace vsmPanel.Presentation.WindowsForms
 {
 	/// <summary>
 	/// This class provides a volume slider with discrete values 

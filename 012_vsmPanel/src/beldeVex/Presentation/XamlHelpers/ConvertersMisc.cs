@@ -8,15 +8,15 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Media;
-using beldeVex.Lib.Extensions;
-using beldeVex.Lib.Drawing;
-using beldeVex.Layout;
+using vsmPanel.Lib.Extensions;
+using vsmPanel.Lib.Drawing;
+using vsmPanel.Layout;
 using System.Text.RegularExpressions;
-using beldeVex.Lib.Controls.Wpf;
-using beldeVex.Presentation.Controls;
-using beldeVex.Transport;
+using vsmPanel.Lib.Controls.Wpf;
+using vsmPanel.Presentation.Controls;
+using vsmPanel.Transport;
 
-namespace beldeVex.Presentation.XamlHelpers
+namespace vsmPanel.Presentation.XamlHelpers
 {
     /// <summary>
     /// Formats a double with a printf-style pattern from the converter parameter through the C

@@ -2,12 +2,12 @@ using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
-using beldeVex.Lib.Extensions;
-using beldeVex.Lib.Drawing;
-using beldeVex.Layout;
-using beldeVex.Presentation.Controls;
+using vsmPanel.Lib.Extensions;
+using vsmPanel.Lib.Drawing;
+using vsmPanel.Layout;
+using vsmPanel.Presentation.Controls;
 
-namespace beldeVex.Presentation.XamlHelpers
+namespace vsmPanel.Presentation.XamlHelpers
 {
     /// <summary>
     /// Maps a string to a bool through IsVisible; the converter parameter "invert" flips the

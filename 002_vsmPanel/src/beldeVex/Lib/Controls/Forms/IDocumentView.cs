@@ -1,6 +1,6 @@
 using System.Drawing;
 
-namespace beldeVex.Lib.Controls.Forms
+namespace vsmPanel.Lib.Controls.Forms
 {
 	/// <summary>
 	/// Base interface for all document views.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace beldeVex.Lib.Collections.Extensions;
+namespace vsmPanel.Lib.Collections.Extensions;
 
 public static class EnumerableExtensions
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace beldeVex.Lib.Collections.Extensions;
+namespace vsmPanel.Lib.Collections.Extensions;
 
 public static class ListExtensions
 {

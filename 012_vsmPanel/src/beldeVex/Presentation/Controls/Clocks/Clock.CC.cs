@@ -6,11 +6,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
-using beldeVex.Base;
-using beldeVex.Lib.Controls.Wpf;
-using beldeVex.Lib.Extensions;
+using vsmPanel.Base;
+using vsmPanel.Lib.Controls.Wpf;
+using vsmPanel.Lib.Extensions;
 
-namespace beldeVex.Presentation.Controls.Clocks;
+namespace vsmPanel.Presentation.Controls.Clocks;
 
 [TemplatePart(Name = "PART_VisualHost", Type = typeof(DrawingVisualHost))]
 public class Clock : Control {

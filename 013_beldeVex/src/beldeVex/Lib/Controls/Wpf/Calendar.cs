@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-namespace beldeVex.Lib.Controls.Wpf
+namespace vsmPanel.Lib.Controls.Wpf
 {
 	/// <summary>
 	/// Named visual themes a control can be styled with.

@@ -3,9 +3,9 @@ using System.Globalization;
 using System.Windows.Data;
 using System.Windows.Media;
 
-using static beldeVex.Lib.Controls.Wpf.ColorPicker;
+using static vsmPanel.Lib.Controls.Wpf.ColorPicker;
 
-namespace beldeVex.Lib.Controls.Wpf
+namespace vsmPanel.Lib.Controls.Wpf
 {
     /// <summary>
     /// Expects values[0] as a Color and values[1] as a ColorChannel. Returns a horizontal brush

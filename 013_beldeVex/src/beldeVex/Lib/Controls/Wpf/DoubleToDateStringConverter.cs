@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 
-namespace beldeVex.Lib.Controls.Wpf
+namespace vsmPanel.Lib.Controls.Wpf
 {
     public class DoubleToDateStringConverter : IValueConverter
     {

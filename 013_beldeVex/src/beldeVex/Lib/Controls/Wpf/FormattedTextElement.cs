@@ -4,8 +4,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
-using beldeVex.Lib.Extensions;
-namespace beldeVex.Lib.Controls.Wpf
+using vsmPanel.Lib.Extensions;
+namespace vsmPanel.Lib.Controls.Wpf
 {
     /// <summary>
     /// Picks the largest font size from a fixed ascending list at which the text fits the space it

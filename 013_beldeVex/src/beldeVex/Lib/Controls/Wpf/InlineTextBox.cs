@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-namespace beldeVex.Lib.Controls.Wpf
+namespace vsmPanel.Lib.Controls.Wpf
 {
     /// <summary>
     /// A text box that shows NonEditableText while idle and switches to EditableText when it gets

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Interop;
-using beldeVex.Lib.Interop;
-namespace beldeVex.Lib.Controls.Wpf
+using vsmPanel.Lib.Interop;
+namespace vsmPanel.Lib.Controls.Wpf
 {
     public static class Interop
     {

@@ -6,7 +6,7 @@ using System.ComponentModel;
 using System;
 using System.Collections.Specialized;
 
-namespace beldeVex.Lib.Controls.Wpf
+namespace vsmPanel.Lib.Controls.Wpf
 {
 	/// <summary>
 	/// Works directly on the base class's inner list to offer sorting and binary search. It raises

@@ -1,4 +1,4 @@
-namespace beldeVex.Lib.Controls.Wpf
+namespace vsmPanel.Lib.Controls.Wpf
 {
 	/// <summary>
 	/// Handler for a change of the selected range; the sender is the control whose range changed.

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace beldeVex.Lib.Controls.Wpf
+namespace vsmPanel.Lib.Controls.Wpf
 {
 	/// <summary>
 	/// Slider ranges are set in code when the template is applied: hours 0–23, minutes and seconds

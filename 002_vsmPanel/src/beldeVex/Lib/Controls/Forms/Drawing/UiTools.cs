@@ -3,9 +3,9 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
-using beldeVex.Lib.Drawing;
+using vsmPanel.Lib.Drawing;
 
-namespace beldeVex.Lib.Controls.Forms.Drawing
+namespace vsmPanel.Lib.Controls.Forms.Drawing
 {
 	/// <summary>
 	/// Some user interface helper methods.

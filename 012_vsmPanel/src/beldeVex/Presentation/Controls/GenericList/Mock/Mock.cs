@@ -1,8 +1,8 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using beldeVex.Lib.Drawing;
-using beldeVex.Presentation.Controls.GenericList.ViewModel;
+using vsmPanel.Lib.Drawing;
+using vsmPanel.Presentation.Controls.GenericList.ViewModel;
 
-namespace beldeVex.Presentation.Controls.GenericList.Mock;
+namespace vsmPanel.Presentation.Controls.GenericList.Mock;
 
 public partial class Mock : ObservableObject, IGenericListColoredItem
 {

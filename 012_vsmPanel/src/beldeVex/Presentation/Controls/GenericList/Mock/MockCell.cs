@@ -1,6 +1,6 @@
-using beldeVex.Presentation.Controls.GenericList.ViewModel;
+using vsmPanel.Presentation.Controls.GenericList.ViewModel;
 
-namespace beldeVex.Presentation.Controls.GenericList.Mock;
+namespace vsmPanel.Presentation.Controls.GenericList.Mock;
 
 /// <summary>
 /// Plain cell with settable ids and value, used for test data and for blank cells made on click.

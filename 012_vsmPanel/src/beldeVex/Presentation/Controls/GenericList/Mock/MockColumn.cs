@@ -1,8 +1,8 @@
 using System.Windows;
-using beldeVex.Dom;
-using beldeVex.Presentation.Controls.GenericList.ViewModel;
+using vsmPanel.Dom;
+using vsmPanel.Presentation.Controls.GenericList.ViewModel;
 
-namespace beldeVex.Presentation.Controls.GenericList.Mock;
+namespace vsmPanel.Presentation.Controls.GenericList.Mock;
 
 /// <summary>
 /// Test column whose type defaults to String and whose width is fixed.

@@ -1,17 +1,17 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using System.Collections.Generic;
-using beldeVex.Dom;
-using beldeVex.Lib;
-using beldeVex.Presentation.Controls.GenericList.ViewModel;
+using vsmPanel.Dom;
+using vsmPanel.Lib;
+using vsmPanel.Presentation.Controls.GenericList.ViewModel;
 
-namespace beldeVex.Presentation.Controls.GenericList.Mock;
+namespace vsmPanel.Presentation.Controls.GenericList.Mock;
 
 public class MockContent : ObservableObject, IGenericListContent
 {
     public const string IconArrowDown = "arrow-down.png";
     public const string IconArrowUp = "arrow-up.png";
-    private readonly beldeVex.Lib.Drawing.ColorArgb _red = new() { A = 255, R = 255, G = 0, B = 0 };
-    private readonly beldeVex.Lib.Drawing.ColorArgb _blue = new() { A = 255, R = 0, G = 0, B = 255 };
+    private readonly vsmPanel.Lib.Drawing.ColorArgb _red = new() { A = 255, R = 255, G = 0, B = 0 };
+    private readonly vsmPanel.Lib.Drawing.ColorArgb _blue = new() { A = 255, R = 0, G = 0, B = 255 };
 
     #region IGenericContent Members
 

@@ -1,6 +1,6 @@
 using System;
 
-namespace beldeVex.Presentation.Controls.GenericList.ViewModel;
+namespace vsmPanel.Presentation.Controls.GenericList.ViewModel;
 
 /// <summary>
 /// Carries the value a cell is being edited from and to; the view model forwards NextValue to the

@@ -4,9 +4,9 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using beldeVex.Dom;
+using vsmPanel.Dom;
 
-namespace beldeVex.Presentation.Controls.GenericList.ViewModel;
+namespace vsmPanel.Presentation.Controls.GenericList.ViewModel;
 
 /// <summary>
 /// Keeps every cell keyed by row id and builds view models only for the rows and columns that fit

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
-using beldeVex.Presentation.Controls.GenericList.ViewModel;
+using vsmPanel.Presentation.Controls.GenericList.ViewModel;
 
-namespace beldeVex.Presentation.Controls.GenericList.ViewModel;
+namespace vsmPanel.Presentation.Controls.GenericList.ViewModel;
 
 /// <summary>
 /// One row's cell view models, built fresh for each viewport pass.

@@ -2,7 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using System;
 using System.Windows;
 
-namespace beldeVex.Presentation.Controls.GenericList.ViewModel;
+namespace vsmPanel.Presentation.Controls.GenericList.ViewModel;
 
 public partial class SelectedCellOnViewport : ObservableObject, IEquatable<SelectedCellOnViewport>
 {

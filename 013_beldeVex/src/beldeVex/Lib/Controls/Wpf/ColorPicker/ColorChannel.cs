@@ -1,4 +1,4 @@
-namespace beldeVex.Lib.Controls.Wpf.ColorPicker
+namespace vsmPanel.Lib.Controls.Wpf.ColorPicker
 {
 	/// <summary>
 	/// Channel order matches ARGB components without alpha first: red 0, green 1, blue 2, alpha 3.

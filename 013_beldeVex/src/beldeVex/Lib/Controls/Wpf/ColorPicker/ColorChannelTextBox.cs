@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Media;
 
-namespace beldeVex.Lib.Controls.Wpf.ColorPicker
+namespace vsmPanel.Lib.Controls.Wpf.ColorPicker
 {
 	/// <summary>
 	/// Represents a WPF TextBox control that also allows its value to be changed by "scrubbing".

@@ -3,9 +3,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using beldeVex.Lib.Drawing;
+using vsmPanel.Lib.Drawing;
 
-namespace beldeVex.Lib.Controls.Wpf.ColorPicker
+namespace vsmPanel.Lib.Controls.Wpf.ColorPicker
 {
 	/// <summary>
 	/// Represents a WPF control derived from System.Windows.Controls.Control that displays the color hue line with the current selection.

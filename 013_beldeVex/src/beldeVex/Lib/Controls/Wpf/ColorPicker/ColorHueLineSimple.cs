@@ -2,9 +2,9 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using beldeVex.Lib.Drawing;
+using vsmPanel.Lib.Drawing;
 
-namespace beldeVex.Lib.Controls.Wpf.ColorPicker
+namespace vsmPanel.Lib.Controls.Wpf.ColorPicker
 {
 	public class ColorHueLineSimple : ColorHueLine
 	{

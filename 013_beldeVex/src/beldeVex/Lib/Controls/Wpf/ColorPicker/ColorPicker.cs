@@ -4,8 +4,8 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using beldeVex.Lib.Drawing;
-namespace beldeVex.Lib.Controls.Wpf.ColorPicker
+using vsmPanel.Lib.Drawing;
+namespace vsmPanel.Lib.Controls.Wpf.ColorPicker
 {
 	/// <summary>
 	/// Every template part is optional; a missing or wrongly typed part is left null and its
@@ -232,12 +232,12 @@ namespace beldeVex.Lib.Controls.Wpf.ColorPicker
 		/// </summary>
 		private void ReflectSelectedColor()
 		{
-			beldeVex.Lib.Drawing.ColorArgb argb = SelectedColor.ToArgb();
+			vsmPanel.Lib.Drawing.ColorArgb argb = SelectedColor.ToArgb();
 
 			_updateSelectedColor = false;
 			if (_reflectHsv)
 			{
-				beldeVex.Lib.Drawing.ColorHsv hsv = beldeVex.Lib.Drawing.ColorHsv.FromRgb(argb);
+				vsmPanel.Lib.Drawing.ColorHsv hsv = vsmPanel.Lib.Drawing.ColorHsv.FromRgb(argb);
 				if (_hueLine != null)
 				{
 					_hueLine.Hue = hsv.Hue;
@@ -324,7 +324,7 @@ namespace beldeVex.Lib.Controls.Wpf.ColorPicker
 		{
 			// Alpha is kept from the current colour because the plane only carries hue, saturation
 			// and value.
-			Color current = beldeVex.Lib.Drawing.ColorHsv.FromHsv(e.Hue, e.Saturation, e.Value).ToColor();
+			Color current = vsmPanel.Lib.Drawing.ColorHsv.FromHsv(e.Hue, e.Saturation, e.Value).ToColor();
 			Color srccolor = SelectedColor;
 			if (_updateSelectedColor)
 			{

@@ -4,8 +4,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using beldeVex.Lib.Drawing;
-namespace beldeVex.Lib.Controls.Wpf.ColorPicker
+using vsmPanel.Lib.Drawing;
+namespace vsmPanel.Lib.Controls.Wpf.ColorPicker
 {
 	/// <summary>
 	/// Draws value top to bottom and saturation left to right for the current hue, and picks by
@@ -105,8 +105,8 @@ namespace beldeVex.Lib.Controls.Wpf.ColorPicker
 		{
 			double width = ActualWidth;
 			double height = ActualHeight;
-			beldeVex.Lib.Drawing.ColorHsv hsvSL = beldeVex.Lib.Drawing.ColorHsv.FromHsv(Hue, 0.0, 1.0);
-			beldeVex.Lib.Drawing.ColorHsv hsvEL = beldeVex.Lib.Drawing.ColorHsv.FromHsv(Hue, 1.0, 1.0);
+			vsmPanel.Lib.Drawing.ColorHsv hsvSL = vsmPanel.Lib.Drawing.ColorHsv.FromHsv(Hue, 0.0, 1.0);
+			vsmPanel.Lib.Drawing.ColorHsv hsvEL = vsmPanel.Lib.Drawing.ColorHsv.FromHsv(Hue, 1.0, 1.0);
 			double valueDelta = 1.0;
 			// Brightness drops by one step per pixel row, from 1 at the top to 0 at the bottom;
 			// 101 rows give a step of 0.01.

@@ -3,8 +3,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using beldeVex.Lib.Drawing;
-namespace beldeVex.Lib.Controls.Wpf.ColorPicker
+using vsmPanel.Lib.Drawing;
+namespace vsmPanel.Lib.Controls.Wpf.ColorPicker
 {
 	/// <summary>
 	/// Shows the plane as a grid of swatches instead of a continuous gradient, with its own number
@@ -81,7 +81,7 @@ namespace beldeVex.Lib.Controls.Wpf.ColorPicker
 		{
 			double width = ActualWidth;
 			double height = ActualHeight;
-			beldeVex.Lib.Drawing.ColorHsv hsv = beldeVex.Lib.Drawing.ColorHsv.FromHsv(Hue, 0.0, 1.0);
+			vsmPanel.Lib.Drawing.ColorHsv hsv = vsmPanel.Lib.Drawing.ColorHsv.FromHsv(Hue, 0.0, 1.0);
 			int xSteps = SaturationSteps;
 			int ySteps = ValueSteps;
 			// With 5 steps over 101 pixels each cell is 20 wide; the minus one and start at 1
@@ -122,7 +122,7 @@ namespace beldeVex.Lib.Controls.Wpf.ColorPicker
 					if (IsClose(curSaturation, Saturation) && IsClose(curValue, Value))
 					{
 						// The inner outline is dark on bright cells and white on dark ones.
-						bool isBrightColor = (beldeVex.Lib.Drawing.ColorArgb.FromHsv(hsv).GetIntensity() >= 0.5f);
+						bool isBrightColor = (vsmPanel.Lib.Drawing.ColorArgb.FromHsv(hsv).GetIntensity() >= 0.5f);
 						dc.DrawRectangle(null, isBrightColor ? bp : wp, Rect.Inflate(rc, -1.0, -1.0));
 					}
 					y += yStepLength2;

@@ -4,7 +4,7 @@ using System.Windows.Media;
 
 // https://www.wpf-tutorial.com/misc/extension-methods-pt1-dependencyobject/
 
-namespace beldeVex.Lib.Controls.Wpf.Extensions
+namespace vsmPanel.Lib.Controls.Wpf.Extensions
 {
 	/// <summary>
 	/// https://www.wpf-tutorial.com/misc/extension-methods-pt1-dependencyobject/

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Threading;
 
-namespace beldeVex.Lib.Controls.Wpf.Extensions
+namespace vsmPanel.Lib.Controls.Wpf.Extensions
 {
 	/// <summary>
 	/// 

@@ -3,7 +3,7 @@ using System.Windows.Data;
 
 // https://www.wpf-tutorial.com/misc/extension-methods-pt1-dependencyobject/
 
-namespace beldeVex.Lib.Controls.Wpf.Extensions
+namespace vsmPanel.Lib.Controls.Wpf.Extensions
 {
 	public static class FrameworkElementExtensions
 	{

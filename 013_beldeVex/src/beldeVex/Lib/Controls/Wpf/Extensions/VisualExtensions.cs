@@ -3,7 +3,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Lanrotor.Common.Validation;
 
-namespace beldeVex.Lib.Controls.Wpf.Extensions
+namespace vsmPanel.Lib.Controls.Wpf.Extensions
 {
 	public static class VisualExtensions
 	{
