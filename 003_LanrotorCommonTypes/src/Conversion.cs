@@ -6,6 +6,11 @@ namespace Lanrotor.Common.Types;
 [Serializable]
 internal class Conversion
 {
+    /// <summary>
+    /// Reads the hex text that Variant.AsString gives for Octets, two digits per byte.
+    /// </summary>
+    internal static byte[] ConvertStringToByteArray(string valueAsString) => Convert.FromHexString(valueAsString);
+
     internal static long StringToEnum(Type t, string valueAsString)
     {
         try

@@ -24,6 +24,12 @@ namespace Lanrotor.Common.Types
 
         internal VariantContract _value = null;
         internal string _name = null;
+
+        public MetaDataContract(string name, Variant value)
+        {
+            _name = name;
+            _value = VariantContract.Create(value);
+        }
     }
 }
 #pragma warning restore 618

@@ -21,7 +21,7 @@ namespace Lanrotor.Common.Types
         /// Entries are keyed by name; replacing a value stores a new MetaData built from the new
         /// name spelling.
         /// </summary>
-        internal Dictionary<string, MetaData> _dic;
+        internal Dictionary<string, MetaData> _dic = new Dictionary<string, MetaData>(comparer);
 
         /// <summary>
         /// 保持しているデータ数

@@ -17,6 +17,15 @@ namespace Lanrotor.Common.Types
         /// </summary>
         internal VariantUnion union = null;
 
+        public Variant(VariantUnion union) { this.union = union; }
+        public Variant(bool value) { union = new VariantUnion.Bool(value); }
+        public Variant(int value) { union = new VariantUnion.Int32(value); }
+        public Variant(long value) { union = new VariantUnion.Int64(value); }
+        public Variant(float value) { union = new VariantUnion.Single(value); }
+        public Variant(double value) { union = new VariantUnion.Double(value); }
+        public Variant(string value) { union = new VariantUnion.String(value); }
+        public Variant(byte[] value) { union = new VariantUnion.Octets(value); }
+
         /// <summary>
         /// Void(null相当)
         /// </summary>

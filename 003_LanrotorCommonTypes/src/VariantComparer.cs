@@ -62,6 +62,8 @@ namespace Lanrotor.Common.Types
                 return x.Type - y.Type;
             }
         }
+
+        int IComparer<Variant>.Compare(Variant x, Variant y) => Compare(x, y);
     }
 }
 #pragma warning restore 618

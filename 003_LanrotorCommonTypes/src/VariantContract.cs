@@ -17,6 +17,27 @@ namespace Lanrotor.Common.Types
         internal VariantType _valueType;
 
         /// <summary>
+        /// 値の文字列表現(Variant.AsStringの形式)
+        /// </summary>
+        public string ValueAsString => _valueAsString;
+
+        /// <summary>
+        /// 文字列表現と変数型から作成します。
+        /// </summary>
+        public static VariantContract Create(string valueAsString, VariantType valueType)
+        {
+            return new VariantContract { _valueAsString = valueAsString, _valueType = valueType };
+        }
+
+        /// <summary>
+        /// Variantから作成します。ToVariantで同じ型と値に戻ります。
+        /// </summary>
+        public static VariantContract Create(Variant value)
+        {
+            return Create(value.AsString(), value.Type);
+        }
+
+        /// <summary>
         /// Variant変数型に変換します。
         /// </summary>
         public Variant ToVariant()

@@ -57,6 +57,10 @@ namespace Lanrotor.Common.Types
                 return false;
             }
         }
+
+        bool IEqualityComparer<Variant>.Equals(Variant x, Variant y) => Equals(x, y);
+
+        int IEqualityComparer<Variant>.GetHashCode(Variant obj) => obj.GetHashCode();
     }
 }
 #pragma warning restore 618

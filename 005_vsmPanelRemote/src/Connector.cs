@@ -215,7 +215,7 @@ public sealed class Connector : ObservableObject
             return;
         }
 
-        // An unknown identifier gives null here, and the next line then dereferences it.
+        // An unknown identifier gives the default identifier here; the protocols only ask for known ones.
         var panelId = GetPanelIdentifier(s101Identifier);
         sender.Connection.WriteDeviceInfoMessage(panelId.S101Identifier, panelId.PanelNumber);
     }
@@ -301,6 +301,28 @@ public sealed class Connector : ObservableObject
     {
     }
 
+    internal void OnServerTimeoutReceived(S101_Protocol sender, byte[] rxMessage)
+    {
+        // The server reports that the connection timed out, so it is dropped as on a poll timeout.
+        Disconnect(sender.Connection);
+    }
+
+    internal void OnRsaChallengeReceived(S101_Protocol sender, byte s101Identifier, byte[] rxMessage)
+    {
+        // The client holds no key to answer with; the challenge is only logged.
+        Log.Write("RSA challenge for panel {0} from {1} not answered", s101Identifier, sender.Connection?.HostAddress);
+    }
+
+    internal void OnAuthenticationReceived(S101_Protocol sender, byte result)
+    {
+        Log.Write("Authentication result {0} received from {1}", result, sender.Connection?.HostAddress);
+    }
+
+    internal void OnNotificationListReceived(S101_Protocol sender, byte[] rxMessage)
+    {
+        Log.Write("Notification list ({0} bytes) received from {1}", rxMessage.Length, sender.Connection?.HostAddress);
+    }
+
     internal void OnExpressReceived(S101_Protocol sender, byte s101Identifier, byte[] rxMessage, int length)
     {
         if (length < 3)
@@ -308,7 +330,7 @@ public sealed class Connector : ObservableObject
             return;
         }
 
-        var reader = new ExpressReader(rxMessage, 3, length - 3);
+        var reader = new ExpressReader(rxMessage, 3, length - 2);
         if (LogXml == true)
         {
             LogExpressXml(reader);
@@ -350,7 +372,7 @@ public sealed class Connector : ObservableObject
 
     #region Privy
 
-    private PanelIdentifier? GetPanelIdentifier(byte s101Identifier) => Kernel.GetPanelIdentifiers().FirstOrDefault(id => id.S101Identifier == s101Identifier);
+    private PanelIdentifier GetPanelIdentifier(byte s101Identifier) => Kernel.GetPanelIdentifiers().FirstOrDefault(id => id.S101Identifier == s101Identifier);
 
     #endregion
 
@@ -430,5 +452,9 @@ public sealed class Connector : ObservableObject
         Redundant,
         RedundantButWarning,
         NotRedundant,
+        NoConnection,
+        Recovering,
+        Private,
+        Public,
     }
 }

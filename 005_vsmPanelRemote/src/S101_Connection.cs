@@ -427,6 +427,7 @@ namespace vsmPanel.Remote
             }
 
             IsShutDown = true;
+            _pollTimer?.Dispose();
 
             var socket = _socket;
             _socket = null;
@@ -493,8 +494,8 @@ namespace vsmPanel.Remote
         /// </summary>
         void ResetPollTimer()
         {
-            // Reset the time-out clock
-            _pollTimer.Change(5000, 5000);
+            // Reset the time-out clock (the timer is disposed once the connection is shut down)
+            Tools.Try(() => _pollTimer.Change(5000, 5000));
 
             // Reset the Connector clock too
             this.Connector.Reconnect();

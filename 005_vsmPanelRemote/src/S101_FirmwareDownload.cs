@@ -10,11 +10,9 @@ using System.Windows;
 using Microsoft.Win32;
 
 using vsmPanel.Base;
-using vsmPanel.Domain;
 using vsmPanel.Lib.Extensions;
 using vsmPanel.Lib.Security;
 using vsmPanel.Services;
-using vsmPanel.Widgets;
 
 namespace vsmPanel.Remote
 {
@@ -345,6 +343,9 @@ namespace vsmPanel.Remote
 
                 directoryInfo.SetAccessControl(dSecurity);
             }
+
+            // Each download starts its CRCs afresh.
+            _wordDataCrc = _fileCrc = 0xFFFFFFFF;
 
             var updateFile = Path.Combine(this._productUpdatePath, @"Update.pFL");
             if (File.Exists(updateFile))

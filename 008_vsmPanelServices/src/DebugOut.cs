@@ -27,13 +27,13 @@ namespace vsmPanel.Services
         [Conditional("DEBUG")]
         public static void Write(string message)
         {
-            InternalWrite(message, CommTrace.Foreground.Grey, CommTrace.Background.Black);
+            InternalWrite(message, CommTrace.Foreground.Gray, CommTrace.Background.Black);
         }
 
         [Conditional("DEBUG")]
         public static void Write(string message, params object[] args)
         {
-            InternalWrite(string.Format(message, args), CommTrace.Foreground.Grey, CommTrace.Background.Black);
+            InternalWrite(string.Format(message, args), CommTrace.Foreground.Gray, CommTrace.Background.Black);
         }
 
 
@@ -64,7 +64,7 @@ namespace vsmPanel.Services
         {
             // Only WriteLine appends the newline. Write output runs on into the next write on the
             // same line.
-            InternalWrite(message + "\n", CommTrace.Foreground.Grey, CommTrace.Background.Black);
+            InternalWrite(message + "\n", CommTrace.Foreground.Gray, CommTrace.Background.Black);
         }
 
 
@@ -78,7 +78,7 @@ namespace vsmPanel.Services
         [Conditional("DEBUG")]
         public static void WriteLine(string format, params object[] args)
         {
-            InternalWrite(string.Format(format, args) + "\n", CommTrace.Foreground.Grey, CommTrace.Background.Black);
+            InternalWrite(string.Format(format, args) + "\n", CommTrace.Foreground.Gray, CommTrace.Background.Black);
         }
 
 
@@ -114,7 +114,7 @@ namespace vsmPanel.Services
         [Conditional("DEBUG")]
         public static void WriteLine(
             object obj,
-            CommTrace.Foreground color = CommTrace.Foreground.Grey,
+            CommTrace.Foreground color = CommTrace.Foreground.Gray,
             CommTrace.Background backgroundColor = CommTrace.Background.Black)
         {
             InternalWrite(((obj == null) ? "(null)" : obj.ToString()) + "\n", color, backgroundColor);
@@ -138,7 +138,7 @@ namespace vsmPanel.Services
         {
             if (condition)
             {
-                InternalWrite(string.Format(format, args) + "\n", CommTrace.Foreground.Grey, CommTrace.Background.Black);
+                InternalWrite(string.Format(format, args) + "\n", CommTrace.Foreground.Gray, CommTrace.Background.Black);
             }
         }
 
@@ -150,14 +150,14 @@ namespace vsmPanel.Services
         [Conditional("TRACE")]
         public static void TraceLine(string message)
         {
-            InternalWrite(message + "\n", CommTrace.Foreground.Dark_magenta, CommTrace.Background.Black);
+            InternalWrite(message + "\n", CommTrace.Foreground.DarkMagenta, CommTrace.Background.Black);
         }
 
 
         [Conditional("TRACE")]
         public static void TraceLine(string format, params object[] args)
         {
-            InternalWrite(string.Format(format, args) + "\n", CommTrace.Foreground.Dark_magenta,
+            InternalWrite(string.Format(format, args) + "\n", CommTrace.Foreground.DarkMagenta,
                 CommTrace.Background.Black);
         }
 

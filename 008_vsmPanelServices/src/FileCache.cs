@@ -180,6 +180,8 @@ namespace vsmPanel.Services
             {
             }
 
+            // Writing the copy read the stream to its end, so it is rewound for the caller.
+            ms.Position = 0;
             return ms;
         }
 

@@ -7,6 +7,12 @@ namespace vsmPanel.Services
     {
         Off = 0,
         Standby = 1,
-        On = 2
+        On = 2,
+
+        /// <summary>
+        /// The state in which the panel's core takes input from the peripheral: the same byte as
+        /// On, the only state in which the driver passes messages on.
+        /// </summary>
+        CoreReady = On
     }
 }

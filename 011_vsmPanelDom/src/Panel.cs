@@ -433,6 +433,9 @@ namespace vsmPanel.Dom
                         case EExpress.PMD_PAGE_SHUFFLE_VIEW:
                             pageItem = Factory.CreateShuffleViewPageItem(this);
                             break;
+                        case EExpress.eeExpress_PageItem_GenericList:
+                            pageItem = Factory.CreateGenericListViewPageItem(this);
+                            break;
                         case EExpress.PMD_PAGE_HMI:
                             // Ignored for now.
                             break;

@@ -31,8 +31,8 @@ public partial class PanelButton : PanelElement
     public override int ExpressOrder
     {
         get => base.ExpressOrder;
-        // Sets the express order with css set to false for buttons.
-        protected set => SetExpressOrder(value, css: false);
+        // Sets the express order with notify set to false for buttons.
+        protected set => SetExpressOrder(value, notify: false);
     }
 
     [ObservableProperty()]

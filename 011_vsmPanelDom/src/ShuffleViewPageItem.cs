@@ -7,12 +7,11 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using Lanrotor.Common.Extensions;
 using vsmPanel.Lib.Base;
 using vsmPanel.Lib.Drawing;
-using vsmPanel.Lib.Wire;
 using vsmPanel.Transport;
 
 namespace vsmPanel.Dom
 {
-    public class ShuffleViewPageItem : PageItem
+    public partial class ShuffleViewPageItem : PageItem
     {
         public enum SignalType
         {

@@ -10,7 +10,6 @@ using vsmPanel.Lib.Collections;
 using vsmPanel.Lib.Collections.Extensions;
 using vsmPanel.Lib.Drawing;
 using vsmPanel.Lib.Extensions;
-using vsmPanel.Lib.Threading;
 using vsmPanel.Transport;
 
 namespace vsmPanel.Data

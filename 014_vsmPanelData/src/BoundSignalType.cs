@@ -10,4 +10,6 @@ public enum BoundSignalType
     Source  = 0x01,
     Target  = 0x02,
     Both    = Source | Target,
+    Intermediate = Both,
+    All     = Source | Target,
 }

@@ -6,5 +6,9 @@ public enum ChannelType
     /// Zero is Scheduling, so a default value means Scheduling.
     /// </summary>
     Scheduling = 0,
-    Reporting = 1
+    Reporting = 1,
+    Normal = Scheduling,
+    Editorial = Scheduling,
+    Automation = Scheduling,
+    Event = Scheduling
 }

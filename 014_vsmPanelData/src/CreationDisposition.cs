@@ -8,4 +8,12 @@ public enum CreationDisposition
     Existing = 0x1,
     New = 0x2,
     Delete = 0x3,
+    Replace = 0x4,
+    Cancel = 0x5,
+    Past = 0x6,
+    ResetReport = 0x7,
+    Create = New,
+    Modify = Existing,
+    Update = Existing,
+    Remove = Delete,
 }

@@ -8,4 +8,9 @@ public enum EndAction
     Mute = 0x1,
     MuteOrDefault = 0x2,
     LeaveUnchanged = 0x3,
+    Immediate = 0x4,
+    Undefined = 0x0,
+    Blind = Mute,
+    NoChange = LeaveUnchanged,
+    KeepUnchanged = LeaveUnchanged,
 }

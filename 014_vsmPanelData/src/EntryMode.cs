@@ -11,4 +11,8 @@ public enum EntryMode
     /// </summary>
     Default = 0x0,
     Overlay = 0x1,
+    Normal = Default,
+    PhysicalKeyboard = Default,
+    PinProtected = Overlay,
+    Keypad = Overlay,
 }

@@ -13,4 +13,18 @@ public enum EventStage
     Release = 0x8,
     
     All = Preroll | Begin | End | Release,
+
+    // the names the schedule views use for the same stages
+    None = Invalid,
+    PrerollCommands = Preroll,
+    BeginCommands = Begin,
+    EndCommands = End,
+    ReleaseCommands = Release,
+    Start = Begin,
+    Stop = End,
+    Postroll = Release,
+    Early = End,
+    Late = Release,
+    PlayToEnd = Begin | End,
+    PrerollToRelease = Preroll | Release,
 }

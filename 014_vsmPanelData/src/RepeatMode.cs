@@ -11,4 +11,7 @@ public enum RepeatMode
     Weekly = 3,
     Monthly = 4,
     Yearly = 5,
+    Calendar = 6,
+    None = Once,
+    TimeInterval = Interval,
 }

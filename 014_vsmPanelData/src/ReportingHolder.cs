@@ -5,7 +5,6 @@ namespace vsmPanel.Data
 	using System.Linq;
 	using Lanrotor.Common.Validation;
 	using vsmPanel.Base;
-	using vsmPanel.Lib.ComponentModel;
 	using vsmPanel.Transport;
 
 

@@ -1,23 +1,7 @@
 namespace vsmPanel.Data
 {
 	using System;
-	using vsmPanel.Collections;
-	using vsmPanel.Lib.ObjectModel;
 	using vsmPanel.Transport;
-
-	/// <summary>
-	/// Represents the stages of a scheduled event
-	/// </summary>
-	[Flags]
-	public enum EventStage
-	{
-		Invalid = 0x0,
-		Preroll = 0x1,
-		Begin = 0x2,
-		End = 0x4,
-		Release = 0x8,
-		All = 0x0f
-	};
 
 	public class ScheduledAction : DataObject
 	{

@@ -2,7 +2,6 @@ namespace vsmPanel.Data
 {
 	using System;
 	using System.Collections.Generic;
-	using vsmPanel.Collections;
 	using vsmPanel.Transport;
 
 

@@ -24,4 +24,6 @@ public enum StorageObjectKind
     /// Denotes a media having media type which is removable.
     /// </summary>
     Disc = 0x3,
+    StorageLoadedFolder = Bin,
+    StorageMessage = Disc,
 }

@@ -61,11 +61,11 @@ namespace vsmPanel.Data
          switch (node.Id)
          {
             case EExpress.VIEW_SRC_SIGS:
-               _targets = ReadSignalEntries(node);
+               _sources = ReadSignalEntries(node);
                break;
 
             case EExpress.VIEW_TRG_SIGS:
-               _sources = ReadSignalEntries(node);
+               _targets = ReadSignalEntries(node);
                break;
 
             default:

@@ -51,7 +51,7 @@ namespace Lanrotor.Common.Logging
         protected Collector(
             string name,
             IReadOnlySeverityMap map,
-            IEnumerable<Tuple<string, Types.Variant>> properties)
+            params IEnumerable<Tuple<string, Types.Variant>> properties)
         {
             // name, map and properties must not be null, and name must pass IsVisible; no field is
             // assigned until all four checks pass.

@@ -7,6 +7,13 @@ namespace vsmPanel.Remote.Messages
     {
         PanelButtonDown = 0x00,
         PanelButtonUp = 0x01,
+        PageButtonDown = PanelButtonDown,
+        ButtonDown = PanelButtonDown,
+        Press = PanelButtonDown,
+        PanelButtonPress = PanelButtonDown,
+        ButtonUp = PanelButtonUp,
+        Release = PanelButtonUp,
+        PanelButtonRelease = PanelButtonUp,
         SetButtonGadgetValue = 0x02,
         SchedulingCommand = 0x03,
         SchedulingEvent = 0x04,

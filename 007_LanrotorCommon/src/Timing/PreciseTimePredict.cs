@@ -1,5 +1,4 @@
 using System;
-using Lanrotor.Common.Extensions;
 
 namespace Lanrotor.Common.Timing
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using Lanrotor.Common.Extensions;
 
 namespace Lanrotor.Common.Timing
 {

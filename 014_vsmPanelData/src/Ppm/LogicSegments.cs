@@ -8,5 +8,8 @@ public enum LogicSegments
     None,
     _26,
     _53,
-    Continuous
+    Continuous,
+    Automatic = None,
+    Segments26 = _26,
+    Segments53 = _53
 }

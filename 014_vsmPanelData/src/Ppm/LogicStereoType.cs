@@ -8,5 +8,8 @@ public enum LogicStereoType
     None,
     Both,
     Left,
-    Right
+    Right,
+    Mono = None,
+    Combined = None,
+    Stereo = Both
 }

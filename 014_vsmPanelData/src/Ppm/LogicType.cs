@@ -12,5 +12,10 @@ public enum LogicType
     Digital,
     DIN,
     Nordic,
-    VU
+    VU,
+    Aes = AES,
+    Bbc = BBC,
+    Cbc = CBC,
+    Din = DIN,
+    Dit = Digital
 }

@@ -103,7 +103,7 @@ namespace Lanrotor.Common.Logging.Collectors
         }
 
         public CommTrace()
-            : this(SeverityMap.Enabled)
+            : this(Logging.SeverityMap.Enabled)
         {
         }
 

@@ -2,7 +2,8 @@ using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Text;
-using vsmPanel.Lib.Extensions;
+using vsmPanel.Lib.Base;
+using vsmPanel.Lib.Drawing;
 
 namespace vsmPanel.Transport
 {
@@ -361,6 +362,71 @@ namespace vsmPanel.Transport
       }
 
       return 0;
+    }
+
+    /// <summary>
+    /// The data is a Windows COLORREF (0x00BBGGRR): red, green, blue and one unused byte. The
+    /// record carries no alpha, so the colour is opaque.
+    /// </summary>
+    public unsafe ColorArgb GetRgb()
+    {
+      if (HasData)
+      {
+        CheckRange(DataPosition, sizeof(uint));
+        fixed (byte* lParam = &_data[DataPosition])
+          return ColorArgb.FromRgb(lParam[0], lParam[1], lParam[2]);
+      }
+
+      return default(ColorArgb);
+    }
+
+    /// <summary>
+    /// A Windows POINT: x and y as two 32-bit integers.
+    /// </summary>
+    public unsafe IntegerPoint GetPoint()
+    {
+      if (HasData)
+      {
+        CheckRange(DataPosition, 2 * sizeof(int));
+        fixed (byte* lParam = &_data[DataPosition])
+          return new IntegerPoint(((int*)lParam)[0], ((int*)lParam)[1]);
+      }
+
+      return IntegerPoint.Zero;
+    }
+
+    /// <summary>
+    /// A Windows SIZE: width and height as two 32-bit integers.
+    /// </summary>
+    public unsafe IntegerSize GetSize()
+    {
+      if (HasData)
+      {
+        CheckRange(DataPosition, 2 * sizeof(int));
+        fixed (byte* lParam = &_data[DataPosition])
+          return new IntegerSize(((int*)lParam)[0], ((int*)lParam)[1]);
+      }
+
+      return IntegerSize.Zero;
+    }
+
+    /// <summary>
+    /// A Windows RECT: left, top, right and bottom as four 32-bit integers, so (10, 20, 110, 70)
+    /// gives X 10, Y 20, Width 100 and Height 50.
+    /// </summary>
+    public unsafe IntegerRect GetRectangle()
+    {
+      if (HasData)
+      {
+        CheckRange(DataPosition, 4 * sizeof(int));
+        fixed (byte* lParam = &_data[DataPosition])
+        {
+          var p = (int*)lParam;
+          return IntegerRect.FromLTRB(p[0], p[1], p[2], p[3]);
+        }
+      }
+
+      return IntegerRect.Zero;
     }
 
     public bool Next()

@@ -1023,7 +1023,8 @@ namespace vsmPanel.Discovery
 								Address = address.Address,
 								AddressMask = address.IPv4Mask,
 								GatewayAddress = properties.GatewayAddresses.Select(gatewayAddress => gatewayAddress.Address).FirstOrDefault(),
-								IsDhcpEnabled = ipv4Config.IsDhcpEnabled
+								// only Windows tells the DHCP state; elsewhere reading it throws and the NIC would be skipped
+								IsDhcpEnabled = OperatingSystem.IsWindows() && ipv4Config.IsDhcpEnabled
 							};
 						}
 					}

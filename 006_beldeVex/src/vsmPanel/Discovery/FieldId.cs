@@ -25,6 +25,23 @@ namespace vsmPanel.Discovery
         public const byte Location = 0x0c;
         public const byte Comment = 0x0d;
 
+        // names of the codes in the discovery packages (see the field comments in DiscoverableHost)
+        public const byte MSHNET_CATEGORY = Category;
+        public const byte MSHNET_CLASSID = HardwareId;
+        public const byte MSHNET_CLASSVERSION = HardwareRevision;
+        public const byte MSHNET_PRODUCTID = SoftwareId;
+        public const byte MSHNET_PRODUCTVERSION = ControlCount;
+        public const byte MSHNET_PRODUCTNAME = Moniker;
+        public const byte MSHNET_PRODUCTREVISION = Version;
+        public const byte MSHNET_MACADDR = MacAddress;
+        public const byte MSHNET_IPADDR = IpAddress;
+        public const byte MSHNET_IPMASK = IpMask;
+        public const byte MSHNET_DNSNAME = NetworkName;
+        public const byte MSHNET_DHCP = IsDhcpEnabled;
+        public const byte MSHNET_GATEWAY = GatewayAddress;
+        public const byte MSHNET_LOCATION = Location;
+        public const byte MSHNET_COMMENT = Comment;
+
         public const byte CustomFlag = 0x80;
 
         /// <summary>

@@ -373,6 +373,33 @@ namespace vsmPanel.Layout
         }
 
         /// <summary>
+        /// Orders two runs whose text, align and valign are equal by the remaining fields in
+        /// declaration order: fontSize, fontWeight, fontStyle, background, then foreground.
+        /// </summary>
+        internal static int CompareRunTail(Ast.run @this, Ast.run obj, Unit unitVar)
+        {
+            return Ast.CompareRunTailWithComparer(LanguagePrimitives.GenericComparer, @this, obj, unitVar);
+        }
+
+        /// <summary>
+        /// Same order as CompareRunTail, with every field compared by the comparer passed in.
+        /// </summary>
+        internal static int CompareRunTailWithComparer(IComparer comp, Ast.run @this, Ast.run obj, Unit unitVar)
+        {
+            FSharpOption<string>[] left = { @this.fontSize, @this.fontWeight, @this.fontStyle, @this.background, @this.foreground };
+            FSharpOption<string>[] right = { obj.fontSize, obj.fontWeight, obj.fontStyle, obj.background, obj.foreground };
+            for (int i = 0; i < left.Length; i++)
+            {
+                int num = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, left[i], right[i]);
+                if (num != 0)
+                {
+                    return num;
+                }
+            }
+            return 0;
+        }
+
+        /// <summary>
         /// Defines the contents of an AST "row", which may be either
         /// Runs or Spans.
         /// </summary>

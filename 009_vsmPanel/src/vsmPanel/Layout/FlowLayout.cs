@@ -2,7 +2,10 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Ast;
+using System.Xml;
+using System.Xml.Linq;
+using Microsoft.FSharp.Core;
+using static vsmPanel.Layout.Ast;
 
 namespace vsmPanel.Layout
 {
@@ -10,6 +13,27 @@ namespace vsmPanel.Layout
     public class FlowLayout
     {
         internal Microsoft.FSharp.Core.FSharpOption<layout> layout;
+
+        /// <summary>
+        /// Parses the layout markup. Text that is no XML at all, or markup the parser rejects,
+        /// leaves the layout None, so RenderVisual shows its "Invalid Layout" fallback.
+        /// </summary>
+        public FlowLayout(string layoutString)
+        {
+            XElement xml;
+            try
+            {
+                xml = XElement.Parse(layoutString);
+            }
+            catch (XmlException)
+            {
+                return;
+            }
+            if (Parser.parse(xml) is Parser.parseResult.Success success)
+            {
+                layout = FSharpOption<layout>.Some(success.Item);
+            }
+        }
 
         public UIElement RenderVisual(Brush background, Brush foreground, string[] text)
         {

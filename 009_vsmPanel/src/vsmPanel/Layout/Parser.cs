@@ -1,7 +1,10 @@
 namespace vsmPanel.Layout;
 
 using System;
+using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
+using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 
 static partial class Parser
@@ -129,5 +132,67 @@ static partial class Parser
         // Empty run instance.
         internal static Ast.run emptyRun { get; } =
             new Ast.run("", null, null, null, null, null, null, null);
+
+        /// <summary>
+        /// Reads &lt;layout padding&gt; holding &lt;rows&gt; groups of &lt;row height invert border
+        /// padding&gt;. A row holds &lt;run&gt; elements, or &lt;span&gt; elements that each hold
+        /// runs; a run's text is its content and align, valign, fontSize, fontWeight, fontStyle,
+        /// background and foreground are its attributes. Any other element, a row mixing runs and
+        /// spans, or an invert that is not an XML boolean throws.
+        /// </summary>
+        internal static Ast.layout parseLayout(XElement xml)
+        {
+            expect(xml, "layout");
+            return new Ast.layout(ListModule.OfSeq(xml.Elements().Select(parseRows)), attribute(xml, "padding"));
+        }
+
+        static FSharpList<Ast.row> parseRows(XElement xml)
+        {
+            expect(xml, "rows");
+            return ListModule.OfSeq(xml.Elements().Select(parseRow));
+        }
+
+        static Ast.row parseRow(XElement xml)
+        {
+            expect(xml, "row");
+            var children = xml.Elements().ToList();
+            // Spans only when every child is a span; otherwise each child must be a run.
+            var contents = children.Count > 0 && children.All(child => child.Name == "span")
+                ? Ast.rowContents.NewSpans(ListModule.OfSeq(children.Select(parseSpan)))
+                : Ast.rowContents.NewRuns(ListModule.OfSeq(children.Select(parseRun)));
+            var invert = attribute(xml, "invert");
+            return new Ast.row(attribute(xml, "height"),
+                invert == null ? null : FSharpOption<bool>.Some(XmlConvert.ToBoolean(invert.Value)),
+                attribute(xml, "border"), attribute(xml, "padding"), contents);
+        }
+
+        static FSharpList<Ast.run> parseSpan(XElement xml)
+        {
+            expect(xml, "span");
+            return ListModule.OfSeq(xml.Elements().Select(parseRun));
+        }
+
+        static Ast.run parseRun(XElement xml)
+        {
+            expect(xml, "run");
+            return new Ast.run(xml.Value, attribute(xml, "align"), attribute(xml, "valign"),
+                attribute(xml, "fontSize"), attribute(xml, "fontWeight"), attribute(xml, "fontStyle"),
+                attribute(xml, "background"), attribute(xml, "foreground"));
+        }
+
+        static void expect(XElement xml, string name)
+        {
+            if (xml.Name != name)
+            {
+                throw new FormatException($"Expected <{name}> but found <{xml.Name}>.");
+            }
+        }
+
+        // A missing attribute is None (null); a present one is Some, even when empty.
+        static FSharpOption<string> attribute(XElement xml, string name)
+        {
+            var attr = xml.Attribute(name);
+            return attr == null ? null : FSharpOption<string>.Some(attr.Value);
+        }
     }
 }

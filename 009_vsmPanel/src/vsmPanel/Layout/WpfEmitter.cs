@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using vsmPanel.Lib.Controls.Wpf;
 using static System.Windows.Documents.TextElement;
-using StartupValues = StartupCode.vsmPanel.Layout.WpfEmitter;
+using StartupValues = vsmPanel.Layout.WpfEmitter;
 
 namespace vsmPanel.Layout;
 internal static partial class WpfEmitter {
@@ -156,7 +156,7 @@ internal static partial class WpfEmitter {
                 margin = WpfEmitter.ImplHelpers.parseThickness.Invoke(padding.Value);
             }
 
-            FSharpList<Grid> rowGrids = ListModule.Map<FSharpList<Ast.row>, Grid>(new Impl.EmitRowsFunc(state), layout.rows);
+            FSharpList<Grid> rowGrids = ListModule.Map<FSharpList<Ast.row>, Grid>(new Impl.EmitRowsFunc(state), layout.rowLists);
             foreach (Grid rowGrid in rowGrids) {
                 grid.Children.Add(rowGrid);
                 rowGrid.Margin = margin;
@@ -170,7 +170,7 @@ internal static partial class WpfEmitter {
             Tools.ifSome(new Impl.SetRowHeightFunc(rowDef), row.height);
             Border border = new Border();
             Grid.SetRow(border, index);
-            FSharpOption<bool> inverted = row.inverted;
+            FSharpOption<bool> inverted = row.invert;
             // A missing "inverted" flag counts as not inverted.
             if (inverted == null || !inverted.Value) {
                 border.BorderBrush = state.foreground;
@@ -181,7 +181,7 @@ internal static partial class WpfEmitter {
                 SetForeground(border, state.background);
             }
 
-            Tools.ifSome(new Impl.SetBorderThicknessFunc(border), row.borderThickness);
+            Tools.ifSome(new Impl.SetBorderThicknessFunc(border), row.border);
             FSharpOption<string> rowPadding = row.padding;
             Thickness padding;
             // Row padding falls back to the same defaultPadding as the layout when absent.
@@ -194,6 +194,38 @@ internal static partial class WpfEmitter {
             border.Padding = padding;
             border.Child = emitRowContents(state, row.contents);
             return new Tuple<RowDefinition, Border>(rowDef, border);
+        }
+
+        /// <summary>
+        /// One grid row per layout row, in order. The row borders are the grid's only children,
+        /// so child i is row i.
+        /// </summary>
+        internal static Grid emitRows(WpfEmitter.emitterState state, FSharpList<Ast.row> rows) {
+            Grid grid = new Grid();
+            int index = 0;
+            foreach (Ast.row row in rows) {
+                Tuple<RowDefinition, Border> emitted = emitRow(state, index++, row);
+                grid.RowDefinitions.Add(emitted.Item1);
+                grid.Children.Add(emitted.Item2);
+            }
+
+            return grid;
+        }
+
+        /// <summary>
+        /// Each span gets a column of equal width and docks its runs as a Runs row does.
+        /// </summary>
+        internal static UIElement emitSpans(WpfEmitter.emitterState state, FSharpList<FSharpList<Ast.run>> spans) {
+            Grid grid = new Grid();
+            int index = 0;
+            foreach (FSharpList<Ast.run> span in spans) {
+                grid.ColumnDefinitions.Add(new ColumnDefinition());
+                DockPanel panel = emitRuns(state, span);
+                Grid.SetColumn(panel, index++);
+                grid.Children.Add(panel);
+            }
+
+            return grid;
         }
 
         internal static UIElement emitRowContents(WpfEmitter.emitterState state, Ast.rowContents rowContents) {
@@ -272,7 +304,7 @@ internal static partial class WpfEmitter {
                 item.TextAlignment = textAlignment;
             }
 
-            FSharpOption<string> verticalAlign = run.verticalAlign;
+            FSharpOption<string> verticalAlign = run.valign;
             VerticalAlignment verticalAlignment;
             // Vertical alignment defaults to centred when the run does not give one.
             if (verticalAlign == null) {
@@ -461,6 +493,26 @@ internal static partial class WpfEmitter {
         internal static FSharpFunc<string, Brush> parseBrush => StartupValues.parseBrush;
 
         internal static BrushConverter brushConverter => StartupValues.brushConverter;
+
+        /// <summary>
+        /// Reads the enum name in any case ("left", "Center", ...); other text throws. The value
+        /// is read through its text, so any type whose text names an alignment will do.
+        /// </summary>
+        internal static TextAlignment parseTextAlignment<a>(a value) {
+            return (TextAlignment)Enum.Parse(typeof(TextAlignment), value.ToString(), true);
+        }
+
+        internal static VerticalAlignment parseVerticalAlignment<a>(a value) {
+            return (VerticalAlignment)Enum.Parse(typeof(VerticalAlignment), value.ToString(), true);
+        }
+
+        /// <summary>
+        /// Device-independent pixels, or a size with a unit such as "12pt", as FontSize text in
+        /// XAML.
+        /// </summary>
+        internal static double parseFontSize(string str) {
+            return (double)new FontSizeConverter().ConvertFromInvariantString(str);
+        }
 
         internal sealed class ParseGridLengthFunc : FSharpFunc<string, GridLength> {
             internal static readonly ParseGridLengthFunc Instance = new ParseGridLengthFunc();

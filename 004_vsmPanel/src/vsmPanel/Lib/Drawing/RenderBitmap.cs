@@ -603,8 +603,8 @@ public class RenderBitmap : IDisposable
     }
 
     /// <summary>
-    /// None overwrites with the source, and the two alpha modes mix source over destination via
-    /// ColorArgb. Any other mode throws ArgumentException.
+    /// None overwrites with the source, the two alpha modes mix source over destination via
+    /// ColorArgb, and Anded ANDs the two pixels bitwise. Any other mode throws ArgumentException.
     /// </summary>
     private ColorArgb Blend(ColorArgb destArgb, ColorArgb sourceArgb)
     {
@@ -619,6 +619,10 @@ public class RenderBitmap : IDisposable
         else if (BlendMode == RenderBitmapBlendMode.AlphaComposite)
         {
             return ColorArgb.AlphaComposite(destArgb, sourceArgb);
+        }
+        else if (BlendMode == RenderBitmapBlendMode.Anded)
+        {
+            return new ColorArgb { Argb = destArgb.Argb & sourceArgb.Argb };
         }
         else
         {

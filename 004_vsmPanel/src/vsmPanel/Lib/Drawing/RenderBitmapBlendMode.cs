@@ -1,13 +1,16 @@
 namespace vsmPanel.Lib.Drawing;
 
 /// <summary>
-/// Copy overwrites the destination pixels; the alpha modes blend using the source alpha.
+/// None overwrites the destination pixels; the alpha modes blend using the source alpha, and
+/// Anded keeps the bits set in both pixels.
 /// </summary>
 public enum RenderBitmapBlendMode
 {
-    Copy = 0,
+    None = 0,
 
     AlphaBlend = 1,
 
-    AlphaComposite = 2
+    AlphaComposite = 2,
+
+    Anded = 3
 }

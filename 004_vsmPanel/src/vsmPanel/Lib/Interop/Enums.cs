@@ -168,3 +168,12 @@ public enum ESetWindowPosZ : int
     HWND_TOPMOST = -1,
     HWND_NOTOPMOST = -2
 }
+
+/// <summary>
+/// The nCmdShow values of ShowWindow.
+/// </summary>
+public enum EShowWindowStyle : int
+{
+    SW_HIDE = 0,
+    SW_RESTORE = 9
+}

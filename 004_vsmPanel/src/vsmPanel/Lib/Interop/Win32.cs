@@ -83,6 +83,20 @@ public struct MIXERLINE
     public MIXERLINETARGET Target;
 }
 
+/// <summary>
+/// The Target member of MIXERLINE: the device the line belongs to.
+/// </summary>
+public struct MIXERLINETARGET
+{
+    public int dwType;
+    public int dwDeviceID;
+    public short wMid;
+    public short wPid;
+    public int vDriverVersion;
+    [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+    public string szPname;
+}
+
 public struct MOUSEHOOKSTRUCTEX
 {
     public POINT pt;
@@ -176,6 +190,11 @@ public enum ImpersonationLevel
     SecurityDelegation
 }
 
+public enum LogonType
+{
+    LOGON32_LOGON_INTERACTIVE = 2
+}
+
 public enum LogonProvider
 {
     LOGON32_PROVIDER_DEFAULT,
@@ -199,15 +218,50 @@ public enum EStdHandle
 /// </summary>
 public enum TokenElevationType
 {
-    TokenElevationTypeDefault = 1,
-    TokenElevationTypeFull,
-    TokenElevationTypeLimited
+    Default = 1,
+    Full,
+    Limited
+}
+
+/// <summary>
+/// The kind of information GetTokenInformation returns.
+/// </summary>
+public enum TokenInformationClass
+{
+    TokenElevationType = 18
 }
 
 public enum VirtualKeyMapType : uint
 {
-    MAPVK_VK_TO_VSC = 0U,
+    MapVkToVsc = 0U,
     MAPVK_VSC_TO_VK = 1U,
     MAPVK_VK_TO_CHAR = 2U,
     MAPVK_VSC_TO_VK_EX = 3U
+}
+
+/// <summary>
+/// cbSize must be set to the size of this struct before use.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+public struct CREDUI_INFO
+{
+    public int cbSize;
+    public IntPtr hwndParent;
+    public string pszMessageText;
+    public string pszCaptionText;
+    public IntPtr hbmBanner;
+}
+
+[Flags]
+public enum CREDUI_FLAGS
+{
+    INCORRECT_PASSWORD = 0x1,
+    DO_NOT_PERSIST = 0x2,
+    REQUEST_ADMINISTRATOR = 0x4
+}
+
+public enum CredUIReturnCodes
+{
+    NO_ERROR = 0,
+    ERROR_CANCELLED = 1223
 }

@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Windows.Data;
 using System.Windows.Media;
 
-using static vsmPanel.Lib.Controls.Wpf.ColorPicker;
+using vsmPanel.Lib.Controls.Wpf.ColorPicker;
 
 namespace vsmPanel.Lib.Controls.Wpf
 {

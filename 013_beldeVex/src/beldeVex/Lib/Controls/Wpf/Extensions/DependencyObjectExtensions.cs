@@ -16,7 +16,7 @@ namespace vsmPanel.Lib.Controls.Wpf.Extensions
 		/// sibling, so the first match in that order wins. A null name matches any element of type
 		/// TChild.
 		/// </summary>
-		public static TChild? FindVisualChild<TChild>(this DependencyObject obj, string? name)
+		public static TChild? FindVisualChild<TChild>(this DependencyObject obj, string? name = null)
 			where TChild : FrameworkElement
 		{
 			// Search immediate children
