@@ -24,7 +24,10 @@ namespace vsmPanel.Data
       OnAir = 1,
       Preparation = 2,
       LiveOnTape = 3,
-      Rehearsal = 4
+      Rehearsal = 4,
+      CopProgram = 5,
+      DblCopProgram = 6,
+      Normal = 0
     }
     public ScheduledEvent(Schedule schedule)
     {

@@ -717,7 +717,7 @@ namespace vsmPanel.Data
     /// <summary>
     /// Only the field that matches Kind carries the reading. The other field is always 0.
     /// </summary>
-    public struct PpmValue
+    public sealed class PpmValue
     {
         public readonly double DbValue;
         public readonly int ScaledValue;
