@@ -107,6 +107,10 @@ namespace ControlServer
                 Sessions.Remove(session);
         }
 
+        /// <summary>Panel identifiers the same client address uses on its other connections.</summary>
+        public static IEnumerable<byte> PanelIdsOf(Session session) =>
+            Sessions.Where(s => s != session && s.Remote.Address.Equals(session.Remote.Address)).SelectMany(s => s.Panels.Keys).Distinct().ToArray();
+
         /// <summary>FF 0F 02 ver n {a b c d flags}: every listener, new host (bit 7), the first primary (bit 1), online (bit 0).</summary>
         public static byte[] ZoneMap(IPAddress receiver)
         {

@@ -46,7 +46,7 @@ internal sealed class Session
     public IPEndPoint Local { get; }
     public IPEndPoint Remote { get; }
     public bool IsActive { get; private set; }
-    public bool ConfigurationSent { get; set; }
+    public bool ConfigurationSent { get; private set; }
     public string User { get; set; }
     public Dictionary<byte, PanelLink> Panels { get; } = new();
 
@@ -166,7 +166,14 @@ internal sealed class Session
         if (id == 0xFF)
         {
             if (cmd == 0x81 && p[2] == 0x03)
+            {
+                // A backup connection announces no panels: ask for those the client shows on its
+                // other connections, and send the zone map.
                 Server.Log($"<- {Remote} hello (FF 81 03)");
+                Send(Server.ZoneMap(Local.Address));
+                foreach (var other in Server.PanelIdsOf(this).Where(other => !Panels.ContainsKey(other)))
+                    Send(other, 0x01, 0x01);
+            }
             else if (cmd == 0x8F && p[2] == 0x04)
             {
                 var active = p[3] == 1;

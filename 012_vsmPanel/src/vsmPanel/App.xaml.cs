@@ -12,11 +12,9 @@ using vsmPanel.Services;
 using vsmPanel.Core;
 using vsmPanel.Lib;
 using vsmPanel.Lib.Extensions;
-using vsmPanel.Lib.Media;
 using vsmPanel.Lib.Interop;
 using vsmPanel.Presentation;
 using vsmPanel.Presentation.Dialogs;
-using vsmPanel.Presentation.Media;
 using ScreenTools = vsmPanel.Presentation.WindowsForms.ApplicationTools; // for portability to .net5.0
 
 namespace vsmPanel

@@ -24,51 +24,87 @@ public class AlarmTests
         _alarms.EndUpdate();
     }
 
-    void Report(params byte[][] attributes)
+    static byte[] ReportRecord(params byte[][] attributes) => Obj(EExpress.eeExpress_ReportingEntry, ReportRsn, attributes);
+
+    static long At(int minutes) => Raised.AddMinutes(minutes).ToFileTime();
+
+    public static TheoryData<string, long, long, long, AlarmState, bool, bool> Stages => new()
     {
-        _reports.BeginUpdate();
-        _reports.ReadReport(Node(Obj(EExpress.eeExpress_ReportingEntry, ReportRsn, attributes)), _collector);
-        _reports.EndUpdate();
-    }
-
-    AlarmState State(out ReportingEntry report) => _alarms[AlarmRsn].IdentifyState(out report);
-
-    [Fact]
-    public void Alarm_state_follows_its_report_from_raised_through_acknowledged_and_processing()
-    {
-        var alarm = _alarms[AlarmRsn];
-        Assert.Equal("FIRE", alarm.AlarmLabel);
-        Assert.Equal(ColorArgb.FromRgb(255, 0, 0), alarm.GetStateInfo(AlarmState.Signaled).BackgroundColor);
-        Assert.Equal(AlarmState.Idle, State(out _));
-
-        Report(Time(EExpress.wdBegin, Raised), Long(EExpress.wdEnd, 0), Rsn(EExpress.wdObjGuid, AlarmRsn), Str(EExpress.wdName, "Fire"),
-            Rsn(EExpress.wdLayTarRegPQN, 0x55));
-        Assert.Equal(AlarmState.Signaled, State(out var report));
-        Assert.Equal(ReportRsn, report.Rsn);
-        Assert.True(Alarm.IsOn(alarm, AlarmState.Signaled, report));
-
-        Report(Time(EExpress.wdAcknowledged, Raised.AddMinutes(1)), Str(EExpress.wdAcknowledgedBy, "op"));
-        Assert.Equal(AlarmState.Signaled, State(out report));
-        Assert.Equal("op", report.AcknowledgedBy);
-        Assert.False(Alarm.IsOn(alarm, AlarmState.Signaled, report));
-
-        Report(Time(EExpress.wdInProcess, Raised.AddMinutes(2)));
-        Assert.Equal(AlarmState.Processing, State(out _));
-        Assert.True(_reports.IsTargetInProcess(0x55));
-    }
+        // stage, end, acknowledged, in process (file times, 0: not yet), state, lit, moves to history
+        { "raised", 0, 0, 0, AlarmState.Signaled, true, false },
+        { "acknowledged", 0, At(1), 0, AlarmState.Signaled, false, false },
+        { "in process", 0, At(1), At(2), AlarmState.Processing, false, false },
+        { "ended unacknowledged", At(3), 0, 0, AlarmState.Signaled, true, false },
+        { "ended and acknowledged", At(3), At(4), 0, AlarmState.Idle, false, true },
+    };
 
     [Theory]
-    [InlineData(true, AlarmState.Idle, true)]
-    [InlineData(false, AlarmState.Signaled, false)]
-    public void An_ended_report_leaves_the_alarm_only_once_acknowledged(bool acknowledged, AlarmState expected, bool inHistory)
+    [MemberData(nameof(Stages))]
+    public void Alarm_state_follows_its_report(string stage, long end, long acknowledged, long inProcess, AlarmState state, bool lit, bool history)
     {
-        Assert.Equal(AlarmState.Idle, State(out _));
-        Report(Time(EExpress.wdBegin, Raised), Rsn(EExpress.wdObjGuid, AlarmRsn));
+        var alarm = _alarms[AlarmRsn];
+        var report = new ReportingEntry();
+        report.ReadExpress(Node(ReportRecord(Time(EExpress.wdBegin, Raised), Rsn(EExpress.wdObjGuid, AlarmRsn),
+            Long(EExpress.wdEnd, end), Long(EExpress.wdAcknowledged, acknowledged), Long(EExpress.wdInProcess, inProcess))), _collector);
 
-        Report(Time(EExpress.wdEnd, Raised.AddMinutes(5)), Long(EExpress.wdAcknowledged, acknowledged ? Raised.AddMinutes(6).ToFileTime() : 0));
+        Assert.Equal((ReportRsn, AlarmRsn, CreationDisposition.Existing), (report.Rsn, report.Trigger, report.CreationDisposition));
+        Assert.True(state == alarm.IdentifyState(report), stage);
+        Assert.Equal(lit, Alarm.IsOn(alarm, state, report));
+        Assert.Equal(history, _reports.History.IsHistoryReport(report, DateTime.Now));
+    }
 
-        Assert.Equal(expected, State(out _));
-        Assert.Equal(inHistory, _reports.History[ReportRsn] != null);
-        Assert.Equal(!inHistory, _reports[ReportRsn] != null);
+    [Fact]
+    public void Alarm_reads_its_names_and_state_colours()
+    {
+        var alarm = _alarms[AlarmRsn];
+
+        Assert.Equal(("Fire", "FIRE", true), (alarm.Name, alarm.AlarmLabel, alarm.IsAcknowledgeRequired));
+        Assert.Equal(ColorArgb.FromRgb(255, 0, 0), alarm.GetStateInfo(AlarmState.Signaled).BackgroundColor);
+        Assert.True(alarm.ShowSignaledOnly);
+    }
+
+    [ReportClockFact]
+    public void ReportingHolder_feeds_the_alarm_and_moves_an_ended_acknowledged_report_to_history()
+    {
+        void Report(params byte[][] attributes)
+        {
+            _reports.BeginUpdate();
+            _reports.ReadReport(Node(ReportRecord(attributes)), _collector);
+            _reports.EndUpdate();
+        }
+
+        Assert.Equal(AlarmState.Idle, _alarms[AlarmRsn].IdentifyState(out _));
+
+        Report(Time(EExpress.wdBegin, Raised), Rsn(EExpress.wdObjGuid, AlarmRsn), Rsn(EExpress.wdLayTarRegPQN, 0x55));
+        Assert.Equal(AlarmState.Signaled, _alarms[AlarmRsn].IdentifyState(out var report));
+        Assert.Equal(ReportRsn, report.Rsn);
+
+        Report(Long(EExpress.wdInProcess, At(1)));
+        Assert.Equal(AlarmState.Processing, _alarms[AlarmRsn].IdentifyState(out _));
+        Assert.True(_reports.IsTargetInProcess(0x55));
+
+        Report(Long(EExpress.wdEnd, At(2)), Long(EExpress.wdAcknowledged, At(3)), Long(EExpress.wdInProcess, 0));
+        Assert.Equal(AlarmState.Idle, _alarms[AlarmRsn].IdentifyState(out _));
+        Assert.Null(_reports[ReportRsn]);
+        Assert.Same(report, _reports.History[ReportRsn]);
+    }
+
+    /// <summary>
+    /// ReportingHolder.ReadReport stamps each read with vsmPanel.Base.Time.TickCount, which asks
+    /// winmm.dll; where that library is missing the test cannot run and is skipped.
+    /// </summary>
+    sealed class ReportClockFactAttribute : FactAttribute
+    {
+        public ReportClockFactAttribute()
+        {
+            try
+            {
+                _ = vsmPanel.Base.Time.TickCount;
+            }
+            catch (DllNotFoundException)
+            {
+                Skip = "vsmPanel.Base.Time.TickCount needs winmm.dll, which this system lacks";
+            }
+        }
     }
 }

@@ -12,11 +12,13 @@ public sealed class ScheduleExportTests : IDisposable
 {
     readonly string _folder = Directory.CreateTempSubdirectory("vsmPanel-export-").FullName;
     readonly List<ScheduledEvent.Node> _nodes;
+    // Nodes hold their event weakly; the schedule keeps it alive.
+    readonly Schedule _schedule = new();
 
     public ScheduleExportTests()
     {
         static byte[] Annotation(uint index, string text) => Indexed(EExpress.eeExpress_Entry, index, Str(EExpress.eeExpress_Text, text));
-        var schedule = new Schedule();
+        var schedule = _schedule;
         var daily = new[] { Int(EExpress.oid_DatabaseView_ScheduledOccurrence_RepeatMode, (int)RepeatMode.Daily), UInt(EExpress.oid_DatabaseView_ScheduledOccurrence_Repeats, 2) };
         schedule.ReadExpress(Tree(
             ScheduleTests.ChannelRecord(0xC1, "Studio 1", List(EExpress.uint32_DatabaseView_SchedulingChannel_PermittedAnnotations, Annotation(1, "Camera"))),

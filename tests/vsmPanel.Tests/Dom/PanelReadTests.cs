@@ -159,6 +159,6 @@ public sealed class PanelReadTests
         Assert.Empty(panel.Scopes);
         Assert.All(panel.LayoutButtons, button => Assert.Null(button));
         Assert.All(buttons, button => Assert.True(button.Hidden));
-        Assert.Equal(changes[0].NewChildren.OfType<PageItem>().ToHashSet(), changes[1].RemovedChildren.ToHashSet());
+        Assert.Equal(changes[0].NewChildren.Where(child => child is PageItem).ToHashSet(), changes[1].RemovedChildren.ToHashSet());
     }
 }

@@ -5,7 +5,6 @@ using System.Windows.Threading;
 using vsmPanel.Dom;
 using vsmPanel.Lib;
 using vsmPanel.Lib.Controls.Wpf;
-using vsmPanel.Lib.Localization;
 using vsmPanel.Services;
 
 namespace vsmPanel.PresentationBinding

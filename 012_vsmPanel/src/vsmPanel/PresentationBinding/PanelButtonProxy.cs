@@ -21,6 +21,7 @@ using vsmPanel.Lib.Extensions;
 using vsmPanel.Presentation.Controls;
 using vsmPanel.Services;
 using ColorArgb = vsmPanel.Lib.Drawing.ColorArgb;
+using Timer = vsmPanel.Data.Timer;
 
 namespace vsmPanel.PresentationBinding
 {

@@ -49,14 +49,22 @@ public static class PInvoke
     [DllImport("ole32.dll")]
     public static extern void CoTaskMemFree(IntPtr pv);
 
-    [DllImport("winmm.dll", EntryPoint = "timeBeginPeriod")]
-    public static extern uint TimeBeginPeriod(uint uPeriod);
+    [DllImport("winmm.dll")]
+    private static extern uint timeBeginPeriod(uint uPeriod);
 
-    [DllImport("winmm.dll", EntryPoint = "timeEndPeriod")]
-    public static extern uint TimeEndPeriod(uint uPeriod);
+    [DllImport("winmm.dll")]
+    private static extern uint timeEndPeriod(uint uPeriod);
 
-    [DllImport("winmm.dll", EntryPoint = "timeGetTime")]
-    public static extern uint TimeGetTime();
+    [DllImport("winmm.dll")]
+    private static extern uint timeGetTime();
+
+    // The multimedia timer exists on Windows only; elsewhere the system tick count, which also
+    // counts milliseconds since start-up, stands in for it and the period needs no setting.
+    public static uint TimeBeginPeriod(uint uPeriod) => OperatingSystem.IsWindows() ? timeBeginPeriod(uPeriod) : 0;
+
+    public static uint TimeEndPeriod(uint uPeriod) => OperatingSystem.IsWindows() ? timeEndPeriod(uPeriod) : 0;
+
+    public static uint TimeGetTime() => OperatingSystem.IsWindows() ? timeGetTime() : (uint)Environment.TickCount;
 
     [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
     public static extern bool LogonUser(string lpszUsername, string lpszDomain, string lpszPassword,

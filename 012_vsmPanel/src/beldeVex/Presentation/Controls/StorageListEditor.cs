@@ -416,7 +416,7 @@ public partial class StorageListEditor
         {
             this.DispatchCommandMessage((node, _) => new StorageCommandMessage(this._pageItemRsn, node.Source.Rsn)
             {
-                Action = StorageCommandMessage.Command.AddFolder,
+                Action = StorageCommandMessage.Command.NewFolder,
                 Name = dialog.EntryName
             });
         }
@@ -439,7 +439,7 @@ public partial class StorageListEditor
         {
             this.DispatchCommandMessage((node, _) => new StorageCommandMessage(this._pageItemRsn, node.Source.Rsn)
             {
-                Action = StorageCommandMessage.Command.AddDisc,
+                Action = StorageCommandMessage.Command.NewDisc,
                 Name = dialog.EntryName
             });
         }
@@ -452,7 +452,7 @@ public partial class StorageListEditor
     /// <param name="e">Event params.</param>
     private void RemoveMenuItem_Click(object sender, RoutedEventArgs e)
     {
-        if (TalronorMessageBox.Show(this.GetParentWindow(), Properties.Resources.ConfirmRemoveStorageObject,
+        if (VsmMessageBox.Show(this.GetParentWindow(), Properties.Resources.ConfirmRemoveStorageObject,
                                Properties.Resources.Confirmation, MessageBoxButton.YesNo, MessageBoxImage.Question,
                                MessageBoxResult.None, WindowStartupLocation.CenterOwner) ==
             MessageBoxResult.Yes)
@@ -489,7 +489,7 @@ public partial class StorageListEditor
         var proceed = true;
         if (this.IsConfirmationRequired)
         {
-            proceed = TalronorMessageBox.Show(this.GetParentWindow(), Properties.Resources.GenericConfirmation,
+            proceed = VsmMessageBox.Show(this.GetParentWindow(), Properties.Resources.GenericConfirmation,
                                          Properties.Resources.Confirmation, MessageBoxButton.YesNo, MessageBoxImage.Question,
                                          MessageBoxResult.None, WindowStartupLocation.CenterOwner) ==
                        MessageBoxResult.Yes;
@@ -515,7 +515,7 @@ public partial class StorageListEditor
         var proceed = true;
         if (this.IsConfirmationRequired)
         {
-            proceed = TalronorMessageBox.Show(this.GetParentWindow(), Properties.Resources.GenericConfirmation,
+            proceed = VsmMessageBox.Show(this.GetParentWindow(), Properties.Resources.GenericConfirmation,
                                          Properties.Resources.Confirmation, MessageBoxButton.YesNo, MessageBoxImage.Question,
                                          MessageBoxResult.None, WindowStartupLocation.CenterOwner) ==
                        MessageBoxResult.Yes;

@@ -269,7 +269,7 @@ namespace vsmPanel.Data.AlarmBinding
     public static XElement ExportXml(IEnumerable<ReportingNode> nodes)
     {
       var queryReports = new XElement("Alarms");
-      var converter = new DateTimeConverter();
+      var converter = new Presentation.XamlHelpers.DateTimeConverter();
       // One flow document is reused for every comment; each load replaces its whole content range.
       var comment = new FlowDocument();
 

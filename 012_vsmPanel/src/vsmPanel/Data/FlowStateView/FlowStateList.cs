@@ -76,7 +76,7 @@ namespace vsmPanel.Data.FlowStateView
 
         public GenericListColumnValueType ValueType
         {
-            get { return GenericListColumnValueType.Variant; }
+            get { return GenericListColumnValueType.String; }
         }
 
         public double Width { get; set; } = 80;
@@ -100,7 +100,7 @@ namespace vsmPanel.Data.FlowStateView
         {
             get
             {
-                return GenericListContentAction.Direct;
+                return GenericListContentAction.Absolute;
             }
         }
 

@@ -90,9 +90,9 @@ namespace vsmPanel.Presentation.Controls
 						System.Windows.Media.FormattedText formattedText = new System.Windows.Media.FormattedText("N", System.Globalization.CultureInfo.CurrentUICulture, System.Windows.FlowDirection.LeftToRight, typeface2, 10.0, solidColorBrush3, System.Windows.Media.VisualTreeHelper.GetDpi(this).PixelsPerDip);
 						dc.DrawText(formattedText, new System.Windows.Point(point.X - formattedText.Width / 2.0, point.Y - formattedText.Height / 2.0));
 					}
-					// Both "requested processing" states get the corner badge and label; every
+					// An alarm in process gets the corner badge and label; every
 					// other state draws only the nuisance marker, if any.
-					if (alarmNode.State == vsmPanel.Data.AlarmBinding.AlarmNode.StateEnum.RequestedProcessingByEmergencyCall || alarmNode.State == vsmPanel.Data.AlarmBinding.AlarmNode.StateEnum.RequestedProcessing)
+					if (alarmNode.State == vsmPanel.Data.AlarmState.Processing)
 					{
 						string text = null;
 						if (alarmNode.IsAcknowledged)
@@ -117,7 +117,7 @@ namespace vsmPanel.Presentation.Controls
 							dc.Pop();
 							text = alarmNode.Report.AcknowledgedBy;
 						}
-						else if (alarmNode.State == vsmPanel.Data.AlarmBinding.AlarmNode.StateEnum.RequestedProcessingByEmergencyCall)
+						else
 						{
 							text = (alarmNode.Report.ProcessedBy ?? vsmPanel.Properties.Resources.AlarmStatusProcessing);
 						}

@@ -10,7 +10,6 @@ using System.Windows.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 
 using vsmPanel.Base;
-using vsmPanel.Lib.Controls.Interfaces;
 using vsmPanel.Lib.Controls.Wpf;
 
 namespace vsmPanel.Presentation.Controls {

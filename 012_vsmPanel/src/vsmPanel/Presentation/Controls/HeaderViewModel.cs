@@ -1,5 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using vsmPanel.Dom.ShuffleViewPageItem;
+using static vsmPanel.Dom.ShuffleViewPageItem;
 
 namespace vsmPanel.Presentation.Controls
 {

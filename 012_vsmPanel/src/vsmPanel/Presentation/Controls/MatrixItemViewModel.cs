@@ -1,4 +1,4 @@
-using vsmPanel.Dom.ShuffleViewPageItem;
+using static vsmPanel.Dom.ShuffleViewPageItem;
 
 namespace vsmPanel.Presentation.Controls
 {

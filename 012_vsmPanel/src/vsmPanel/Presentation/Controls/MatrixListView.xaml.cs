@@ -13,7 +13,6 @@ using System.ComponentModel;
 using vsmPanel.Transport;
 using vsmPanel.Lib;
 using vsmPanel.Lib.Extensions;
-using vsmPanel.Transport.Objects;
 using vsmPanel.Dom;
 using vsmPanel.Services;
 using vsmPanel.Remote;

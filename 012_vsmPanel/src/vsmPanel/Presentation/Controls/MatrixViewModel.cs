@@ -1,5 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using vsmPanel.Dom.ShuffleViewPageItem;
+using static vsmPanel.Dom.ShuffleViewPageItem;
 using vsmPanel.Lib.Drawing;
 
 namespace vsmPanel.Presentation.Controls
@@ -85,7 +85,7 @@ namespace vsmPanel.Presentation.Controls
             {
                 // Registration goes through the parent shuffle before the state is set.
                 ParentShuffle!.ChangePendingItemLocate(this, result);
-                result.State = SignalState.Profile;
+                result.State = SignalState.Pending;
                 result.ConfirmValid();
             }
 

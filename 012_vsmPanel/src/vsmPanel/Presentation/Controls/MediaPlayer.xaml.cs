@@ -182,7 +182,7 @@ public partial class MediaPlayer : UserControl
 
     private void browseForFolderButton_Click(object sender, RoutedEventArgs e)
     {
-        string selectedPath = PresentationUtility.BrowseForFolder(this.GetParentWindow(), CurrentDirectory, noNetwork: false);
+        string selectedPath = PresentationUtility.BrowseForFolder(this.GetParentWindow(), CurrentDirectory, isNewFolderEnabled: false);
         if(selectedPath.IsVisible()) {
             CurrentDirectory = selectedPath;
         }

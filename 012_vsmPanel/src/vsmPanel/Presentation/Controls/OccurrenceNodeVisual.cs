@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using SchedulingBar;
+using static vsmPanel.Presentation.Controls.SchedulingBar;
 using vsmPanel.Data;
 using vsmPanel.Presentation.Panels;
 

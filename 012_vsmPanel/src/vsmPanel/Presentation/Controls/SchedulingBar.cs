@@ -1390,9 +1390,9 @@ public partial class SchedulingBar : UserControl, INotifyPropertyChanged
                 // Automatic mode, when an occurrence already falls at or after the threshold:
                 // split the series. The next occurrence is cloned into a new event with the same
                 // repeat rule, and the original series ends one minute before the threshold.
-                if (scheduledEvent.CalculatePreviousOccurrence(DaylightSavingTimeThreshold1, ref before, ref node, ref modified) && node >= DaylightSavingTimeThreshold1 && !_doFixingDaylightSavingTimeOffsetsManuel)
+                if (scheduledEvent.CalculatePreviousOccurrence(DaylightSavingTimeThreshold1, out before, out node, out modified) && node >= DaylightSavingTimeThreshold1 && !_doFixingDaylightSavingTimeOffsetsManuel)
                 {
-                    if (scheduledEvent.CalculateNextOccurrence(DaylightSavingTimeThreshold1, ref before, ref node, ref modified))
+                    if (scheduledEvent.CalculateNextOccurrence(DaylightSavingTimeThreshold1, out before, out node, out modified))
                     {
                         var clonedEvent = scheduledEvent.CloneOccurrence(before, node);
                         // The clone copies only one occurrence, so the repeat mode and masks are
@@ -1410,7 +1410,7 @@ public partial class SchedulingBar : UserControl, INotifyPropertyChanged
                     occ.FinalTime = DaylightSavingTimeThreshold1.AddHours(0).AddMinutes(-1);
                     isFixed = true;
                 }
-                else if (scheduledEvent.CalculateNextOccurrence(DaylightSavingTimeThreshold1, ref before, ref node, ref modified))
+                else if (scheduledEvent.CalculateNextOccurrence(DaylightSavingTimeThreshold1, out before, out node, out modified))
                 {
                     occ.Begin = before;
                     occ.End = node;
@@ -1585,6 +1585,14 @@ public partial class SchedulingBar : UserControl, INotifyPropertyChanged
             if (_isExpectEditEvent && _expectingEditEventTicks > 0 && Base.Time.TickCount - _expectingEditEventTicks >= 10000)
             {
                 _isExpectEditEvent = false;
+            }
+
+            // The zoomed minutes start at the current minute, so the timeline is laid out again
+            // on every new minute.
+            if (ZoomedMinutes != 0 && prevNow.Minute != Now.Minute)
+            {
+                _schedulingPanel?.InvalidateMeasure();
+                (nodeList.Template.FindName("timeBar", nodeList) as UIElement)?.InvalidateVisual();
             }
 
             // While pinned, the view follows Now once a minute.
@@ -1768,7 +1776,7 @@ public partial class SchedulingBar : UserControl, INotifyPropertyChanged
         else
         {
             // No loaded node matched, so the schedule itself is asked about earlier occurrences.
-            newTime = _schedule.GetPreviousEventOccurrence(time, channel, ref newEvent);
+            newTime = _schedule.GetPreviousEventOccurrence(time, channel, out newEvent);
         }
 
         if (nodeList.SelectedIndex > -1)
@@ -1820,7 +1828,7 @@ public partial class SchedulingBar : UserControl, INotifyPropertyChanged
         }
         else
         {
-            newTime = _schedule.GetNextEventOccurrence(time, channel, ref newEvent);
+            newTime = _schedule.GetNextEventOccurrence(time, channel, out newEvent);
         }
 
         if (nodeList.SelectedIndex > -1)

@@ -4,6 +4,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Lanrotor.Common.Extensions;
 using vsmPanel.Presentation.Controls.Shuffle.ViewModel;
+using Trigger = vsmPanel.Presentation.Controls.Shuffle.ViewModel.Trigger;
 
 namespace vsmPanel.Presentation.Controls
 {

@@ -6,7 +6,6 @@ using System.Windows.Media;
 
 using Lanrotor.Common.Extensions;
 using vsmPanel.Presentation.Controls.Shuffle.ViewModel;
-using static vsmPanel.Presentation.Controls.Shuffle.ViewModel.TitleWidth_Extension;
 
 namespace vsmPanel.Presentation.Controls
 {

@@ -210,7 +210,7 @@ public partial class SignalListDragSourceView : UserControl
             from a in from index in Enumerable.Range(0, _view.SourceCount)
                       select (index, signal: _view.GetSource(index))
             where a.signal != null
-            select new DragSourceSignalListItem(a.signal, primary: false, CreateLabels(a.signal))
+            select new DragSourceSignalListItem(a.signal, isPrimaryTarget: false, CreateLabels(a.signal))
             {
                 Connected = signalHolder[a.signal.SourcePrimary]
             };
@@ -219,7 +219,7 @@ public partial class SignalListDragSourceView : UserControl
             from a in (from index in Enumerable.Range(0, _view.TargetCount)
                        select (index, signal: _view.GetTarget(index)))
             where a.signal != null
-            select new DragSourceSignalListItem(a.signal, primary: true, CreateLabels(a.signal))
+            select new DragSourceSignalListItem(a.signal, isPrimaryTarget: true, CreateLabels(a.signal))
             {
                 Connected = signalHolder[a.signal.SourcePrimary]
             };

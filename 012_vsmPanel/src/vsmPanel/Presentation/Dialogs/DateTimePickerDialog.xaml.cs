@@ -3,7 +3,6 @@ namespace vsmPanel.Presentation.Dialogs
 using System;
 using System.Windows;
 using System.Windows.Input;
-using Xceed.Wpf.Toolkit;
 using vsmPanel.Lib;
 using vsmPanel.Lib.Extensions;
 
@@ -118,8 +117,8 @@ public partial class DateTimePickerDialog : Window
     {
         // If no date is selected, SelectedDateTime keeps its earlier value, yet the dialog still
         // closes with a true result.
-        if (calendar.SelectedDate.HasValue && timePicker.Value.HasValue)
-            SelectedDateTime = Lib.Tools.CombineDateAndTime(calendar.SelectedDate.Value, timePicker.Value.Value);
+        if (calendar.SelectedDate.HasValue)
+            SelectedDateTime = Lib.Tools.CombineDateAndTime(calendar.SelectedDate.Value, timePicker.Value);
         DialogResult = true;
     }
 
@@ -129,7 +128,7 @@ public partial class DateTimePickerDialog : Window
         TimeIsNow = false;
     }
 
-    private void timePicker_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+    private void timePicker_ValueChanged(object sender, Lib.Controls.Wpf.TimePicker.ValueChangedRoutedEventArgs e)
     {
         TimeIsNow = false;
     }

@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using vsmPanel.Core;
 using vsmPanel.Data;
 using vsmPanel.Lib.Extensions;
-using vsmPanel.Lib.IO;
 using vsmPanel.Properties;
 
 namespace vsmPanel.Presentation.Dialogs
@@ -350,11 +349,9 @@ namespace vsmPanel.Presentation.Dialogs
             titleTextBox.SelectAll();
 
             // Begin shows the full date and time, while End shows only the time.
-            beginDateTime.Format = Xceed.Wpf.Toolkit.DateTimeFormat.Custom;
-            beginDateTime.FormatString = UserSettings.Instance.DateTimeFormat;
+            beginDateTime.DateFormat = UserSettings.Instance.DateTimeFormat;
 
-            endDateTime.Format = Xceed.Wpf.Toolkit.DateTimeFormat.Custom;
-            endDateTime.FormatString = UserSettings.Instance.TimeFormat;
+            endDateTime.DateFormat = UserSettings.Instance.TimeFormat;
 
             // The time pickers show a DateTime, so the span is shown as a time of day today. For
             // example, a preroll of 00:05 shows as today 00:05.

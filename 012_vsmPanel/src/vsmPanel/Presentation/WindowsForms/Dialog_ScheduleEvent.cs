@@ -15,7 +15,6 @@ using vsmPanel.Data;
 using vsmPanel.Lib;
 using vsmPanel.Lib.Controls.Forms;
 using vsmPanel.Lib.Extensions;
-using vsmPanel.Lib.Helpers;
 using vsmPanel.Properties;
 
 namespace vsmPanel.Presentation.WindowsForms;

@@ -430,9 +430,9 @@ namespace vsmPanel.Presentation.WindowsForms
 
 		private ToolStripMenuItem toolStripMenuItemDisableOccurrence;
 
-		private Timer timerResetNow;
+		private System.Windows.Forms.Timer timerResetNow;
 
-		private Timer timerMouseHover;
+		private System.Windows.Forms.Timer timerMouseHover;
 
 		private ToolStripMenuItem toolStripMenuItemModifyNode;
 
@@ -2823,12 +2823,12 @@ namespace vsmPanel.Presentation.WindowsForms
 					ScheduledModifiedNode? modifiedNode = null;
 					var send = false;
 
-					if (scheduledEvent.CalculatePreviousOccurrence(dateTimeOfDSTChange, ref begin, ref end, ref modifiedNode)) {
+					if (scheduledEvent.CalculatePreviousOccurrence(dateTimeOfDSTChange, out begin, out end, out modifiedNode)) {
 						// An occurrence spanning the change is split. In automatic mode a clone
 						// carrying the same repeat rules continues from the next occurrence, and
 						// the original is ended one minute before the change.
 						if (end >= dateTimeOfDSTChange && !m_bDoFixingDaylightSavingTimeOffsetsManuel) {
-							if (scheduledEvent.CalculateNextOccurrence(dateTimeOfDSTChange, ref begin, ref end, ref modifiedNode)) {
+							if (scheduledEvent.CalculateNextOccurrence(dateTimeOfDSTChange, out begin, out end, out modifiedNode)) {
 								var clone = scheduledEvent.CloneOccurrence(begin, end);
 								clone.Occurrences.First().RepeatMode = occurence.RepeatMode;
 								clone.Occurrences.First().DayOfWeekMask = occurence.DayOfWeekMask;
@@ -2842,7 +2842,7 @@ namespace vsmPanel.Presentation.WindowsForms
 							occurence.FinalTime = dateTimeOfDSTChange.AddHours(0).AddMinutes(-1);
 							send = true;
 						}
-						else if (scheduledEvent.CalculateNextOccurrence(dateTimeOfDSTChange, ref begin, ref end, ref modifiedNode)) {
+						else if (scheduledEvent.CalculateNextOccurrence(dateTimeOfDSTChange, out begin, out end, out modifiedNode)) {
 							occurence.Begin = begin;
 							occurence.End = end;
 							send = true;
@@ -2998,7 +2998,7 @@ namespace vsmPanel.Presentation.WindowsForms
 				}
 			}
 			else {
-				selectTime = _schedule.GetNextEventOccurrence(selectedTime, m_oSelectedChannel, ref selectEvent);
+				selectTime = _schedule.GetNextEventOccurrence(selectedTime, m_oSelectedChannel, out selectEvent);
 			}
 
 			if (selectTime != DateTime.MinValue) {
@@ -3034,7 +3034,7 @@ namespace vsmPanel.Presentation.WindowsForms
 				}
 			}
 			else {
-				selectTime = _schedule.GetPreviousEventOccurrence(selectedTime, m_oSelectedChannel, ref selectEvent);
+				selectTime = _schedule.GetPreviousEventOccurrence(selectedTime, m_oSelectedChannel, out selectEvent);
 			}
 
 			if (selectTime != DateTime.MinValue) {

@@ -3,17 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Forms;
-using vsmPanel.Data.Criteria;
 using vsmPanel.Data;
-using vsmPanel.Messages;
-using vsmPanel.Op;
-using vsmPanel.ProcessControl;
 using vsmPanel.Remote;
 using vsmPanel.Services;
-using vsmPanel.TriggerDefinitions;
-using vsmPanel.Utilities;
-using vsmPanel.Lib.CommonTypes;
-using vsmPanel.Lib.Controls.ListViews;
 using vsmPanel.Lib.Security;
 
 namespace vsmPanel.Presentation.WindowsForms

@@ -4,8 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using vsmPanel.Presentation.Media;
-using vsmPanel.Services.Framework.Control;
 
 namespace vsmPanel.Presentation.Controls.Media;
 

@@ -108,7 +108,7 @@ public class MockGenericList : Mock, IGenericList, IGenericListColoredItem {
     }
 
     public void GenerateDebug_Image() {
-        var types = new Dictionary<int, GenericListColumnValueType> { { 0, GenericListColumnValueType.Image }, { 1, GenericListColumnValueType.Image } };
+        var types = new Dictionary<int, GenericListColumnValueType> { { 0, GenericListColumnValueType.ImageId }, { 1, GenericListColumnValueType.ImageId } };
         GenerateColumns(30, _countColumn, true, types);
         var images = new Dictionary<int, string> { { 0, "arrow-down.png" }, { 1, "arrow-up.png" } };
         MockContent = new MockContent();

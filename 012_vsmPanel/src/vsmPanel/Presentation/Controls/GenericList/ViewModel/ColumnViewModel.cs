@@ -41,7 +41,7 @@ namespace vsmPanel.Presentation.Controls.GenericList.ViewModel
         /// Both are false when there is no model, so such a column is neither an image nor a
         /// string.
         /// </summary>
-        public bool IsImage => ColumnModel?.ValueType == GenericListColumnValueType.Image;
+        public bool IsImage => ColumnModel?.ValueType == GenericListColumnValueType.ImageId;
 
         public bool IsString => ColumnModel?.ValueType == GenericListColumnValueType.String;
     }
