@@ -586,6 +586,8 @@ namespace vsmPanel.Remote
             }
             catch (SocketException)
             {
+                // A connection that could not be made is given up, which releases its socket and poll timer.
+                Shutdown();
                 data.Item3?.Invoke();
             }
             catch (ObjectDisposedException)

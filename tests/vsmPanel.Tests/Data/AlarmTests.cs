@@ -63,7 +63,7 @@ public class AlarmTests
         Assert.True(alarm.ShowSignaledOnly);
     }
 
-    [ReportClockFact]
+    [Fact]
     public void ReportingHolder_feeds_the_alarm_and_moves_an_ended_acknowledged_report_to_history()
     {
         void Report(params byte[][] attributes)
@@ -87,24 +87,5 @@ public class AlarmTests
         Assert.Equal(AlarmState.Idle, _alarms[AlarmRsn].IdentifyState(out _));
         Assert.Null(_reports[ReportRsn]);
         Assert.Same(report, _reports.History[ReportRsn]);
-    }
-
-    /// <summary>
-    /// ReportingHolder.ReadReport stamps each read with vsmPanel.Base.Time.TickCount, which asks
-    /// winmm.dll; where that library is missing the test cannot run and is skipped.
-    /// </summary>
-    sealed class ReportClockFactAttribute : FactAttribute
-    {
-        public ReportClockFactAttribute()
-        {
-            try
-            {
-                _ = vsmPanel.Base.Time.TickCount;
-            }
-            catch (DllNotFoundException)
-            {
-                Skip = "vsmPanel.Base.Time.TickCount needs winmm.dll, which this system lacks";
-            }
-        }
     }
 }

@@ -54,6 +54,20 @@ public sealed class ScheduleExportTests : IDisposable
         Assert.Equal(expected, File.ReadAllText(file));
     }
 
+    [Fact]
+    public void Csv_export_writes_text_fields_the_server_left_out_as_empty_cells()
+    {
+        var schedule = new Schedule();
+        schedule.ReadExpress(Tree(
+            ScheduleTests.ChannelRecord(0xC1, "Studio 1", List(EExpress.uint32_DatabaseView_SchedulingChannel_PermittedAnnotations)),
+            ScheduleTests.EventRecord(0xE2, "Bare", TimeSpan.Zero, new byte[0][], new ulong[] { 0xC1 })), new Collector());
+        var file = Path.Combine(_folder, "bare.csv");
+
+        ScheduledEventExporter.ExportToCsv(schedule.Events[0xE2].OccurrencesAfter(ScheduleTests.Begin).Take(1), file, ",");
+
+        Assert.EndsWith(",,Bare,,,,", File.ReadAllLines(file)[1]);
+    }
+
     // A time holding the delimiter (as some cultures write it) is quoted like any other value.
     static string Csv(DateTime time) => time.ToString() is var s && s.Contains(',') ? $"\"{s}\"" : s;
 

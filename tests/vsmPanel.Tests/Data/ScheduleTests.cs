@@ -88,6 +88,26 @@ public class ScheduleTests
         Assert.Empty(schedule.Channels[0xC2].Events);
     }
 
+    [Theory]
+    [InlineData("MMSS", 75, "01:15")]
+    [InlineData("MMSS", -75, "-01:15")]
+    [InlineData("SSS", 75, "075")]
+    [InlineData("SSS", 700, "11:40")]
+    [InlineData("MMSS", 3723, "01:02:03")]
+    [InlineData(null, 75, "00:01:15")]
+    public void A_stopped_timer_shows_its_base_in_its_format(string format, int timerBase, string expected)
+    {
+        var timers = new TimerHolder();
+        timers.ReadExpress(Tree(Obj(EExpress.TIMER_TIMER, 0x71, new[] { Int(EExpress.TIMER_BASE, timerBase) }
+            .Concat(format == null ? Array.Empty<byte[]>() : new[] { Str(EExpress.TIMER_FORMAT, format) }).ToArray())), new Collector());
+        long shown = 0;
+
+        Assert.True(timers[0x71].Update(ref shown, out var text, out var span, out _));
+        Assert.Equal((expected, (long)timerBase, TimeSpan.FromSeconds(timerBase)), (text, shown, span));
+        Assert.False(timers[0x71].Update(ref shown, out text, out _, out _));
+        Assert.Null(text);
+    }
+
     [Fact]
     public void TimerHolder_replaces_its_timers_on_each_read()
     {

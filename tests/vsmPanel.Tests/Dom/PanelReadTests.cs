@@ -148,6 +148,17 @@ public sealed class PanelReadTests
         Assert.IsAssignableFrom<ViewPageItem>(removed);
     }
 
+    /// <summary>HMI page items are not read; a kind the panel does not know becomes a plain page item.</summary>
+    [Theory]
+    [InlineData(EExpress.PMD_PAGE_HMI, null)]
+    [InlineData(EExpress.eeExpress_PageItem_Box, typeof(PageItem))]
+    public void PageItemKindsWithoutTheirOwnType(EExpress id, Type kind)
+    {
+        var (panel, _) = Read(PanelFrame(Configuration, Container(EExpress.PMD_PAGEITEMS, Container(id, 0x600))));
+
+        Assert.Equal(kind, panel.PageItems[0x600]?.GetType().BaseType);
+    }
+
     [Fact]
     public void NewConfigurationGuidResetsThePanel()
     {

@@ -58,27 +58,6 @@ namespace vsmPanel.Core
 		}
 
 		/// <summary>
-		/// Collects the objects read from one express frame, so that their Refresh is raised once,
-		/// after the whole frame has been read.
-		/// </summary>
-		sealed class RefreshableCollector : IRefreshableCollector
-		{
-			readonly List<IRefreshable> _refreshables = new List<IRefreshable>();
-
-			public void AddRefreshable( IRefreshable refreshable )
-			{
-				_refreshables.Add( refreshable );
-			}
-
-			public void RaiseRefresh()
-			{
-				foreach ( var refreshable in _refreshables.Distinct() )
-					refreshable.RaiseRefresh();
-				_refreshables.Clear();
-			}
-		}
-
-		/// <summary>
 		/// A resource asked for with <see cref="EnquireResource"/> whose data has not arrived yet.
 		/// </summary>
 		sealed class ResourceRequest
@@ -159,8 +138,7 @@ namespace vsmPanel.Core
 
 		readonly Dispatcher _dispatcher;
 		readonly TouchModeConfig _touchModeConfig;
-		readonly StorageHolder _storage = new StorageHolder();
-		readonly NotificationHolder _notifications = new NotificationHolder();
+		readonly ExpressRouter _expressRouter;
 		readonly PeripheralsDriver _peripheralsDriver;
 		readonly object _panelsSync = new object();
 		readonly Dictionary<int, ResourceRequest> _resourceRequests = new Dictionary<int, ResourceRequest>();
@@ -191,6 +169,7 @@ namespace vsmPanel.Core
 			Pools = new LayerInfoPoolHandleHolder();
 			Schedule = new Schedule();
 			Timers = new TimerHolder();
+			_expressRouter = new ExpressRouter( Signals, Views, Alarms, Reports, Gadgets, new StorageHolder(), Pools, Schedule, Timers, Labels, new NotificationHolder() );
 
 			PpmDataDispatcher = new PpmDataDispatcher();
 			ImageDataDispatcher = new ImageDataDispatcher();
@@ -552,7 +531,7 @@ namespace vsmPanel.Core
 				ReadPeakMeterStream( stream );
 
 			if ( streams.Length < frame.Count )
-				_dispatcher.InvokeAsync( () => ReadExpress( Panels.Get( s101Identifier ), frame ) );
+				_dispatcher.InvokeAsync( () => _expressRouter.ReadFrame( Panels.Get( s101Identifier ), frame ) );
 		}
 
 		/// <summary>
@@ -569,118 +548,6 @@ namespace vsmPanel.Core
 				else
 					PpmDataDispatcher.ReadExpress( value, gadget.Rsn );
 			}
-		}
-
-		/// <summary>
-		/// Reads one frame: the panel's own containers into its DOM, the shared data into the
-		/// holders. The holders report their changes, and the objects read raise Refresh, once the
-		/// whole frame is read.
-		/// </summary>
-		void ReadExpress( Panel panel, ExpressNode frame )
-		{
-			var collector = new RefreshableCollector();
-			var context = new DomReadingContext( Gadgets, _storage, collector );
-			var visualLinks = panel?.VisualLinks;
-
-			Signals.BeginUpdate();
-			Views.BeginUpdate();
-			Alarms.BeginUpdate();
-			Reports.BeginUpdate();
-			Gadgets.BeginUpdate();
-			_storage.BeginUpdate();
-			visualLinks?.BeginUpdate();
-			try
-			{
-				foreach ( var node in frame )
-					ReadTopLevelNode( panel, node, context, collector );
-			}
-			finally
-			{
-				Signals.EndUpdate();
-				Views.EndUpdate();
-				Alarms.EndUpdate();
-				Reports.EndUpdate();
-				Gadgets.EndUpdate();
-				_storage.EndUpdate();
-				visualLinks?.EndUpdate();
-				collector.RaiseRefresh();
-			}
-		}
-
-		void ReadTopLevelNode( Panel panel, ExpressNode node, DomReadingContext context, RefreshableCollector collector )
-		{
-			switch ( node.Id )
-			{
-				case EExpress.eeExpress_Panel:
-					panel?.ReadExpress( node, context );
-					break;
-				case EExpress.SIGNAL:
-					Signals.ReadSignal( node, collector );
-					break;
-				case EExpress.eeExpress_View:
-					Views.ReadView( node, collector );
-					break;
-				case EExpress.ALARM:
-				case EExpress.ALARM_STACK:
-					Alarms.ReadAlarm( node, collector );
-					break;
-				case EExpress.eeExpress_ReportingEntry:
-					Reports.ReadReport( node, collector );
-					break;
-				case EExpress.ecSite_Gadget:
-					Gadgets.ReadGadget( node, collector );
-					break;
-				case EExpress.wdLayPool:
-					Pools.ReadPool( node, collector );
-					break;
-				case EExpress.SET_STORAGE_DISC_TREE:
-				case EExpress.SET_STORAGE_ROOT:
-				case EExpress.SET_STORAGE_FOLDER_TREE:
-					_storage.ReadStorageObject( node, collector, null );
-					break;
-				case EExpress.eeExpress_SchedulingData:
-					Schedule.ReadExpress( node, collector );
-					break;
-				case EExpress.eeExpress_Timers:
-					Timers.ReadExpress( node, collector );
-					break;
-				case EExpress.eeExpress_Labels:
-					Labels.ReadExpress( node, collector );
-					break;
-				case EExpress.eeExpress_NotificationDelete:
-					_notifications.Delete.ReadExpress( node, collector );
-					RemoveDeleted( _notifications.Delete.ObjectRsns.ToArray() );
-					break;
-				case EExpress.moxaNotiMiP:
-				case EExpress.moxaNotiMiV:
-					panel?.VisualLinks.ReadVisualLink( node, collector );
-					break;
-				case EExpress.eeExpress_Recording:
-					panel?.RecordingState.ReadExpress( node, collector );
-					break;
-				case EExpress.eeExpress_Actions:
-					panel?.RecordedActions.ReadExpress( node, collector );
-					break;
-				case EExpress.eeExpress_Commands:
-					panel?.Commands.ReadExpress( node, collector );
-					break;
-				default:
-					Log.Write( "Express data {0} not handled", node.Id );
-					break;
-			}
-		}
-
-		/// <summary>
-		/// Removes the objects the server deleted from every holder that may hold them.
-		/// </summary>
-		void RemoveDeleted( ulong[] rsns )
-		{
-			Signals.RemoveLocal( rsns );
-			Views.RemoveLocal( rsns );
-			Alarms.RemoveLocal( rsns );
-			Reports.RemoveLocal( rsns );
-			_storage.RemoveLocal( rsns );
-			Schedule.RemoveLocal( rsns );
 		}
 
 		public void DispatchPanelPicture( int s101Identifier, PanelPicture picture )

@@ -13,6 +13,7 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
 using pFLLib;
+using vsmPanel.Base;
 using vsmPanel.Core;
 using vsmPanel.Dom;
 using vsmPanel.Presentation.Controls;
@@ -372,8 +373,8 @@ public partial class MainWindow
             var plr = Kernel.Instance;
             // The user may be asked to authenticate first; the button is hidden only after
             // validation succeeds.
-            if (plr.SecurityManager.ValidateLocalCredentials(demandAuthenticationIfUnauthenticated: true,
-                                                             hwnd: new WindowInteropHelper(this).Handle))
+            if (plr.SecurityManager.ValidateLocalCredentials(needsAdmin: true,
+                                                             hwndParent: new WindowInteropHelper(this).Handle))
             {
                 plr.OnOperationPermitted(sender, PermissonType.VsmInternal);
                 firmwareAvailableButton.Visibility = Visibility.Collapsed;
@@ -567,7 +568,7 @@ public partial class MainWindow
     {
       Controls.GenericList.Mock.MockGenericList mockGl = new Controls.GenericList.Mock.MockGenericList();
       mockGl.GenerateDebug(false);
-      GenericListViewPageItem glModel = Kernel.Instance.ProxyFactory.CreateGenericListViewPageItem(panelPage.PanelProxy);
+      PageItem glModel = Kernel.Instance.ProxyFactory.CreateGenericListViewPageItem(panelPage.PanelProxy);
 
       TestWindow tw = new TestWindow { Owner = this, Choose = ChooseView.GenericList, Model = glModel };
       tw.ShowDialog();

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Forms; // for folder browser dialog
 using System.Windows.Interop; // for HwndSource
+using vsmPanel.Lib;
 using vsmPanel.Presentation.WindowsForms;
 
 namespace vsmPanel.Presentation

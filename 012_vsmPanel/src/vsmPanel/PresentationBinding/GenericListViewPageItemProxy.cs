@@ -4,7 +4,6 @@ using vsmPanel.Dom;
 using vsmPanel.Lib.Drawing;
 using vsmPanel.Presentation.Controls;
 using vsmPanel.Presentation.Controls.GenericList.ViewModel;
-using vsmPanel.Services;
 
 namespace vsmPanel.PresentationBinding
 {
@@ -19,23 +18,14 @@ namespace vsmPanel.PresentationBinding
         }
 
         /// <summary>
-        /// Sets GenericListPageItem before loading an empty list, then wires a sink that only
-        /// traces list actions instead of sending them to a server.
+        /// Sets GenericListPageItem before loading the list, then wires the sink that sends list
+        /// actions to the control server.
         /// </summary>
         public void CreateViewModel()
         {
             ViewModel = new GenericListViewModel {GenericListPageItem = this};
             ViewModel.UpdateGenericList(new FlowStateList());
-            ViewModel.ProxyServer = new ServerDummy();
-        }
-
-        private class ServerDummy : IServerGenericList
-        {
-            public void Send(GenericListActionMessage message)
-            {
-                DebugOut.TraceLine(
-                    $"rsn: {message.Rsn}, row: {message.RowId}, col: {message.ColumnId}, action: {message.Action}, val: {message.Value}");
-            }
+            ViewModel.ProxyServer = new RemoteServerGenericList(this);
         }
     }
 }

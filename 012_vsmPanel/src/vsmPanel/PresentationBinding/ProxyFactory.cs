@@ -109,10 +109,7 @@ namespace vsmPanel.PresentationBinding
 
         public override ShuffleViewPageItem CreateShuffleViewPageItem(Panel panel)
         {
-            // Debug data is generated before the view model is created, so the model is built over
-            // that data.
             var shufflePageItemProxy = new ShufflePageItemProxy(this, panel as PanelProxy);
-            shufflePageItemProxy.GenerateDebugData_64();
             shufflePageItemProxy.CreateViewModel();
             return shufflePageItemProxy;
         }

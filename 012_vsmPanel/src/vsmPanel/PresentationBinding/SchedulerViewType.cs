@@ -9,6 +9,10 @@ namespace vsmPanel.PresentationBinding
         List,
 		AutomationBar,
 		AutomationList,
-        Calendar
+        Calendar,
+        /// <summary>
+        /// Fallback for an empty or unknown view type: the Windows Forms scheduling box.
+        /// </summary>
+        Task
     }
 }

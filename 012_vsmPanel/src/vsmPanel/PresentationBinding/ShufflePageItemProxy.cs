@@ -30,11 +30,11 @@ namespace vsmPanel.PresentationBinding
 
         public void CreateViewModel()
         {
-            // Each call replaces the model with a new one backed by a mock server message.
+            // Each call replaces the model with a new one that sends takes to the control server.
             ViewModel = new ShuffleViewModel()
             {
                 PageItem = this,
-                ServerProxy = new MockServerShuffleMessage()
+                ServerProxy = new RemoteServerShuffle(this)
             };
         }
     }

@@ -19,6 +19,8 @@ namespace vsmPanel.PresentationBinding
     {
         DragAndDrop,
         DragAndDropTargetSelection,
-        DragAndDropTargetSourceSelection
+        DragAndDropTargetSourceSelection,
+        /// <summary>No drag and drop: the list only shows the pseudo devices, unhighlighted.</summary>
+        None
     }
 }

@@ -87,7 +87,7 @@ internal sealed class ScheduledEventCsvExporter : ScheduledEventExporterBase
     private void WriteNode(ScheduledEvent.Node node)
     {
         // Header titles are not escaped; only row values pass through EscapeValue.
-        var values = GetValues(node).Select(value => EscapeValue(value));
+        var values = GetValues(node).Select(value => EscapeValue(value ?? string.Empty));
         _writer.WriteLine(string.Join(_delimiter, values));
     }
 

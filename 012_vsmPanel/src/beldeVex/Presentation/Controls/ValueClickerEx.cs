@@ -24,10 +24,11 @@ public class ValueClickerEx : Control
   #region routed events
 
   /// <summary>
-  /// Identifies the <see cref="ValueChanged"/> routed event.
+  /// Identifies the <see cref="ValueChanged"/> routed event. It bubbles, so that the panel that
+  /// lists the button (PanelVisual) receives it.
   /// </summary>
   public static readonly RoutedEvent ValueChangedEvent = EventManager.RegisterRoutedEvent(
-      "ValueChanged", RoutingStrategy.Direct, typeof(ValueChangedRoutedEventHandler),
+      "ValueChanged", RoutingStrategy.Bubble, typeof(ValueChangedRoutedEventHandler),
       typeof(ValueClickerEx));
 
   /// <summary>

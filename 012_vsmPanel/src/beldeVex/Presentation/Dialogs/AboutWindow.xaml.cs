@@ -11,6 +11,8 @@ namespace vsmPanel.Presentation.Dialogs
         {
             // Loads the layout from AboutWindow.xaml.
             InitializeComponent();
+            productText.Text = Properties.Resources.ApplicationTitle;
+            versionText.Text = "Version " + CompileTimeSettings.VersionForDisplay;
         }
     }
 }

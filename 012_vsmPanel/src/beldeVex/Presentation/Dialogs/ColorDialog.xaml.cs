@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Media;
-using vsmPanel.Lib.Controls.Wpf.ColorPicker;
 
 namespace vsmPanel.Presentation.Dialogs
 {
@@ -10,11 +9,12 @@ namespace vsmPanel.Presentation.Dialogs
     public partial class ColorDialog : Window
     {
         /// <summary>
-        /// AddOwner reuses the picker's property, so this dialog shares its identifier and bindings
-        /// between them stay the same kind of value.
+        /// Registered for the dialog itself rather than added to the picker's property, whose
+        /// callbacks cast their owner to ColorPicker; the XAML binds the picker's value to it.
         /// </summary>
         public static readonly DependencyProperty SelectedColorProperty =
-            ColorPicker.SelectedColorProperty.AddOwner(typeof(ColorDialog));
+            DependencyProperty.Register(nameof(SelectedColor), typeof(Color), typeof(ColorDialog),
+                new FrameworkPropertyMetadata(Colors.Black));
 
         public ColorDialog()
         {

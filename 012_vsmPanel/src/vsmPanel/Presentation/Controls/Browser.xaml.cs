@@ -13,6 +13,7 @@ using Microsoft.Web.WebView2.Core;
 using vsmPanel.Dom;
 using vsmPanel.Lib.Extensions;
 using vsmPanel.Presentation.State;
+using vsmPanel.Remote.Messages;
 using vsmPanel.Services;
 
 namespace vsmPanel.Presentation.Controls {
@@ -182,6 +183,27 @@ namespace vsmPanel.Presentation.Controls {
         private void WebBrowser_CoreWebView2InitializationCompleted(object sender, CoreWebView2InitializationCompletedEventArgs e) {
             _initializedWebView = true;
             webBrowser.CoreWebView2.ProcessFailed += CoreWebView2_ProcessFailed;
+            webBrowser.CoreWebView2.WebMessageReceived += CoreWebView2_WebMessageReceived;
+        }
+
+        /// <summary>
+        /// A page posts a command (window.chrome.webview.postMessage with a string); it goes to
+        /// the server with this page item and the address of the page that sent it.
+        /// </summary>
+        private void CoreWebView2_WebMessageReceived(object sender, CoreWebView2WebMessageReceivedEventArgs e) {
+            if(PageItem == null || _panelContext == null) {
+                return;
+            }
+
+            string command;
+            try {
+                command = e.TryGetWebMessageAsString();
+            } catch(ArgumentException) {
+                // Only string messages are commands.
+                return;
+            }
+
+            _panelContext.RaiseDispatchRemoteMessage(this, new DispatchBrowserCommandMessage(command, PageItem.Rsn, new Uri(e.Source)));
         }
 
         private void OnWebBrowserNavigated(object sender, CoreWebView2NavigationCompletedEventArgs e) {

@@ -81,7 +81,7 @@ namespace vsmPanel.Presentation.Controls {
         }
 
         public static readonly DependencyProperty HasTimerProperty =
-            DependencyProperty.Register("HasTimer", typeof(bool), typeof(DigitalWatch), new FrameworkPropertyMetadata(null));
+            DependencyProperty.Register("HasTimer", typeof(bool), typeof(DigitalWatch), new FrameworkPropertyMetadata(false));
 
         public bool HasTimer {
             get { return (bool)GetValue(HasTimerProperty); }
@@ -89,7 +89,7 @@ namespace vsmPanel.Presentation.Controls {
         }
 
         public static readonly DependencyProperty IsPressedProperty =
-            DependencyProperty.Register("IsPressed", typeof(bool), typeof(DigitalWatch), new FrameworkPropertyMetadata(null));
+            DependencyProperty.Register("IsPressed", typeof(bool), typeof(DigitalWatch), new FrameworkPropertyMetadata(false));
 
         public bool IsPressed {
             get { return (bool)GetValue(IsPressedProperty); }

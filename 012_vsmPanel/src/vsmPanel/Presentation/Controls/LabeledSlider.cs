@@ -14,7 +14,7 @@ public class LabeledSlider : Slider, IUserActiveProvider
 {
   #region LowColor
 
-  public static readonly DependencyProperty LowColorProperty = DependencyProperty.Register(nameof(LowColor), typeof(ColorArgb), typeof(LabeledSlider), new FrameworkPropertyMetadata(null));
+  public static readonly DependencyProperty LowColorProperty = DependencyProperty.Register(nameof(LowColor), typeof(ColorArgb), typeof(LabeledSlider), new FrameworkPropertyMetadata(default(ColorArgb)));
 
   public ColorArgb LowColor
   {
@@ -26,7 +26,7 @@ public class LabeledSlider : Slider, IUserActiveProvider
 
   #region HighColor
 
-  public static readonly DependencyProperty HighColorProperty = DependencyProperty.Register(nameof(HighColor), typeof(ColorArgb), typeof(LabeledSlider), new FrameworkPropertyMetadata(null));
+  public static readonly DependencyProperty HighColorProperty = DependencyProperty.Register(nameof(HighColor), typeof(ColorArgb), typeof(LabeledSlider), new FrameworkPropertyMetadata(default(ColorArgb)));
 
   public ColorArgb HighColor
   {

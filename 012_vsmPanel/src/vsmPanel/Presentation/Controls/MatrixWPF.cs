@@ -7,8 +7,8 @@ namespace vsmPanel.Presentation.Controls
     /// </summary>
     public enum MixedMode
     {
-        UnselectedMixedMode,
-        SelectedMixedMode,
+        Deactivated,
+        Activated,
         None
     }
 

@@ -270,7 +270,7 @@ public partial class PanelVisual : UserControl
             // A gadget parameter takes the text as its value. Otherwise the text is sent as a new
             // label, and only when the label is modifiable.
             if (panelButton.GadgetRsn != 0
-                && panelButton.ParameterType == ParameterType.Gadget)
+                && panelButton.ParameterType == (int) ParameterType.Gadget)
             {
                 message = new GadgetValueMessage
                 {

@@ -492,7 +492,7 @@ namespace vsmPanel.Presentation.Controls
             ScheduledSeries series = evt.FindOrCreateSeries();
             ResourceCalendarSeriesDialog dlg = new ResourceCalendarSeriesDialog(series, evt);
             dlg.Owner = this.GetParentWindow();
-            dlg.OpenAction = evt.CreationDisposition == CreationDisposition.Update ? ResourceCalendarSeriesDialog.OpenMode.Update : ResourceCalendarSeriesDialog.OpenMode.Creation;
+            dlg.OpenAction = evt.CreationDisposition == CreationDisposition.Update ? ResourceCalendarSeriesDialog.OpenMode.Change : ResourceCalendarSeriesDialog.OpenMode.Creation;
             dlg.ExtendToSeries = _extendToSeries;
             if (dlg.ShowDialog() == true)
             {

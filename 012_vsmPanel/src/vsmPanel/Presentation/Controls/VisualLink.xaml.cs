@@ -376,7 +376,7 @@ namespace vsmPanel.Presentation.Controls
                         {
                             if (family.BackgroundColor != ColorArgb.Empty)
                             {
-                                var brush = new SolidColorBrush(BaseExtensions.ToColor(family.BackgroundColor));
+                                var brush = new SolidColorBrush(vsmPanel.Lib.Drawing.BaseExtensions.ToColor(family.BackgroundColor));
                                 brush.Freeze();
 
                                 button.Background = brush;
@@ -384,7 +384,7 @@ namespace vsmPanel.Presentation.Controls
                             }
 
                             if (family.ForegroundColor != ColorArgb.Empty)
-                                button.Foreground = new SolidColorBrush(BaseExtensions.ToColor(family.ForegroundColor));
+                                button.Foreground = new SolidColorBrush(vsmPanel.Lib.Drawing.BaseExtensions.ToColor(family.ForegroundColor));
                         }
                     }
 
@@ -392,7 +392,7 @@ namespace vsmPanel.Presentation.Controls
                     // off.
                     if (!_isPoolingLogicEnabled)
                     {
-                        if (signal.InternalSignalType != EInternalSignalType.Unknown)
+                        if (signal.InternalSignalType != (int)EInternalSignalType.Unknown)
                         {
                             LayerInfoPoolHandle lpHandle = kernel.Pools[signal.PoolRsn];
                             

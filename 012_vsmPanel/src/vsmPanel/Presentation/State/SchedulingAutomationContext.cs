@@ -3,6 +3,7 @@
 using System;
 using vsmPanel.Core;
 using vsmPanel.Lib;
+using vsmPanel.Lib.Extensions;
 
 #endregion
 

@@ -352,7 +352,7 @@ public class ActionListView : UserControl
             listViewActions.SmallImageList = imageListActions;
             listViewActions.TabIndex = 0;
             listViewActions.UseCompatibleStateImageBehavior = false;
-            listViewActions.View = View.Details;
+            listViewActions.View = System.Windows.Forms.View.Details;
             listViewActions.SelectedIndexChanged += listViewActions_SelectedIndexChanged;
             // 
             // columnHeaderNumber

@@ -245,13 +245,12 @@ public class Dialog_ScheduleEvent : Form
 		// Set up list of end/release options.
 		comboBoxEndAction.Items.Add(new ComboItem<EndAction>(EndAction.Blind, Resources.MuteBlind));
 		comboBoxEndAction.Items.Add(new ComboItem<EndAction>(EndAction.NoChange, Resources.LeaveUnchanged));
-		// This relies on ComboItem equality by Value, since a new instance is compared against the
-		// added items.
-		comboBoxEndAction.SelectedItem = new ComboItem<EndAction>(_event.EndAction);
+		// The added item with the event's value is selected.
+		comboBoxEndAction.SelectedItem = comboBoxEndAction.Items.Cast<ComboItem<EndAction>>().FirstOrDefault(item => item.Value == _event.EndAction);
 		
 		comboBoxReleaseAction.Items.Add(new ComboItem<EndAction>(EndAction.Blind, Resources.MuteBlind));
 		comboBoxReleaseAction.Items.Add(new ComboItem<EndAction>(EndAction.NoChange, Resources.LeaveUnchanged));
-		comboBoxReleaseAction.SelectedItem = new ComboItem<EndAction>(_event.ReleaseAction);
+		comboBoxReleaseAction.SelectedItem = comboBoxReleaseAction.Items.Cast<ComboItem<EndAction>>().FirstOrDefault(item => item.Value == _event.ReleaseAction);
 		
 
 		// Set the OK button state

@@ -129,7 +129,7 @@ namespace vsmPanel.Presentation.WindowsForms
 
                 daysOfTheWeekPickerInterval.SelectedDaysLong = _occurence.DayOfWeekMask;
                 daysOfTheMonthPickerInterval.SelectedDays = _occurence.DayOfMonthMask;
-                monthPickerInterval.SelectedMonths = _occurence.MonthMask;
+                monthPickerInterval.SelectedMonths = (uint)_occurence.MonthMask;
 
                 AdjustSetNowLocation();
             }
@@ -271,7 +271,7 @@ namespace vsmPanel.Presentation.WindowsForms
 
             _occurence.DayOfWeekMask = daysOfTheWeekPickerInterval.SelectedDaysLong;
             _occurence.DayOfMonthMask = daysOfTheMonthPickerInterval.SelectedDays;
-            _occurence.MonthMask = monthPickerInterval.SelectedMonths;
+            _occurence.MonthMask = (int)monthPickerInterval.SelectedMonths;
 
             if (checkBoxFinalBegin.Checked)
             {

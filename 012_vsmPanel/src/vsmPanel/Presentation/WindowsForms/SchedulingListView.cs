@@ -10,6 +10,7 @@ using CollectionsGeneric = System.Collections.Generic;
 using vsmPanel.Data;
 using vsmPanel.Lib;
 using vsmPanel.Lib.Controls.Forms;
+using vsmPanel.Lib.Extensions;
 using vsmPanel.Lib.Controls.Forms.Drawing;
 using vsmPanel.Remote.Messages;
 using vsmPanel.Presentation.State;

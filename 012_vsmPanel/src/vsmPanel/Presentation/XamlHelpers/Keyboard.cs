@@ -11,7 +11,7 @@ namespace vsmPanel.Presentation.XamlHelpers
 		/// This doesn't consider what the "Enter" key is doing, because that is not a character in that sense.
 		/// In a multiline text box "Enter" results in an character, though if used to close a popup it isn't.
 		/// </summary>
-		public static bool IsCharacterKey(Key key)
+		public static bool IsCharacterKey(this Key key)
 		{
 			// Only keys that produce a printable character are listed; keys not listed, such as
 			// Enter, Tab, arrows and function keys, return false.
@@ -93,7 +93,7 @@ namespace vsmPanel.Presentation.XamlHelpers
 			return false;
 		}
 
-		public static char GetCharFromKey(Key key)
+		public static char GetCharFromKey(this Key key)
 		{
 			// Avoid NUL char unless he key really represents uninitialized memory.
 			// We use a space here because it's the best fallback for keys on a
