@@ -163,12 +163,12 @@ namespace vsmPanel.Core
 		}
 
 		/// <summary>
-		/// Removes the objects the server deleted from every holder that may hold them.
+		/// Removes the objects the server deleted from every holder that can remove entries (the
+		/// view, gadget, pool, timer and label holders cannot).
 		/// </summary>
 		void RemoveDeleted( ulong[] rsns )
 		{
 			_signals.RemoveLocal( rsns );
-			_views.RemoveLocal( rsns );
 			_alarms.RemoveLocal( rsns );
 			_reports.RemoveLocal( rsns );
 			_storage.RemoveLocal( rsns );

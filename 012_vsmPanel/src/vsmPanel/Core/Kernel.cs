@@ -342,6 +342,18 @@ namespace vsmPanel.Core
 
 		public bool HasConnection => Connector.IsConnected;
 
+		/// <summary>
+		/// The identifier under which messages that concern no panel in particular are sent.
+		/// </summary>
+		byte MainS101Identifier
+		{
+			get
+			{
+				lock ( _panelsSync )
+					return Panels.FirstOrDefault()?.S101Identifier ?? PanelHolder.FirstS101Identifier;
+			}
+		}
+
 		#endregion
 
 		#region Events
@@ -431,10 +443,7 @@ namespace vsmPanel.Core
 			}
 
 			if ( download )
-			{
-				var s101Identifier = Panels.FirstOrDefault()?.S101Identifier ?? PanelHolder.FirstS101Identifier;
-				Connector.WriteMessage( s101Identifier, new Remote.Messages.Message[] { new DownloadMessage( identifier ) } );
-			}
+				Connector.WriteMessage( MainS101Identifier, new Remote.Messages.Message[] { new DownloadMessage( identifier ) } );
 		}
 
 		/// <summary>
@@ -636,8 +645,7 @@ namespace vsmPanel.Core
 
 		void PeripheralsDriver_MessageReceived( object sender, PeripheralsDriver.MessageReceivedArgs e )
 		{
-			var s101Identifier = Panels.FirstOrDefault()?.S101Identifier ?? PanelHolder.FirstS101Identifier;
-			Connector.WriteMessage( s101Identifier, new Remote.Messages.Message[] { new S101TunnelMessage( e.Message ) } );
+			Connector.WriteMessage( MainS101Identifier, new Remote.Messages.Message[] { new S101TunnelMessage( e.Message ) } );
 		}
 
 		void PeripheralsDriver_StateChanged( object sender, PeripheralsDriver.StateChangedArgs e )

@@ -164,9 +164,9 @@ namespace vsmPanel.Presentation
 				SetValue(RedundancyStateProperty, ((Connector)sender).RedundancyState);
 				SetValue(RedundancyStateDetailsProperty, ((Connector)sender).RedundancyStateDetails);
 
-				// The redundancy line is shown only for the Private and Public states; any other
-				// state hides it but keeps its layout space.
-				if ((((Connector)sender).RedundancyState == Connector.RedundancyStates.Private) || (((Connector)sender).RedundancyState == Connector.RedundancyStates.Public))
+				// The redundancy line is shown when the connector says so (a redundancy warning or
+				// no redundancy); any other state hides it but keeps its layout space.
+				if (((Connector)sender).RedundancyStateVisibility)
 				{
 					SetValue(RedundancyStateVisibilityProperty, Visibility.Visible);
 					SetValue(RedundancyStateDetailsVisibilityProperty, Visibility.Visible);

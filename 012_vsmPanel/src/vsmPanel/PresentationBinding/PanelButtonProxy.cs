@@ -431,6 +431,12 @@ namespace vsmPanel.PresentationBinding
                     // ImageButtonImageSource.
                     LoadImageButtonBitmapAsync();
                 }
+                else
+                {
+                    // A resource image is asked for from the kernel and arrives through
+                    // IResourceSink.ConsumeResource.
+                    Kernel.EnquireResource(NormalImage.Identifier, NormalImage.Timestamp, this);
+                }
             }
         }
 
@@ -736,7 +742,7 @@ namespace vsmPanel.PresentationBinding
             var alarm = Kernel.Alarms[Attached];
             // Only buttons with the Alarm function and a valid attached alarm count as alarm
             // buttons.
-            IsAlarmButton = alarm is not null && Function == (ushort)PanelButtonFunction.Alarm;
+            IsAlarmButton = alarm is not null && (ushort)Function == (ushort)PanelButtonFunction.Alarm;
             if (IsAlarmButton)
             {
                 alarm!.Refresh += alarmRefresh;
