@@ -454,7 +454,5 @@ public sealed class Connector : ObservableObject
         NotRedundant,
         NoConnection,
         Recovering,
-        Private,
-        Public,
     }
 }

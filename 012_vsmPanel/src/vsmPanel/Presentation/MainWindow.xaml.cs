@@ -296,12 +296,6 @@ public partial class MainWindow
             }
         }
 
-    private void About_Click(object sender,
-                             RoutedEventArgs e)
-    {
-            new AboutWindow { Owner = this }.ShowDialog();
-        }
-
     /// <summary>
     /// Called when requesting a change of panel number.
     /// </summary>
