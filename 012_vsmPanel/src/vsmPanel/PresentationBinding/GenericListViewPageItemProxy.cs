@@ -1,13 +1,13 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using vsmPanel.Data.FlowStateView;
 using vsmPanel.Dom;
 using vsmPanel.Lib.Drawing;
 using vsmPanel.Presentation.Controls;
+using vsmPanel.Presentation.Controls.GenericList;
 using vsmPanel.Presentation.Controls.GenericList.ViewModel;
 
 namespace vsmPanel.PresentationBinding
 {
-    public sealed partial class GenericListViewPageItemProxy : PageItem
+    public sealed partial class GenericListViewPageItemProxy : GenericListPageItem
     {
         [ObservableProperty] private GenericListViewModel? _viewModel;
 
@@ -24,8 +24,17 @@ namespace vsmPanel.PresentationBinding
         public void CreateViewModel()
         {
             ViewModel = new GenericListViewModel {GenericListPageItem = this};
-            ViewModel.UpdateGenericList(new FlowStateList());
+            ViewModel.UpdateGenericList(new DomGenericList(this));
             ViewModel.ProxyServer = new RemoteServerGenericList(this);
+        }
+
+        /// <summary>
+        /// Every read of the server's columns and rows is handed to the view model.
+        /// </summary>
+        protected override void OnChanged(NotifyChangedEventArgs e)
+        {
+            base.OnChanged(e);
+            ViewModel?.UpdateGenericList(new DomGenericList(this));
         }
     }
 }

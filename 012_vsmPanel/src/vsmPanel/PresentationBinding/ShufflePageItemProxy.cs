@@ -37,5 +37,15 @@ namespace vsmPanel.PresentationBinding
                 ServerProxy = new RemoteServerShuffle(this)
             };
         }
+
+        /// <summary>
+        /// The view model rebuilds its matrices when told the page item's content was replaced,
+        /// as after every read of the server's signal groups.
+        /// </summary>
+        protected override void OnChanged(NotifyChangedEventArgs e)
+        {
+            base.OnChanged(e);
+            OnPropertyChanged(nameof(ShuffleViewModel.PageItem));
+        }
     }
 }
