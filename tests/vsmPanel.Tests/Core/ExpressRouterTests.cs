@@ -82,6 +82,19 @@ public sealed class ExpressRouterTests
     }
 
     [Fact]
+    public void A_later_delete_notification_removes_only_what_it_names()
+    {
+        _router.ReadFrame(_panel, Tree(Signal(0x10, "CAM 1"), Signal(0x11, "MON 1")));
+        _router.ReadFrame(_panel, Tree(List(EExpress.eeExpress_NotificationDelete, Rsn(EExpress.wdNotificatRSN, 0x11))));
+        _router.ReadFrame(_panel, Tree(Signal(0x11, "MON 2")));
+
+        _router.ReadFrame(_panel, Tree(List(EExpress.eeExpress_NotificationDelete, Rsn(EExpress.wdNotificatRSN, 0x10))));
+
+        Assert.Null(_signals[0x10]);
+        Assert.Equal("MON 2", _signals[0x11]?.Name);
+    }
+
+    [Fact]
     public void Without_a_panel_the_panel_data_is_skipped_and_the_shared_data_still_read()
     {
         _router.ReadFrame(null, Tree(PanelRecord(9, 800, 600), Signal(0x10, "CAM 1")));

@@ -140,8 +140,10 @@ namespace vsmPanel.Core
 					_labels.ReadExpress( node, collector );
 					break;
 				case EExpress.eeExpress_NotificationDelete:
+					// The notification keeps every rsn it ever read, so only those this node added go.
+					var known = _notifications.Delete.ObjectRsns.Count();
 					_notifications.Delete.ReadExpress( node, collector );
-					RemoveDeleted( _notifications.Delete.ObjectRsns.ToArray() );
+					RemoveDeleted( _notifications.Delete.ObjectRsns.Skip( known ).ToArray() );
 					break;
 				case EExpress.moxaNotiMiP:
 				case EExpress.moxaNotiMiV:

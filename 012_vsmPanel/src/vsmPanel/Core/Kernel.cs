@@ -490,14 +490,19 @@ namespace vsmPanel.Core
 
 		/// <summary>
 		/// A lost connection (not a changeover to another server) leaves the panels empty until a
-		/// server sends them again.
+		/// server sends them again, and drops the downloads it was carrying, so that the panels sent
+		/// again ask for their resources anew.
 		/// </summary>
 		public void HandleDisconnected( bool changeover )
 		{
 			_dispatcher.InvokeAsync( () =>
 			{
 				if ( !changeover )
+				{
 					Panels.Reset( true );
+					lock ( _resourceRequests )
+						_resourceRequests.Clear();
+				}
 				ConnectionLost?.Invoke( this, EventArgs.Empty );
 			} );
 		}
@@ -575,12 +580,12 @@ namespace vsmPanel.Core
 		}
 
 		/// <summary>
-		/// Passes the tunnelled S101 message (after the identifier, command and flags bytes) on to
-		/// the peripherals.
+		/// Passes the tunnelled S101 message (after the frame's start byte and the identifier,
+		/// command and flags bytes) on to the peripherals.
 		/// </summary>
 		public void DispatchS101Tunnel( int s101Identifier, byte[] message, int length )
 		{
-			_peripheralsDriver?.SendMessage( message, 3, length - 3 );
+			_peripheralsDriver?.SendMessage( message, 4, length - 3 );
 		}
 
 		public void DispatchEncodingInfo( int s101Identifier, int encodingFlags )
