@@ -175,7 +175,13 @@ namespace ControlServer
                 case "load":
                 case "unload":
                     foreach (var session in Active)
+                    {
                         session.SendConfiguration(words[0] == "load");
+                        // The client empties its panels on unload and asks for nothing on load.
+                        if (words[0] == "load")
+                            foreach (var link in session.Panels.Values)
+                                session.Initialize(link);
+                    }
                     Log($"configuration {words[0]}ed sent");
                     break;
                 case "reload":

@@ -78,8 +78,7 @@ internal sealed class Session
 
     private static byte[] Join(params byte[][] parts) => parts.SelectMany(p => p).ToArray();
 
-    /// <summary>Express data plus one pad byte: the client reads one byte short of the message.</summary>
-    public void SendExpress(byte id, ExpressWriter w) => Send(Join(new byte[] { id, 0x52 }, w.ToArray(), new byte[] { 0 }));
+    public void SendExpress(byte id, ExpressWriter w) => Send(Join(new byte[] { id, 0x52 }, w.ToArray()));
 
     public void SendText(byte id, string text) => Send(Join(new byte[] { id, 0x0F, 0x06 }, Encoding.UTF8.GetBytes(text), new byte[] { 0 }));
 

@@ -73,13 +73,14 @@ public partial class MainWindow
             dynamicToolBarCanvas.Cursor = Cursors.Arrow;
         }
 
-      // Any opacity other than 1 (within a 0.001 tolerance) needs a borderless window, because WPF
-      // allows transparency only with WindowStyle None, and it must be set before the window is
-      // shown.
+      // Any opacity other than 1 (within a 0.001 tolerance) is applied to the window, which then
+      // needs to be borderless, because WPF allows transparency only with WindowStyle None, and it
+      // must be set before the window is shown.
       if (Math.Abs(RuntimeSettings.Instance.Opacity - 1.0) > 0.001)
       {
          WindowStyle = WindowStyle.None;
          AllowsTransparency = true;
+         Opacity = RuntimeSettings.Instance.Opacity;
       }
 
         Kernel kernel = Kernel.Instance;
@@ -105,8 +106,7 @@ public partial class MainWindow
         Title = GetWindowTitleForPanelNumber(panelProxy.Number);
         Topmost = RuntimeSettings.Instance.IsTopMostWindow;
 
-        // Must run after InitializeComponent, because it needs the named grid and the adorner
-        // layer above it.
+        // Must run after InitializeComponent, because it needs the named grid.
         AddUpdateAdornerLayer();
 
         settings.PropertyChanged += Settings_PropertyChanged;
@@ -446,10 +446,9 @@ public partial class MainWindow
             var vis = new BooleanToVisibilityConverter();
             var b = new Binding { Source = UiState.Instance, Path = new PropertyPath("UpdatingInProgress"), Converter = vis };
             adorner.SetBinding(VisibilityProperty, b);
-            var al = AdornerLayer.GetAdornerLayer(mainWindow);
-            // GetAdornerLayer returns null when no decorator exists above the grid; then no
-            // overlay is shown, but the countdown still runs.
-            al?.Add(adorner);
+            // The window's template, whose decorator holds the adorner layer above the grid, is
+            // applied only when the window is laid out, so the overlay is added once it has loaded.
+            Loaded += (o, e) => AdornerLayer.GetAdornerLayer(mainWindow)?.Add(adorner);
             _updateCountdown = new DispatcherTimer();
             _updateCountdown.Tick += (o, e) =>
             {

@@ -362,10 +362,9 @@ namespace vsmPanel.Presentation.Controls
 		void EnquireDates(IEnumerable<DateTime> dates)
 		{
 			var history = Kernel.Instance.Reports.History;
-			// Iterate marks each date as enquired while the sequence is enumerated. Any()
-			// enumerates it once, and the dispatch enumerates it again, so messages sent lazily
-			// may find their dates already marked.
-			var messages = dates.Where(date => !history.IsDateEnquired(date)).Select(date => new EnquireReportsMessage(date)).Iterate(message => history.SetDateEnquired(message.Date)).Cast<Message>();
+			// Iterate marks each date as enquired while the sequence is enumerated, so it is
+			// enumerated once, into an array, before Any() and the dispatch read it.
+			var messages = dates.Where(date => !history.IsDateEnquired(date)).Select(date => new EnquireReportsMessage(date)).Iterate(message => history.SetDateEnquired(message.Date)).Cast<Message>().ToArray();
 			if (messages.Any()) this.PanelContext.RaiseDispatchRemoteMessage(this, messages);
 		}
 

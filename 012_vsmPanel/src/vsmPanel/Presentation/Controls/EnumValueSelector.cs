@@ -156,8 +156,9 @@ namespace vsmPanel.Presentation.Controls
                 valueList.SelectionChanged += valueList_SelectionChanged;
             }
 
-            // Applies any value set before the template existed to the new list.
-            InternalSetValue(Value);
+            // Applies the inbound value set before the template existed to the new list. Value
+            // already holds it mapped to packed, so it is not mapped a second time.
+            InternalSetValue(InboundValue);
         }
 
         /// <summary>

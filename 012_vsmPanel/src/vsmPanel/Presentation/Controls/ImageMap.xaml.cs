@@ -43,6 +43,10 @@ public partial class ImageMap : UserControl
         ButtonIndex = imageMapRegion.ButtonIndex
       };
       _panelContext.RaiseDispatchRemoteMessage(this, panelButtonMessage);
+      // The region holds the mouse until the release, so a release outside it still arrives;
+      // the press is handled here, so it does not go on to drag the window.
+      item.CaptureMouse();
+      e.Handled = true;
     }
   }
 
@@ -55,6 +59,7 @@ public partial class ImageMap : UserControl
         ButtonIndex = imageMapRegion.ButtonIndex
       };
       _panelContext.RaiseDispatchRemoteMessage(this, panelButtonMessage);
+      item.ReleaseMouseCapture();
     }
   }
 

@@ -83,6 +83,8 @@ namespace vsmPanel.Presentation.Controls
 			DependencyProperty.Register("IsReadOnly", typeof(bool), typeof(MatrixView), new FrameworkPropertyMetadata(false, (obj, e) =>
 			{
 				((MatrixView)obj)._isReadOnly = (bool)e.NewValue;
+				// A read-only view offers no lock button, so the user cannot unlock it.
+				((MatrixView)obj).matrixLockToggleButton.Visibility = (bool)e.NewValue ? Visibility.Collapsed : Visibility.Visible;
 			}));
 
 		public static readonly DependencyProperty ConfirmationModeProperty =
@@ -1685,9 +1687,8 @@ namespace vsmPanel.Presentation.Controls
 				var selectedTargetIndexes = _selectedTargetSlots.Distinct().Select(a => GetTargetIndexAt(a));
 				foreach (var index in selectedTargetIndexes)
 				{
-					// Index 0 is skipped here as well as headers, because the test is > 0 rather
-					// than >= 0.
-					if (index > 0)
+					// Negative indexes are collapsed family headers.
+					if (index >= 0)
 					{
 						var target = _matrix.GetTarget(index);
 						if (target != null)

@@ -137,8 +137,8 @@ namespace vsmPanel.Presentation.Controls
                         Parent = this
                     };
                     item.SetPosition(x, y);
-                    // Needs every target to have a source, or this throws.
-                    item.State = currentSignal!.Source!.Value.State;
+                    // A target without a source has no state, so its item stays invalid.
+                    item.State = currentSignal?.Source?.State;
                     item.ConfirmValid();
                     _confirmed.Add(item);
 
@@ -170,7 +170,7 @@ namespace vsmPanel.Presentation.Controls
 
                     var item = _confirmed[x.Value];
                     item.SetPosition(x, y);
-                    item.State = currentSignal!.Source!.Value.State;
+                    item.State = currentSignal?.Source?.State;
                     item.ConfirmValid();
 
                     if (_pending.Any(i => i.X == item.X && i.Y == item.Y))

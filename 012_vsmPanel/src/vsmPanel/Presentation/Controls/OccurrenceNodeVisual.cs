@@ -130,9 +130,10 @@ namespace vsmPanel.Presentation.Controls
             if (_node != null)
             {
                 // Pre-roll width is the gap between the slot's left edge and the event start,
-                // post-roll the gap between the event end and the slot's right edge.
-                var nodeLeft = SchedulingPanel.TimeToPosition(_node.Begin, panel);
-                var nodeRight = SchedulingPanel.TimeToPosition(_node.End, panel);
+                // post-roll the gap between the event end and the slot's right edge. The slot
+                // follows a modified occurrence, so its net (modified) times are used here too.
+                var nodeLeft = SchedulingPanel.TimeToPosition(_node.NetBegin, panel);
+                var nodeRight = SchedulingPanel.TimeToPosition(_node.NetEnd, panel);
                 // Example: slot left 100, event start at 130 gives a pre-roll width of 30; a
                 // negative result is possible when the event starts before the slot.
                 _prerollWidth = nodeLeft - left;

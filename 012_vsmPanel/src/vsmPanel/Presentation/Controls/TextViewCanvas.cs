@@ -54,8 +54,10 @@ public sealed class TextViewCanvas : Canvas
     
     protected override void OnRender(DrawingContext dc)
     {
-        // Nothing is drawn until text, font and color are all set.
-        if (Text is null || Font is null || TextColor is null)
+        // Nothing is drawn until text, font and color are all set. A font without a size (the
+        // Invalid font of a missing or unusable font string) counts as unset: FormattedText
+        // throws for a size of 0.
+        if (Text is null || Font is null || Font.FontSize <= 0 || TextColor is null)
             return;
 
         var text = Text;

@@ -265,6 +265,8 @@ public partial class ConfigurationDialog
     private void CurrentUserButton_Click(object sender, RoutedEventArgs e)
     {
         Coerce();
+        // Cleared because a declined "All Users" save leaves it set, and SaveConfig reads it.
+        IsMachineWideFileSave = false;
         DialogResult = true;
         SaveConfig();
     }

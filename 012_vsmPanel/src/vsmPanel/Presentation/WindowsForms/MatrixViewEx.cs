@@ -2389,10 +2389,7 @@ namespace vsmPanel.Presentation.WindowsForms
                     m_targetsToLock = new List<Signal>();
                     m_targetsToUnlock = new List<Signal>();
 
-                    // IsTargetSlotSelected takes a slot, but it is passed the signal index nTarget
-                    // here. The two values are the same only when no collapsed region comes before
-                    // the click.
-                    if (IsTargetSlotSelected(nTarget))
+                    if (IsTargetSlotSelected(nSlot))
                     {
                         var selectedTargets = m_aSelectedTargetSlots
                         .Distinct()

@@ -123,6 +123,7 @@ public class MatrixViewExWrapper: EmbeddedControlWrapper
                 Matrix=Kernel.Instance.Views[ViewRsn],
                 InitialReadOnly=IsReadOnly,
                 ConfirmationMode=ConfirmationMode,
+                TargetLockMode=TargetLockMode,
             };
             Child=matrixViewEx;
         }

@@ -2443,7 +2443,7 @@ namespace vsmPanel.Presentation.WindowsForms
 					if (dialogResult == DialogResult.OK) {
 						SendEvent(scheduledEvent);
 					}
-					else if (dialogResult == DialogResult.Yes) {
+					else if (dialogResult == DialogResult.Abort) {
 						SendEventDialogOpen(scheduledEvent);
 					}
 				}

@@ -5,15 +5,13 @@ using System.Windows.Media;
 namespace vsmPanel.Lib.Controls.Wpf;
 
 /// <summary>
-/// Draws a half-transparent image of the dragged element over the adorned element, at the
-/// position last given to MoveTo (relative to the adorned element). It takes no mouse input, so
-/// the drop target under the pointer stays reachable.
+/// Draws a half-transparent image of the dragged element over the adorned element, at its
+/// top-left corner. It takes no mouse input, so the drop target under the pointer stays reachable.
 /// </summary>
 internal class DragAdorner : Adorner
 {
     private readonly VisualBrush _image;
     private readonly Size _size;
-    private Point _position;
 
     internal DragAdorner(UIElement adornedElement, UIElement draggedElement)
         : base(adornedElement)
@@ -23,14 +21,8 @@ internal class DragAdorner : Adorner
         IsHitTestVisible = false;
     }
 
-    internal void MoveTo(Point position)
-    {
-        _position = position;
-        InvalidateVisual();
-    }
-
     protected override void OnRender(DrawingContext drawingContext)
     {
-        drawingContext.DrawRectangle(_image, null, new Rect(_position, _size));
+        drawingContext.DrawRectangle(_image, null, new Rect(_size));
     }
 }
