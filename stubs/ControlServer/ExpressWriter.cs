@@ -95,6 +95,14 @@ internal sealed class ExpressWriter
         return this;
     }
 
+    /// <summary>Four bytes as a Windows COLORREF: red, green, blue, one unused byte.</summary>
+    public ExpressWriter Rgb(EExpress id, byte red, byte green, byte blue)
+    {
+        Header(id, EExpress.eeExpressType_RGB, 4);
+        _writer.Write(new[] { red, green, blue, (byte)0 });
+        return this;
+    }
+
     /// <summary>Two int32: width, height.</summary>
     public ExpressWriter Size(EExpress id, int width, int height)
     {
