@@ -12,8 +12,8 @@ public enum CreationDisposition
     Cancel = 0x5,
     Past = 0x6,
     ResetReport = 0x7,
+    Modify = 0x8,
     Create = New,
-    Modify = Existing,
     Update = Existing,
     Remove = Delete,
 }
