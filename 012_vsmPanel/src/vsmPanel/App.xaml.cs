@@ -300,6 +300,9 @@ namespace vsmPanel
 				if ( _nestedMutex != null )
 					Tools.Try( () => _nestedMutex.Close() );
 			}
+
+			// The log thread runs until released; releasing it writes out the last batch.
+			Log.Release();
 		}
 
 		/// <summary>
@@ -320,6 +323,7 @@ namespace vsmPanel
 					.ToString();
 
 				Log.Write( "Fatal Error: {0}", msgInfo );
+				Log.Release();
 				// The minutes in the file name use '-' because ':' is not allowed in Windows file
 				// names. Example: <CrashFileName>.2024-03-05 14-07.log.
 				File.WriteAllText( Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.DesktopDirectory ), $"{vsmPanel.Properties.Resources.CrashFileName}.{date:yyyy-MM-dd HH-mm}.log" ), msgInfo );

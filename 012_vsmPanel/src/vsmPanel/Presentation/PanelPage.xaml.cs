@@ -41,6 +41,8 @@ namespace vsmPanel.Presentation
 		public PanelPage()
 		{
 			InitializeComponent();
+			// Manual host selection is on in the server's domain or with -enablemanualhostselection.
+			connectToButton.Visibility = RuntimeSettings.Instance.IsManualHostSelectionEnabled ? Visibility.Visible : Visibility.Collapsed;
 			Loaded += OnLoaded;
 			Unloaded += OnUnloaded;
 
