@@ -570,7 +570,10 @@ namespace vsmPanel.Core
 			{
 				var panel = Panels.Get( s101Identifier );
 				if ( panel != null )
+				{
 					panel.Pictures[ picture.Number ] = picture;
+					( panel as PanelProxy )?.OnPictureChanged( picture.Number );
+				}
 			} );
 		}
 

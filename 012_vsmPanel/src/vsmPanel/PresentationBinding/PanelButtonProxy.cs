@@ -135,7 +135,8 @@ namespace vsmPanel.PresentationBinding
                     {
                         // The image is built lazily and cached; the cache is cleared when Picture,
                         // ForegroundColor or the Active view-state flag changes, because the
-                        // bitmap bakes in the foreground colour.
+                        // bitmap bakes in the foreground colour, and when the server sends the
+                        // picture again.
                         PanelPicture? pict = Panel.Pictures[Picture];
                         if (pict is not null)
                         {
@@ -520,6 +521,15 @@ namespace vsmPanel.PresentationBinding
             // Derived notifications are raised before the base handler runs for the original
             // property.
             base.OnPropertyChanged(e);
+        }
+
+        /// <summary>
+        /// A new bitmap for the same Picture number is handled as a change of Picture, which drops
+        /// the cached image.
+        /// </summary>
+        internal void OnPictureChanged()
+        {
+            OnPropertyChanged(nameof(Picture));
         }
 #endregion
 

@@ -167,6 +167,18 @@ namespace vsmPanel.PresentationBinding
             }
         }
 
+        /// <summary>
+        /// The server sent the picture of this number again: the buttons showing it drop their
+        /// cached bitmap, and Changed makes the image maps copy the new one onto their regions.
+        /// </summary>
+        internal void OnPictureChanged(int number)
+        {
+            foreach (var buttonProxy in _children.OfType<PanelButtonProxy>().Where(button => button.Picture == number))
+                buttonProxy.OnPictureChanged();
+
+            OnChanged(new NotifyChangedEventArgs(null, null));
+        }
+
         private void buttonProxy_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             var button = (PanelButtonProxy)sender;

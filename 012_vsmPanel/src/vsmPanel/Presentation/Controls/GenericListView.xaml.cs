@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
+using vsmPanel.Presentation.State;
 using vsmPanel.Presentation.Controls.GenericList.ViewModel;
 
 namespace vsmPanel.Presentation.Controls
@@ -42,6 +43,12 @@ namespace vsmPanel.Presentation.Controls
             _scrollerMouse.HorizontalStep = DEFAULT_HOR_STEP;
             _scrollerMouse.VerticalStep = DEFAULT_VER_STEP;
             _scrollMouseWheel = new ScrollerMouseWheel(sbHorizontalTable, sbVericalTable);
+
+            // List actions go through the panel's context, as every view's messages.
+            if (DataContext is GenericListViewModel { ProxyServer: RemoteServerGenericList server })
+            {
+                server.PanelContext = PanelEvents.RaiseRequestPanelContextEvent(this);
+            }
         }
 
         private void _self_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)

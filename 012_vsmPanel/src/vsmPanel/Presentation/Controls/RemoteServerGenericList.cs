@@ -1,6 +1,6 @@
 using System;
-using vsmPanel.Core;
 using vsmPanel.Dom;
+using vsmPanel.Presentation.State;
 using vsmPanel.Remote.Messages;
 
 namespace vsmPanel.Presentation.Controls
@@ -18,11 +18,17 @@ namespace vsmPanel.Presentation.Controls
             _pageItem = pageItem;
         }
 
+        /// <summary>
+        /// The panel's context, set by the view once it is loaded; the messages go through it as
+        /// those of every other view, and nothing is sent before.
+        /// </summary>
+        public PanelContext PanelContext { get; set; }
+
         public void Send(GenericListActionMessage message)
         {
             var action = (GenericListAction)Enum.Parse(typeof(GenericListAction), message.Action);
             var remoteMessage = new Remote.Messages.GenericListActionMessage(_pageItem.Rsn, message.ColumnId, message.RowId, action, message.Value);
-            Kernel.Instance.Connector.WriteMessage(_pageItem.Panel.S101Identifier, new Message[] { remoteMessage });
+            PanelContext?.RaiseDispatchRemoteMessage(this, remoteMessage);
         }
     }
 }

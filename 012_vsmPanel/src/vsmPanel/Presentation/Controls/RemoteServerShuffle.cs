@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using vsmPanel.Core;
 using vsmPanel.Dom;
+using vsmPanel.Presentation.State;
 using vsmPanel.Remote.Messages;
 
 namespace vsmPanel.Presentation.Controls;
@@ -10,7 +10,8 @@ namespace vsmPanel.Presentation.Controls;
 /// <summary>
 /// Sends the pending crosspoints of a shuffle view page item to the control server: one Take
 /// message whose connections list each target with the sources taken for it. The server answers
-/// with the new signal states.
+/// with the new signal states. A source group's request to insert a source after it is sent as an
+/// EnterSourceSelectionMode message.
 /// </summary>
 public class RemoteServerShuffle : IServerShuffle<ShuffleViewPageItem.Signal, ShuffleViewPageItem.Signal>
 {
@@ -19,12 +20,24 @@ public class RemoteServerShuffle : IServerShuffle<ShuffleViewPageItem.Signal, Sh
     public RemoteServerShuffle(ShuffleViewPageItem pageItem)
     {
         _pageItem = pageItem;
+        _pageItem.RequestGroupInsertion += PageItem_RequestGroupInsertion;
     }
+
+    /// <summary>
+    /// The panel's context, set by the view once it is loaded; the messages go through it as those
+    /// of every other view, and nothing is sent before.
+    /// </summary>
+    public PanelContext PanelContext { get; set; }
 
     public void Take(Tuple<ShuffleViewPageItem.Signal, ShuffleViewPageItem.Signal>[] takeArray)
     {
         var message = CreateTakeMessage(_pageItem.Rsn, takeArray);
-        Kernel.Instance.Connector.WriteMessage(_pageItem.Panel.S101Identifier, new Message[] { message });
+        PanelContext?.RaiseDispatchRemoteMessage(this, message);
+    }
+
+    private void PageItem_RequestGroupInsertion(object sender, ShuffleViewPageItem.RequestGroupInsertionEventArgs e)
+    {
+        PanelContext?.RaiseDispatchRemoteMessage(this, new ShuffleViewMessage(_pageItem.Rsn, ShuffleViewAction.EnterSourceSelectionMode, e.Head.Rsn));
     }
 
     /// <summary>

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
+using vsmPanel.Presentation.State;
 
 namespace vsmPanel.Presentation.Controls
 {
@@ -31,6 +32,12 @@ namespace vsmPanel.Presentation.Controls
         {
             _detect = new DetectorAddPendingItemByMouse();
             _scrollerMouse = new ScrollerMouseCapture(sbHorizontal, sbVertical);
+
+            // Takes and insert requests go through the panel's context, as every view's messages.
+            if (DataContext is ShuffleViewModel { ServerProxy: RemoteServerShuffle server })
+            {
+                server.PanelContext = PanelEvents.RaiseRequestPanelContextEvent(this);
+            }
         }
 
         private void _self_Unloaded(object sender, RoutedEventArgs e)

@@ -53,10 +53,12 @@ namespace vsmPanel.Presentation.Controls
         {
             base.OnMouseUp(e);
             var pt = e.GetPosition(this);
-            // Only the expand/collapse area toggles the state; clicks elsewhere in the column do
-            // nothing.
+            // The expand/collapse area toggles the state; the "+" icon asks the server to insert a
+            // source after this group. Clicks elsewhere in the column do nothing.
             if (ExpandCollapseTapRect.Contains(pt))
                 IsExpanded = !IsExpanded;
+            else if (InsertIconPlusImageRect.Contains(pt))
+                (SourcesMatrix as MatrixViewModel)?.Sources?.RaiseRequestGroupInsertionEvent();
         }
 
         private void RenderHeaderLine(DrawingContext context, bool isExpanded)
