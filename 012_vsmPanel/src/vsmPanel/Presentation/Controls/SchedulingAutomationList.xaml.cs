@@ -799,7 +799,7 @@ namespace vsmPanel.Presentation.Controls {
 					if (dialogResult == System.Windows.Forms.DialogResult.OK) {
 						SendEvent(scheduledEvent);
 					}
-					else if (dialogResult == System.Windows.Forms.DialogResult.Retry) {
+					else if (dialogResult == System.Windows.Forms.DialogResult.Abort) {
 						SendEventDialogOpen(scheduledEvent);
 					}
 				}

@@ -1498,12 +1498,28 @@ public partial class SchedulingBar : UserControl, INotifyPropertyChanged
 
         channelAssignmentMenuItem.ItemsSource = Channels;
 
+        SchedulingPanel loadedPanel = _schedulingPanel;
         _schedulingPanel = nodeList.Template.FindName("itemsHost", nodeList) as SchedulingPanel;
         if (_schedulingPanel is not null)
         {
             SchedulingPanel schedulingPanel = _schedulingPanel;
             schedulingPanel.LaneHeight = _laneHeight;
             schedulingPanel.SetChannelsSelectability(!IsViewOnly);
+
+            // The panel and the channel labels are own types inside templates, whose XAML handlers
+            // are never connected: they are attached here, once for each template instance.
+            if (schedulingPanel != loadedPanel)
+            {
+                schedulingPanel.ResolutionChanged += SchedulingPanel_ResolutionChanged;
+                schedulingPanel.ChannelSelected += SchedulingPanel_ChannelSelected;
+                schedulingPanel.AddHandler(UIElement.PreviewMouseLeftButtonDownEvent, new MouseButtonEventHandler(SchedulingPanel_PreviewMouseLeftButtonDown));
+                schedulingPanel.AddHandler(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventHandler(SchedulingPanel_MouseLeftButtonDown));
+                schedulingPanel.AddHandler(UIElement.MouseMoveEvent, new MouseEventHandler(SchedulingPanel_MouseMove));
+                schedulingPanel.AddHandler(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventHandler(SchedulingPanel_MouseLeftButtonUp));
+                schedulingPanel.AddHandler(UIElement.MouseRightButtonUpEvent, new MouseButtonEventHandler(SchedulingPanel_MouseRightButtonUp));
+                ((ListBox)nodeList.Template.FindName("channelLabelList", nodeList)).AddHandler(
+                    SchedulingBarChannelLabelVisual.ChannelLabelCollapsedEvent, new RoutedEventHandler(schedulingBarChannelLabelVisual_ChannelCollapsed));
+            }
         }
         else
         {

@@ -923,6 +923,25 @@ namespace vsmPanel.Presentation.Controls
             }
         }
 
+        /// <summary>
+        /// A day's DayPanel is an own type inside an items-panel template, whose XAML handlers are
+        /// never connected, so its mouse handlers are attached here once the panel exists. The
+        /// panel stays with its list, so this runs once for each list.
+        /// </summary>
+        private void dayNodesList_Loaded(object sender, RoutedEventArgs e)
+        {
+            ListBox nodesList = (ListBox)sender;
+            DayPanel dayPanel = nodesList.FindVisualChild<DayPanel>();
+            if (dayPanel != null)
+            {
+                nodesList.Loaded -= new RoutedEventHandler(this.dayNodesList_Loaded);
+                dayPanel.AddHandler(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventHandler(this.DayPanel_MouseLeftButtonDown));
+                dayPanel.AddHandler(UIElement.MouseMoveEvent, new MouseEventHandler(this.DayPanel_MouseMove));
+                dayPanel.AddHandler(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventHandler(this.DayPanel_MouseLeftButtonUp));
+                dayPanel.AddHandler(UIElement.MouseRightButtonUpEvent, new MouseButtonEventHandler(this.DayPanel_MouseRightButtonUp));
+            }
+        }
+
         private void DayPanel_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             if (IsReadOnly)

@@ -51,8 +51,8 @@ namespace vsmPanel.Presentation.State
             VisibleChannels = visibleChannels;
             PanelContext = panelContext;
             var panelProxy = PanelContext.PanelProxy;
-            // These subscriptions are never removed in Dispose, so the proxy's holders keep this
-            // context reachable after disposal.
+            // The holders keep these subscriptions weakly and Dispose never removes them; while a
+            // recording runs, the panel keeps this context (PanelContext.BeginRecord).
             panelProxy.RecordedActions.Refresh += RecordedActions_Refresh;
             panelProxy.RecordingState.Refresh += RecordingState_Refresh;
         }

@@ -24,6 +24,7 @@ namespace vsmPanel.Presentation.WindowsForms
 		/// <summary>
 		/// OK saves the event. "Save and Record" saves it and records straight into it; "Record"
 		/// records first, and the server then opens the dialog again with the recorded actions.
+		/// A recording hands this context to the panel, which keeps it until the recording stops.
 		/// </summary>
 		protected override ClientRecordingModeEnum EditEventOverride(ScheduledEvent clonedEvent, bool initiallyShowActions)
 		{
@@ -39,10 +40,12 @@ namespace vsmPanel.Presentation.WindowsForms
 					case DialogResult.Retry:
 						SendEvent(clonedEvent);
 						SendRecordCommand(clonedEvent, "RecordBegin");
+						PanelContext.RaiseBeginRecord(this, this);
 						return ClientRecordingModeEnum.Direct;
 
 					case DialogResult.Ignore:
 						SendRecordCommand(clonedEvent, "RecordBegin");
+						PanelContext.RaiseBeginRecord(this, this);
 						return ClientRecordingModeEnum.Modal;
 
 					default:
