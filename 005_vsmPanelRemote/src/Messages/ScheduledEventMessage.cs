@@ -103,11 +103,9 @@ namespace vsmPanel.Remote.Messages
 
                 // @Exclusions
                 xml.Enter("Exclusions");
-                // The Exclusions section is filled from Occurrences, so its count and its content
-                // match the Occurrences section.
-                xml.NewAttribute("Count", e.Occurrences.Count().ToString());
+                xml.NewAttribute("Count", e.Exclusions.Count().ToString());
 
-                e.Occurrences.ForEach(exclusion =>
+                e.Exclusions.ForEach(exclusion =>
                 {
                     exclusion.ToXml(xml);
                 });
