@@ -60,6 +60,13 @@ internal sealed class ExpressWriter
         return this;
     }
 
+    public ExpressWriter UInt(EExpress id, uint value)
+    {
+        Header(id, EExpress.eeExpressType_UnsignedInteger, 4);
+        _writer.Write(value);
+        return this;
+    }
+
     public ExpressWriter Long(EExpress id, long value)
     {
         Header(id, EExpress.eeExpressType_Long, 8);

@@ -59,7 +59,7 @@ namespace ControlServer
         private static readonly List<Session> Sessions = new();
         private static readonly List<IPAddress> Listeners = new();
         private static TextWriter _log;
-        private static Timer _timer;
+        private static Timer _timer, _meterTimer;
         private static int _ticks;
 
         public static Model Model { get; private set; }
@@ -78,6 +78,8 @@ namespace ControlServer
                 new Thread(() => Accept(listener)) { IsBackground = true }.Start();
             }
             _timer = new Timer(_ => { lock (Sync) Tick(); }, null, 1000, 1000);
+            // The peak meter levels, ten times a second (not logged).
+            _meterTimer = new Timer(_ => { lock (Sync) ToAll(Model.MeterStream()); }, null, 100, 100);
         }
 
         public static void Log(string text)
@@ -140,6 +142,14 @@ namespace ControlServer
         {
             foreach (var session in Active)
                 session.SendExpress(session.Panels.Keys.First(), w);
+        }
+
+        /// <summary>Express for every panel of every active connection (a panel's own data, such as visual links).</summary>
+        public static void ToEveryPanel(ExpressWriter w)
+        {
+            foreach (var session in Active)
+                foreach (var id in session.Panels.Keys)
+                    session.SendExpress(id, w);
         }
 
         public static void TextTo(int panelNumber, string text)

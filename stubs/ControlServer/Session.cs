@@ -294,7 +294,7 @@ internal sealed class Session
         SendText(id, $"Connected to the ControlServer stand-in as panel {link.Number}{(User != null ? ", user " + User : "")}");
     }
 
-    /// <summary>Called every second: logs missing handshake replies and ends a silent firmware push.</summary>
+    /// <summary>Called every second: logs missing handshake replies and ends a firmware push the client left silent.</summary>
     public void Tick()
     {
         foreach (var link in Panels.Values.Where(l => l.EnquiredAt < DateTime.UtcNow.AddSeconds(-2)))
@@ -305,7 +305,8 @@ internal sealed class Session
                 Server.Log($"{Remote} [{link.Id}] no reply after 2 s: {string.Join(", ", missing)}");
             link.EnquiredAt = DateTime.MaxValue;
         }
-        if (_firmware != null && _firmware.LastActivity < DateTime.UtcNow.AddSeconds(-10))
+        // At attention the client waits for the operator to confirm and authenticate: no time-out there.
+        if (_firmware != null && _firmware.Stage != "attention" && _firmware.LastActivity < DateTime.UtcNow.AddSeconds(-10))
         {
             Server.Log($"{Remote} firmware push aborted: no reply for 10 s (stage {_firmware.Stage})");
             _firmware = null;
