@@ -403,22 +403,75 @@ internal sealed class Session
             _offset += count;
         }
 
+        /// <summary>
+        /// The package: first the updater as a Framework entry (the client's InstallUpdate copies the
+        /// first entry to vsmPanel.Update.exe and starts it), then the update's content.
+        /// </summary>
         private static byte[] BuildPackage(PanelLink link, ushort classId, ushort version)
         {
-            var content = Path.Combine(Path.GetTempPath(), $"ControlServer-update-{link.Number}.txt");
+            var folder = Path.Combine(Path.GetTempPath(), $"ControlServer-update-{link.Number}");
+            Directory.CreateDirectory(folder);
+            var updater = Path.Combine(folder, "vsmPanel.Update.exe");
+            var content = Path.Combine(folder, "update.txt");
+            File.WriteAllBytes(updater, Updater());
             File.WriteAllText(content, $"vsmPanel update {version:X4} for panel {link.Number} ({link.Name}), made {DateTime.Now:O}\n");
             try
             {
+                var fileVersion = new Version(version >> 8, version & 0xFF);
                 var package = new PflPackage("vsmPanel", classId, version,
-                    new[] { new FileEntry(content, null, FileEntryType.Content, new Version(version >> 8, version & 0xFF)) });
+                    new[] { new FileEntry(updater, null, FileEntryType.Framework, fileVersion), new FileEntry(content, null, FileEntryType.Content, fileVersion) });
                 using var stream = new MemoryStream();
                 PflWriter.Write(package, stream);
                 return stream.ToArray();
             }
             finally
             {
-                File.Delete(content);
+                Directory.Delete(folder, true);
             }
+        }
+
+        /// <summary>
+        /// The stand-in updater: the smallest Windows program (32-bit PE, GUI subsystem, loaded at
+        /// 0x400000) whose code is ExitProcess(0) from kernel32.dll. It installs nothing, so the
+        /// client quits at the end of its countdown and is not updated.
+        /// </summary>
+        private static byte[] Updater()
+        {
+            const uint imageBase = 0x400000, text = 0x1000, imports = 0x1010, lookup = 0x1040, address = 0x1048, hintName = 0x1050, dll = 0x1060;
+            var image = new byte[0x400];
+            var w = new BinaryWriter(new MemoryStream(image));
+            w.Write((ushort)0x5A4D); // MZ
+            w.Seek(0x3C, SeekOrigin.Begin);
+            w.Write(0x40); // e_lfanew
+            w.Write(0x00004550); // PE\0\0
+            // COFF header: i386, one section, optional header size, executable 32-bit image without relocations.
+            w.Write((ushort)0x14C); w.Write((ushort)1); w.Write(0); w.Write(0); w.Write(0); w.Write((ushort)0xE0); w.Write((ushort)0x0103);
+            // Optional header (PE32): code size, entry point, bases, alignments, versions 6.0, sizes, GUI subsystem, NX and no SEH.
+            w.Write((ushort)0x10B); w.Write((ushort)0); w.Write(0x200); w.Write(0); w.Write(0);
+            w.Write(text); w.Write(text); w.Write(text); w.Write(imageBase); w.Write(0x1000); w.Write(0x200);
+            w.Write((ushort)6); w.Write((ushort)0); w.Write(0); w.Write((ushort)6); w.Write((ushort)0); w.Write(0);
+            w.Write(0x2000); w.Write(0x200); w.Write(0); w.Write((ushort)2); w.Write((ushort)0x0500);
+            w.Write(0x100000); w.Write(0x1000); w.Write(0x100000); w.Write(0x1000); w.Write(0); w.Write(16);
+            for (var i = 0; i < 16; i++)
+            {
+                // Data directories: 1 the import table, 12 the import address table.
+                w.Write(i == 1 ? imports : i == 12 ? address : 0);
+                w.Write(i == 1 ? 40 : i == 12 ? 8 : 0);
+            }
+            // One section, .text, readable, writable (the loader fills its address table) and executable.
+            w.Write(".text\0\0\0"u8.ToArray()); w.Write(0x200); w.Write(text); w.Write(0x200); w.Write(0x200); w.Write(0); w.Write(0); w.Write(0); w.Write(0xE0000020);
+            // Code: push 0; call [ExitProcess]; int3.
+            w.Seek(0x200, SeekOrigin.Begin);
+            w.Write(new byte[] { 0x6A, 0x00, 0xFF, 0x15 }); w.Write(imageBase + address); w.Write((byte)0xCC);
+            // Import descriptor for kernel32.dll (and the null one after it), lookup and address tables, hint/name, DLL name.
+            w.Seek((int)(0x200 + imports - text), SeekOrigin.Begin);
+            w.Write(lookup); w.Write(0); w.Write(0); w.Write(dll); w.Write(address);
+            w.Seek((int)(0x200 + lookup - text), SeekOrigin.Begin);
+            w.Write(hintName); w.Write(0); w.Write(hintName); w.Write(0);
+            w.Write((ushort)0); w.Write("ExitProcess\0"u8.ToArray());
+            w.Seek((int)(0x200 + dll - text), SeekOrigin.Begin);
+            w.Write("kernel32.dll\0"u8.ToArray());
+            return image;
         }
     }
 }
