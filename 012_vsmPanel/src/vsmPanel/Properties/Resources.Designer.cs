@@ -4,7 +4,7 @@ namespace vsmPanel.Properties {
 
     [global::System.CodeDom.Compiler.GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCode]
-    internal class Resources {
+    public class Resources {
         private static global::System.Resources.ResourceManager resourceMan;
         private static global::System.Globalization.CultureInfo resourceCulture;
 
@@ -50,7 +50,7 @@ namespace vsmPanel.Properties {
             }
         }
         
-        internal static string ActiveHostLabel {
+        public static string ActiveHostLabel {
             get {
                 return ResourceManager.GetString("ActiveHostLabel", resourceCulture);
             }
@@ -320,13 +320,13 @@ namespace vsmPanel.Properties {
             }
         }
         
-        internal static string ConnectedState {
+        public static string ConnectedState {
             get {
                 return ResourceManager.GetString("ConnectedState", resourceCulture);
             }
         }
         
-        internal static string ConnectingState {
+        public static string ConnectingState {
             get {
                 return ResourceManager.GetString("ConnectingState", resourceCulture);
             }
@@ -806,7 +806,7 @@ namespace vsmPanel.Properties {
             }
         }
 
-        internal static string LocalHostNameLabel {
+        public static string LocalHostNameLabel {
             get {
                 return ResourceManager.GetString("LocalHostNameLabel", resourceCulture);
             }
@@ -1412,13 +1412,13 @@ namespace vsmPanel.Properties {
             }
         }
         
-        internal static string StorageObjectIndexLabel {
+        public static string StorageObjectIndexLabel {
             get {
                 return ResourceManager.GetString("StorageObjectIndexLabel", resourceCulture);
             }
         }
         
-        internal static string StorageObjectLabel {
+        public static string StorageObjectLabel {
             get {
                 return ResourceManager.GetString("StorageObjectLabel", resourceCulture);
             }
