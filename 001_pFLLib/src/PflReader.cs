@@ -87,7 +87,7 @@ namespace pFLLib
         var dinfo = new DirectoryInfo(path);
         var ds = new DirectorySecurity();
 
-        var user = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+        var user = WindowsIdentity.GetCurrent().User;
         var fsRule = new FileSystemAccessRule(user, FileSystemRights.FullControl, InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit, PropagationFlags.InheritOnly, AccessControlType.Allow);
         ds.SetAccessRule(fsRule);
 
