@@ -165,7 +165,7 @@ namespace vsmPanel.Lib.Controls.Forms
 			{
 				m_eFormat = value;
 				// Layout for each format is applied only here. OnEnabledChanged shows or hides
-				// both pickers without consulting Format.
+				// the pickers that Format uses.
 				if (Enabled)
 				{
 					switch (value)
@@ -256,8 +256,8 @@ namespace vsmPanel.Lib.Controls.Forms
 			base.OnEnabledChanged(e);
 
 			// Hide time and date pickers while disabled; OnPaint draws their values instead
-			dateTimePickerDate.Visible = Enabled;
-			dateTimePickerTime.Visible = Enabled;
+			dateTimePickerDate.Visible = Enabled && (Format & EFormat.Date) != 0;
+			dateTimePickerTime.Visible = Enabled && (Format & EFormat.Time) != 0;
 		}
 
 		protected override void OnPaint(PaintEventArgs e)
