@@ -23,17 +23,17 @@ namespace Lanrotor.Common.Types
                 switch (x.Type)
                 {
                     case VariantType.Int32:
-                        // The subtraction can overflow for far-apart values, e.g. int.MinValue
-                        // minus 1 wraps positive and flips the sign.
-                        return Math.Sign(x.AsInt32() - y.AsInt32());
+                        // Compares the values directly, so far-apart values such as int.MinValue
+                        // and int.MaxValue keep their order.
+                        return x.AsInt32().CompareTo(y.AsInt32());
                     case VariantType.Int64:
-                        return Math.Sign(x.AsInt64() - y.AsInt64());
+                        return x.AsInt64().CompareTo(y.AsInt64());
                     case VariantType.Single:
-                        // Math.Sign throws ArithmeticException on NaN, so comparing NaN values
-                        // throws.
-                        return Math.Sign(x.AsSingle() - y.AsSingle());
+                        // CompareTo orders NaN before all other values, so comparing NaN values
+                        // does not throw.
+                        return x.AsSingle().CompareTo(y.AsSingle());
                     case VariantType.Double:
-                        return Math.Sign(x.AsDouble() - y.AsDouble());
+                        return x.AsDouble().CompareTo(y.AsDouble());
                     case VariantType.Bool:
                         var xInt = (x.AsBool() == true) ? 1 : 0;
                         var yInt = (y.AsBool() == true) ? 1 : 0;

@@ -45,6 +45,15 @@ public class VariantTests
     }
 
     [Fact]
+    public void Comparer_orders_far_apart_numbers_and_nan_without_overflow()
+    {
+        Assert.True(VariantComparer.Compare(new Variant(int.MinValue), new Variant(int.MaxValue)) < 0);
+        Assert.True(VariantComparer.Compare(new Variant(long.MaxValue), new Variant(long.MinValue)) > 0);
+        Assert.True(VariantComparer.Compare(new Variant(float.NaN), new Variant(1f)) < 0);
+        Assert.Equal(0, VariantComparer.Compare(new Variant(double.PositiveInfinity), new Variant(double.PositiveInfinity)));
+    }
+
+    [Fact]
     public void Equality_comparer_keeps_equal_values_of_one_type_only_once()
     {
         var set = new HashSet<Variant>(new VariantEqualityComparer())
