@@ -37,8 +37,8 @@ public struct IntegerVector
 
     public int LengthApproximate
     {
-        // The plain sum of X and Y, with no absolute values: (3,-3) gives 0.
-        get { return X + Y; }
+        // The sum of the absolute values of X and Y: (3,-3) gives 6.
+        get { return Math.Abs(X) + Math.Abs(Y); }
     }
 
     public void Negate()
