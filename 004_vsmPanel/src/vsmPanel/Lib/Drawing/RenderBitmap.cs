@@ -219,14 +219,16 @@ public class RenderBitmap : IDisposable
     }
 
     /// <summary>
-    /// Both corners are included. All four coordinates are first clamped into the bitmap, and after
-    /// that x1 &lt;= x2 and y1 &lt;= y2 are expected.
+    /// Both corners are included. A rectangle wholly outside the bitmap draws nothing; otherwise all
+    /// four coordinates are clamped into the bitmap, and after that x1 &lt;= x2 and y1 &lt;= y2 are
+    /// expected.
     /// </summary>
     public unsafe void FillRectangle(int x1, int y1, int x2, int y2, ColorArgb color)
     {
         int xMax = PixelWidth - 1;
         int yMax = PixelHeight - 1;
         ColorArgb* bitsPtr = BitsPtr;
+        if (x2 < 0 || y2 < 0 || x1 > xMax || y1 > yMax) return;
         x1 = Math.Max(x1, 0);
         y1 = Math.Max(y1, 0);
         x2 = Math.Max(x2, 0);
@@ -330,7 +332,7 @@ public class RenderBitmap : IDisposable
         // Destination rows step by width and source rows by sourceWidth, since the two bitmaps can
         // differ in width.
         ColorArgb* destPtr = bits + destRect.Y * width + destRect.X;
-        ColorArgb* sourcePtr = sourceBits + sourceRect.Y * sourceWidth + sourceRect.X;
+        ColorArgb* sourcePtr = sourceBits + (sourceRect.Y + destRect.Y - destY) * sourceWidth + sourceRect.X + destRect.X - destX;
         // Without blending each row is copied whole. Otherwise each source pixel is blended over
         // the destination pixel.
         if (BlendMode == RenderBitmapBlendMode.None)
@@ -564,7 +566,7 @@ public class RenderBitmap : IDisposable
         int byteCount = destRect.Width * 4;
 
         ColorArgb* destPtr = bits + destRect.Y * width + destRect.X;
-        ColorArgb* sourcePtr = bits + sourceRect.Y * width + sourceRect.X;
+        ColorArgb* sourcePtr = bits + (sourceRect.Y + destRect.Y - destY) * width + sourceRect.X + destRect.X - destX;
 
         for (int y = destRect.Y; y < destRect.Bottom; ++y)
         {
@@ -575,8 +577,8 @@ public class RenderBitmap : IDisposable
     }
 
     /// <summary>
-    /// Starts at the last row of both rectangles and moves up, so each row is read before a
-    /// downward move overwrites it.
+    /// Starts at the last row of the clipped destination and its matching source row and moves up,
+    /// so each row is read before a downward move overwrites it.
     /// </summary>
     private unsafe void MoveBitsBottomUp(int destX, int destY, IntegerRect sourceRect)
     {
@@ -592,7 +594,7 @@ public class RenderBitmap : IDisposable
         int byteCount = destRect.Width * 4;
 
         ColorArgb* destPtr = bits + (destRect.Bottom - 1) * width + destRect.X;
-        ColorArgb* sourcePtr = bits + (sourceRect.Bottom - 1) * width + sourceRect.X;
+        ColorArgb* sourcePtr = bits + (sourceRect.Y + destRect.Bottom - 1 - destY) * width + sourceRect.X + destRect.X - destX;
 
         for (int y = destRect.Y; y < destRect.Bottom; ++y)
         {
