@@ -1,4 +1,5 @@
 using System.Xml.Linq;
+using vsmPanel.Lib;
 using vsmPanel.Lib.Drawing;
 using vsmPanel.Lib.Xml;
 using Xunit;
@@ -39,5 +40,21 @@ public class XmlTests
         Assert.True(xml.Child("IsClickable").Value(true));
         Assert.Equal(1.5, xml.Element("Point").Attrib("X").Value(0.0));
         Assert.Equal(0.0, xml.Element("Point").Attrib("Y").Value(0.0));
+    }
+
+    public class XmlMarked
+    {
+        [StringConversion.Xml]
+        public int[] Numbers { get; set; }
+    }
+
+    [Fact]
+    public void StringConversionRoundTripsXmlMarkedPropertiesAndSkipsNull()
+    {
+        var read = new XmlMarked();
+        StringConversion.ConvertFromString(read, StringConversion.ConvertToString(new XmlMarked { Numbers = new[] { 1, 2 } }), false);
+
+        Assert.Equal(new[] { 1, 2 }, read.Numbers);
+        Assert.Equal("", StringConversion.ConvertToString(new XmlMarked()));
     }
 }

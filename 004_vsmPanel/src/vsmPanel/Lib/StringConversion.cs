@@ -64,6 +64,10 @@ public static class StringConversion
     {
         if (bXml)
         {
+            if (oValue == null)
+            {
+                return null;
+            }
             XmlSerializer oSerializer = new XmlSerializer(oValue.GetType());
             StringBuilder oStringBuilder = new StringBuilder();
             // The writer must be closed before reading the builder, or the buffered XML may be
@@ -117,8 +121,8 @@ public static class StringConversion
                     string valueAsString = null;
                     if (System.Attribute.GetCustomAttribute(oProperty, typeof(XmlAttribute)) != null)
                     {
-                        // A null value passed here makes GetType fail, so an XML member holding
-                        // null must not reach this call.
+                        // A null value yields no string, so an XML member holding null is not
+                        // written.
                         valueAsString = ConvertObjectToString(value, true, null);
                     }
                     else
@@ -189,7 +193,7 @@ public static class StringConversion
             {
                 if (System.Attribute.GetCustomAttribute(oProperty, typeof(StringConversion.XmlAttribute)) != null)
                 {
-                    value = ConvertStringToObject(sValue, true, null, oProperty.PropertyType);
+                    value = ConvertStringToObject(UnescapeString(sValue), true, null, oProperty.PropertyType);
                 }
                 else
                 {
@@ -222,7 +226,7 @@ public static class StringConversion
         {
             if (System.Attribute.GetCustomAttribute(oField, typeof(StringConversion.XmlAttribute)) != null)
             {
-                // Unlike the property path, XML field values are unescaped before deserializing.
+                // As in the property path, XML field values are unescaped before deserializing.
                 value = ConvertStringToObject(UnescapeString(sValue), true, null, oField.FieldType);
             }
             else
