@@ -85,9 +85,15 @@ public class StringParser
             throw new StringParseException(ex.Message);
         }
 
-        // Parsing happens outside the try block, so an empty digit run or overflow throws
-        // FormatException or OverflowException rather than StringParseException.
-        return int.Parse(value.ToString());
+        // An empty digit run or overflow is reported as StringParseException.
+        try
+        {
+            return int.Parse(value.ToString());
+        }
+        catch (Exception ex)
+        {
+            throw new StringParseException(ex.Message);
+        }
     }
 
     /// <summary>
