@@ -111,13 +111,14 @@ public static class Tools
     /// <exception cref="System.DivideByZeroException">If divider is 0.</exception>
     public static int RoundTo(int nNumber, int nDivider)
     {
-        // For a negative number the remainder is negative, so it always takes the first branch:
-        // RoundTo(-7, 5) gives -5.
+        // For a negative number the remainder is moved into the positive range first:
+        // RoundTo(-7, 5) gives -5 and RoundTo(-8, 5) gives -10.
         int rest = nNumber % nDivider;
+        if (rest < 0)
+            rest += nDivider;
 
-        // Halves round up: RoundTo(12, 5): remainder 2 < 2 fails, so the result is 15; RoundTo(11,
-        // 5) gives 10.
-        if (rest < (nDivider / 2))
+        // Halves round up: RoundTo(12, 5) gives 10; RoundTo(13, 5) gives 15.
+        if (rest < (nDivider - rest))
             nNumber -= rest;
         else
             nNumber += (nDivider - rest);
