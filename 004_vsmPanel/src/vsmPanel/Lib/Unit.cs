@@ -262,9 +262,13 @@ public static class Unit
         }
         else
         {
-            // k's result is read with .Value even when it is None, which yields default(U) instead
-            // of None.
-            return s(unit.Value, k(unit.Value).Value).ToUnit();
+            // k's result is checked first, so an empty intermediate Unit gives None.
+            Unit<U> inner = k(unit.Value);
+            if (!inner.HasValue)
+            {
+                return Unit<TResult>.None;
+            }
+            return s(unit.Value, inner.Value).ToUnit();
         }
     }
 
