@@ -11,7 +11,7 @@ namespace vsmPanel.Remote.Messages
         public override byte[] Render(int s101Identifier)
         {
             byte[] pageButtonDownMessage = null;
-            if (Hint == RemoteMessageHint.PageButtonDown)
+            if (Hint == RemoteMessageHint.PanelButtonDown)
             {
                 if (ButtonIndex < 128)
                 {
