@@ -118,6 +118,21 @@ public class DiscoverableHostTests
     }
 
     [Fact]
+    public void GetProperties_CutsALongLocationToFitItsField()
+    {
+        var store = new Store { Location = new string('L', 300) };
+        using DiscoverableHost host = CreateLoopbackHost(store);
+        using UdpClient client = Client();
+
+        byte[] request = Request(0x13, Message.GetProperties);
+        client.Send(request, request.Length, new IPEndPoint(IPAddress.Loopback, HostPort));
+        List<Field> fields = Answer(client, 0x13);
+
+        Assert.Equal(new string('L', 250), fields.Single(f => f.Id == FieldId.MSHNET_LOCATION).Text);
+        Assert.Equal("Left desk", fields.Single(f => f.Id == FieldId.MSHNET_COMMENT).Text);
+    }
+
+    [Fact]
     public void SetProperties_HandsTheFieldsToTheStoreAndAnswers()
     {
         var store = new Store();

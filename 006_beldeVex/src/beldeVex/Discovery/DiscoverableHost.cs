@@ -110,6 +110,7 @@ namespace vsmPanel.Discovery
 						discoverableHost.Dispose();
 					}
 				}
+				s_instances = null;
 			}
 		}
 
@@ -536,8 +537,8 @@ namespace vsmPanel.Discovery
 			{
 				p = EnterString(p, fieldName);
 			}
-			// data field:
-			p = EnterString(p, data);
+			// data field, no longer than the one-byte field length can still count:
+			p = EnterString(p, data, Math.Max(0, byte.MaxValue - 1 - (int)(p - pBuffer)));
 
 			byte uFieldLength = (byte)(p - pBuffer);
 			pBuffer[2] = uFieldLength;
@@ -949,15 +950,15 @@ namespace vsmPanel.Discovery
 				_debugOut.Print(format, args);
 		}
 
-		unsafe private static byte* EnterString(byte* pBuffer, string str)
+		unsafe private static byte* EnterString(byte* pBuffer, string str, int maxLength = byte.MaxValue)
 		{
 			if (str != null)
 			{
-				byte uLength = (byte)str.Length;
+				byte uLength = (byte)Math.Min(str.Length, maxLength);
 				*pBuffer++ = uLength;
-				foreach (char c in str)
+				for (int i = 0; i < uLength; ++i)
 				{
-					*pBuffer++ = (byte)c;
+					*pBuffer++ = (byte)str[i];
 				}
 			}
 			else
@@ -1038,6 +1039,11 @@ namespace vsmPanel.Discovery
 
 		unsafe public void Dispose()
 		{
+			if (_timer != null)
+			{
+				_timer.Dispose();
+				_timer = null;
+			}
 			if (_socket != null)
 			{
 				Lib.Tools.Try(() => _socket.Shutdown(SocketShutdown.Both));
