@@ -50,6 +50,7 @@ namespace Lanrotor.Common.Threading
                 // Set in finally so the task counts as completed even when it throws; the
                 // exception still propagates to the dispatcher.
                 _isCompleted = true;
+                Thread.MemoryBarrier();
 
                 // Signals only a handle that already exists; a handle created later is handled in
                 // AsyncWaitHandle.
@@ -70,12 +71,14 @@ namespace Lanrotor.Common.Threading
             {
                 // A handle first created after completion would never be signalled, so it is set
                 // here.
-                if (_isCompleted && !_waitHandle.IsValueCreated)
+                var handle = _waitHandle.Value;
+                Thread.MemoryBarrier();
+                if (_isCompleted)
                 {
-                    _waitHandle.Value.Set();
+                    handle.Set();
                 }
 
-                return _waitHandle.Value.WaitHandle;
+                return handle.WaitHandle;
             }
         }
 
