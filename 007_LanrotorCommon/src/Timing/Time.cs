@@ -5,8 +5,9 @@ using System.Runtime.CompilerServices;
 namespace Lanrotor.Common.Timing
 {
     /// <summary>
-    /// Converts between Stopwatch ticks and wall units. Each conversion multiplies before dividing,
-    /// so precision finer than one tick is kept until the final division.
+    /// Converts between Stopwatch ticks and wall units. Each conversion takes whole seconds apart
+    /// and multiplies only the rest before dividing, so long spans do not overflow and precision
+    /// finer than one tick is kept until the final division.
     /// </summary>
     public static class Time
     {
@@ -33,19 +34,19 @@ namespace Lanrotor.Common.Timing
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        internal static long TicksToNanoseconds(long ticks, long frequency) => (ticks * OneSecondAsNanoseconds) / frequency;
+        internal static long TicksToNanoseconds(long ticks, long frequency) => (ticks / frequency) * OneSecondAsNanoseconds + ((ticks % frequency) * OneSecondAsNanoseconds) / frequency;
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        internal static long TicksToMilliseconds(long ticks, long frequency) => (ticks * OneSecondAsNanoseconds) / frequency / OneMillisecondAsNanoseconds;
+        internal static long TicksToMilliseconds(long ticks, long frequency) => TicksToNanoseconds(ticks, frequency) / OneMillisecondAsNanoseconds;
 
         /// <summary>
         /// Example: at 10_000_000 ticks per second, 1_500 ns gives 15 ticks. Anything under 100 ns
         /// truncates to 0.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        internal static long NanosecondsToTicks(long nanoseconds, long frequency) => (nanoseconds * frequency) / OneSecondAsNanoseconds;
+        internal static long NanosecondsToTicks(long nanoseconds, long frequency) => (nanoseconds / OneSecondAsNanoseconds) * frequency + ((nanoseconds % OneSecondAsNanoseconds) * frequency) / OneSecondAsNanoseconds;
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        internal static long MillisecondsToTicks(long milliseconds, long frequency) => (milliseconds * OneMillisecondAsNanoseconds * frequency) / OneSecondAsNanoseconds;
+        internal static long MillisecondsToTicks(long milliseconds, long frequency) => (milliseconds / 1000) * frequency + ((milliseconds % 1000) * frequency) / 1000;
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using Lanrotor.Common.Threading;
+using Lanrotor.Common.Timing;
 using Xunit;
 
 namespace vsmPanel.Tests.Lanrotor;
@@ -72,5 +73,13 @@ public class AgentTests
 
         agent.Join();
         Assert.All(ticks, thread => Assert.Equal(agentThread, thread));
+    }
+
+    [Fact]
+    public void Span_of_an_hour_keeps_its_length_in_every_unit()
+    {
+        Assert.Equal(3_600_000, Span.FromMilliseconds(3_600_000).TotalMilliseconds);
+        Assert.Equal(3_600_000_000_000, Span.FromMilliseconds(3_600_000).TotalNanoseconds);
+        Assert.Equal(3_600_000, Span.FromNanoseconds(3_600_000_000_000).TotalMilliseconds);
     }
 }
