@@ -112,7 +112,17 @@ namespace vsmPanel.Services
                 xw.WriteEndAttribute();
                 // The formatted text goes through WriteString, so markup characters in it are
                 // escaped and cannot break the Entry element.
-                xw.WriteString(string.Format(_format, _parameters));
+                string text;
+                try
+                {
+                    text = string.Format(_format, _parameters);
+                }
+                catch (FormatException)
+                {
+                    text = _format;
+                }
+
+                xw.WriteString(text);
                 xw.WriteEndElement();
                 xw.WriteWhitespace(Environment.NewLine);
                 xw.Close();
