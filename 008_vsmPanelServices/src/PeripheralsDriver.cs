@@ -150,18 +150,26 @@ namespace vsmPanel.Services
                 byte[] buffer = state.Buffer;
 
                 int bytesRead = stream.EndRead(result);
-                for (int i = 0; i < bytesRead; i++)
+                try
                 {
-                    _framing.ReceiveByte(buffer[i]);
+                    for (int i = 0; i < bytesRead; i++)
+                    {
+                        _framing.ReceiveByte(buffer[i]);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // A failure in framing or in a handler drops these bytes; reading carries on.
+                    DebugOut.TraceLine(ex.ToString());
                 }
 
-                // Any exception, including the one raised when Dispose closes the port, ends the
-                // chain of reads for good without notice.
+                // An exception from the port itself, including the one raised when Dispose closes
+                // the port, ends the chain of reads.
                 stream.BeginRead(state.Buffer, 0, state.Buffer.Length, Callback_Read, state);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // ignored
+                DebugOut.TraceLine(ex.ToString());
             }
         }
 
@@ -175,9 +183,9 @@ namespace vsmPanel.Services
                 int bytesRead = e.Length;
                 bool bNoTrace = false;
 
-                // The check requires Length of at least 2, but this reads bytes 2 and 3 of Data.
+                // A state frame needs Length of at least 3: this reads bytes 2 and 3 of Data (0 is BOF).
                 // The byte at 3 is cast to PeripheralsState, where 2 means On.
-                if (buffer[2] == 0x15)
+                if (bytesRead >= 3 && buffer[2] == 0x15)
                 {
                     PeripheralsState peripheralsState = (PeripheralsState) buffer[3];
                     // Any state other than On stops ordinary messages from being passed on. The
