@@ -101,7 +101,7 @@ namespace vsmPanel.Base
 					}
 					else
 					{
-						_baseFileTime = current;
+						_baseFileTime = current - _adjustmentTicks;
 						// Small drifts are corrected one-eighth at a time, so a 40 ms error shifts
 						// the clock by 5 ms per sync.
 						_adjustmentTicks += offset / 8;
