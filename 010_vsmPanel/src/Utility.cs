@@ -217,9 +217,9 @@ namespace vsmPanel
                 .Where(property => property.CanRead && property.CanWrite);
 
 
-            // When the target is the source type or derives from it, every target property also
+            // When the source is the target type or derives from it, every target property also
             // exists on the source and can be read directly.
-            if (targetType == sourceType || targetType.IsSubclassOf(sourceType))
+            if (targetType == sourceType || sourceType.IsSubclassOf(targetType))
             {
                 foreach (var targetProperty in targetProperties)
                 {
