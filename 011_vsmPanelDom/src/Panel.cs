@@ -523,7 +523,8 @@ namespace vsmPanel.Dom
                     var oldLayoutButtonIndex = LayoutButtons[index].ButtonIndex;
                     if ((oldLayoutButtonIndex >= 0 && oldLayoutButtonIndex < LayoutButtons.Count &&
                         LayoutButtons[oldLayoutButtonIndex] != LayoutButtons[index]) ||
-                        (LayoutButtons[oldLayoutButtonIndex] == null || oldLayoutButtonIndex == index))
+                        (oldLayoutButtonIndex < 0 || oldLayoutButtonIndex >= LayoutButtons.Count ||
+                        LayoutButtons[oldLayoutButtonIndex] == null || oldLayoutButtonIndex == index))
                     {
                         LayoutButtons[index].Hidden = true;
                     }
