@@ -430,6 +430,15 @@ public partial class PanelButton : PanelElement
                 }
 
                 _gadget.Target = null;
+
+                if (oldGadget is not null)
+                {
+                    var gadgetProperties = this.GetType().GetProperties().Where(property => property.Name.StartsWith("Parameter")).Select(property => property.Name);
+                    foreach (var propertyName in gadgetProperties)
+                    {
+                        OnPropertyChanged(propertyName);
+                    }
+                }
             }
 
             // This is raised on every gadget node, because neither the attach path nor the detach
