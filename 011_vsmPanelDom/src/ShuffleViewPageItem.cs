@@ -793,17 +793,18 @@ namespace vsmPanel.Dom
             if (period < 100) period = 100;
             if (period > 5000) period = 5000;
 
+            _cycle = true;
+            int generation = ++_periodicGeneration;
             Thread th = new Thread(() =>
             {
                 // The loop runs inside the lock, so StopPeriodic blocks until the current sleep
                 // ends and the loop exits.
                 lock (_lockPeriodic)
                 {
-                    // Setting the flag inside the thread means a StopPeriodic that runs before the
-                    // thread gets the lock can be undone when the thread starts.
-                    _cycle = true;
+                    // The flag is set before the thread starts, and a newer start changes the
+                    // generation, so a thread that gets the lock late ends at once.
                     int n = 0;
-                    while (_cycle)
+                    while (_cycle && generation == _periodicGeneration)
                     {
                         string n_str = "_" + n.ToString();
                         var s1 = new SignalGroup(this, SignalType.Source);
@@ -870,10 +871,12 @@ namespace vsmPanel.Dom
                     }
                 }
             });
+            th.IsBackground = true;
             th.Start();
         }
 
         private bool _cycle;
+        private volatile int _periodicGeneration;
         /// <summary>
         /// Sets up a single source group and seven targets, then moves every target's source
         /// identifier through 0 to 5 on a background thread. The period is clamped like in
@@ -884,6 +887,8 @@ namespace vsmPanel.Dom
             StopPeriodic();
             if (period < 100) period = 100;
             if (period > 5000) period = 5000;
+            _cycle = true;
+            int generation = ++_periodicGeneration;
             SetSource_One_0_5(1);
             _target.GenerateDebugData(1000, "Stream (A)", new[]
             {
@@ -928,9 +933,8 @@ namespace vsmPanel.Dom
             {
                 lock (_lockPeriodic)
                 {
-                    _cycle = true;
                     int n = 0;
-                    while (_cycle)
+                    while (_cycle && generation == _periodicGeneration)
                     {
                         foreach (var signal in _target.Signals)
                         {
@@ -950,6 +954,7 @@ namespace vsmPanel.Dom
             });
             // Raised once before the thread starts so the initial data is shown right away.
             OnPropertyChanged(nameof(PageItem));
+            th.IsBackground = true;
             th.Start();
         }
 
