@@ -23,7 +23,10 @@ class CellPanel : Panel
     var panel = (CellPanel)obj;
 
     if (e.OldValue != e.NewValue)
+    {
+      panel.InvalidateArrange();
       panel.UpdateLayout();
+    }
   }
 
   protected override Size MeasureOverride(Size availableSize)
