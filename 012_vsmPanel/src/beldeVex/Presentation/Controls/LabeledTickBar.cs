@@ -281,7 +281,7 @@ namespace vsmPanel.Presentation.Controls
 							var label = GetFormattedLabelAt(ticks[i], formattedLabelTypeface);
 							if (label != null)
 							{
-								var labelBounds = new Rect(startPoint.X + tickLength + 1,
+								var labelBounds = new Rect(tickLength < 0 ? startPoint.X + tickLength - 1 - label.Width : startPoint.X + tickLength + 1,
 									y - label.Height / 2,
 									label.Width,
 									label.Height);
@@ -323,7 +323,7 @@ namespace vsmPanel.Presentation.Controls
 						var label = GetFormattedLabelAt(value, formattedLabelTypeface);
 						if (label != null)
 						{
-							var labelBounds = new Rect(startPoint.X + tickLength + 1,
+							var labelBounds = new Rect(tickLength < 0 ? startPoint.X + tickLength - 1 - label.Width : startPoint.X + tickLength + 1,
 								y - label.Height / 2,
 								label.Width,
 								label.Height);
