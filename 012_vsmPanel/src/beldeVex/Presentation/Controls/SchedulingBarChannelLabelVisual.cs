@@ -110,6 +110,7 @@ public sealed class SchedulingBarChannelLabelVisual : Control
         }
         
         CreateBrushes(label);
+        _isCollapsed = label.IsCollapsed;
         
         // if label is selected and uncollapsed
         if (_isSelected && !_isCollapsed)
@@ -374,7 +375,7 @@ public sealed class SchedulingBarChannelLabelVisual : Control
     /// <param name="e">Parametry eventu.</param>
     private void ChannelLabelVisual_MouseDoubleClick(object sender, MouseButtonEventArgs e)
     {
-        _isCollapsed = !_isCollapsed;
+        _isCollapsed = !Label!.IsCollapsed;
         // Stores collapse state on the shared model so the host can resize the row before the
         // event reaches it.
         Label!.IsCollapsed = _isCollapsed;
