@@ -75,9 +75,8 @@ namespace vsmPanel.Presentation.Controls
                 }
                 ClearHandlers();
                 // Copies the other item's subscribers onto this one, so listeners of the replaced
-                // item keep receiving label edits. GetInvocationList throws if the other item has
-                // no subscribers.
-                foreach (Delegate hdlr in otherDragSource.LabelEntered.GetInvocationList())
+                // item keep receiving label edits. An item with no subscribers adds none.
+                foreach (Delegate hdlr in otherDragSource.LabelEntered?.GetInvocationList() ?? Array.Empty<Delegate>())
                 {
                     LabelEntered += (EventHandler<LabelEnteredArgs>)hdlr;
                 }
