@@ -323,8 +323,7 @@ public partial class StorageListEditor
     /// <param name="e">Event params.</param>
     private void GridSplitter_MouseEnter(object sender, MouseEventArgs e)
     {
-        // Setting OverrideCursor affects the whole application. MouseLeave sets it to Arrow rather
-        // than clearing it to null.
+        // Setting OverrideCursor affects the whole application. MouseLeave clears it to null.
         Mouse.OverrideCursor = Cursors.SizeWE;
     }
 
@@ -335,7 +334,7 @@ public partial class StorageListEditor
     /// <param name="e">Event params.</param>
     private void GridSplitter_MouseLeave(object sender, MouseEventArgs e)
     {
-        Mouse.OverrideCursor = Cursors.Arrow;
+        Mouse.OverrideCursor = null;
     }
 
     /// <summary>
