@@ -119,6 +119,7 @@ public class ValueClickerEx : Control
   private static void TrailingDigitCountPropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
   {
     var clicker = (ValueClickerEx)obj;
+    clicker.CalculateDigitCount(clicker.Value);
     clicker.DrawCells();
     clicker.UpdateCells();
   }
@@ -203,10 +204,14 @@ public class ValueClickerEx : Control
     // display.
     clicker.CalculateDigitCount(minimum);
 
-    // Assigning Value raises ValueChanged and updates the cells, but does not redraw them;
-    // redrawing happens only in the else branch.
+    // Assigning Value raises ValueChanged and updates the cells; the cells are redrawn in
+    // both branches.
     if (clicker.Value < minimum)
+    {
       clicker.Value = minimum;
+      clicker.DrawCells();
+      clicker.UpdateCells();
+    }
     else
     {
       clicker.DrawCells();
@@ -244,7 +249,11 @@ public class ValueClickerEx : Control
     clicker.CalculateDigitCount(maximum);
 
     if (clicker.Value > maximum)
+    {
       clicker.Value = maximum;
+      clicker.DrawCells();
+      clicker.UpdateCells();
+    }
     else
     {
       clicker.DrawCells();
