@@ -137,10 +137,9 @@ namespace vsmPanel.Presentation.Dialogs
                     {
                         selectionDuration.Background = Brushes.LightPink;
                     }
-                    else
+                    else if (beginCalendar.SelectedDate.HasValue)
                     {
-                        // Assumes a begin date is chosen; typing a duration with no begin date
-                        // throws.
+                        // Only moves the end date once a begin date is chosen.
                         endCalendar.SelectedDate = beginCalendar.SelectedDate.Value.Add(TimeSpan.FromDays(duration));
                         UpdateValidations();
                     }
@@ -195,11 +194,12 @@ namespace vsmPanel.Presentation.Dialogs
             var duration = (endCalendar.SelectedDate.Value.Subtract(beginCalendar.SelectedDate.Value)).Days;
 
             // A zero or negative span is replaced by the duration already typed, and the date the
-            // user did not just change is moved to match it; this parse throws if the box is
-            // empty.
+            // user did not just change is moved to match it; the span is left as it is if the box
+            // holds no number.
             if (duration == 0)
             {
-                duration = int.Parse(selectionDuration.Text);
+                if (!int.TryParse(selectionDuration.Text, out duration))
+                    return;
 
                 if (_isUpdatingEndCalendar)
                     beginCalendar.SelectedDate = endCalendar.SelectedDate.Value.Subtract(TimeSpan.FromDays(duration));
@@ -208,7 +208,8 @@ namespace vsmPanel.Presentation.Dialogs
             }
             else if (duration < 0)
             {
-                duration = int.Parse(selectionDuration.Text);
+                if (!int.TryParse(selectionDuration.Text, out duration))
+                    return;
 
                 if (_isUpdatingEndCalendar)
                     beginCalendar.SelectedDate = endCalendar.SelectedDate.Value.Subtract(TimeSpan.FromDays(duration));
