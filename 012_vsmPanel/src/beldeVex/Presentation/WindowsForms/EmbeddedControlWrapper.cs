@@ -258,8 +258,10 @@ public abstract class EmbeddedControlWrapper : WindowsFormsHost
                     // SetWindowRgn is skipped when the region could not be created.
                     if (region != IntPtr.Zero && region != new IntPtr(-1))
                     {
-                        SetWindowRgn(handle.Value, region, true);
-                        PInvoke.DeleteObject(region);
+                        if (SetWindowRgn(handle.Value, region, true) == 0)
+                        {
+                            PInvoke.DeleteObject(region);
+                        }
                     }
                 }
             }
