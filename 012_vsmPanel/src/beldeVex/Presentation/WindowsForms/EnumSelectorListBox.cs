@@ -28,12 +28,15 @@ namespace vsmPanel.Presentation.WindowsForms
             BorderStyle = BorderStyle.None;
 
             _foregroundColor = foregroundColor;
+            _selectedIndex = selectedIndex;
         }
 
         protected override void OnDrawItem(DrawItemEventArgs e)
         {
             //念のために
             SelectedIndex = SelectedIndex;
+
+            e.Graphics.FillRectangle(new SolidBrush(BackColor), e.Bounds);
 
             // The highlight follows _selectedIndex, which OnSelectedIndexChanged keeps in step
             // with SelectedIndex.
