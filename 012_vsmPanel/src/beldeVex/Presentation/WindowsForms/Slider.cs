@@ -696,7 +696,7 @@ namespace vsmPanel.Presentation.WindowsForms
 				// Snaps the raw position index to the step grid and adds Min back, since the index
 				// above counts from the bar start, i.e. from Min. The value is clamped to Min..Max
 				// afterwards, so a position past either end of the bar still yields a valid value.
-				nValue = m_nMin + Tools.RoundTo( nValue - m_nStep, m_nStep );
+				nValue = m_nMin + Tools.RoundTo( nValue, m_nStep );
 
 				if( nValue > m_nMax )
 				{
