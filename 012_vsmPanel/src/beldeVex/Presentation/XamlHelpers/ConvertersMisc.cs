@@ -429,7 +429,7 @@ namespace vsmPanel.Presentation.XamlHelpers
             bool result = false;
 
             foreach (var value in values)
-                if (value != null)
+                if (value != null && value != DependencyProperty.UnsetValue)
                     list.Add(System.Convert.ToInt32(value));
 
             // Zero or one value gives false, before the "invert" parameter is applied.
