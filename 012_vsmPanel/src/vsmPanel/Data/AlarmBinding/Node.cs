@@ -93,7 +93,7 @@ namespace vsmPanel.Data.AlarmBinding
           AlarmStateInfo info = Alarm.GetStateInfo(State);
           if (info == null)
             return Colors.White;
-          else if (info.BackgroundColorBlink != null && IsBlinkOn)
+          else if (info.BackgroundColorBlink != null && !IsBlinkOn)
             return info.BackgroundColorBlink.Value.ToColor();
           else
             return info.BackgroundColor.ToColor();
