@@ -61,8 +61,8 @@ namespace vsmPanel.Data.AlarmBinding
 
     public override Alarm Alarm
     {
-      // Throws when Report is null, since the trigger is read straight from it.
-      get { return Kernel.Instance.Alarms[Report.Trigger]; }
+      // Returns null when Report is null, since the trigger is read from it.
+      get { return Report == null ? null : Kernel.Instance.Alarms[Report.Trigger]; }
     }
 
     public override AlarmState State
