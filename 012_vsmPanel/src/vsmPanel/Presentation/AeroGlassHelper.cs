@@ -74,7 +74,7 @@ internal class AeroGlassHelper
    /// returned, which the callers catch.
    /// </summary>
    [DllImport("dwmapi.dll", EntryPoint = "DwmExtendFrameIntoClientArea", PreserveSig = false)]
-   static extern bool DwmExtendFrameIntoClientArea(nint hwnd,
+   static extern void DwmExtendFrameIntoClientArea(nint hwnd,
                                                    ref MARGINS margins);
 
    [DllImport("dwmapi.dll", EntryPoint = "DwmIsCompositionEnabled", PreserveSig = false)]
@@ -107,8 +107,9 @@ internal class AeroGlassHelper
                     // channel frame
                     MARGINS _margins = new MARGINS((margins != null) ? margins.Value : new Thickness(-1));
 
-                    return DwmExtendFrameIntoClientArea(windowHandle,
-                                                        ref _margins);
+                    DwmExtendFrameIntoClientArea(windowHandle,
+                                                 ref _margins);
+                    return true;
                 }
                 catch (Exception) {}
             }
