@@ -176,7 +176,6 @@ namespace vsmPanel.Presentation.Controls
             DataContextChanged += OnDataContextChanged;
 
             var kernel = Kernel.Instance;
-            kernel.Releasing += Kernel_Releasing;
 
             _reportsRefresh = new DelayedEntriesUpdate<ReportingEntry>(this, kernel.Reports, Reports_Refresh);
             _alarmsRefresh = new DelayedEntriesUpdate<Alarm>(this, kernel.Alarms, Alarms_Refresh);
@@ -257,6 +256,8 @@ namespace vsmPanel.Presentation.Controls
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            Kernel.Instance.Releasing -= Kernel_Releasing;
+            Kernel.Instance.Releasing += Kernel_Releasing;
             // The panel context is requested when the control loads. Until then it is null, and
             // remote messages are silently not sent.
             _panelContext = PanelEvents.RaiseRequestPanelContextEvent(this);
@@ -312,6 +313,7 @@ namespace vsmPanel.Presentation.Controls
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
+            Kernel.Instance.Releasing -= Kernel_Releasing;
             Release();
         }
 
@@ -816,7 +818,7 @@ namespace vsmPanel.Presentation.Controls
                     // Messages are spoken in the order of the distinct array.
                     Application.Current.Dispatcher.InvokeAsync(() => {
                         foreach (var msg in messages) {
-                            _speech.SpeakAsync(msg);
+                            _speech?.SpeakAsync(msg);
                         }
                     });
                 }
@@ -961,7 +963,7 @@ namespace vsmPanel.Presentation.Controls
 
                     // An alarm button's Process entry is disabled when every matching report that
                     // is on already has its target in process.
-                    if (GetReportingNodesForAlarmNode(alarmNode, false).All(reportingNode => reportsHolder.IsTargetInProcess(reportingNode.Report.Target))) {
+                    if ((GetReportingNodesForAlarmNode(alarmNode, false) ?? Enumerable.Empty<ReportingNode>()).All(reportingNode => reportsHolder.IsTargetInProcess(reportingNode.Report.Target))) {
                         processMenuItem.IsEnabled = false;
                     }
                 }
@@ -1078,6 +1080,7 @@ namespace vsmPanel.Presentation.Controls
         private IEnumerable<ReportingNode> GetReportingNodesForAlarmNode(AlarmNode node, bool all)
         {
             if (node.Report != null) {
+                var previousTopNodes = _reportingNodes.Select(reportingNode => reportingNode.TopNode).ToArray();
                 var nodes = _reportingNodes.Where(reportingNode =>
                     reportingNode.Alarm != null
                     && reportingNode.Report != null
@@ -1093,10 +1096,18 @@ namespace vsmPanel.Presentation.Controls
                             || (!walkNode.HasSubNodes && walkNode.Report.Rsn == node.Report.Rsn);
                     }).FirstOrDefault();
 
+                var matchingSubNodes = (matchingNode != null && matchingNode.HasSubNodes)
+                    ? matchingNode.SubNodes.Where(subNode => subNode.Report != null).ToArray() : null;
+                // The grouping above sets parents on the live list nodes, so the parents they had
+                // in the list are put back.
+                for (var index = 0; index < _reportingNodes.Count; index++) {
+                    if (_reportingNodes[index].TopNode != previousTopNodes[index]) _reportingNodes[index].TopNode = previousTopNodes[index];
+                }
+
                 if (matchingNode != null) {
-                    if (matchingNode.HasSubNodes) {
+                    if (matchingSubNodes != null) {
                         // in bus mode, we need to return all nodes grouped under the software here
-                        return matchingNode.SubNodes.Where(subNode => subNode.Report != null);
+                        return matchingSubNodes;
                     }
 
                     return matchingNode.ToEnumerable();
@@ -1217,9 +1228,10 @@ namespace vsmPanel.Presentation.Controls
 
         private void exportAllMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            // Group header rows are left out, because their sub-rows already carry the same
-            // reports.
-            var reportingNodes = (reportingList.ItemsSource as IEnumerable<ReportingNode>).Where(node => node.HasSubNodes == false);
+            // Group header rows are replaced by their sub-rows, which carry the same reports and
+            // are included even while the group is collapsed.
+            var reportingNodes = (reportingList.ItemsSource as IEnumerable<ReportingNode>).Where(node => node.TopNode == null)
+                .SelectMany(node => node.HasSubNodes ? node.SubNodes.AsEnumerable() : node.ToEnumerable());
             var baseFileName = "alarms";
 
             var stream = PromptExportXmlFileName(baseFileName);
