@@ -9,6 +9,7 @@ using System.Windows.Navigation;
 using System.Windows.Threading;
 
 using Microsoft.Web.WebView2.Core;
+using Microsoft.Web.WebView2.Wpf;
 
 using vsmPanel.Dom;
 using vsmPanel.Lib.Extensions;
@@ -73,11 +74,11 @@ namespace vsmPanel.Presentation.Controls {
 
         private void OnUnloaded(object sender, RoutedEventArgs e) {
             _dispatcherTimer.Stop();
-            webBrowser.Dispose();
         }
 
         private void OnLoaded(object sender, RoutedEventArgs e) {
             _panelContext = PanelEvents.RaiseRequestPanelContextEvent(this);
+            _dispatcherTimer.Start();
         }
 
         /// <summary>
@@ -172,12 +173,12 @@ namespace vsmPanel.Presentation.Controls {
             }
             webBrowser.CoreWebView2InitializationCompleted += WebBrowser_CoreWebView2InitializationCompleted;
 
-            // The user data folder lies under the roaming AppData folder. Result blocks the
-            // calling thread until the environment exists.
-            CoreWebView2Environment webView2Environment = CoreWebView2Environment.CreateAsync(
-                null,
-                Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Telvatra", "vsmPanel")).Result;
-            webBrowser.EnsureCoreWebView2Async(webView2Environment);
+            // The user data folder lies under the roaming AppData folder. The control creates the
+            // environment itself without blocking the calling thread.
+            webBrowser.CreationProperties = new CoreWebView2CreationProperties {
+                UserDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Telvatra", "vsmPanel")
+            };
+            webBrowser.EnsureCoreWebView2Async();
         }
 
         private void WebBrowser_CoreWebView2InitializationCompleted(object sender, CoreWebView2InitializationCompletedEventArgs e) {
