@@ -313,24 +313,32 @@ namespace vsmPanel.Presentation.Controls
             if (UserSettings.Instance.FilterExpressions.TryGetValue(this.pageItemRsn, out var filterTermsString))
             {
                 // The stored format is "term",flag entries joined by ';'. The quotes are stripped
-                // by cutting the first and last character. A term holding ';' or ',' will not
-                // round-trip.
+                // by cutting the first and last character. A term holding ';' will not round-trip
+                // and its pieces are skipped.
                 var filterTerms = filterTermsString.Split(';')
                     .Where(item => item.IsVisible());
                 foreach (var filterTerm in filterTerms)
                 {
-                    var termAndIsFavorite = filterTerm.Split(',');
+                    var separator = filterTerm.LastIndexOf(',');
+                    var termAndIsFavorite = separator >= 0
+                        ? new[] { filterTerm.Substring(0, separator), filterTerm.Substring(separator + 1) }
+                        : new[] { filterTerm };
 
                     var term = termAndIsFavorite[0];
+                    if (term.Length < 2 || term[0] != '"' || term[term.Length - 1] != '"')
+                    {
+                        continue;
+                    }
+
                     var termItem = new FilterTermItem(term.Substring(1, term.Length - 2));
                     this.filterTermItems.Add(termItem);
 
                     if (termAndIsFavorite.Length > 1)
                     {
                         var isFavorite = termAndIsFavorite[1];
-                        // Convert.ToInt32 throws on a flag that is not a number. Any value above
+                        // A flag that is not a number is not a favourite. Any value above
                         // zero marks a favourite.
-                        termItem.IsFavorite = Convert.ToInt32(isFavorite) > 0;
+                        termItem.IsFavorite = int.TryParse(isFavorite, out var favoriteFlag) && favoriteFlag > 0;
                         if (termItem.IsFavorite)
                         {
                             this.filterTermFavorites.Add(termItem);
