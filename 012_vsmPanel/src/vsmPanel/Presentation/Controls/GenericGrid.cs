@@ -52,7 +52,7 @@ namespace vsmPanel.Presentation.Controls
                 {
                     // A stream that is not a readable image is not cached, so the decode is
                     // retried on each later render.
-                    bitmapFrame = BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.None);
+                    bitmapFrame = BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                 }
                 catch (Exception) // FileFormatException
                 {
