@@ -55,10 +55,10 @@ public class LabeledSlider : Slider, IUserActiveProvider
     PreviewTouchDown += LabeledSlider_PreviewTouchDown;
     PreviewTouchUp += LabeledSlider_PreviewTouchUp;
       
-    // These statics are replaced by every new instance, so the public command properties return
-    // the commands of the most recently built slider.
-    s_decreseLargeCommand = new System.Windows.Input.RoutedCommand("DecreaseLargeCommand", typeof(System.Windows.Controls.Slider));
-    s_increseLargeCommand = new System.Windows.Input.RoutedCommand("IncreaseLargeCommand", typeof(System.Windows.Controls.Slider));
+    // These statics are created once and shared by all instances; each instance binds them to
+    // its own handlers.
+    s_decreseLargeCommand ??= new System.Windows.Input.RoutedCommand("DecreaseLargeCommand", typeof(System.Windows.Controls.Slider));
+    s_increseLargeCommand ??= new System.Windows.Input.RoutedCommand("IncreaseLargeCommand", typeof(System.Windows.Controls.Slider));
 
     CommandBinding decrease = new CommandBinding();
 
