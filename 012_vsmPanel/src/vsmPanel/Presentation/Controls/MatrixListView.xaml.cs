@@ -188,8 +188,7 @@ namespace vsmPanel.Presentation.Controls
 
                         if (values.Length != 3)
                         {
-                            restored = false;
-                            break;
+                            return false;
                         }
 
                         int pos = int.Parse(values[1]);
@@ -210,10 +209,13 @@ namespace vsmPanel.Presentation.Controls
                     }
                     catch (FormatException)
                     {
-                        // One of the parsings failed. Clear the the listview. Otherwise it will look wrong.
+                        // One of the parsings failed. Put the columns back in their original order so another layout can be applied.
                         gridView.Columns.Clear();
-                        restored = false;
-                        break;
+                        foreach (GridViewColumn original in columns)
+                        {
+                            gridView.Columns.Add(original);
+                        }
+                        return false;
                     }
                     restored = true;
                 }
@@ -283,12 +285,22 @@ namespace vsmPanel.Presentation.Controls
             // from holding and refreshing a control that is off screen.
             Kernel.Instance.Signals.EntriesUpdate += Signals_EntriesUpdate;
             Kernel.Instance.Views.EntriesUpdate += Views_EntriesUpdate;
+            if (_view != null)
+            {
+                _view.Refresh -= View_Refresh;
+                _view.Refresh += View_Refresh;
+                FillList();
+            }
         }
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
             Kernel.Instance.Views.EntriesUpdate -= Views_EntriesUpdate;
             Kernel.Instance.Signals.EntriesUpdate -= Signals_EntriesUpdate;
+            if (_view != null)
+            {
+                _view.Refresh -= View_Refresh;
+            }
         }
 
         /// <summary>
@@ -319,7 +331,7 @@ namespace vsmPanel.Presentation.Controls
             // source is a column header are handled.
             GridViewColumnHeader headerClicked = e.OriginalSource as GridViewColumnHeader;
 
-            if (headerClicked != null)
+            if (headerClicked != null && headerClicked.Column != null)
             {
                 if (headerClicked != _lastHeaderClicked)
                 {
