@@ -78,6 +78,7 @@ public class DirectShowMediaVisual : MediaVisual
     {
         if (_videoCapture != null)
             _videoCapture.Dispose();
+        _videoCapture = null;
 
         try
         {
