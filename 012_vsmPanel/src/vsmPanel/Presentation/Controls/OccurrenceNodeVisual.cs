@@ -293,6 +293,11 @@ namespace vsmPanel.Presentation.Controls
                     InnerBackground = new SolidColorBrush(Colors.Gray);
                     OuterBackground = new SolidColorBrush(Color.FromArgb(64, 80, 80, 80));
                 }
+                else
+                {
+                    ClearValue(InnerBackgroundProperty);
+                    ClearValue(OuterBackgroundProperty);
+                }
             }
         }
         #endregion
