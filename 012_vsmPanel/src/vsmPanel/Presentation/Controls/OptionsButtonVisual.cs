@@ -67,7 +67,7 @@ namespace vsmPanel.Presentation.Controls
         {
             _maxParameters = 10;
 
-            _parameterCount = 5;
+            _parameterCount = 0;
             _verticalOffset = -20;
 
             Loaded += OptionsButtonVisual_Loaded;
@@ -175,6 +175,11 @@ namespace vsmPanel.Presentation.Controls
 
             ListView listView = popup.Child.FindVisualChild<ListView>("optionsListView");
             listView.PreviewMouseLeftButtonUp += listView_MouseLeftButtonUp;
+
+            if (_button != null)
+            {
+                FillOptionsListView(listView, _button, popup, nose, noseShadow);
+            }
         }
 
         /// <summary>
@@ -184,7 +189,10 @@ namespace vsmPanel.Presentation.Controls
         {
             ListView listView = sender as ListView;
             OptionsListViewParameter optionsListViewParameter = listView.SelectedItem as OptionsListViewParameter;
-            optionsListViewParameter.IsChecked = true;
+            if (optionsListViewParameter != null)
+            {
+                optionsListViewParameter.IsChecked = true;
+            }
         }
 
         private void listView_KeyDown(object sender, KeyEventArgs e)
@@ -200,11 +208,12 @@ namespace vsmPanel.Presentation.Controls
         }
 
         /// <summary>
-        /// Every tuple increments the count, so calling this again keeps adding to the earlier
-        /// total.
+        /// The count starts again from zero, so filling again on a later load does not add to the
+        /// earlier total.
         /// </summary>
         private void FillOptionsListView(ListView listView, PanelButtonProxy button, Popup popup, Path nose, Path noseShadow)
         {
+            _parameterCount = 0;
             if (button.ParameterValueTuples != null)
             {
                 button.HasOptions = true;
