@@ -408,11 +408,11 @@ public partial class PanelVisual : UserControl
                 {
                     result = (int) Math.Round(e.Value*factor);
 
-                    // The rounded integer does not map back exactly to the clicked value. In that
-                    // case it is nudged one unit toward the direction of the change, so a small
-                    // step is not lost to rounding. For example, with factor 10, original 1.00 and
-                    // value 1.04, the rounded result is 10, which is bumped to 11.
-                    if (result/(double) factor != e.Value)
+                    // The rounded integer can equal the original value's units even though the
+                    // value changed. In that case it is nudged one unit toward the direction of the
+                    // change, so a small step is not lost to rounding. For example, with factor 10,
+                    // original 1.00 and value 1.04, the rounded result is 10, which is bumped to 11.
+                    if (result == (int) Math.Round(e.OriginalValue*factor))
                     {
                         if (e.Value != e.OriginalValue)
                         {
