@@ -267,8 +267,8 @@ public class PeakProgrammeMeter : Control
                                         var ppm = (PeakProgrammeMeter)obj;
                                         var newValue = (LogicType)e.NewValue;
                                         // A new logic object replaces the old one with the segment
-                                        // count derived from Segments. For Automatic this passes 0
-                                        // and leaves the choice to the logic class.
+                                        // count derived from Segments. For Continuous and Automatic
+                                        // this passes 0 and leaves the choice to the logic class.
                                         PpmLogic ppmLogic = newValue switch
                                         {
                                             LogicType.Aes => new AesPpmLogic(GetSegmentCount(ppm)),
@@ -957,6 +957,9 @@ public class PeakProgrammeMeter : Control
 
         DataContextChanged += OnDataContextChanged;
         HookProperties();
+
+        SetAlarmGadgetHandlers(false);
+        SetAlarmGadgetHandlers(true);
     }
 
     private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -999,17 +1002,39 @@ public class PeakProgrammeMeter : Control
         // Unsubscribing lets the shared timer stop when the last meter unloads. DataContextChanged
         // is hooked again by OnLoaded.
         PpmTimer.Tick -= OnTimerTick;
+        SetAlarmGadgetHandlers(false);
+    }
+
+    private void SetAlarmGadgetHandlers(bool attach)
+    {
+        foreach (var rsn in new[] { LeftAlarmGadgetRsn, RightAlarmGadgetRsn, CorrelationAlarmGadgetRsn })
+        {
+            Gadget? gadget = Kernel.Instance.Gadgets[rsn];
+            if (gadget == null)
+            {
+                continue;
+            }
+
+            if (attach)
+            {
+                gadget.Refresh += AlarmGadget_Refresh;
+            }
+            else
+            {
+                gadget.Refresh -= AlarmGadget_Refresh;
+            }
+        }
     }
 
     private double ClampDb(double db) => Math.Max(_ppmLogic.MinDb, Math.Min(_ppmLogic.MaxDb, db));
     private double ClampVisualDb(double db) => Math.Max(_ppmLogic.VisualMinDb, Math.Min(_ppmLogic.VisualMaxDb, db));
 
     /// <summary>
-    /// Automatic maps to 0 here, and the logic's own default count applies.
+    /// Continuous and Automatic map to 0 here, and the logic's own default count applies.
     /// </summary>
     private static int GetSegmentCount(PeakProgrammeMeter ppm) => ppm.Segments switch
     {
-        LogicSegments.Continuous => ppm._ppmLogic.DefaultSegmentCount,
+        LogicSegments.Continuous => 0,
         LogicSegments.Segments53 => 53,
         LogicSegments.Segments26 => 26,
         LogicSegments.Automatic => 0,
@@ -1582,9 +1607,14 @@ public class PeakProgrammeMeter : Control
 
     private void RenderHeader()
     {
-        if (ProxyObject == null || _headerVisualHost == null || _headerVisual == null ||
-            !IsCorrelationMeterVisible && !IsOverrangeVisible)
+        if (ProxyObject == null || _headerVisualHost == null || _headerVisual == null)
         {
+            return;
+        }
+
+        if (!IsCorrelationMeterVisible && !IsOverrangeVisible)
+        {
+            _headerVisual.RenderOpen().Close();
             return;
         }
 
@@ -1612,26 +1642,26 @@ public class PeakProgrammeMeter : Control
 
         using (DrawingContext dc = _headerVisual.RenderOpen())
         {
-            if (leftAlarmGadget != null)
+            if (IsOverrangeVisible && leftAlarmGadget != null)
             {
                 // Header lamps light red only when the alarm gadget reports 3.
                 var brush = leftAlarmGadget.Value == 3 ? Brushes.Red : backgroundBrush;
                 dc.DrawEllipse(brush, null, pointOne, radius, radius);
             }
 
-            if (rightAlarmGadget != null)
+            if (IsOverrangeVisible && rightAlarmGadget != null)
             {
                 var brush = rightAlarmGadget.Value == 3 ? Brushes.Red : backgroundBrush;
                 dc.DrawEllipse(brush, null, pointTwo, radius, radius);
             }
 
-            if (leftAlarmGadget != null || rightAlarmGadget != null)
+            if (IsOverrangeVisible && (leftAlarmGadget != null || rightAlarmGadget != null))
             {
                 var formattedText = GetFormattedTextLocal(Properties.Resources.PeakMeterOverrideLabel);
                 dc.DrawText(formattedText, new Point((renderSize.Width - formattedText.Width) / 2, 0));
             }
 
-            if (CorrelationGadgetRsn != 0)
+            if (IsCorrelationMeterVisible && CorrelationGadgetRsn != 0)
             {
                 var dbAreaWidth = renderSize.Width - 4;
                 // Maps correlation -100..100 onto 0..1 across the bar. For example, 0 is at the
@@ -1661,8 +1691,14 @@ public class PeakProgrammeMeter : Control
 
     private void RenderFooter()
     {
-        if (ProxyObject == null || _footerVisualHost == null || _footerVisual == null || !IsSilenceVisible)
+        if (ProxyObject == null || _footerVisualHost == null || _footerVisual == null)
         {
+            return;
+        }
+
+        if (!IsSilenceVisible)
+        {
+            _footerVisual.RenderOpen().Close();
             return;
         }
 
