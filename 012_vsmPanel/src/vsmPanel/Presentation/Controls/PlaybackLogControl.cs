@@ -111,7 +111,7 @@ public sealed class AutomationNode : Data.ScheduledEvent.Node, IAutomationNode
 						// The occurrence just before this one is looked up once and cached in
 						// _previousNode, even when the lookup returns null. Later calls reuse it
 						// and do not query the event again.
-						previousOccurrence = Event.OccurrencesBefore(Begin.AddTicks(-1)).FirstOrDefault();
+						previousOccurrence = Event?.OccurrencesBefore(Begin.AddTicks(-1)).FirstOrDefault();
 						_previousNode = Unit.ToUnit(previousOccurrence);
 					}
 
