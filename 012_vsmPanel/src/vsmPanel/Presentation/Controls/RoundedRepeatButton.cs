@@ -9,7 +9,7 @@ namespace vsmPanel.Presentation.Controls
 	/// </summary>
 	public class RoundedRepeatButton: RepeatButton
 	{
-    public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Register("CornerRadius", typeof(CornerRadius), typeof(RoundedRepeatButton), new FrameworkPropertyMetadata(null));
+    public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Register("CornerRadius", typeof(CornerRadius), typeof(RoundedRepeatButton), new FrameworkPropertyMetadata(default(CornerRadius)));
 
     public CornerRadius CornerRadius
     {
