@@ -61,7 +61,6 @@ namespace vsmPanel.Presentation.Controls {
 
 		public SchedulingAutomationList() {
 			Kernel kernel = Kernel.Instance;
-			kernel.Releasing += Kernel_Releasing;
 
 			Loaded += OnLoaded;
 			Unloaded += OnUnloaded;
@@ -150,6 +149,8 @@ namespace vsmPanel.Presentation.Controls {
 		}
 
 		private void OnLoaded(object sender, RoutedEventArgs e) {
+			Kernel.Instance.Releasing -= Kernel_Releasing;
+			Kernel.Instance.Releasing += Kernel_Releasing;
 			_panelContext = PanelEvents.RaiseRequestPanelContextEvent(this);
 			if (_panelContext != null) {
 				_panelContext.PanelProxy.Commands.DialogOpen.Refresh += CommandDialogOpen_Refresh;
@@ -180,6 +181,7 @@ namespace vsmPanel.Presentation.Controls {
 		}
 
 		private void OnUnloaded(object sender, RoutedEventArgs e) {
+			Kernel.Instance.Releasing -= Kernel_Releasing;
 			Release();
 		}
 
@@ -743,7 +745,7 @@ namespace vsmPanel.Presentation.Controls {
 			}
 
 			if (ViewNowFlag) {
-				var maxTime = DateTime.MinValue;
+				var maxTime = CurrentMinTime.AddTicks(-1);
 				foreach (var node in _trailingNodes) {
 					if (node.IsActiveOrPending) {
 						node.TimerUpdate();
