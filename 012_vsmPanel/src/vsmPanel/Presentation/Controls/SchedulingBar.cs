@@ -1058,7 +1058,7 @@ public partial class SchedulingBar : UserControl, INotifyPropertyChanged
             }
             else
             {
-                if (_panelContext.PanelProxy.IsRecording)
+                if (_panelContext == null || _panelContext.PanelProxy.IsRecording)
                 {
                     return;
                 }
