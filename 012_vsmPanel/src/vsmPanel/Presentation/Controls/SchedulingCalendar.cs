@@ -421,6 +421,10 @@ namespace vsmPanel.Presentation.Controls
             {
                 application.Deactivated += new EventHandler(this.Application_Deactivated);
             }
+            _schedule.Refresh -= new EventHandler<EventArgs>(this.Schedule_Refresh);
+            _schedule.EventRemoved -= new EventHandler<Schedule.EventRemovedArgs>(this.Schedule_EventRemoved);
+            _schedule.Refresh += new EventHandler<EventArgs>(this.Schedule_Refresh);
+            _schedule.EventRemoved += new EventHandler<Schedule.EventRemovedArgs>(this.Schedule_EventRemoved);
             // The series list is a snapshot of the schedule. It is rebuilt each time the series
             // view is selected.
             seriesContainer.DataContext = new ObservableCollection<ScheduledSeries>(_schedule.EventSeries.Values);
@@ -462,6 +466,9 @@ namespace vsmPanel.Presentation.Controls
             {
                 application.Deactivated -= new EventHandler(this.Application_Deactivated);
             }
+
+            _schedule.Refresh -= new EventHandler<EventArgs>(this.Schedule_Refresh);
+            _schedule.EventRemoved -= new EventHandler<Schedule.EventRemovedArgs>(this.Schedule_EventRemoved);
         }
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
