@@ -23,10 +23,10 @@ public class SchedulingTimeBar : FrameworkElement
             new FrameworkPropertyMetadata(SchedulingPanel.ResolutionProperty.DefaultMetadata.DefaultValue, FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.AffectsMeasure));
 
     public static readonly DependencyProperty MinimumProperty =
-        SchedulingPanel.MinimumProperty.AddOwner(typeof(SchedulingTimeBar), new FrameworkPropertyMetadata(DateTime.MinValue, FrameworkPropertyMetadataOptions.AffectsRender));
+        SchedulingPanel.MinimumProperty.AddOwner(typeof(SchedulingTimeBar), new FrameworkPropertyMetadata(DateTime.MinValue, FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.AffectsMeasure));
 
     public static readonly DependencyProperty MaximumProperty =
-        SchedulingPanel.MaximumProperty.AddOwner(typeof(SchedulingTimeBar), new FrameworkPropertyMetadata(DateTime.MinValue, FrameworkPropertyMetadataOptions.AffectsRender));
+        SchedulingPanel.MaximumProperty.AddOwner(typeof(SchedulingTimeBar), new FrameworkPropertyMetadata(DateTime.MinValue, FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.AffectsMeasure));
 
     public static readonly DependencyProperty ForegroundProperty =
         Control.ForegroundProperty.AddOwner(typeof(SchedulingTimeBar));
