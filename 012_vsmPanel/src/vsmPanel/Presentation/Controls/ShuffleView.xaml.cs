@@ -240,6 +240,7 @@ namespace vsmPanel.Presentation.Controls
             sbVertical.Value = verticalOffsetView;
 
             svScrollContainerFirstColumn.ScrollToVerticalOffset(verticalOffsetView);
+            svScrollContainerHeader.ScrollToHorizontalOffset(horizontalOffsetView);
         }
 
         private void DetermineScrollParameters()
