@@ -73,7 +73,7 @@ namespace vsmPanel.Presentation.Controls
             {
                 // Decode failures return null instead of throwing, as a missing resource does, so
                 // callers handle a single null case.
-                frame = BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.Default);
+                frame = BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
             }
             catch (Exception)
             {
