@@ -70,6 +70,7 @@ public partial class ShuffleViewModel : PageItemViewModel, ITopLeftViewModel, IN
                 if (_pageItem is not null)
                 {
                     _pageItem.PropertyChanged -= _pageItem_PropertyChanged;
+                    DetachEventsForTargetSignals();
                 }
 
                 _pageItem = value;
@@ -287,6 +288,11 @@ public partial class ShuffleViewModel : PageItemViewModel, ITopLeftViewModel, IN
     /// </summary>
     public void Take()
     {
+        if (_sourcesMatrix is null)
+        {
+            return;
+        }
+
         var signals = new List<Tuple<ShuffleViewPageItem.Signal, ShuffleViewPageItem.Signal>>();
 
         for (int i = 0; i < _sourcesMatrix.Count; i++)
