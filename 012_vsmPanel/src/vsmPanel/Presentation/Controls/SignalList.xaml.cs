@@ -111,6 +111,7 @@ namespace vsmPanel.Presentation.Controls
 		private GridViewColumnHeader _lastHeaderClicked;
 		private ListSortDirection _lastDirection;
 		private PanelContext _panelContext;
+		private PanelScope _scope;
 		private Rect? _dragRect;
 		private Func<SignalListItem, bool> _filterFunction;
 
@@ -169,10 +170,16 @@ namespace vsmPanel.Presentation.Controls
 						Refresh();
 
 						scope.Changed += OutsideScope_Changed;
+						_scope = scope;
 					}
 				}
 			}
 			
+			if(_view != null)
+			{
+				_view.Refresh -= View_Refresh;
+				_view.Refresh += View_Refresh;
+			}
 			Kernel.Instance.Signals.EntriesUpdate += Signals_EntriesUpdate;
 			Kernel.Instance.Views.EntriesUpdate += Views_EntriesUpdate;
 			LoadSavedSettings();
@@ -188,6 +195,11 @@ namespace vsmPanel.Presentation.Controls
 			}
 			Kernel.Instance.Signals.EntriesUpdate -= Signals_EntriesUpdate;
 			Kernel.Instance.Views.EntriesUpdate -= Views_EntriesUpdate;
+			if(_scope != null)
+			{
+				_scope.Changed -= OutsideScope_Changed;
+				_scope = null;
+			}
 		}
 
 		private void Views_EntriesUpdate(object sender, EntriesUpdateEventArgs<View> e)
@@ -676,7 +688,7 @@ namespace vsmPanel.Presentation.Controls
 
 			if(item.Connected != null)
 			{
-				if (stringComparer(item.ConnectedName))
+				if (item.ConnectedName != null && stringComparer(item.ConnectedName))
 					return true;
 			}
 
