@@ -574,6 +574,7 @@ public partial class SignalListDragSourceView : UserControl
     private void HandleSourceColumnPositionChanged(int position)
     {
         FillLabelCategories();
+        LoadUnselectedLabelCategories();
     }
 
     private static bool Filter(DragSourceSignalListItem item, int[] labelCategories, Func<string, bool> stringComparer)
@@ -650,6 +651,12 @@ public partial class SignalListDragSourceView : UserControl
 
         Kernel.Instance.Signals.EntriesUpdate += Signals_EntriesUpdate;
         Kernel.Instance.Views.EntriesUpdate += Views_EntriesUpdate;
+
+        if (_pageItem != null)
+        {
+            _pageItem.PropertyChanged -= PageItem_PropertyChanged;
+            _pageItem.PropertyChanged += PageItem_PropertyChanged;
+        }
 
         FillLabelCategories();
         LoadUnselectedLabelCategories();
