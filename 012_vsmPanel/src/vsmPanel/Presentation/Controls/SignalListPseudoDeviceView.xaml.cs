@@ -635,7 +635,11 @@ namespace vsmPanel.Presentation.Controls
             if (_rowGenerator.Status == GeneratorStatus.ContainersGenerated)
             {
                 var rowPresenter = _rowGenerator.ContainerFromIndex(signalRow) as ListBoxItem;
-                var rowItemsControl = rowPresenter.FindVisualChild<ItemsControl>("rowItemsControl");
+                var rowItemsControl = rowPresenter?.FindVisualChild<ItemsControl>("rowItemsControl");
+                if (rowItemsControl == null)
+                {
+                    return null;
+                }
                 var columnGenerator = rowItemsControl.ItemContainerGenerator;
                 if (columnGenerator.Status == GeneratorStatus.ContainersGenerated)
                 {
@@ -768,7 +772,7 @@ namespace vsmPanel.Presentation.Controls
         private Boolean Filter(PseudoDeviceSignalListItem item, Func<String, Boolean> stringComparer)
         {
             bool matched = false;
-            if (stringComparer(item.Label))
+            if (item.Label != null && stringComparer(item.Label))
             {
                 matched = true;
             }
@@ -877,13 +881,32 @@ namespace vsmPanel.Presentation.Controls
 
         private void OnLoaded(Object sender, RoutedEventArgs e)
         {
+            _navigationModel.SignalColumnChanged -= NavigationModel_SignalColumnChanged;
+            _navigationModel.SignalColumnChanged += NavigationModel_SignalColumnChanged;
+            _navigationModel.SignalRowChanged -= NavigationModel_SignalRowChanged;
+            _navigationModel.SignalRowChanged += NavigationModel_SignalRowChanged;
+            this.DataContextChanged -= OnDataContextChanged;
+            this.DataContextChanged += OnDataContextChanged;
+            this.PreviewKeyDown -= SignalListPseudoDeviceView_PreviewKeyDown;
+            this.PreviewKeyDown += SignalListPseudoDeviceView_PreviewKeyDown;
+            if (_view != null)
+            {
+                _view.Refresh -= View_Refresh;
+                _view.Refresh += View_Refresh;
+            }
+            if (_pageItem != null)
+            {
+                _pageItem.PropertyChanged -= PageItem_PropertyChanged;
+                _pageItem.PropertyChanged += PageItem_PropertyChanged;
+            }
+
             _panelContext = PanelEvents.RaiseRequestPanelContextEvent(this);
             if (_panelContext != null)
             {
                 var panelProxy = _panelContext.PanelProxy;
                 if (panelProxy != null)
                 {
-                    var scope = panelProxy.Scopes[_pageItem.Scope];
+                    var scope = panelProxy.Scopes[_pageItem?.Scope ?? 0];
                     if (scope != null)
                     {
                         scope.Changed += OutsideScope_Changed;
@@ -932,7 +955,7 @@ namespace vsmPanel.Presentation.Controls
             }
 
             // Unsubscribing uses scope 0 when there is no page item, matching the lookups above.
-            // OnLoaded indexes the scope without that fallback.
+            // OnLoaded indexes the scope with the same fallback.
             var scope = _panelContext?.PanelProxy?.Scopes[_pageItem?.Scope ?? 0];
             if (scope != null)
             {
@@ -1228,7 +1251,7 @@ namespace vsmPanel.Presentation.Controls
                 {
                     // Backspace opens the editor with empty text. Clicking another cell right
                     // after Backspace cancels instead of committing that empty text.
-                    this.CloseTextBox(previousInlineTextBox, _lastPressedKey != Key.Back);
+                    this.CloseTextBox(previousInlineTextBox, _lastPressedKey == Key.Back);
                 }
             }
 
@@ -1937,8 +1960,9 @@ namespace vsmPanel.Presentation.Controls
                                 // stepped and the remaining digits stay fixed behind it.
                                 if (!Int32.TryParse(numberBlock, out baseNumber))
                                 {
-                                    baseNumber = Int32.Parse(numberBlock.First().ToString());
-                                    overflow = numberBlock.Substring(1);
+                                    var firstDigitLength = numberBlock.StartsWith("-") ? 2 : 1;
+                                    baseNumber = Int32.Parse(numberBlock.Substring(0, firstDigitLength));
+                                    overflow = numberBlock.Substring(firstDigitLength);
                                 }
 
                                 var suffix = baseLabel.Substring(numberBlock.Length);
@@ -2430,10 +2454,8 @@ namespace vsmPanel.Presentation.Controls
                         _signalColumn = 0;
                         _labelRow = 0;
                     });
-                    // The cursor is reset once, on the first non-empty change, and then the
-                    // handler detaches. Later refills keep the old indices even if they are now
-                    // out of range.
-                    _items.CollectionChanged -= Items_CollectionChanged;
+                    // The cursor is reset on every non-empty change, so its indices always fit
+                    // the current rows.
                 }
             }
         }
