@@ -64,11 +64,10 @@ namespace vsmPanel.Presentation.Controls
             this.PreviewTouchDown += SilverSlider_PreviewTouchDown;
             this.PreviewTouchUp += SilverSlider_PreviewTouchUp;
 
-            // These static commands are created again by every constructor, so an instance's
-            // binding holds whichever command existed when it was built and the static property
-            // always returns the newest one.
-            _decreseLargeCommand = new RoutedCommand("DecreaseLargeCommand", typeof(Slider));
-            _increseLargeCommand = new RoutedCommand("IncreaseLargeCommand", typeof(Slider));
+            // These static commands are created once by the first constructor, so every instance's
+            // binding holds the same command that the static property always returns.
+            _decreseLargeCommand ??= new RoutedCommand("DecreaseLargeCommand", typeof(Slider));
+            _increseLargeCommand ??= new RoutedCommand("IncreaseLargeCommand", typeof(Slider));
 
             CommandBinding decreaseCommandBinding = new()
             {
@@ -194,10 +193,10 @@ namespace vsmPanel.Presentation.Controls
             if (template != null)
             {
                 // When a template is applied but has no PART_Track, inbound values are never
-                // applied; with no template at all they are applied directly.
+                // applied; with no template, or one not yet applied, they are applied directly.
                 Track track = template.FindName("PART_Track", slider) as Track;
 
-                if (track == null || track.Thumb.IsDragging)
+                if (track == null ? slider.VisualChildrenCount > 0 : track.Thumb.IsDragging)
                 {
                     shouldApplyInboundValue = false;
                 }
