@@ -38,11 +38,12 @@ public sealed class TextViewFont
             // 12 in px, and 0 counts as not pt.
             var absFontSize = Math.Abs(fontSize);
             var fontName = parts[13].Trim('"');
+            var fontWeight = parts[4].ToInteger(400);
 
             return new TextViewFont(absFontSize, fontName)
             {
                 SizeUnitIsPt = fontSize > 0, // 0 is unknown
-                FontWeight = MapFontWeight(parts[4].ToInteger(400)),
+                FontWeight = MapFontWeight(fontWeight == 0 || fontWeight % 100 != 0 ? 400 : fontWeight),
                 IsItalic = parts[5].ToBoolean(),
                 IsUnderlined = parts[6].ToBoolean(),
                 IsStrikeout = parts[7].ToBoolean(),
