@@ -70,7 +70,8 @@ namespace vsmPanel.Presentation.Controls
       }
 
       public static readonly RoutedEvent SelectionChangedEvent =
-          Selector.SelectionChangedEvent.AddOwner(typeof(TreeSelector));
+          EventManager.RegisterRoutedEvent("SelectionChanged", RoutingStrategy.Bubble,
+          typeof(SelectionChangedEventHandler), typeof(TreeSelector));
 
 
       public event SelectionChangedEventHandler SelectionChanged {
