@@ -129,6 +129,7 @@ public class ValueClicker : Control
 	private static void TrailingDigitCountPropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
 	{
 		ValueClicker valueClicker = (ValueClicker)obj;
+		valueClicker.CalculateDigitCount(0.0);
 		valueClicker.UpdateCells();
 		valueClicker.Render();
 	}
@@ -511,8 +512,7 @@ public class ValueClicker : Control
 		StringBuilder stringBuilder = new StringBuilder();
 		stringBuilder.Append('0', _leadingDigits);
 		stringBuilder.Append('.');
-		// The format string is only rebuilt here, so a TrailingDigitCount change alone redraws
-		// with the old number of decimals until a bound changes.
+		// The format string is rebuilt here whenever a bound or TrailingDigitCount changes.
 		stringBuilder.Append('0', TrailingDigitCount);
 		_formatString = stringBuilder.ToString();
 	}
