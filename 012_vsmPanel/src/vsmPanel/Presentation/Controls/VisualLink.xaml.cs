@@ -155,6 +155,12 @@ namespace vsmPanel.Presentation.Controls
         {
             var haveBinding = false;
 
+            if (_visualLink != null)
+            {
+                _visualLink.Refresh -= VisualLink_Refresh;
+                _visualLink.Refresh += VisualLink_Refresh;
+            }
+
             _panelContext = PanelEvents.RaiseRequestPanelContextEvent(this);
 
             if (_panelContext != null)
@@ -163,7 +169,7 @@ namespace vsmPanel.Presentation.Controls
 
                 // When the data is taken from the panel proxy, the setter is left to build the
                 // tree. The build at the end only runs when no data was assigned here.
-                if (VisualLinkData == null)
+                if (VisualLinkData == null && _panelContext.PanelProxy != null)
                 {
                     VisualLinkData = _panelContext.PanelProxy.VisualLinks[ReferenceTargetRsn];
                     haveBinding = true;
@@ -195,9 +201,13 @@ namespace vsmPanel.Presentation.Controls
 
             kernel.Signals.EntriesUpdate -= OnSignalsEntriesUpdate;
 
+            if (_visualLink != null)
+                _visualLink.Refresh -= VisualLink_Refresh;
+
             if (_panelContext != null)
             {
-                _panelContext.PanelProxy.VisualLinks.EntriesUpdate -= VisualLinks_EntriesUpdate;
+                if (_panelContext.PanelProxy != null)
+                    _panelContext.PanelProxy.VisualLinks.EntriesUpdate -= VisualLinks_EntriesUpdate;
                 _panelContext.PreviewRemoteMessage -= panelContext_PreviewRemoteMessage;
             }
         }
