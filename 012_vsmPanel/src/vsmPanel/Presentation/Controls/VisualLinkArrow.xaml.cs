@@ -193,8 +193,7 @@ public partial class VisualLinkArrow : UserControl
             }
             case EArrowDirection.Double:
             {
-                // The shaft here ends at a fixed x of 100 rather than at the far head, so it only
-                // meets that head when the width is 114.
+                // The shaft here ends at the far head, so it meets that head at any width.
                 var pathGeometry = new PathGeometry(
                 [
                     new PathFigure
@@ -212,7 +211,7 @@ public partial class VisualLinkArrow : UserControl
                         StartPoint = new Point(11, 10),
                         Segments =
                         {
-                            new LineSegment(new Point(100, 10), true)
+                            new LineSegment(new Point(secondArrowLoc, 10), true)
                         }
                     },
                     new PathFigure
