@@ -240,6 +240,8 @@ public partial class EditEventDialog : Window
         if (Validation.GetHasError(nameTextBox) || string.IsNullOrEmpty(nameTextBox.Text))
             return;
 
+        ((EventBindingProxy)DataContext).Name = nameTextBox.Text;
+
         DialogResult = true;
     }
 }
