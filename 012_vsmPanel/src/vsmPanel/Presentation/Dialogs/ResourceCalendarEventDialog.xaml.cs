@@ -416,8 +416,8 @@ namespace vsmPanel.Presentation.Dialogs
 
         private void newSeriesButton_Click(object sender, RoutedEventArgs e)
         {
-            // The duration error is not checked here, unlike okButton_Click.
-            if (Validation.GetHasError(titleTextBox) || Validation.GetHasError(channelSelect) || string.IsNullOrEmpty(titleTextBox.Text))
+            // The same checks as okButton_Click, including the duration error.
+            if (Validation.GetHasError(titleTextBox) || Validation.GetHasError(durationTime) || Validation.GetHasError(channelSelect) || string.IsNullOrEmpty(titleTextBox.Text))
             {
                 return;
             }
