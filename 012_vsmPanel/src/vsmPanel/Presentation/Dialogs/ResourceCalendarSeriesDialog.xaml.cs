@@ -99,6 +99,7 @@ public partial class ResourceCalendarSeriesDialog : Window
         // follows both calendar edits and schedule changes.
         timer.Interval = new TimeSpan(0, 0, 1);
         timer.Start();
+        Closed += (s, args) => timer.Stop();
 
     }
 
