@@ -88,12 +88,7 @@ public partial class MainWindow
         // so none keeps editing stale state.
         kernel.ConnectionLost += CloseChildWindows;
         kernel.RemoteConfigurationStateChanged += CloseChildWindows;
-        kernel.FirmwareUpdating += (o, e) =>
-        {
-            // The countdown timer is created in AddUpdateAdornerLayer, so the null check only
-            // matters if the event fires before that.
-            _updateCountdown?.Start();
-        };
+        kernel.FirmwareUpdating += OnFirmwareUpdating;
         kernel.FirmwareAvailable += NotifyFirmwareAvailable;
 
         if (panelProxy == null)
@@ -154,6 +149,21 @@ public partial class MainWindow
       CloseChildWindows();
    }
 
+    private static bool s_updateCountdownStarted;
+
+    private void OnFirmwareUpdating(object sender,
+                                    EventArgs e)
+    {
+        // The countdown timer is created in AddUpdateAdornerLayer, so the null check only
+        // matters if the event fires before that. Only one window runs the countdown.
+        if (_updateCountdown == null || s_updateCountdownStarted)
+        {
+            return;
+        }
+        s_updateCountdownStarted = true;
+        _updateCountdown.Start();
+    }
+
     protected void NotifyFirmwareAvailable(object sender,
                                            EventArgs e)
     {
@@ -167,7 +177,7 @@ public partial class MainWindow
                     // The storyboard is retargeted to the button text, so the animation resource
                     // needs no fixed target of its own.
                     System.Windows.Media.Animation.Storyboard.SetTargetName(s, firmwareAvailableButtonText.Name);
-                    s.Begin();
+                    s.Begin(this);
                 }
         }
     }
@@ -205,6 +215,11 @@ public partial class MainWindow
             PresentationBinding.PanelProxy panelProxy = panelPage.PanelProxy;
 
             Kernel kernel = Kernel.Instance;
+            kernel.ConnectionLost -= CloseChildWindows;
+            kernel.RemoteConfigurationStateChanged -= CloseChildWindows;
+            kernel.FirmwareUpdating -= OnFirmwareUpdating;
+            kernel.FirmwareAvailable -= NotifyFirmwareAvailable;
+            UserSettings.Instance.PropertyChanged -= Settings_PropertyChanged;
             if (panelProxy != null)
             {
                 // The panel is unregistered from the kernel, and the application exits once the
