@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Input;
+using System.Windows.Threading;
 
 namespace vsmPanel.Presentation;
 
@@ -51,7 +52,8 @@ internal sealed class OverrideCursor : IDisposable
    ~OverrideCursor()
    {
       // The finalizer uses the same flag, so the cursor is restored at most once.
-      Dispose();
+      // The restore runs on the thread that created this instance.
+      _dispatcher.BeginInvoke(new Action(Dispose));
    }
 
    #endregion // Destructor
@@ -77,6 +79,7 @@ internal sealed class OverrideCursor : IDisposable
 
    private Cursor	_oldCursor	= null;
    private bool	_isDisposed	= false;
+   private readonly Dispatcher	_dispatcher	= Dispatcher.CurrentDispatcher;
 
    #endregion // Fields
 }
