@@ -200,7 +200,7 @@ namespace vsmPanel.Presentation
 				// The storyboard targets the button text by name, so renaming
 				// firmwareAvailableButtonText in XAML stops the blink silently.
 				Storyboard.SetTargetName(storyboard, firmwareAvailableButtonText.Name);
-				storyboard.Begin();
+				storyboard.Begin(this);
 			}
 		}
 
