@@ -263,7 +263,7 @@ namespace vsmPanel.Presentation
 
     void ParseString()
     {
-      _rules.Add(new ContainsRule(_symbol.Current.String, CurrentToken != Token.ExactString));
+      _rules.Add(new ContainsRule(_symbol.Current.String ?? string.Empty, CurrentToken != Token.ExactString));
       NextSymbol();
     }
 
