@@ -577,7 +577,16 @@ namespace vsmPanel.Presentation
 
             // Writing under the machine hive needs rights the process may lack; a null key just
             // leaves the old value in place.
-            using var registry = Registry.LocalMachine.OpenSubKey(@"Software\VirtualStudioManager\vsmPanel", true);
+            RegistryKey writableKey = null;
+            try
+            {
+                writableKey = Registry.LocalMachine.OpenSubKey(@"Software\VirtualStudioManager\vsmPanel", true);
+            }
+            catch (System.Security.SecurityException)
+            {
+            }
+
+            using var registry = writableKey;
 
             // migrate to new config format
             Instance = settings;
@@ -612,7 +621,9 @@ namespace vsmPanel.Presentation
                     // Fallback for the older element-per-setting format; any missing required
                     // element throws a NullReferenceException that is caught below and makes the
                     // load fail.
-                    settings.ReadLegacyFormat(XmlReader.Create(File.OpenText(path)));
+                    using var textReader = File.OpenText(path);
+                    using var xmlReader = XmlReader.Create(textReader);
+                    settings.ReadLegacyFormat(xmlReader);
 
                     return true;
                 }
