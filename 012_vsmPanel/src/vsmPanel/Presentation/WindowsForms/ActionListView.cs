@@ -93,6 +93,7 @@ public class ActionListView : UserControl
         listViewActions.Items.Clear();
         listViewActions.Items.AddRange(items);
         listViewActions.EndUpdate();
+        UpdateNumbers();
     }
 
     public static Bitmap GetEventStageBitmap(EventStage eStage, bool bLarge)
@@ -157,7 +158,7 @@ public class ActionListView : UserControl
         if (sElement != null && sElement.Length > 2)
         {
             sElement = sElement.Trim();
-            if (sElement[0] == '"' && sElement[sElement.Length - 1] == '"')
+            if (sElement.Length > 1 && sElement[0] == '"' && sElement[sElement.Length - 1] == '"')
             {
                 sElement = sElement.Substring(1, sElement.Length - 2);
             }
