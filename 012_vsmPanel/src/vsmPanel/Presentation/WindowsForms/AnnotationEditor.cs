@@ -172,8 +172,10 @@ public class AnnotationEditor : UserControl
 
             int targetRowIndex = e.Shift ? (currentColIndex > 0 ? currentRowIndex : currentRowIndex - 1) : 
                 (currentColIndex < annotationDataGridView.ColumnCount - 1 ? currentRowIndex : currentRowIndex + 1);
+            if (targetRowIndex < 0 || targetRowIndex >= annotationDataGridView.RowCount)
+                targetRowIndex = targetRowIndex < 0 ? annotationDataGridView.RowCount - 1 : 0;
                 
-            currentCell = annotationDataGridView.Rows[targetRowIndex].Cells[targetColIndex];
+            annotationDataGridView.CurrentCell = annotationDataGridView.Rows[targetRowIndex].Cells[targetColIndex];
 
             TryShiftCell();
             return;
