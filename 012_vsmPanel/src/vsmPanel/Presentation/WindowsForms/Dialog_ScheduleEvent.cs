@@ -93,8 +93,7 @@ public class Dialog_ScheduleEvent : Form
 		var s = Size;
 		Size = new Size((int) Math.Round(s.Width * factor), (int) Math.Round(s.Height * factor));
 
-		// The handler is subscribed here and no code in this class unsubscribes it, so the
-		// schedule keeps a reference to the dialog after it closes.
+		// The handler is subscribed here and unsubscribed in Dispose.
 		Kernel.Instance.Schedule.Refresh += Schedule_Refresh;
 	}
 	#endregion Construction and Destruction
@@ -694,7 +693,7 @@ public class Dialog_ScheduleEvent : Form
 		}
 
 		// Set the general comment
-		_event.Comment = textBoxComment.Text;
+		_event.Comment = (textBoxComment.Tag as string) ?? textBoxComment.Text;
 		annotationEditor.CommitData();
 
 		// Get the begin and conflict actions.
@@ -779,6 +778,10 @@ public class Dialog_ScheduleEvent : Form
 
 	protected override void Dispose(bool disposing)
 	{
+		if (disposing)
+		{
+			Kernel.Instance.Schedule.Refresh -= Schedule_Refresh;
+		}
 		base.Dispose(disposing);
 	}
 
