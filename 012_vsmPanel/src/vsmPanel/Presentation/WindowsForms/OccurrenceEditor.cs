@@ -329,7 +329,7 @@ namespace vsmPanel.Presentation.WindowsForms
                     // the next minute; with a preroll the preroll is added first, so the preroll
                     // also starts after the current time. Example: now 10:03:20, "+5 min", preroll
                     // 0:30 gives 10:09.
-                    if (_occurence.Event.Preroll == TimeSpan.Zero)
+                    if (_occurence.Event == null || _occurence.Event.Preroll == TimeSpan.Zero)
                     {
                         _occurence.Begin = Lib.Tools.RoundTimeToNextMinute(Base.Time.Instance.Now + offset);
                     }
