@@ -478,7 +478,7 @@ namespace vsmPanel.Presentation.WindowsForms
 			Tools.Try(() => dateTimeBoxR.DateTimeValue = Occurrence.End + Occurrence.Event.Postroll);
 
 			Tools.Try(() => dateTimeBoxSpanPS.TimeSpanValue = Occurrence.Event.Preroll);
-			Tools.Try(() => dateTimeBoxSpanSE.TimeSpanValue = Occurrence.Event.Duration);
+			Tools.Try(() => dateTimeBoxSpanSE.TimeSpanValue = Occurrence.End - Occurrence.Begin);
 			Tools.Try(() => dateTimeBoxSpanER.TimeSpanValue = Occurrence.Event.Postroll);
 
 			bool bHasPreroll = Occurrence.Event.Preroll != TimeSpan.Zero;
