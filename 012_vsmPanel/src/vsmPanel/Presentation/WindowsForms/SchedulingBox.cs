@@ -625,9 +625,9 @@ namespace vsmPanel.Presentation.WindowsForms
 			if (_panelContext != null)
 				_panelContext.PanelProxy.Commands.DialogOpen.Refresh += CommandDialogOpen_Refresh;
 
-			var panelNr = _panelContext.PanelProxy.Number;
+			var panelNr = _panelContext != null ? _panelContext.PanelProxy.Number : default;
 			var zoomStepIndex = 1;
-			if (UserSettings.Instance.SchedulerZoomStep.ContainsKey(panelNr)) {
+			if (_panelContext != null && UserSettings.Instance.SchedulerZoomStep.ContainsKey(panelNr)) {
 				// The setting stores the zoom value (pixels per minute), not the step index.
 				// BinarySearch on the ascending ZoomSteps finds the index. For a value not in the
 				// table the complement gives the next larger step, clamped to the last one; for
