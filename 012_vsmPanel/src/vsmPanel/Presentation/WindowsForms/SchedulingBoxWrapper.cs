@@ -180,8 +180,7 @@ public class SchedulingBoxWrapper : EmbeddedControlWrapper
 	protected override void EnsureChildExists()
 	{
 		// Rebuilds the grid when none exists yet or the previous one was disposed, seeding it from
-		// the current property values. IsReadOnly is not passed here; it reaches the grid only
-		// through its change callback.
+		// the current property values.
 		if (Child is not SchedulingBox schedulingBox || schedulingBox.IsDisposed)
 		{
 			// A null channel list is treated as empty, so the grid always receives an array.
@@ -191,6 +190,7 @@ public class SchedulingBoxWrapper : EmbeddedControlWrapper
 			{
 				ChannelRsns = channelRsns.ToArray(),
 				IsViewOnly = IsViewOnly,
+				IsReadOnly = IsReadOnly,
 				IsHeaderVisible = IsHeaderVisible,
 				RowHeight_Large = RowHeight
 			};
