@@ -1068,6 +1068,8 @@ public class SchedulingListView : Control, IDocumentView
             {
                 components.Dispose();
             }
+
+            Kernel.Instance.Schedule.Refresh -= Schedule_Refresh;
         }
 
         base.Dispose(disposing);
@@ -1077,6 +1079,7 @@ public class SchedulingListView : Control, IDocumentView
     {
         components = new System.ComponentModel.Container();
         SuspendLayout();
+        ResumeLayout(false);
     }
 
 }
