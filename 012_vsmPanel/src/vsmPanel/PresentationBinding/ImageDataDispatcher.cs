@@ -92,8 +92,15 @@ namespace vsmPanel.PresentationBinding
                 any = _images.Count > 0;
                 if (any)
                 {
-                    images = new Dictionary<ulong, ImageSource>(_images);
-                    _images.Clear();
+                    images = new Dictionary<ulong, ImageSource>();
+                    foreach (var key in _images.Keys)
+                    {
+                        ImageSource image;
+                        if (_images.TryRemove(key, out image))
+                        {
+                            images[key] = image;
+                        }
+                    }
                 }
             }
 
