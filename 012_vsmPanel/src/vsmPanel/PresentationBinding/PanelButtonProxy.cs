@@ -64,8 +64,8 @@ namespace vsmPanel.PresentationBinding
             private bool _isLabelVisible;
 
             /// <summary>
-            /// Subscribes to the owner's PropertyChanged and never unsubscribes, so each node stays
-            /// reachable from the button that created it.
+            /// Subscribes to the owner's PropertyChanged and unsubscribes once the owner no longer
+            /// holds this node as its AlarmNode.
             /// </summary>
             public ButtonAlarmNode(Alarm alarm, PanelButtonProxy owner)
                 : base(alarm)
@@ -79,6 +79,11 @@ namespace vsmPanel.PresentationBinding
 
             private void OwnerPropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
             {
+                if (!ReferenceEquals(Owner.AlarmNode, this))
+                {
+                    Owner.PropertyChanged -= OwnerPropertyChanged;
+                    return;
+                }
                 // Only IsInline drives label visibility; the label is shown only while the owning
                 // button is inline.
                 if (e.PropertyName == nameof(Owner.IsInline))
@@ -462,9 +467,10 @@ namespace vsmPanel.PresentationBinding
                     AlarmUpdate();
                     if (Attached != 0 && !IsAlarmButton)
                     {
-                        // A new lambda is added on every change of Attached and is never removed,
-                        // so handlers pile up over time.
-                        Kernel.Alarms.EntriesUpdate += (_, _) => { AlarmUpdate(); };
+                        // The handler is removed before it is added, so at most one stays
+                        // subscribed.
+                        Kernel.Alarms.EntriesUpdate -= Alarms_EntriesUpdate;
+                        Kernel.Alarms.EntriesUpdate += Alarms_EntriesUpdate;
                     }
                     break;
                 case nameof(Function):
@@ -761,6 +767,11 @@ namespace vsmPanel.PresentationBinding
                 AlarmNode = new ButtonAlarmNode(alarm, this);
                 AlarmTriggerUpdate();
             }
+        }
+
+        private void Alarms_EntriesUpdate(object? sender, EventArgs e)
+        {
+            AlarmUpdate();
         }
 
         private void Reports_EntriesUpdate(object? sender, EntriesUpdateEventArgs<ReportingEntry> e)
