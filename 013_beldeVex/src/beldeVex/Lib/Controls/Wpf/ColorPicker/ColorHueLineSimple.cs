@@ -92,13 +92,13 @@ namespace vsmPanel.Lib.Controls.Wpf.ColorPicker
 				position.Y = Math.Max(0.0, Math.Min(height, position.Y));
 				// Truncates to whole degrees, then snaps down to a 30-degree multiple. For
 				// example, a pointer at 0.4 of the height gives 144, which becomes 120.
-				Hue = ((int)((position.Y * 360.0) / height)) / DeltaHue * DeltaHue;
+				Hue = Math.Min(360 - DeltaHue, ((int)((position.Y * 360.0) / height)) / DeltaHue * DeltaHue);
 			}
 			else
 			{
 				var width = ActualWidth;
 				position.X = Math.Max(0.0, Math.Min(width, position.X));
-				Hue = ((int)((position.X * 360.0) / width)) / DeltaHue * DeltaHue;
+				Hue = Math.Min(360 - DeltaHue, ((int)((position.X * 360.0) / width)) / DeltaHue * DeltaHue);
 			}
 		}
 	}
