@@ -53,7 +53,7 @@ namespace vsmPanel.Lib.Controls.Wpf.ColorPicker
 			IsExpandedProperty = DependencyProperty.Register("IsExpanded", typeof(bool), typeof(ColorPicker),
 				new UIPropertyMetadata(false));
 			IsAlphaEnabledProperty = DependencyProperty.Register("IsAlphaEnabled", typeof(bool), typeof(ColorPicker),
-				new UIPropertyMetadata(true));
+				new UIPropertyMetadata(true, (obj, e) => ((ColorPicker)obj).CoerceValue(SelectedColorProperty)));
 			DefaultStyleKeyProperty.OverrideMetadata(typeof(ColorPicker), new FrameworkPropertyMetadata(typeof(ColorPicker)));
 		}
 
