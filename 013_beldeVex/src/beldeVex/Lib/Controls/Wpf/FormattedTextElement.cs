@@ -139,7 +139,7 @@ namespace vsmPanel.Lib.Controls.Wpf
             // The inherited font size is used only as a starting point; the size actually chosen
             // is published through ActualFontSize.
             double fontSize = TextElement.GetFontSize(this);
-            var txt = Text;
+            var txt = Text ?? string.Empty;
             var referenceTxt = ReferenceText;
             if ((!txt.IsVisible() && !referenceTxt.IsVisible()) || availableSize.Width == 0 || availableSize.Height == 0)
             {
@@ -188,7 +188,7 @@ namespace vsmPanel.Lib.Controls.Wpf
                 }
                 fontSize = SupportedFontSizes[lowerFontSizeIndex];
             }
-            formattedText = GetFormattedText(Text, typeface, fontSize);
+            formattedText = GetFormattedText(txt, typeface, fontSize);
             formattedText.LineHeight = fontSize * 1.1;
             formattedText.MaxTextHeight = EnsureFinite(availableSize.Height);
             // A width of 0 disables wrapping when the width is unbounded, because infinity cannot
