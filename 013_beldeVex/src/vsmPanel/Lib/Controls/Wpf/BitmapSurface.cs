@@ -295,10 +295,13 @@ namespace vsmPanel.Lib.Controls.Wpf
                     // fit inside the bitmap. That exception is caught below and this paint is
                     // dropped.
                     _buffer.AddDirtyRect(new Int32Rect(clipRect.X, clipRect.Y, clipRect.Width, clipRect.Height));
-                    _buffer.Unlock();
                 }
                 catch (ArgumentOutOfRangeException)
                 {
+                }
+                finally
+                {
+                    _buffer.Unlock();
                 }
             }
         }
