@@ -189,7 +189,7 @@ public class FlatSlider : TextBox {
 				// DragSpeed 0.8 gives (1 - 0.8) * 40 = 8 px per step. DragSpeed 1 would give 0, so
 				// the step is floored at 1 px.
 				_dragStep = Math.Max(1, (1 - DragSpeed) * 40);
-				// OverrideCursor applies application-wide and is reset on mouse up.
+				// OverrideCursor applies application-wide and is reset on mouse up or lost capture.
 				Mouse.OverrideCursor = Cursors.SizeAll;
 			}
 			e.Handled = true;
@@ -199,7 +199,6 @@ public class FlatSlider : TextBox {
 	protected override void OnPreviewMouseLeftButtonUp(MouseButtonEventArgs e) {
 		base.OnPreviewMouseLeftButtonUp(e);
 		if (_mouseDownPoint != null) {
-			this.ReleaseMouseCapture();
 			if (_isDragging) {
 				_isDragging = false;
 				Mouse.OverrideCursor = null;
@@ -207,6 +206,17 @@ public class FlatSlider : TextBox {
 				this.Focus();
 			}
 			e.Handled = true;
+			_mouseDownPoint = null;
+			this.ReleaseMouseCapture();
+		}
+	}
+	protected override void OnLostMouseCapture(MouseEventArgs e) {
+		base.OnLostMouseCapture(e);
+		if (_mouseDownPoint != null) {
+			if (_isDragging) {
+				_isDragging = false;
+				Mouse.OverrideCursor = null;
+			}
 			_mouseDownPoint = null;
 		}
 	}
