@@ -115,7 +115,7 @@ namespace vsmPanel.Data
                 Name, AlarmLabel, Rsn, IsNuisance, IsNuisanceEnabled);
 
             buffer.AppendFormat("  FrontIndex={0}\r\n", _frontIndex);
-            if (_frontIndex >= 0)
+            if (_frontIndex >= 0 && _frontIndex < alarms.Length)
             {
                 buffer.AppendFormat("  FrontAlarm={0}\r\n", alarms[_frontIndex]);
             }
@@ -194,8 +194,8 @@ namespace vsmPanel.Data
             var alarms = node
                 .Where(childNode => childNode.Id == EExpress.ALARM)
                 .Select(childNode => childNode.GetValue<ulong>());
-            // Appends rather than replaces, so reading the same stack twice accumulates Rsns,
-            // duplicates included.
+            // Replaces rather than appends, so reading the same stack again does not accumulate Rsns.
+            _alarms.Clear();
             _alarms.AddRange(alarms);
         }
 

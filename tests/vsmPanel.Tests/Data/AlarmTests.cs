@@ -64,6 +64,18 @@ public class AlarmTests
     }
 
     [Fact]
+    public void AlarmStack_read_again_lists_each_member_once()
+    {
+        var stack = Node(Obj(EExpress.ALARM_STACK, 0xA2, Str(EExpress.NAME, "Fires"), List(EExpress.ALARM_STACK_ALARMS, Rsn(EExpress.ALARM, AlarmRsn))));
+
+        _alarms.ReadAlarm(stack, _collector);
+        _alarms.ReadAlarm(stack, _collector);
+        _alarms.EndUpdate();
+
+        Assert.Equal(new[] { AlarmRsn }, ((AlarmStack)_alarms[0xA2]).ContainedAlarmRsns);
+    }
+
+    [Fact]
     public void ReportingHolder_feeds_the_alarm_and_moves_an_ended_acknowledged_report_to_history()
     {
         void Report(params byte[][] attributes)
