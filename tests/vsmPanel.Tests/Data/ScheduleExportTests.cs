@@ -49,7 +49,7 @@ public sealed class ScheduleExportTests : IDisposable
         {
             "SystemNick,Channel,Preroll,Begin,End,Postroll,Name,ShortName,Comment,AutomationIdentifier,SeriesIdentifier,,Camera",
         }.Concat(_nodes.Select(n =>
-            $"SYS,\"Studio 1, Studio 2\",{Csv(n.PrerollBegin)},{Csv(n.Begin)},{Csv(n.End)},,Talk \"\"live\"\",Talk,\"line 1\nline 2\",A-7,S-1,,Cam 3"))) + Environment.NewLine;
+            $"SYS,\"Studio 1, Studio 2\",{Csv(n.PrerollBegin)},{Csv(n.Begin)},{Csv(n.End)},,\"Talk \"\"live\"\"\",Talk,\"line 1\nline 2\",A-7,S-1,,Cam 3"))) + Environment.NewLine;
         Assert.Equal(2, _nodes.Count);
         Assert.Equal(expected, File.ReadAllText(file));
     }
@@ -66,6 +66,21 @@ public sealed class ScheduleExportTests : IDisposable
         ScheduledEventExporter.ExportToCsv(schedule.Events[0xE2].OccurrencesAfter(ScheduleTests.Begin).Take(1), file, ",");
 
         Assert.EndsWith(",,Bare,,,,", File.ReadAllLines(file)[1]);
+    }
+
+    [Fact]
+    public void Csv_export_heads_an_annotation_index_two_channels_title_differently_with_the_first_title()
+    {
+        static byte[] Channel(ulong rsn, string title) => ScheduleTests.ChannelRecord(rsn, "Studio", List(EExpress.uint32_DatabaseView_SchedulingChannel_PermittedAnnotations,
+            Indexed(EExpress.eeExpress_Entry, 1, Str(EExpress.eeExpress_Text, title))));
+        var schedule = new Schedule();
+        schedule.ReadExpress(Tree(Channel(0xC1, "Camera"), Channel(0xC2, "Lens"),
+            ScheduleTests.EventRecord(0xE2, "Bare", TimeSpan.Zero, new byte[0][], new ulong[] { 0xC1, 0xC2 })), new Collector());
+        var file = Path.Combine(_folder, "titles.csv");
+
+        ScheduledEventExporter.ExportToCsv(schedule.Events[0xE2].OccurrencesAfter(ScheduleTests.Begin).Take(1), file, ",");
+
+        Assert.EndsWith(",SeriesIdentifier,,Camera", File.ReadAllLines(file)[0]);
     }
 
     // A time holding the delimiter (as some cultures write it) is quoted like any other value.

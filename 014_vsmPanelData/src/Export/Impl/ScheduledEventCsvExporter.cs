@@ -48,8 +48,8 @@ internal sealed class ScheduledEventCsvExporter : ScheduledEventExporterBase
         {
             if (annotations.Any(a => a.Index == index))
             {
-                // SingleOrDefault throws if two annotations share an index but differ in title.
-                annotationTitles[index] = annotations.SingleOrDefault(a => a.Index == index).Title;
+                // If two annotations share an index but differ in title, the first one is used.
+                annotationTitles[index] = annotations.FirstOrDefault(a => a.Index == index).Title;
             }
             else
             {
@@ -93,17 +93,17 @@ internal sealed class ScheduledEventCsvExporter : ScheduledEventExporterBase
 
     /// <summary>
     /// Processes a value so that any occurrence of the escape string inside it gets escaped. Also encloses the value
-    /// in quotes if it contains the delimiter or a new line.
+    /// in quotes if it contains a quote, the delimiter or a new line.
     /// </summary>
     private string EscapeValue(string value)
     {
-        // Quotes are doubled before wrapping, so a value holding a quote but no delimiter or
-        // newline is written unquoted with doubled quotes.
-        if (value.Contains("\""))
+        // Quotes are doubled before wrapping, and a value holding a quote is always enclosed.
+        var hasQuote = value.Contains("\"");
+        if (hasQuote)
             value = value.Replace("\"", _escapedQuote);
 
         // Only "\n" triggers quoting; a lone "\r" does not.
-        if (value.Contains(_delimiter) || value.Contains(_newLine))
+        if (hasQuote || value.Contains(_delimiter) || value.Contains(_newLine))
             value = "\"" + value + "\"";
 
         return value;
