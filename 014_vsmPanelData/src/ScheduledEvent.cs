@@ -816,9 +816,13 @@ namespace vsmPanel.Data
           Comment = node.GetValue<string>();
           break;
         case EExpress.evt_channel:
-          // A channel given as a single attribute is appended, so it adds to any channels already
-          // present.
-          _channels.Add(node.GetValue<ulong>());
+          // A channel given as a single attribute is appended unless already present, so it adds
+          // to any channels already present.
+          var channelRsn = node.GetValue<ulong>();
+          if (!_channels.Contains(channelRsn))
+          {
+            _channels.Add(channelRsn);
+          }
           break;
         case EExpress.evt_postroll:
           Postroll = new TimeSpan(node.GetValue<long>());
@@ -1095,6 +1099,7 @@ namespace vsmPanel.Data
       scheduledEvent._modifiedNodes = new SortedList<DateTime, ScheduledModifiedNode>(_modifiedNodes.Count);
       scheduledEvent._actions = new List<ScheduledAction>(_actions.Count);
       scheduledEvent._annotations = new Dictionary<int, string>(_annotations);
+      scheduledEvent._channels = new List<ulong>(_channels);
       var scheduledOccurrence = new ScheduledOccurrence(scheduledEvent, OccurrenceType.Occurrence);
       scheduledOccurrence.Begin = begin;
       scheduledOccurrence.End = end;

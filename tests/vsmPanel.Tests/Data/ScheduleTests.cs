@@ -88,6 +88,30 @@ public class ScheduleTests
         Assert.Empty(schedule.Channels[0xC2].Events);
     }
 
+    [Fact]
+    public void An_event_reread_with_its_channel_as_an_attribute_lists_the_channel_once()
+    {
+        var schedule = new Schedule();
+        var record = Obj(EExpress.Event, 0xE1, Str(EExpress.evt_name, "News"), Rsn(EExpress.evt_channel, 0xC1));
+
+        schedule.ReadExpress(Tree(ChannelRecord(0xC1, "Studio 1"), record), new Collector());
+        schedule.ReadExpress(Tree(record), new Collector());
+
+        Assert.Equal(new[] { 0xC1UL }, schedule.Events[0xE1].ChannelRsns);
+    }
+
+    [Fact]
+    public void A_copy_of_one_occurrence_has_its_own_channels()
+    {
+        var schedule = new Schedule();
+        schedule.ReadExpress(Tree(ChannelRecord(0xC1, "Studio 1"), ChannelRecord(0xC2, "Studio 2"),
+            EventRecord(0xE1, "News", TimeSpan.Zero, Repeat(RepeatMode.Once, 0), new ulong[] { 0xC1 })), new Collector());
+
+        schedule.Events[0xE1].CloneOccurrence(Begin, Begin.AddHours(1)).AddChannel(0xC2);
+
+        Assert.Equal(new[] { 0xC1UL }, schedule.Events[0xE1].ChannelRsns);
+    }
+
     [Theory]
     [InlineData("MMSS", 75, "01:15")]
     [InlineData("MMSS", -75, "-01:15")]
