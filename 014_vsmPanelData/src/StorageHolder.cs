@@ -36,7 +36,7 @@ namespace vsmPanel.Data
                     case EExpress.SET_STORAGE_FOLDER_TREE:
                         entry = new StorageFolder(parent, this, false);
                         break;
-                    // An unknown id leaves entry null, so the ReadExpress call below would throw.
+                    // An unknown id leaves entry null, so nothing is read and null is returned.
                     default:
                         Log.Write("WARNING: unknown storage object {0}", node.Id);
                         break;
@@ -68,7 +68,7 @@ namespace vsmPanel.Data
                 entry.ReadExpress(node, collector);
                 folder.EndUpdate();
             }
-            else
+            else if (entry != null)
                 entry.ReadExpress(node, collector);
 
             return entry;
