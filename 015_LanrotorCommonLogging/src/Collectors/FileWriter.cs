@@ -41,6 +41,7 @@ namespace Lanrotor.Common.Logging.Collectors
         private bool _logRotation;
         private DateTime _lastAttemptToOpenFile;
         private readonly CancellationTokenSource _cancelSource = new CancellationTokenSource();
+        private Task _pump;
 
         public FileWriter(string name, IReadOnlySeverityMap map)
             : base(
@@ -236,7 +237,7 @@ namespace Lanrotor.Common.Logging.Collectors
         {
             var token = _cancelSource.Token;
 
-            Task.Run(
+            _pump = Task.Run(
                 async () =>
                 {
                     while (!_cancelSource.IsCancellationRequested)
@@ -268,10 +269,10 @@ namespace Lanrotor.Common.Logging.Collectors
                                         memory.Seek(0L, SeekOrigin.Begin);
                                         // CopyToAsync rejects a buffer size of zero. The buffer is
                                         // empty when the first dequeue fails.
-                                        await memory.CopyToAsync(stream, Math.Max(1, (int)memory.Length), token).ConfigureAwait(false);
+                                        await memory.CopyToAsync(stream, Math.Max(1, (int)memory.Length)).ConfigureAwait(false);
                                     }
 
-                                    await stream.FlushAsync(token).ConfigureAwait(false);
+                                    await stream.FlushAsync().ConfigureAwait(false);
 
                                     var length = stream.Length;
                                     // The size is checked after the flush, so a file can exceed
@@ -322,8 +323,39 @@ namespace Lanrotor.Common.Logging.Collectors
             {
                 _disposed = true;
                 _cancelSource.Cancel();
+                if (disposing)
+                {
+                    try
+                    {
+                        if (_pump != null)
+                        {
+                            _pump.Wait();
+                        }
+                    }
+                    catch (AggregateException) { }
+                    DrainMessages();
+                }
             }
             Close();
+        }
+
+        private void DrainMessages()
+        {
+            var stream = GetFileStreamOrNull();
+            if (stream == null)
+            {
+                return;
+            }
+
+            try
+            {
+                byte[] result;
+                while (_messages.TryDequeue(out result))
+                {
+                    stream.Write(result, 0, result.Length);
+                }
+            }
+            catch { }
         }
 
         /// <summary>
@@ -370,14 +402,14 @@ namespace Lanrotor.Common.Logging.Collectors
                 return;
             }
 
-            // For example, "Logfile.log" becomes "Logfile @ yyyy-MM-dd hh-mm-ss.log" in local
+            // For example, "Logfile.log" becomes "Logfile @ yyyy-MM-dd HH-mm-ss.log" in local
             // time. A second archive within the same second finds the name taken, and File.Move
             // throws.
             var destFile = Path.Combine(
                 fileInfo.DirectoryName,
                 fileInfo.Name.Substring(0, fileInfo.Name.Length - fileInfo.Extension.Length) +
                 " @ " +
-                DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss") +
+                DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss") +
                 fileInfo.Extension);
 
             File.Move(sourceFileName, destFile);
@@ -415,7 +447,7 @@ namespace Lanrotor.Common.Logging.Collectors
                 }
                 else if (_appendTimeStampToFilename)
                 {
-                    filename = filename + " " + DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss") + extension;
+                    filename = filename + " " + DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss") + extension;
                 }
                 else
                 {

@@ -68,4 +68,20 @@ public class LoggingTests
         Assert.True(other.SeverityMap.GetState(Severity.Error));
         Assert.Equal(new[] { "SeverityMap", "Capacity" }, changed);
     }
+
+    [Fact]
+    public void FileWriter_disposed_right_after_a_write_still_writes_it()
+    {
+        var folder = Directory.CreateTempSubdirectory("vsmPanel-log-").FullName;
+        var writer = new FileWriter("file", SeverityMap.Enabled) { Directory = folder };
+        using (var originator = new Originator(writer, "Net", SeverityMap.Enabled))
+        {
+            ((ILogWriter)originator).Write(Severity.Warning, "link up");
+        }
+
+        writer.Dispose();
+
+        Assert.EndsWith("Net link up" + Environment.NewLine, File.ReadAllText(Path.Combine(folder, "Logfile.log")));
+        Directory.Delete(folder, true);
+    }
 }
