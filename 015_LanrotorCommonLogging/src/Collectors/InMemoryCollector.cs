@@ -147,6 +147,10 @@ namespace Lanrotor.Common.Logging.Collectors
             {
                 _threshold = property.Value.AsInt32();
             }
+            else if (property.Name == LogTimeStampPropertyName)
+            {
+                _logTimeStamp = property.Value.AsBool();
+            }
             else if (property.Name == FlushPeriodPropertyName)
             {
                 // Zero or negative stops the timer (-1 ms is infinite). Values from 1 to 99 are

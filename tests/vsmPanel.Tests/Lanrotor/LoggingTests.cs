@@ -70,6 +70,20 @@ public class LoggingTests
     }
 
     [Fact]
+    public void InMemoryCollector_stops_stamping_when_LogTimeStamp_is_turned_off()
+    {
+        using var collector = new InMemoryCollector("memory", SeverityMap.Enabled) { LogTimeStamp = false };
+        var received = new List<LogMessage>();
+        collector.Flushed += (_, e) => received.AddRange(e.Messages);
+        using var originator = new Originator(collector, "Net", SeverityMap.Enabled);
+
+        ((ILogWriter)originator).Write(Severity.Warning, "link up");
+        collector.Flush();
+
+        Assert.DoesNotContain("[", Assert.Single(received).Text);
+    }
+
+    [Fact]
     public void FileWriter_disposed_right_after_a_write_still_writes_it()
     {
         var folder = Directory.CreateTempSubdirectory("vsmPanel-log-").FullName;
