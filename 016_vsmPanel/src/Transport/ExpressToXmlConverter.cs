@@ -110,7 +110,15 @@ namespace vsmPanel.Transport
         if (value == 0)
           return value.ToString();
 
-        var dt = DateTime.FromFileTime(value);
+        DateTime dt;
+        try
+        {
+          dt = DateTime.FromFileTime(value);
+        }
+        catch (ArgumentOutOfRangeException)
+        {
+          return value.ToString();
+        }
         var ts = TimeSpan.FromTicks(value);
         // Long values are shown three ways because the format does not say whether they are times;
         // the reader can judge from the output.

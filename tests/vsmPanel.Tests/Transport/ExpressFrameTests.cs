@@ -157,4 +157,14 @@ public class ExpressFrameTests
         Assert.Equal("42", Assert.Single(button.Elements(Name(EExpress.eeExpress_Scope))).Value);
         Assert.Equal("end", root.Element(Name(EExpress.eeExpress_Recording)).Value);
     }
+
+    [Fact]
+    public void ExpressToXml_PrintsALongThatIsNoFileTimeAsItsNumber()
+    {
+        byte[] record = Record(EExpress.eeExpress_Labels, EExpress.eeExpressType_Long, BitConverter.GetBytes(-1L));
+
+        XElement root = XElement.Parse(ExpressToXmlConverter.Convert(new ExpressReader(record.Concat(new byte[32]).ToArray(), 0, record.Length)));
+
+        Assert.Equal("-1", root.Element(Name(EExpress.eeExpress_Labels)).Value);
+    }
 }
