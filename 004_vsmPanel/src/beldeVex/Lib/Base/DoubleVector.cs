@@ -25,10 +25,10 @@ public struct DoubleVector
     /// </summary>
     public double LengthSquared => (X * X) + (Y * Y);
     /// <summary>
-    /// Plain sum of the components, not absolute values: (3, -4) gives -1, and (3, 4) gives 7
-    /// against a true length of 5.
+    /// Sum of the absolute values of the components: (3, -4) gives 7, and (3, 4) gives 7 against
+    /// a true length of 5.
     /// </summary>
-    public double LengthApproximate => X + Y;
+    public double LengthApproximate => Math.Abs(X) + Math.Abs(Y);
 
     public static readonly DoubleVector Zero;
 
