@@ -169,6 +169,7 @@ public partial class MediaPlayer : UserControl
 
     private void OnUnloaded(object sender, RoutedEventArgs e)
     {
+        Kernel.Instance.Releasing -= Kernel_Releasing;
         UserSettings.Instance.AudioPlayerPath = CurrentDirectory;
         // The settings are also saved when the kernel is releasing, because Unloaded may not fire
         // during shutdown.
