@@ -157,6 +157,7 @@ namespace vsmPanel.Presentation
 		void OnUnloaded(object sender, RoutedEventArgs e)
 		{
 			UserSettings.Instance.PropertyChanged -= UserSettings_PropertyChanged;
+			Kernel.Instance.NewRemoteConnectionMessage -= Kernel_NewConnectionMessage;
 		}
 
 		void Connector_PropertyChanged(object sender, PropertyChangedEventArgs e)
