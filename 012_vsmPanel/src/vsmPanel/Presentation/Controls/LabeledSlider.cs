@@ -138,8 +138,9 @@ public class LabeledSlider : Slider, IUserActiveProvider
 
     if (self.Template is not null)
     {
-      // While the drag operation is active, or no track is found, the value is not updated.
-      if (self.Template.FindName("PART_Track", self) is not System.Windows.Controls.Primitives.Track track || track.Thumb.IsDragging)
+      // While the drag operation is active, or no track is found in an applied template, the value
+      // is not updated.
+      if (self.Template.FindName("PART_Track", self) is not System.Windows.Controls.Primitives.Track track ? self.VisualChildrenCount > 0 : track.Thumb.IsDragging)
       {
         updateValue = false;
       }
