@@ -18,8 +18,8 @@ namespace vsmPanel.Lib.Controls.Forms
 			base.WndProc(ref m);
 
 			// Activate the window, but pass the click on instead of discarding it.
-			if (m.Msg == WM_MOUSEACTIVATE && m.Result == (IntPtr)MA_ACTIVATEANDEAT)
-				m.Result = (IntPtr)MA_ACTIVATE;
+			if (m.Msg == WM_MOUSEACTIVATE && m.Result == MA_ACTIVATEANDEAT)
+				m.Result = MA_ACTIVATE;
 		}
 	}
 }
