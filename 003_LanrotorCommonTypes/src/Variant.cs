@@ -186,10 +186,10 @@ namespace Lanrotor.Common.Types
                     return ((VariantUnion.Bool)u).item ? 1.0f : 0.0f;
                 case VariantUnion.Tags.Int32:
                     var int32 = ((VariantUnion.Int32)u).item;
-                    return (float)int32;
+                    return int32;
                 case VariantUnion.Tags.Int64:
                     var int64 = ((VariantUnion.Int64)u).item;
-                    return (float)int64;
+                    return int64;
                 case VariantUnion.Tags.String:
                     var str = ((VariantUnion.String)u).item;
                     // Unparsable text falls back to 0 through the default argument passed to
@@ -232,10 +232,10 @@ namespace Lanrotor.Common.Types
                     return ((VariantUnion.Bool)u).item ? 1.0d : 0.0d;
                 case VariantUnion.Tags.Int32:
                     var int32 = ((VariantUnion.Int32)u).item;
-                    return (double)int32;
+                    return int32;
                 case VariantUnion.Tags.Int64:
                     var int64 = ((VariantUnion.Int64)u).item;
-                    return (double)int64;
+                    return int64;
                 case VariantUnion.Tags.String:
                     var str = ((VariantUnion.String)u).item;
                     return Lanrotor.Common.StringConverter.ToDouble(str, 0d, System.Globalization.NumberStyles.Number);
