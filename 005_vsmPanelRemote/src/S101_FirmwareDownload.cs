@@ -37,8 +37,8 @@ namespace vsmPanel.Remote
         FileStream _fileStream;
         string _installationPath;
 
-        uint _wordDataCrc = (uint)0xFFFFFFFF;
-        uint _fileCrc = (uint)0xFFFFFFFF;
+        uint _wordDataCrc = 0xFFFFFFFF;
+        uint _fileCrc = 0xFFFFFFFF;
 
         bool _hasSentFirmwareAvailable = false;
         #endregion //Private Properties ############################################################

@@ -18,7 +18,7 @@ namespace vsmPanel.Remote.Messages
                     pageButtonDownMessage = new byte[]
                     {
                         (byte) s101Identifier,
-                        (byte) 0xC0,
+                        0xC0,
                         (byte) ButtonIndex
                     };
                 }
@@ -27,7 +27,7 @@ namespace vsmPanel.Remote.Messages
                     pageButtonDownMessage = new byte[]
                     {
                         (byte) s101Identifier,
-                        (byte) 0xC1,
+                        0xC1,
                         (byte) ButtonIndex,
                         (byte) (ButtonIndex >> 8)
                     };
@@ -40,7 +40,7 @@ namespace vsmPanel.Remote.Messages
                     pageButtonDownMessage = new byte[]
                     {
                         (byte) s101Identifier,
-                        (byte) 0xC0,
+                        0xC0,
                         (byte) (ButtonIndex | 0x80)
                     };
                 }
@@ -51,7 +51,7 @@ namespace vsmPanel.Remote.Messages
                     pageButtonDownMessage = new byte[]
                     {
                         (byte) s101Identifier,
-                        (byte) 0xC1,
+                        0xC1,
                         (byte) code,
                         (byte) (code >> 8)
                     };
