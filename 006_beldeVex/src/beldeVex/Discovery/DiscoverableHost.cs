@@ -369,7 +369,7 @@ namespace vsmPanel.Discovery
 			_pTxBuffer[2] = uTransactionID;
 			_pTxBuffer[3] = (byte)(uTransactionID ^ 0x43);
 			*((short*)(_pTxBuffer+4)) = 0;
-			_pTxBuffer[6] = (byte)(19); // header+main field = 19 bytes
+			_pTxBuffer[6] = 19; // header+main field = 19 bytes
 			*((PackageFlags*)(_pTxBuffer+7)) = fFlags;
 			
 			if ((fFlags & PackageFlags.Complete) != 0)
@@ -874,7 +874,7 @@ namespace vsmPanel.Discovery
 			p = EnterWord(p, FieldId.MSHNET_PRODUCTREVISION, FieldFlags.ReadOnly | FieldFlags.Hex, _backingStore.SoftwareVersion, null);
 
 			// ip fields are read-only in DHCP mode
-			FieldFlags ipFlags = (_nicInfo.IsDhcpEnabled ? FieldFlags.ReadOnly : (FieldFlags)0);
+			FieldFlags ipFlags = (_nicInfo.IsDhcpEnabled ? FieldFlags.ReadOnly : 0);
 
 			// { 255, 1, 02H, .. } -> network category
 			p = EnterByte(p, FieldId.MSHNET_CATEGORY, 0, 2, null);
