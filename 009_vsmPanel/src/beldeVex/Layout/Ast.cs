@@ -326,7 +326,7 @@ namespace vsmPanel.Layout
             {
                 // The hash comes from the string's own GetHashCode, not from comp, so the text
                 // part of the hash is the same under every comparer passed in.
-                tmp2 = ((object)text).GetHashCode();
+                tmp2 = text.GetHashCode();
             }
             // The text is folded last with the same mixing step, so the constant and the shifts
             // apply to it as to every other field.
