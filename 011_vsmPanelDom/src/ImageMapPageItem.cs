@@ -55,7 +55,7 @@ public class ImageMapPageItem : PageItem
         {
             case (EExpress)8524:
                 var mapResource = new RawResource();
-                ((DataObject)mapResource).ReadExpress(node, context.RefreshableCollector);
+                mapResource.ReadExpress(node, context.RefreshableCollector);
                 MapResource = mapResource;
                 break;
             default:

@@ -142,7 +142,7 @@ public class ImagePageItem : PageItem
                 // A fresh resource is built on each read and then swapped in, so the property
                 // never points at a half-read object.
                 var imageResource = new RawResource();
-                ((DataObject)imageResource).ReadExpress(node, context.RefreshableCollector);
+                imageResource.ReadExpress(node, context.RefreshableCollector);
                 ImageResource = imageResource;
                 break;
             default:

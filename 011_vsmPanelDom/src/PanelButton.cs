@@ -59,7 +59,7 @@ public partial class PanelButton : PanelElement
     /// <summary>
     /// The default border is alpha 0x80 over colour value 0.
     /// </summary>
-    private ColorArgb _borderColor = ColorArgb.FromArgb((byte)0x80, 0);
+    private ColorArgb _borderColor = ColorArgb.FromArgb(0x80, 0);
     public ColorArgb BorderColor
     {
         get => _borderColor;

@@ -1028,7 +1028,7 @@ namespace vsmPanel.Dom
             {
                 case EExpress.Element_PageItem_Position:
                     // A position is applied here as a whole rectangle and raised explicitly.
-                    Position = (((IntegerRect)node.GetValue<IntegerRect>()));
+                    Position = node.GetValue<IntegerRect>();
                     OnPropertyChanged(nameof(Position));
                     return true;
             }

@@ -115,13 +115,13 @@ namespace vsmPanel.Dom
           // replaced as a whole, so an empty container gives an empty array rather than keeping
           // earlier entries.
           this.LabelEntries = node
-            .Where(childNode => ((EExpress)childNode.Id) == EExpress.Lbl)
+            .Where(childNode => childNode.Id == EExpress.Lbl)
             .Select(childNode => new SignalListLabelEntry(childNode)).ToArray();
           break;
 
         case EExpress.Lays:
           this.LayerEntries = node
-            .Where(childNode => ((EExpress)childNode.Id) == EExpress.Lay)
+            .Where(childNode => childNode.Id == EExpress.Lay)
             .Select(childNode => new SignalListLayerEntry(childNode)).ToArray();
           break;
 
