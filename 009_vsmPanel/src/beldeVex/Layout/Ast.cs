@@ -111,36 +111,36 @@ namespace vsmPanel.Layout
                 {
                     if (obj != null)
                     {
-                        int num;
+                        int textComparison;
                         IComparer genericComparer = LanguagePrimitives.GenericComparer;
                         // Ordinal comparison matches the ordinal string.Equals used for equality,
                         // so runs that compare as 0 on text also have equal text.
-                        num = string.CompareOrdinal(text, obj.text);
-                        if (num < 0)
+                        textComparison = string.CompareOrdinal(text, obj.text);
+                        if (textComparison < 0)
                         {
-                            return num;
+                            return textComparison;
                         }
-                        if (num > 0)
+                        if (textComparison > 0)
                         {
-                            return num;
+                            return textComparison;
                         }
-                        int num3 = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(LanguagePrimitives.GenericComparer, align, obj.align);
-                        if (num3 < 0)
+                        int alignComparison = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(LanguagePrimitives.GenericComparer, align, obj.align);
+                        if (alignComparison < 0)
                         {
-                            return num3;
+                            return alignComparison;
                         }
-                        if (num3 > 0)
+                        if (alignComparison > 0)
                         {
-                            return num3;
+                            return alignComparison;
                         }
-                        int num4 = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(LanguagePrimitives.GenericComparer, valign, obj.valign);
-                        if (num4 < 0)
+                        int valignComparison = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(LanguagePrimitives.GenericComparer, valign, obj.valign);
+                        if (valignComparison < 0)
                         {
-                            return num4;
+                            return valignComparison;
                         }
-                        if (num4 > 0)
+                        if (valignComparison > 0)
                         {
-                            return num4;
+                            return valignComparison;
                         }
                         // Runs whose text, align and valign all match are ordered by
                         // Ast.CompareRunTail. Its result is returned unchanged.
@@ -174,32 +174,32 @@ namespace vsmPanel.Layout
                 {
                     if ((Ast.run)obj != null)
                     {
-                        int num = string.CompareOrdinal(text, runTemp.text);
-                        if (num < 0)
+                        int textComparison = string.CompareOrdinal(text, runTemp.text);
+                        if (textComparison < 0)
                         {
-                            return num;
+                            return textComparison;
                         }
-                        if (num > 0)
+                        if (textComparison > 0)
                         {
-                            return num;
+                            return textComparison;
                         }
-                        int num3 = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, align, runTemp.align);
-                        if (num3 < 0)
+                        int alignComparison = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, align, runTemp.align);
+                        if (alignComparison < 0)
                         {
-                            return num3;
+                            return alignComparison;
                         }
-                        if (num3 > 0)
+                        if (alignComparison > 0)
                         {
-                            return num3;
+                            return alignComparison;
                         }
-                        int num4 = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, valign, runTemp.valign);
-                        if (num4 < 0)
+                        int valignComparison = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, valign, runTemp.valign);
+                        if (valignComparison < 0)
                         {
-                            return num4;
+                            return valignComparison;
                         }
-                        if (num4 > 0)
+                        if (valignComparison > 0)
                         {
-                            return num4;
+                            return valignComparison;
                         }
                         // The comparer passed in goes on to the rest of the fields, so a custom
                         // comparer applies to the whole run.
@@ -390,10 +390,10 @@ namespace vsmPanel.Layout
             FSharpOption<string>[] right = { obj.fontSize, obj.fontWeight, obj.fontStyle, obj.background, obj.foreground };
             for (int i = 0; i < left.Length; i++)
             {
-                int num = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, left[i], right[i]);
-                if (num != 0)
+                int fieldComparison = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, left[i], right[i]);
+                if (fieldComparison != 0)
                 {
-                    return num;
+                    return fieldComparison;
                 }
             }
             return 0;
@@ -1027,42 +1027,42 @@ namespace vsmPanel.Layout
         /// </summary>
         internal static int CompareRows(Ast.row @this, Ast.row obj, Unit unitVar)
         {
-            int num = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(LanguagePrimitives.GenericComparer, @this.height, obj.height);
-            if (num < 0)
+            int heightComparison = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(LanguagePrimitives.GenericComparer, @this.height, obj.height);
+            if (heightComparison < 0)
             {
-                return num;
+                return heightComparison;
             }
-            if (num > 0)
+            if (heightComparison > 0)
             {
-                return num;
+                return heightComparison;
             }
             // A missing invert sorts before any set value, and false sorts before true.
-            int num2 = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<bool>>(LanguagePrimitives.GenericComparer, @this.invert, obj.invert);
-            if (num2 < 0)
+            int invertComparison = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<bool>>(LanguagePrimitives.GenericComparer, @this.invert, obj.invert);
+            if (invertComparison < 0)
             {
-                return num2;
+                return invertComparison;
             }
-            if (num2 > 0)
+            if (invertComparison > 0)
             {
-                return num2;
+                return invertComparison;
             }
-            int num3 = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(LanguagePrimitives.GenericComparer, @this.border, obj.border);
-            if (num3 < 0)
+            int borderComparison = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(LanguagePrimitives.GenericComparer, @this.border, obj.border);
+            if (borderComparison < 0)
             {
-                return num3;
+                return borderComparison;
             }
-            if (num3 > 0)
+            if (borderComparison > 0)
             {
-                return num3;
+                return borderComparison;
             }
-            int num4 = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(LanguagePrimitives.GenericComparer, @this.padding, obj.padding);
-            if (num4 < 0)
+            int paddingComparison = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(LanguagePrimitives.GenericComparer, @this.padding, obj.padding);
+            if (paddingComparison < 0)
             {
-                return num4;
+                return paddingComparison;
             }
-            if (num4 > 0)
+            if (paddingComparison > 0)
             {
-                return num4;
+                return paddingComparison;
             }
             IComparer genericComparer = LanguagePrimitives.GenericComparer;
             Ast.rowContents item = @this.contents;
@@ -1077,41 +1077,41 @@ namespace vsmPanel.Layout
         /// </summary>
         internal static int CompareRowsWithComparer(IComparer comp, Ast.row @this, Ast.row objTemp, Unit unitVar)
         {
-            int num = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, @this.height, objTemp.height);
-            if (num < 0)
+            int heightComparison = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, @this.height, objTemp.height);
+            if (heightComparison < 0)
             {
-                return num;
+                return heightComparison;
             }
-            if (num > 0)
+            if (heightComparison > 0)
             {
-                return num;
+                return heightComparison;
             }
-            int num2 = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<bool>>(comp, @this.invert, objTemp.invert);
-            if (num2 < 0)
+            int invertComparison = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<bool>>(comp, @this.invert, objTemp.invert);
+            if (invertComparison < 0)
             {
-                return num2;
+                return invertComparison;
             }
-            if (num2 > 0)
+            if (invertComparison > 0)
             {
-                return num2;
+                return invertComparison;
             }
-            int num3 = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, @this.border, objTemp.border);
-            if (num3 < 0)
+            int borderComparison = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, @this.border, objTemp.border);
+            if (borderComparison < 0)
             {
-                return num3;
+                return borderComparison;
             }
-            if (num3 > 0)
+            if (borderComparison > 0)
             {
-                return num3;
+                return borderComparison;
             }
-            int num4 = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, @this.padding, objTemp.padding);
-            if (num4 < 0)
+            int paddingComparison = HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, @this.padding, objTemp.padding);
+            if (paddingComparison < 0)
             {
-                return num4;
+                return paddingComparison;
             }
-            if (num4 > 0)
+            if (paddingComparison > 0)
             {
-                return num4;
+                return paddingComparison;
             }
             Ast.rowContents item = @this.contents;
             Ast.rowContents obj2 = objTemp.contents;
@@ -1165,18 +1165,18 @@ namespace vsmPanel.Layout
                 {
                     if (obj != null)
                     {
-                        int num;
+                        int rowListsComparison;
                         IComparer genericComparer = LanguagePrimitives.GenericComparer;
                         FSharpList<FSharpList<Ast.row>> item = this.rowLists;
                         FSharpList<FSharpList<Ast.row>> obj2 = obj.rowLists;
-                        num = item.CompareTo(obj2, genericComparer);
-                        if (num < 0)
+                        rowListsComparison = item.CompareTo(obj2, genericComparer);
+                        if (rowListsComparison < 0)
                         {
-                            return num;
+                            return rowListsComparison;
                         }
-                        if (num > 0)
+                        if (rowListsComparison > 0)
                         {
-                            return num;
+                            return rowListsComparison;
                         }
                         return HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(LanguagePrimitives.GenericComparer, padding, obj.padding);
                     }
@@ -1202,17 +1202,17 @@ namespace vsmPanel.Layout
                 {
                     if ((Ast.layout)obj != null)
                     {
-                        int num;
+                        int rowListsComparison;
                         FSharpList<FSharpList<Ast.row>> item = this.rowLists;
                         FSharpList<FSharpList<Ast.row>> obj2 = layoutTemp.rowLists;
-                        num = item.CompareTo(obj2, comp);
-                        if (num < 0)
+                        rowListsComparison = item.CompareTo(obj2, comp);
+                        if (rowListsComparison < 0)
                         {
-                            return num;
+                            return rowListsComparison;
                         }
-                        if (num > 0)
+                        if (rowListsComparison > 0)
                         {
-                            return num;
+                            return rowListsComparison;
                         }
                         return HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, padding, layoutTemp.padding);
                     }
