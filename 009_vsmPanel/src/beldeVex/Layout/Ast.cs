@@ -473,8 +473,7 @@ namespace vsmPanel.Layout
                     if (obj != null)
                     {
                         int num;
-                        Ast.rowContents obj3 = this;
-                        if (obj3 is Ast.rowContents.Spans)
+                        if (this is Ast.rowContents.Spans)
                         {
                             num = 1;
                         }
@@ -483,8 +482,7 @@ namespace vsmPanel.Layout
                             num = 0;
                         }
                         int num2;
-                        Ast.rowContents obj4 = obj;
-                        if (obj4 is Ast.rowContents.Spans)
+                        if (obj is Ast.rowContents.Spans)
                         {
                             num2 = 1;
                         }
@@ -547,8 +545,7 @@ namespace vsmPanel.Layout
                     if ((Ast.rowContents)obj != null)
                     {
                         int num;
-                        Ast.rowContents obj2 = this;
-                        if (obj2 is Ast.rowContents.Spans)
+                        if (this is Ast.rowContents.Spans)
                         {
                             num = 1;
                         }
@@ -557,8 +554,7 @@ namespace vsmPanel.Layout
                             num = 0;
                         }
                         int num2;
-                        Ast.rowContents obj3 = rowContentsTemp;
-                        if (obj3 is Ast.rowContents.Spans)
+                        if (rowContentsTemp is Ast.rowContents.Spans)
                         {
                             num2 = 1;
                         }
@@ -634,8 +630,7 @@ namespace vsmPanel.Layout
                     if (rowContentsTemp != null)
                     {
                         int num;
-                        Ast.rowContents obj2 = this;
-                        if (obj2 is Ast.rowContents.Spans)
+                        if (this is Ast.rowContents.Spans)
                         {
                             num = 1;
                         }
@@ -644,8 +639,7 @@ namespace vsmPanel.Layout
                             num = 0;
                         }
                         int num2;
-                        Ast.rowContents obj3 = rowContentsTemp;
-                        if (obj3 is Ast.rowContents.Spans)
+                        if (rowContentsTemp is Ast.rowContents.Spans)
                         {
                             num2 = 1;
                         }
@@ -691,8 +685,7 @@ namespace vsmPanel.Layout
                     if (obj != null)
                     {
                         int num;
-                        Ast.rowContents obj2 = this;
-                        if (obj2 is Ast.rowContents.Spans)
+                        if (this is Ast.rowContents.Spans)
                         {
                             num = 1;
                         }
@@ -701,8 +694,7 @@ namespace vsmPanel.Layout
                             num = 0;
                         }
                         int num2;
-                        Ast.rowContents obj3 = obj;
-                        if (obj3 is Ast.rowContents.Spans)
+                        if (obj is Ast.rowContents.Spans)
                         {
                             num2 = 1;
                         }
