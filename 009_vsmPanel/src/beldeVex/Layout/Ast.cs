@@ -472,27 +472,27 @@ namespace vsmPanel.Layout
                 {
                     if (obj != null)
                     {
-                        int num;
+                        int thisTag;
                         if (this is Ast.rowContents.Spans)
                         {
-                            num = 1;
+                            thisTag = 1;
                         }
                         else
                         {
-                            num = 0;
+                            thisTag = 0;
                         }
-                        int num2;
+                        int otherTag;
                         if (obj is Ast.rowContents.Spans)
                         {
-                            num2 = 1;
+                            otherTag = 1;
                         }
                         else
                         {
-                            num2 = 0;
+                            otherTag = 0;
                         }
                         // A matching tag means both values are the same case, so casting obj to
                         // that case cannot fail.
-                        if (num == num2)
+                        if (thisTag == otherTag)
                         {
                             IComparer genericComparer;
                             if (this is Ast.rowContents.Runs)
@@ -518,7 +518,7 @@ namespace vsmPanel.Layout
                         }
                         // For different cases the result is the tag difference: -1 when this is
                         // Runs and obj is Spans, and 1 the other way round.
-                        return num - num2;
+                        return thisTag - otherTag;
                     }
                     return 1;
                 }
@@ -544,25 +544,25 @@ namespace vsmPanel.Layout
                 {
                     if ((Ast.rowContents)obj != null)
                     {
-                        int num;
+                        int thisTag;
                         if (this is Ast.rowContents.Spans)
                         {
-                            num = 1;
+                            thisTag = 1;
                         }
                         else
                         {
-                            num = 0;
+                            thisTag = 0;
                         }
-                        int num2;
+                        int otherTag;
                         if (rowContentsTemp is Ast.rowContents.Spans)
                         {
-                            num2 = 1;
+                            otherTag = 1;
                         }
                         else
                         {
-                            num2 = 0;
+                            otherTag = 0;
                         }
-                        if (num == num2)
+                        if (thisTag == otherTag)
                         {
                             if (this is Ast.rowContents.Runs)
                             {
@@ -578,7 +578,7 @@ namespace vsmPanel.Layout
                             FSharpList<FSharpList<Ast.run>> obj5 = spanTemp2.item;
                             return item2.CompareTo(obj5, comp);
                         }
-                        return num - num2;
+                        return thisTag - otherTag;
                     }
                     return 1;
                 }
@@ -629,25 +629,25 @@ namespace vsmPanel.Layout
                     Ast.rowContents rowContentsTemp = obj as Ast.rowContents;
                     if (rowContentsTemp != null)
                     {
-                        int num;
+                        int thisTag;
                         if (this is Ast.rowContents.Spans)
                         {
-                            num = 1;
+                            thisTag = 1;
                         }
                         else
                         {
-                            num = 0;
+                            thisTag = 0;
                         }
-                        int num2;
+                        int otherTag;
                         if (rowContentsTemp is Ast.rowContents.Spans)
                         {
-                            num2 = 1;
+                            otherTag = 1;
                         }
                         else
                         {
-                            num2 = 0;
+                            otherTag = 0;
                         }
-                        if (num == num2)
+                        if (thisTag == otherTag)
                         {
                             if (this is Ast.rowContents.Runs)
                             {
@@ -684,25 +684,25 @@ namespace vsmPanel.Layout
                 {
                     if (obj != null)
                     {
-                        int num;
+                        int thisTag;
                         if (this is Ast.rowContents.Spans)
                         {
-                            num = 1;
+                            thisTag = 1;
                         }
                         else
                         {
-                            num = 0;
+                            thisTag = 0;
                         }
-                        int num2;
+                        int otherTag;
                         if (obj is Ast.rowContents.Spans)
                         {
-                            num2 = 1;
+                            otherTag = 1;
                         }
                         else
                         {
-                            num2 = 0;
+                            otherTag = 0;
                         }
-                        if (num == num2)
+                        if (thisTag == otherTag)
                         {
                             if (this is Ast.rowContents.Runs)
                             {
