@@ -945,19 +945,19 @@ namespace vsmPanel.Layout
             {
                 if (this != null)
                 {
-                    Ast.row runTemp = obj as Ast.row;
-                    if (runTemp != null)
+                    Ast.row rowTemp = obj as Ast.row;
+                    if (rowTemp != null)
                     {
-                        if (HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<string>>(comp, height, runTemp.height))
+                        if (HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<string>>(comp, height, rowTemp.height))
                         {
-                            if (HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<bool>>(comp, invert, runTemp.invert))
+                            if (HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<bool>>(comp, invert, rowTemp.invert))
                             {
-                                if (HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<string>>(comp, border, runTemp.border))
+                                if (HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<string>>(comp, border, rowTemp.border))
                                 {
-                                    if (HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<string>>(comp, padding, runTemp.padding))
+                                    if (HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<string>>(comp, padding, rowTemp.padding))
                                     {
                                         Ast.rowContents item = contents;
-                                        Ast.rowContents obj2 = runTemp.contents;
+                                        Ast.rowContents obj2 = rowTemp.contents;
                                         return item.Equals(obj2, comp);
                                     }
                                     return false;
@@ -1010,7 +1010,7 @@ namespace vsmPanel.Layout
                 return obj == null;
             }
 
-            public override sealed bool Equals(object obj) { return obj is Ast.row runTemp ? this.Equals(runTemp) : false; }
+            public override sealed bool Equals(object obj) { return obj is Ast.row rowTemp ? this.Equals(rowTemp) : false; }
         }
 
         /// <summary>
@@ -1245,14 +1245,14 @@ namespace vsmPanel.Layout
             {
                 if (this != null)
                 {
-                    Ast.layout runTemp = obj as Ast.layout;
-                    if (runTemp != null)
+                    Ast.layout layoutTemp = obj as Ast.layout;
+                    if (layoutTemp != null)
                     {
                         FSharpList<FSharpList<Ast.row>> item = rowLists;
-                        FSharpList<FSharpList<Ast.row>> obj2 = runTemp.rowLists;
+                        FSharpList<FSharpList<Ast.row>> obj2 = layoutTemp.rowLists;
                         if (item.Equals(obj2, comp))
                         {
-                            return HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<string>>(comp, padding, runTemp.padding);
+                            return HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<string>>(comp, padding, layoutTemp.padding);
                         }
                         return false;
                     }
@@ -1290,7 +1290,7 @@ namespace vsmPanel.Layout
             /// Only another layout can be equal. An object of any other type gives false instead of
             /// throwing.
             /// </summary>
-            public override sealed bool Equals(object obj) { return obj is Ast.layout runTemp ? this.Equals(runTemp) : false; }
+            public override sealed bool Equals(object obj) { return obj is Ast.layout layoutTemp ? this.Equals(layoutTemp) : false; }
         }
     }
 }
