@@ -500,21 +500,21 @@ namespace vsmPanel.Layout
                                 Ast.rowContents.Runs runTemp = (Ast.rowContents.Runs)this;
                                 Ast.rowContents.Runs runTemp2 = (Ast.rowContents.Runs)obj;
                                 genericComparer = LanguagePrimitives.GenericComparer;
-                                FSharpList<Ast.run> item = runTemp.item;
-                                FSharpList<Ast.run> obj2 = runTemp2.item;
+                                FSharpList<Ast.run> runs = runTemp.item;
+                                FSharpList<Ast.run> otherRuns = runTemp2.item;
                                 // List comparison goes through each run's own comparison, so Runs
                                 // contents are ordered run by run, and a shorter list that is a
                                 // prefix of a longer one sorts first.
-                                return item.CompareTo(obj2, genericComparer);
+                                return runs.CompareTo(otherRuns, genericComparer);
                             }
                             Ast.rowContents.Spans spanTemp = (Ast.rowContents.Spans)this;
                             Ast.rowContents.Spans spanTemp2 = (Ast.rowContents.Spans)obj;
                             genericComparer = LanguagePrimitives.GenericComparer;
-                            FSharpList<FSharpList<Ast.run>> item2 = spanTemp.item;
-                            FSharpList<FSharpList<Ast.run>> obj5 = spanTemp2.item;
+                            FSharpList<FSharpList<Ast.run>> spans = spanTemp.item;
+                            FSharpList<FSharpList<Ast.run>> otherSpans = spanTemp2.item;
                             // Spans compare as lists of lists: the inner lists are compared in
                             // turn, and each inner list is compared run by run.
-                            return item2.CompareTo(obj5, genericComparer);
+                            return spans.CompareTo(otherSpans, genericComparer);
                         }
                         // For different cases the result is the tag difference: -1 when this is
                         // Runs and obj is Spans, and 1 the other way round.
@@ -568,15 +568,15 @@ namespace vsmPanel.Layout
                             {
                                 Ast.rowContents.Runs runTemp = (Ast.rowContents.Runs)this;
                                 Ast.rowContents.Runs runTemp2 = (Ast.rowContents.Runs)rowContentsTemp;
-                                FSharpList<Ast.run> item = runTemp.item;
-                                FSharpList<Ast.run> obj4 = runTemp2.item;
-                                return item.CompareTo(obj4, comp);
+                                FSharpList<Ast.run> runs = runTemp.item;
+                                FSharpList<Ast.run> otherRuns = runTemp2.item;
+                                return runs.CompareTo(otherRuns, comp);
                             }
                             Ast.rowContents.Spans spanTemp = (Ast.rowContents.Spans)this;
                             Ast.rowContents.Spans spanTemp2 = (Ast.rowContents.Spans)rowContentsTemp;
-                            FSharpList<FSharpList<Ast.run>> item2 = spanTemp.item;
-                            FSharpList<FSharpList<Ast.run>> obj5 = spanTemp2.item;
-                            return item2.CompareTo(obj5, comp);
+                            FSharpList<FSharpList<Ast.run>> spans = spanTemp.item;
+                            FSharpList<FSharpList<Ast.run>> otherSpans = spanTemp2.item;
+                            return spans.CompareTo(otherSpans, comp);
                         }
                         return thisTag - otherTag;
                     }
@@ -653,15 +653,15 @@ namespace vsmPanel.Layout
                             {
                                 Ast.rowContents.Runs runTemp = (Ast.rowContents.Runs)this;
                                 Ast.rowContents.Runs runTemp2 = (Ast.rowContents.Runs)rowContentsTemp;
-                                FSharpList<Ast.run> item = runTemp.item;
-                                FSharpList<Ast.run> obj4 = runTemp2.item;
-                                return item.Equals(obj4, comp);
+                                FSharpList<Ast.run> runs = runTemp.item;
+                                FSharpList<Ast.run> otherRuns = runTemp2.item;
+                                return runs.Equals(otherRuns, comp);
                             }
                             Ast.rowContents.Spans spanTemp = (Ast.rowContents.Spans)this;
                             Ast.rowContents.Spans spanTemp2 = (Ast.rowContents.Spans)rowContentsTemp;
-                            FSharpList<FSharpList<Ast.run>> item2 = spanTemp.item;
-                            FSharpList<FSharpList<Ast.run>> obj5 = spanTemp2.item;
-                            return item2.Equals(obj5, comp);
+                            FSharpList<FSharpList<Ast.run>> spans = spanTemp.item;
+                            FSharpList<FSharpList<Ast.run>> otherSpans = spanTemp2.item;
+                            return spans.Equals(otherSpans, comp);
                         }
                         return false;
                     }
@@ -957,8 +957,8 @@ namespace vsmPanel.Layout
                                     if (HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<string>>(comp, padding, rowTemp.padding))
                                     {
                                         Ast.rowContents item = contents;
-                                        Ast.rowContents obj2 = rowTemp.contents;
-                                        return item.Equals(obj2, comp);
+                                        Ast.rowContents otherContents = rowTemp.contents;
+                                        return item.Equals(otherContents, comp);
                                     }
                                     return false;
                                 }
@@ -1058,9 +1058,9 @@ namespace vsmPanel.Layout
             }
             IComparer genericComparer = LanguagePrimitives.GenericComparer;
             Ast.rowContents item = @this.contents;
-            Ast.rowContents obj3 = obj.contents;
+            Ast.rowContents otherContents = obj.contents;
             // The contents comparison puts Runs before Spans, as rowContents.CompareTo does.
-            return item.CompareTo(obj3, genericComparer);
+            return item.CompareTo(otherContents, genericComparer);
         }
 
         /// <summary>
@@ -1106,8 +1106,8 @@ namespace vsmPanel.Layout
                 return paddingComparison;
             }
             Ast.rowContents item = @this.contents;
-            Ast.rowContents obj2 = objTemp.contents;
-            return item.CompareTo(obj2, comp);
+            Ast.rowContents otherContents = objTemp.contents;
+            return item.CompareTo(otherContents, comp);
         }
 
         /// <summary>
@@ -1160,8 +1160,8 @@ namespace vsmPanel.Layout
                         int rowListsComparison;
                         IComparer genericComparer = LanguagePrimitives.GenericComparer;
                         FSharpList<FSharpList<Ast.row>> item = this.rowLists;
-                        FSharpList<FSharpList<Ast.row>> obj2 = obj.rowLists;
-                        rowListsComparison = item.CompareTo(obj2, genericComparer);
+                        FSharpList<FSharpList<Ast.row>> otherRowLists = obj.rowLists;
+                        rowListsComparison = item.CompareTo(otherRowLists, genericComparer);
                         if (rowListsComparison < 0)
                         {
                             return rowListsComparison;
@@ -1196,8 +1196,8 @@ namespace vsmPanel.Layout
                     {
                         int rowListsComparison;
                         FSharpList<FSharpList<Ast.row>> item = this.rowLists;
-                        FSharpList<FSharpList<Ast.row>> obj2 = layoutTemp.rowLists;
-                        rowListsComparison = item.CompareTo(obj2, comp);
+                        FSharpList<FSharpList<Ast.row>> otherRowLists = layoutTemp.rowLists;
+                        rowListsComparison = item.CompareTo(otherRowLists, comp);
                         if (rowListsComparison < 0)
                         {
                             return rowListsComparison;
@@ -1249,8 +1249,8 @@ namespace vsmPanel.Layout
                     if (layoutTemp != null)
                     {
                         FSharpList<FSharpList<Ast.row>> item = rowLists;
-                        FSharpList<FSharpList<Ast.row>> obj2 = layoutTemp.rowLists;
-                        if (item.Equals(obj2, comp))
+                        FSharpList<FSharpList<Ast.row>> otherRowLists = layoutTemp.rowLists;
+                        if (item.Equals(otherRowLists, comp))
                         {
                             return HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<string>>(comp, padding, layoutTemp.padding);
                         }
