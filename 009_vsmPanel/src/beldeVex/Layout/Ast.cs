@@ -312,25 +312,25 @@ namespace vsmPanel.Layout
             num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, @this.fontSize) + ((num << 6) + (num >> 2)));
             num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, @this.valign) + ((num << 6) + (num >> 2)));
             num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, @this.align) + ((num << 6) + (num >> 2)));
-            const int tmp = -1640531527;
+            const int seed = -1640531527;
             string text = @this.text;
-            int tmp2;
+            int textHash;
             // A null text hashes to 0 here rather than throwing. string.Equals and
             // string.CompareOrdinal also accept null, so a run with null text still takes part in
             // hashing, equality and ordering.
             if (text == null)
             {
-                tmp2 = 0;
+                textHash = 0;
             }
             else
             {
                 // The hash comes from the string's own GetHashCode, not from comp, so the text
                 // part of the hash is the same under every comparer passed in.
-                tmp2 = text.GetHashCode();
+                textHash = text.GetHashCode();
             }
             // The text is folded last with the same mixing step, so the constant and the shifts
             // apply to it as to every other field.
-            num = tmp + (tmp2 + ((num << 6) + (num >> 2)));
+            num = seed + (textHash + ((num << 6) + (num >> 2)));
             return num;
         }
 
