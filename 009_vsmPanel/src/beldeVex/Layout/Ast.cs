@@ -300,18 +300,18 @@ namespace vsmPanel.Layout
         /// </summary>
         internal static int HashRun(IEqualityComparer comp, Ast.run @this, Unit unitVar)
         {
-            int num = 0;
+            int hash = 0;
             // Fields are folded in reverse order, foreground first and text last, so the text hash
-            // carries the least shifting. Each step computes constant + fieldHash + (num << 6) +
-            // (num >> 2) and lets int arithmetic wrap. With num = 0 the shift term is 0, so the
+            // carries the least shifting. Each step computes constant + fieldHash + (hash << 6) +
+            // (hash >> 2) and lets int arithmetic wrap. With hash = 0 the shift term is 0, so the
             // first step gives -1640531527 + hash(foreground).
-            num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, @this.foreground) + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, @this.background) + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, @this.fontStyle) + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, @this.fontWeight) + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, @this.fontSize) + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, @this.valign) + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, @this.align) + ((num << 6) + (num >> 2)));
+            hash = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, @this.foreground) + ((hash << 6) + (hash >> 2)));
+            hash = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, @this.background) + ((hash << 6) + (hash >> 2)));
+            hash = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, @this.fontStyle) + ((hash << 6) + (hash >> 2)));
+            hash = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, @this.fontWeight) + ((hash << 6) + (hash >> 2)));
+            hash = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, @this.fontSize) + ((hash << 6) + (hash >> 2)));
+            hash = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, @this.valign) + ((hash << 6) + (hash >> 2)));
+            hash = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, @this.align) + ((hash << 6) + (hash >> 2)));
             const int seed = -1640531527;
             string text = @this.text;
             int textHash;
@@ -330,8 +330,8 @@ namespace vsmPanel.Layout
             }
             // The text is folded last with the same mixing step, so the constant and the shifts
             // apply to it as to every other field.
-            num = seed + (textHash + ((num << 6) + (num >> 2)));
-            return num;
+            hash = seed + (textHash + ((hash << 6) + (hash >> 2)));
+            return hash;
         }
 
         /// <summary>
@@ -597,21 +597,21 @@ namespace vsmPanel.Layout
             {
                 if (this != null)
                 {
-                    int num = 0;
+                    int hash = 0;
                     if (this is Ast.rowContents.Runs runTemp)
                     {
                         // Seed for Runs is 0, so the shift term is 0 and the hash is -1640531527 +
                         // listHash.
-                        num = 0;
-                        num = -1640531527 + (runTemp.item.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-                        return num;
+                        hash = 0;
+                        hash = -1640531527 + (runTemp.item.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+                        return hash;
                     }
                     Ast.rowContents.Spans spanTemp = (Ast.rowContents.Spans)this;
                     // Seed for Spans is 1, so the shift term is (1 << 6) + (1 >> 2) = 64, giving
                     // -1640531527 + listHash + 64.
-                    num = 1;
-                    num = -1640531527 + (spanTemp.item.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-                    return num;
+                    hash = 1;
+                    hash = -1640531527 + (spanTemp.item.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+                    return hash;
                 }
                 return 0;
             }
@@ -922,15 +922,15 @@ namespace vsmPanel.Layout
             {
                 if (this != null)
                 {
-                    int num = 0;
+                    int hash = 0;
                     // The contents hash goes through the rowContents case seed, so rows that
                     // differ only in their contents case still hash apart.
-                    num = -1640531527 + (contents.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, padding) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, border) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<bool>>(comp, invert) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, height) + ((num << 6) + (num >> 2)));
-                    return num;
+                    hash = -1640531527 + (contents.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+                    hash = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, padding) + ((hash << 6) + (hash >> 2)));
+                    hash = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, border) + ((hash << 6) + (hash >> 2)));
+                    hash = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<bool>>(comp, invert) + ((hash << 6) + (hash >> 2)));
+                    hash = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, height) + ((hash << 6) + (hash >> 2)));
+                    return hash;
                 }
                 return 0;
             }
@@ -1225,12 +1225,12 @@ namespace vsmPanel.Layout
             {
                 if (this != null)
                 {
-                    int num = 0;
-                    // With num = 0 the shift term is 0, so this step gives -1640531527 +
+                    int hash = 0;
+                    // With hash = 0 the shift term is 0, so this step gives -1640531527 +
                     // hash(padding).
-                    num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, padding) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (rowLists.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-                    return num;
+                    hash = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, padding) + ((hash << 6) + (hash >> 2)));
+                    hash = -1640531527 + (rowLists.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+                    return hash;
                 }
                 return 0;
             }
