@@ -112,7 +112,6 @@ namespace vsmPanel.Layout
                     if (obj != null)
                     {
                         int textComparison;
-                        IComparer genericComparer = LanguagePrimitives.GenericComparer;
                         // Ordinal comparison matches the ordinal string.Equals used for equality,
                         // so runs that compare as 0 on text also have equal text.
                         textComparison = string.CompareOrdinal(text, obj.text);
