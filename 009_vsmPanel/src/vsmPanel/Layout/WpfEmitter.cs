@@ -384,7 +384,6 @@ internal static partial class WpfEmitter {
             }
 
             public override Unit Invoke(int index, Ast.run run) {
-                WpfEmitter.emitterState state = this.state;
                 bool isFillRun;
                 if (hasFillRun) {
                     // With a single run, index 0 equals runs.Length - 1, so that run fills the
