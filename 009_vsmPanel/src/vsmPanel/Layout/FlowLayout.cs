@@ -43,8 +43,8 @@ namespace vsmPanel.Layout
             // An F# None is represented as null, so this test means "no layout".
             if (lay != null)
             {
-                var s = new WpfEmitter.emitterState(foreground, background, text);
-                return WpfEmitter.Impl.emitLayout(s, lay.Value);
+                var state = new WpfEmitter.emitterState(foreground, background, text);
+                return WpfEmitter.Impl.emitLayout(state, lay.Value);
             }
             else
             {
