@@ -85,8 +85,8 @@ namespace vsmPanel
             // Tolerance scales with magnitude: machine epsilon times (|a| + |b| + 10), so for 1.0
             // and 1.0 it is about 2.7e-15 and never drops to zero near 0.
             double ulp = (Math.Abs(value1) + Math.Abs(value2) + 10.0) * 2.2204460492503131E-16;
-            double num = value1 - value2;
-            return -ulp < num && ulp > num;
+            double difference = value1 - value2;
+            return -ulp < difference && ulp > difference;
         }
 
         /// <summary>
