@@ -554,12 +554,10 @@ namespace Lanrotor.Common.Types
         /// </summary>
         public override bool Equals(Object obj)
         {
-            var var = obj as Variant;
-            if (var != null)
+            var other = obj as Variant;
+            if (other != null)
             {
-                var x = this;
-                var y = var;
-                return VariantEqualityComparer.Equals(x, y);
+                return VariantEqualityComparer.Equals(this, other);
             }
             return false;
         }
@@ -650,9 +648,7 @@ namespace Lanrotor.Common.Types
         /// </summary>
         bool IEquatable<Variant>.Equals(Variant obj)
         {
-            var x = this;
-            var y = obj;
-            return VariantEqualityComparer.Equals(x, y);
+            return VariantEqualityComparer.Equals(this, obj);
         }
 
         /// <summary>
@@ -660,9 +656,7 @@ namespace Lanrotor.Common.Types
         /// </summary>
         int IComparable<Variant>.CompareTo(Variant obj)
         {
-            var x = this;
-            var y = obj;
-            return VariantComparer.Compare(x, y);
+            return VariantComparer.Compare(this, obj);
         }
     }
 }
