@@ -24,7 +24,7 @@ public sealed class GenericListColumn : ObservableObject
     /// </summary>
     internal GenericListColumn(ExpressNode node)
     {
-        Identifier = node[(EExpress)8633].GetValueAsLong(-1);
+        Identifier = node[EExpress.eeExpress_Column].GetValueAsLong(-1);
         ReadExpress(node);
     }
 
@@ -76,26 +76,26 @@ public sealed class GenericListColumn : ObservableObject
         {
             switch (element.Id)
             {
-                case (EExpress)8450:
+                case EExpress.eeExpress_Index:
                     Index = element.GetValue<int>();
                     break;
-                case (EExpress)8470:
+                case EExpress.eeExpress_Title:
                     Title = element.GetValue<string>();
                     break;
-                case (EExpress)16395:
+                case EExpress.eeExpress_ReadOnly:
                     IsReadOnly = element.GetValue<bool>();
                     break;
-                case (EExpress)8449:
+                case EExpress.eeExpress_Type:
                     // Only the wire value 2 means image identifiers; any other number, 0 or 5
                     // alike, falls back to String.
                     ValueType = element.GetValue<int>() == 2
                         ? GenericListColumnValueType.ImageId
                         : GenericListColumnValueType.String;
                     break;
-                case (EExpress)8466:
+                case EExpress.eeExpress_ColorBackground:
                     BackgroundColor = element.GetValue<ColorArgb>();
                     break;
-                case (EExpress)8465:
+                case EExpress.eeExpress_ColorForeground:
                     ForegroundColor = element.GetValue<ColorArgb>();
                     break;
             }

@@ -33,8 +33,8 @@ public sealed class GenericListContent
     /// </summary>
     internal void ReadExpress(ExpressNode content)
     {
-        var action = GetContentTypeOrDefault(content[(EExpress)8636]);
-        var container = content[(EExpress)8635];
+        var action = GetContentTypeOrDefault(content[EExpress.eeExpress_GenericListContentAction]);
+        var container = content[EExpress.eeExpress_GenericListCells];
         if (container is not { IsContainer: true }) return;
         switch (action)
         {
@@ -70,7 +70,7 @@ public sealed class GenericListContent
     {
         foreach (var element in container)
         {
-            var rowIdentifier = element[(EExpress)8634].GetValueAsLong(-1);
+            var rowIdentifier = element[EExpress.eeExpress_Row].GetValueAsLong(-1);
             if (rowIdentifier == -1) continue;
             var size = _rows.Count;
             for (var index = 0; index < size; ++index)
@@ -91,8 +91,8 @@ public sealed class GenericListContent
         GenericListRow row = null;
         foreach (var element in container)
         {
-            var columnIdentifier = element[(EExpress)8633].GetValueAsLong(-1);
-            var rowIdentifier = element[(EExpress)8634].GetValueAsLong(-1);
+            var columnIdentifier = element[EExpress.eeExpress_Column].GetValueAsLong(-1);
+            var rowIdentifier = element[EExpress.eeExpress_Row].GetValueAsLong(-1);
             if (columnIdentifier == -1 || rowIdentifier == -1 || !TryGetRow(rowIdentifier, out row)) continue;
             row.UpdateCellFromExpressNode(columnIdentifier, element);
         }
@@ -106,8 +106,8 @@ public sealed class GenericListContent
     {
         foreach (var element in container)
         {
-            var columnIdentifier = element[(EExpress)8633].GetValueAsLong(-1);
-            var rowIdentifier = element[(EExpress)8634].GetValueAsLong(-1);
+            var columnIdentifier = element[EExpress.eeExpress_Column].GetValueAsLong(-1);
+            var rowIdentifier = element[EExpress.eeExpress_Row].GetValueAsLong(-1);
             if (columnIdentifier == -1 || rowIdentifier == -1) continue;
             var row = GetOrAddRow(rowIdentifier);
             row.UpdateCellFromExpressNode(columnIdentifier, element);

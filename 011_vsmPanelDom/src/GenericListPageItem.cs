@@ -38,20 +38,20 @@ public class GenericListPageItem : PageItem
     /// </summary>
     protected override bool ReadExpressAttribute(ExpressNode node, DomReadingContext context)
     {
-        if (node.Id != (EExpress)8523)
+        if (node.Id != EExpress.eeExpress_RowHeight)
         {
             return base.ReadExpressAttribute(node, context);
         }
         
         switch (node.Type)
         {
-            case (EExpress)6:
+            case EExpress.eeExpressType_Integer:
                 RowHeight = node.GetValue<int>(0);
                 break;
-            case (EExpress)8:
+            case EExpress.eeExpressType_Long:
                 RowHeight = node.GetValue<long>(0L);
                 break;
-            case (EExpress)24:
+            case EExpress.eeExpressType_Double:
                 RowHeight = node.GetValue<double>(0d);
                 break;
             default:
@@ -66,10 +66,10 @@ public class GenericListPageItem : PageItem
     {
         switch (node.Id)
         {
-            case (EExpress)8545:
+            case EExpress.eeExpress_Columns:
                 ReadColumns(node);
                 break;
-            case (EExpress)8637:
+            case EExpress.eeExpress_GenericListContent:
                 _content.ReadExpress(node);
                 break;
             default:
@@ -90,7 +90,7 @@ public class GenericListPageItem : PageItem
         var identifiers = new HashSet<long>(_columns.Select(element => element.Identifier));
         foreach (var element in container)
         {
-            var identifier = element[(EExpress)8633].GetValueAsLong(-1);
+            var identifier = element[EExpress.eeExpress_Column].GetValueAsLong(-1);
             if (identifier == -1) continue;
             identifiers.Remove(identifier);
             if (TryGetColumn(identifier, out var column))

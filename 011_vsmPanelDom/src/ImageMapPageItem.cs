@@ -35,7 +35,7 @@ public class ImageMapPageItem : PageItem
     {
         switch (node.Id)
         {
-            case (EExpress)8524:
+            case EExpress.eeExpress_MapIdentifier:
                 MapIdentifier = node.GetValue<string>();
                 break;
             default:
@@ -53,7 +53,7 @@ public class ImageMapPageItem : PageItem
     {
         switch (node.Id)
         {
-            case (EExpress)8524:
+            case EExpress.eeExpress_MapIdentifier:
                 var mapResource = new RawResource();
                 mapResource.ReadExpress(node, context.RefreshableCollector);
                 MapResource = mapResource;

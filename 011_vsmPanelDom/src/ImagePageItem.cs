@@ -109,22 +109,22 @@ public class ImagePageItem : PageItem
     {
         switch (node.Id)
         {
-            case (EExpress)8461:
+            case EExpress.eeExpress_Attached:
                 Attached = node.GetValue<ulong>();
                 break;
-            case (EExpress)8601:
+            case EExpress.eeExpress_StretchMode:
                 StretchMode = node.GetValue<int>();
                 break;
-            case (EExpress)8600:
+            case EExpress.eeExpress_ZOrder:
                 ZOrder = node.GetValue<int>();
                 break;
-            case (EExpress)8540:
+            case EExpress.eeExpress_Image:
                 ImageFile = node.GetValue<string>();
                 break;
-            case (EExpress)8602:
+            case EExpress.eeExpress_BorderThickness:
                 BorderThickness = node.GetValue<int>();
                 break;
-            case (EExpress)8603:
+            case EExpress.eeExpress_DpiAdjustment:
                 DpiAdjustment = node.GetValue<bool>();
                 break;
             default:
@@ -138,7 +138,7 @@ public class ImagePageItem : PageItem
     {
         switch (node.Id)
         {
-            case (EExpress)8540:
+            case EExpress.eeExpress_Image:
                 // A fresh resource is built on each read and then swapped in, so the property
                 // never points at a half-read object.
                 var imageResource = new RawResource();

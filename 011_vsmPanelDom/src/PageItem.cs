@@ -79,26 +79,26 @@ public class PageItem : PanelElement
     {
         switch (node.Id)
         {
-            case (EExpress)8478:
+            case EExpress.eeExpress_ColorText:
                 TextColor = node.GetValue<ColorArgb>();
                 break;
-            case (EExpress)8464:
+            case EExpress.eeExpress_Style:
                 StyleString = node.GetValue<string>();
                 break;
-            case (EExpress)8477:
+            case EExpress.eeExpress_Text:
                 Text = node.GetValue<string>();
                 break;
-            case (EExpress)8479:
+            case EExpress.eeExpress_Alignment:
                 Alignment = node.GetValue<uint>();
                 break;
-            case (EExpress)8449:
+            case EExpress.eeExpress_Type:
                 Type = node.GetValue<uint>();
                 break;
-            case (EExpress)4098:
+            case EExpress.eeExpress_Scope:
                 // Read as unsigned and cast, so wire values above int.MaxValue turn negative.
                 Scope = (int)node.GetValue<uint>();
                 break;
-            case (EExpress)16413:
+            case EExpress.eeExpress_Persistent:
                 IsPersistent = node.GetValue<bool>();
                 break;
             default:
