@@ -40,10 +40,10 @@ namespace Lanrotor.Common.Timing
         /// Example: 1_500 ms gives 1 s and 500_000_000 ns.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static PreciseTime FromMilliseconds(long milliseconds) => new PreciseTime(milliseconds / 1000, milliseconds % 1_000 * 1_000_000);
+        public static PreciseTime FromMilliseconds(long milliseconds) => new PreciseTime(milliseconds / 1000, milliseconds % 1_000 * Time.OneMillisecondAsNanoseconds);
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static PreciseTime FromNanoseconds(long nanoseconds) => new PreciseTime(nanoseconds / 1_000_000_000, nanoseconds % 1_000_000_000);
+        public static PreciseTime FromNanoseconds(long nanoseconds) => new PreciseTime(nanoseconds / Time.OneSecondAsNanoseconds, nanoseconds % Time.OneSecondAsNanoseconds);
 
         public static PreciseTime operator +(PreciseTime x, PreciseTime y)
         {
@@ -52,8 +52,8 @@ namespace Lanrotor.Common.Timing
 
             // Carries nanosecond overflow into seconds: 1.600000000 + 2.700000000 gives raw 3 s
             // and 1_300_000_000 ns, so 4.300000000.
-            var seconds = rawNanoseconds / 1_000_000_000;
-            var nanoseconds = rawNanoseconds % 1_000_000_000;
+            var seconds = rawNanoseconds / Time.OneSecondAsNanoseconds;
+            var nanoseconds = rawNanoseconds % Time.OneSecondAsNanoseconds;
 
             return new PreciseTime(rawSeconds + seconds, nanoseconds);
         }

@@ -60,7 +60,7 @@ namespace Lanrotor.Common.Timing
 
             // Only the sub-second part of now is aligned; whole seconds are added back at the end.
             // The delay is in milliseconds.
-            var nanosecondsToFrame = (now.Nanoseconds + minimumDelay * 1_000_000L) / period;
+            var nanosecondsToFrame = (now.Nanoseconds + minimumDelay * Time.OneMillisecondAsNanoseconds) / period;
 
             var extraOffset = s_offset[(int)frequency];
             // The +1 always moves to the next boundary, even when now plus the delay sits exactly
@@ -69,10 +69,10 @@ namespace Lanrotor.Common.Timing
             var extraNanoseconds = ((nanosecondsToFrame + 1) * period) + extraOffset;
 
             // The frame can land past the next second; this carries whole seconds into the result.
-            var extraSeconds = extraNanoseconds / 1_000_000_000L;
+            var extraSeconds = extraNanoseconds / Time.OneSecondAsNanoseconds;
 
             var rawSeconds = now.Seconds + extraSeconds;
-            var nanoseconds = extraNanoseconds % 1_000_000_000L;
+            var nanoseconds = extraNanoseconds % Time.OneSecondAsNanoseconds;
 
             return PreciseTime.From(rawSeconds, nanoseconds);
         }
@@ -86,7 +86,7 @@ namespace Lanrotor.Common.Timing
 
             // Rounds down to a boundary with no extra frame. Example at 50 Hz: now 5.013000000 and
             // delay 20 ms gives 33 ms, rounded down to 20 ms, plus 10 ms, so 5.030000000.
-            var totalNanoseconds = ((now.Nanoseconds + minimumDelay * 1_000_000L) / period) * period;
+            var totalNanoseconds = ((now.Nanoseconds + minimumDelay * Time.OneMillisecondAsNanoseconds) / period) * period;
 
             // Runs only when the rounded value is earlier than now's nanoseconds, which takes a
             // negative delay.
@@ -97,8 +97,8 @@ namespace Lanrotor.Common.Timing
 
             totalNanoseconds += s_offset[(int)frequency];
 
-            var rawSeconds = now.Seconds + totalNanoseconds / 1_000_000_000L;
-            var nanoseconds = totalNanoseconds % 1_000_000_000L;
+            var rawSeconds = now.Seconds + totalNanoseconds / Time.OneSecondAsNanoseconds;
+            var nanoseconds = totalNanoseconds % Time.OneSecondAsNanoseconds;
 
             return PreciseTime.From(rawSeconds, nanoseconds);
         }
@@ -107,12 +107,12 @@ namespace Lanrotor.Common.Timing
         {
             // Integer division truncates: 60 fps gives 16_666_666 ns, so 60 periods fall 40 ns
             // short of a second.
-            return 1_000_000_000L / fps;
+            return Time.OneSecondAsNanoseconds / fps;
         }
 
         private static long FramesPerSecondToOffsetInNanoseconds(long fps)
         {
-            return 1_000_000_000L / fps / 2;
+            return Time.OneSecondAsNanoseconds / fps / 2;
         }
     }
 }
