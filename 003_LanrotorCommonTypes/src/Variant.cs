@@ -456,9 +456,7 @@ namespace Lanrotor.Common.Types
         /// </summary>
         public bool Equals(Variant other)
         {
-            var x = this;
-            var y = other;
-            return VariantEqualityComparer.Equals(x, y);
+            return VariantEqualityComparer.Equals(this, other);
         }
 
         /// <summary>
