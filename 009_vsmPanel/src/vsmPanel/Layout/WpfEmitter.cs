@@ -278,16 +278,16 @@ internal static partial class WpfEmitter {
         /// default dock.
         /// </summary>
         internal static FormattedTextElement emitRun(WpfEmitter.emitterState state, bool isFillRun, Ast.run run) {
-            FormattedTextElement item = new FormattedTextElement {
+            FormattedTextElement element = new FormattedTextElement {
                 Text = emitText(state, run.text)
             };
             FSharpOption<string> align = run.align;
             if (align != null && Tools.matchText("left", align.Value) != null) {
-                DockPanel.SetDock(item, Dock.Left);
-                item.Margin = rightMargin;
+                DockPanel.SetDock(element, Dock.Left);
+                element.Margin = rightMargin;
             } else if (align != null && Tools.matchText("right", align.Value) != null) {
-                DockPanel.SetDock(item, Dock.Right);
-                item.Margin = leftMargin;
+                DockPanel.SetDock(element, Dock.Right);
+                element.Margin = leftMargin;
             }
 
             // Text alignment is set only on the fill run, because only that element is wide enough
@@ -301,7 +301,7 @@ internal static partial class WpfEmitter {
                     textAlignment = WpfEmitter.ImplHelpers.parseTextAlignment<string>(align.Value);
                 }
 
-                item.TextAlignment = textAlignment;
+                element.TextAlignment = textAlignment;
             }
 
             FSharpOption<string> verticalAlign = run.valign;
@@ -313,15 +313,15 @@ internal static partial class WpfEmitter {
                 verticalAlignment = WpfEmitter.ImplHelpers.parseVerticalAlignment<string>(verticalAlign.Value);
             }
 
-            item.VerticalAlignment = verticalAlignment;
+            element.VerticalAlignment = verticalAlignment;
             // Optional style overrides are applied after the alignment and dock settings. A
             // per-run foreground replaces the brush inherited from the row's Border.
-            Tools.ifSome(new Impl.SetFontSizeFunc(item), run.fontSize);
-            Tools.ifSome(new Impl.SetFontWeightFunc(item), run.fontWeight);
-            Tools.ifSome(new Impl.SetFontStyleFunc(item), run.fontStyle);
-            Tools.ifSome(new Impl.SetBackgroundFunc(item), run.background);
-            Tools.ifSome(new Impl.SetForegroundFunc(item), run.foreground);
-            return item;
+            Tools.ifSome(new Impl.SetFontSizeFunc(element), run.fontSize);
+            Tools.ifSome(new Impl.SetFontWeightFunc(element), run.fontWeight);
+            Tools.ifSome(new Impl.SetFontStyleFunc(element), run.fontStyle);
+            Tools.ifSome(new Impl.SetBackgroundFunc(element), run.background);
+            Tools.ifSome(new Impl.SetForegroundFunc(element), run.foreground);
+            return element;
         }
 
         internal sealed class EmitRowsFunc : FSharpFunc<FSharpList<Ast.row>, Grid> {
