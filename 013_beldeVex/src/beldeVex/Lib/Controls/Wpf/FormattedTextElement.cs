@@ -59,7 +59,7 @@ namespace vsmPanel.Lib.Controls.Wpf
                 /* propertyType: */ typeof(string),
                 /* ownerType: */ typeof(FormattedTextElement),
                 /* typeMetadata: */ new FrameworkPropertyMetadata(
-                    /* defaultValue: */ (string)null,
+                    /* defaultValue: */ null,
                     /* flags: */ FrameworkPropertyMetadataOptions.AffectsMeasure |
                         FrameworkPropertyMetadataOptions.AffectsRender));
         public string Text

@@ -23,7 +23,7 @@ namespace vsmPanel.Lib.Controls.Wpf
                 /* propertyType: */ typeof(string),
                 /* ownerType: */ typeof(InlineTextBox),
                 /* typeMetadata: */ new FrameworkPropertyMetadata(
-                    /* defaultValue: */ (string)null,
+                    /* defaultValue: */ null,
                     /* propertyChangedCallback: */ EditableTextPropertyChanged));
         public static readonly DependencyProperty NonEditableTextProperty =
             DependencyProperty.Register(
@@ -31,7 +31,7 @@ namespace vsmPanel.Lib.Controls.Wpf
                 /* propertyType: */ typeof(string),
                 /* ownerType: */ typeof(InlineTextBox),
                 /* typeMetadata: */ new FrameworkPropertyMetadata(
-                    /* defaultValue: */ (string)null,
+                    /* defaultValue: */ null,
                     /* propertyChangedCallback: */ NonEditableTextPropertyChanged));
         public static readonly DependencyProperty HandlesTabProperty =
             DependencyProperty.Register(
