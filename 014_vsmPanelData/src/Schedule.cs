@@ -285,7 +285,7 @@ namespace vsmPanel.Data
 
 		protected override bool ReadExpressContainer(ExpressNode node, IRefreshableCollector collector)
 		{
-			switch ((EExpress)node.Id)
+			switch (node.Id)
 			{
 				case EExpress.Event:
 					ReadEvent(node, collector);

@@ -62,7 +62,7 @@ namespace vsmPanel.Data
 
 		protected override bool ReadExpressContainer(ExpressNode node, IRefreshableCollector collector)
 		{
-			switch ((EExpress)node.Id)
+			switch (node.Id)
 			{
 				case EExpress.Action:
 					ReadAction(node, collector);
@@ -77,7 +77,7 @@ namespace vsmPanel.Data
 
 		protected override bool ReadExpressAttribute(ExpressNode node)
 		{
-			switch ((EExpress)node.Id)
+			switch (node.Id)
 			{
 				case EExpress.Text:
 					Text = node.GetValue<string>();

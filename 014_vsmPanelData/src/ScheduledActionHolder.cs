@@ -39,7 +39,7 @@ namespace vsmPanel.Data
 
 		protected override bool ReadExpressContainer(ExpressNode node, IRefreshableCollector collector)
 		{
-			switch ((EExpress)node.Id)
+			switch (node.Id)
 			{
 				case EExpress.Action:
 					var a = new ScheduledAction();
