@@ -73,7 +73,7 @@ namespace vsmPanel.Data
                     var ts = node.GetValue<long>();
                     // A value of zero means never stored; any other value is a Windows file time
                     // converted to local time.
-                    StoredAt = ts == 0 ? null : (System.DateTime?) System.DateTime.FromFileTime(ts);
+                    StoredAt = ts == 0 ? null : System.DateTime.FromFileTime(ts);
                     break;
                 default:
                     return base.ReadExpressAttribute(node);

@@ -739,7 +739,7 @@ namespace vsmPanel.Data
         /// </summary>
         public static double ConvertScaledPpmValueToDb(int scaledValue)
         {
-            return ((double)scaledValue) / 32.0;
+            return scaledValue / 32.0;
         }
 
         #region private
@@ -959,7 +959,7 @@ namespace vsmPanel.Data
                     {
                         var fileTime = node.GetValue<long>();
                         // A file time of 0 means no end is set, so IsInfinite becomes true.
-                        End = fileTime == 0 ? null : (DateTime?)DateTime.FromFileTime( fileTime );
+                        End = fileTime == 0 ? null : DateTime.FromFileTime( fileTime );
                         break;
                     }
                 case EExpress.wdObjGuid:
@@ -970,19 +970,19 @@ namespace vsmPanel.Data
                         var fileTime = node.GetValue<long>();
                         // A file time of 0 means not acknowledged. The same rule applies to
                         // Processing and Processed below.
-                        Acknowledged = fileTime == 0 ? null : (DateTime?)(DateTime.FromFileTime( fileTime ));
+                        Acknowledged = fileTime == 0 ? null : DateTime.FromFileTime( fileTime );
                         break;
                     }
                 case EExpress.wdInProcess:
                     {
                         var fileTime = node.GetValue<long>();
-                        Processing = fileTime == 0 ? null : (DateTime?)(DateTime.FromFileTime( fileTime ));
+                        Processing = fileTime == 0 ? null : DateTime.FromFileTime( fileTime );
                         break;
                     }
                 case EExpress.wdProcessed:
                     {
                         var fileTime = node.GetValue<long>();
-                        Processed = fileTime == 0 ? null : (DateTime?)(DateTime.FromFileTime( fileTime ));
+                        Processed = fileTime == 0 ? null : DateTime.FromFileTime( fileTime );
                         break;
                     }
                 case EExpress.wdAcknowledgedBy:
