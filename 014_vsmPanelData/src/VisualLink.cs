@@ -521,7 +521,7 @@
 
       private Signal ReadSignal(ExpressNode node, IRefreshableCollector collector)
       {
-        var rsn = (ulong)node.Rsn;
+        var rsn = node.Rsn;
         var signal = _signals[rsn];
         if (signal == null)
         {

@@ -18,7 +18,7 @@
       {
         var rsnNode = node[EExpress.moxaNotiMiPPwnZbud];
         // A missing RSN attribute files the link under key 0.
-        var rsn = (RSN)(rsnNode != null ? rsnNode.GetValue<RSN>() : 0L);
+        var rsn = rsnNode != null ? rsnNode.GetValue<RSN>() : 0L;
         var visualLink = _visualLinks[rsn];
         if (visualLink == null)
         {
