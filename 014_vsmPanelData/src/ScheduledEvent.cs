@@ -628,7 +628,7 @@ namespace vsmPanel.Data
     public int FindNode(DateTime begin, out ScheduledOccurrence occurrence)
     {
       var ticks1 = begin.Ticks;
-      occurrence = (ScheduledOccurrence)null;
+      occurrence = null;
       foreach (var occurrence1 in _occurrences)
       {
         var ticks2 = occurrence1.Begin.Ticks;
