@@ -182,7 +182,7 @@ namespace vsmPanel.Transport
         {
           // The low two flag bits pick the encoding; 1 selects UTF-8 and every other value code
           // page 1252.
-          System.Text.Encoding oEncoding = TransportParameters.GetEncoding((Flags & (ushort)3));
+          System.Text.Encoding oEncoding = TransportParameters.GetEncoding((Flags & 3));
           var aData = new byte[numOfBytes];
           Marshal.Copy((IntPtr)lParam, aData, 0, numOfBytes);
           return oEncoding.GetString(aData);
@@ -296,7 +296,7 @@ namespace vsmPanel.Transport
       {
         CheckRange(DataPosition, sizeof(byte));
         fixed (byte* lParam = &_data[DataPosition])
-          return !(lParam[0] == (byte)0);
+          return !(lParam[0] == 0);
       }
 
       return false;
