@@ -369,49 +369,49 @@ namespace vsmPanel.Data
          if (current.IsMarkedForDeletion)
           continue;
          var intervalTicks = current.GetIntervalTicks();
-         var num2 = current.Begin.Ticks;
-         if (num2 < now && intervalTicks != 0)
+         var candidate = current.Begin.Ticks;
+         if (candidate < now && intervalTicks != 0)
          {
-            var num3 = 365;
-            var num4 = now;
-            // The retry is capped at 364 passes. If every pass is masked, the last computed num2
+            var passesLeft = 365;
+            var searchFrom = now;
+            // The retry is capped at 364 passes. If every pass is masked, the last computed candidate
             // is used as it stands.
-            while (--num3 != 0)
+            while (--passesLeft != 0)
             {
-               num2 = current.Begin.Ticks;
-               // This rounds down to the last repetition at or before num4 and then steps one
-               // further. With Begin 10:00, an hourly interval and num4 at 12:30, num5 = 2 + 1 =
-               // 3, giving 13:00. When num4 lands exactly on a node (12:00), the result is still
+               candidate = current.Begin.Ticks;
+               // This rounds down to the last repetition at or before searchFrom and then steps one
+               // further. With Begin 10:00, an hourly interval and searchFrom at 12:30, repeats = 2 + 1 =
+               // 3, giving 13:00. When searchFrom lands exactly on a node (12:00), the result is still
                // 13:00.
-               var num5 = (num4 - num2) / intervalTicks + 1;
-               num2 += num5 * intervalTicks;
-               // Once the repeat count or the final time is exceeded, num2 becomes 0. It then
-               // fails the num2 >= now test and this occurrence contributes nothing.
-               if (current.MaxRepeats > 0 && num5 >= current.MaxRepeats)
+               var repeats = (searchFrom - candidate) / intervalTicks + 1;
+               candidate += repeats * intervalTicks;
+               // Once the repeat count or the final time is exceeded, candidate becomes 0. It then
+               // fails the candidate >= now test and this occurrence contributes nothing.
+               if (current.MaxRepeats > 0 && repeats >= current.MaxRepeats)
                {
-                  num2 = 0;
+                  candidate = 0;
                }
-               if (current.FinalTime != DateTime.MinValue && current.FinalTime.Ticks < num2)
+               if (current.FinalTime != DateTime.MinValue && current.FinalTime.Ticks < candidate)
                {
-                  num2 = 0;
+                  candidate = 0;
                }
-               // IsMasked may move num4 through the ref. When it reports the candidate as masked,
-               // num4 is moved back one second (10,000,000 ticks) and the candidate is recomputed.
-               if (!current.IsMasked(num2, ref num4, true))
+               // IsMasked may move searchFrom through the ref. When it reports the candidate as masked,
+               // searchFrom is moved back one second (10,000,000 ticks) and the candidate is recomputed.
+               if (!current.IsMasked(candidate, ref searchFrom, true))
                {
                   break;
                }
-               num4 -= 10000000L;
+               searchFrom -= 10000000L;
             }
          }
          // This keeps the earliest candidate across all occurrences. The flag is cleared whenever
          // a strictly earlier start replaces the current one, so it only reflects ties at the
          // final start.
-         if (occurrenceStart == 0 || occurrenceStart > num2)
+         if (occurrenceStart == 0 || occurrenceStart > candidate)
          {
-            if (num2 >= now)
+            if (candidate >= now)
             {
-               occurrenceStart = num2;
+               occurrenceStart = candidate;
                hasConflict = false;
                scheduledOccurrence = current;
                // The end is the first-node length moved onto this repetition. When End is not
@@ -419,7 +419,7 @@ namespace vsmPanel.Data
                end = current.End > current.Begin ? (occurrenceStart + current.End.Ticks - current.Begin.Ticks) : occurrenceStart;
             }
          }
-         else if (occurrenceStart == num2)
+         else if (occurrenceStart == candidate)
          {
             hasConflict = true;
          }
@@ -461,40 +461,40 @@ namespace vsmPanel.Data
          if (current.IsMarkedForDeletion)
             continue;
          var intervalTicks = current.GetIntervalTicks();
-         var num2 = current.Begin.Ticks;
-         if (num2 < now && intervalTicks != 0)
+         var candidate = current.Begin.Ticks;
+         if (candidate < now && intervalTicks != 0)
          {
-            var num3 = 365;
-            var num4 = now;
-            while (--num3 != 0)
+            var passesLeft = 365;
+            var searchFrom = now;
+            while (--passesLeft != 0)
             {
-               num2 = current.Begin.Ticks;
-               // No +1 is added, so this gives the repetition at or before num4. With Begin 10:00,
-               // an hourly interval and num4 at 12:30, num5 = 2, giving 12:00.
-               var num5 = (num4 - num2) / intervalTicks;
-               num2 += num5 * intervalTicks;
-               if (current.MaxRepeats > 0 && num5 >= current.MaxRepeats)
+               candidate = current.Begin.Ticks;
+               // No +1 is added, so this gives the repetition at or before searchFrom. With Begin 10:00,
+               // an hourly interval and searchFrom at 12:30, repeats = 2, giving 12:00.
+               var repeats = (searchFrom - candidate) / intervalTicks;
+               candidate += repeats * intervalTicks;
+               if (current.MaxRepeats > 0 && repeats >= current.MaxRepeats)
                {
-                  num2 = 0;
+                  candidate = 0;
                }
-               if (current.FinalTime != DateTime.MinValue && current.FinalTime.Ticks < num2)
+               if (current.FinalTime != DateTime.MinValue && current.FinalTime.Ticks < candidate)
                {
-                  num2 = 0;
+                  candidate = 0;
                }
-               if (!current.IsMasked(num2, ref num4, false))
+               if (!current.IsMasked(candidate, ref searchFrom, false))
                {
                   break;
                }
-               num4 -= 10000000L;
+               searchFrom -= 10000000L;
             }
          }
-         // This keeps the latest candidate. A num2 of 0, meaning exhausted, can never win once a
+         // This keeps the latest candidate. A candidate of 0, meaning exhausted, can never win once a
          // start has been found.
-         if (occurrenceStart == 0 || occurrenceStart < num2)
+         if (occurrenceStart == 0 || occurrenceStart < candidate)
          {
-            if (num2 <= now)
+            if (candidate <= now)
             {
-               occurrenceStart = num2;
+               occurrenceStart = candidate;
                scheduledOccurrence = current;
                end = current.End > current.Begin ? (occurrenceStart + current.End.Ticks - current.Begin.Ticks) : occurrenceStart;
             }
