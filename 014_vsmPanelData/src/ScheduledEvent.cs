@@ -401,7 +401,7 @@ namespace vsmPanel.Data
                {
                   break;
                }
-               searchFrom -= 10000000L;
+               searchFrom -= TimeSpan.TicksPerSecond;
             }
          }
          // This keeps the earliest candidate across all occurrences. The flag is cleared whenever
@@ -485,7 +485,7 @@ namespace vsmPanel.Data
                {
                   break;
                }
-               searchFrom -= 10000000L;
+               searchFrom -= TimeSpan.TicksPerSecond;
             }
          }
          // This keeps the latest candidate. A candidate of 0, meaning exhausted, can never win once a
