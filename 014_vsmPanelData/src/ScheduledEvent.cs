@@ -532,8 +532,8 @@ namespace vsmPanel.Data
     }
     public bool GetNextOccurrence(DateTime time, out DateTime begin, out DateTime end)
     {
-      bool flag;
-      return GetNextOccurrence(time, out begin, out end, out flag);
+      bool isDisabled;
+      return GetNextOccurrence(time, out begin, out end, out isDisabled);
     }
     public bool GetPreviousOccurrence(DateTime time, out DateTime begin, out DateTime end, out bool isDisabled)
     {
@@ -553,8 +553,8 @@ namespace vsmPanel.Data
     }
     public bool GetPreviousOccurrence(DateTime time, out DateTime begin, out DateTime end)
     {
-      bool flag;
-      return GetPreviousOccurrence(time, out begin, out end, out flag);
+      bool isDisabled;
+      return GetPreviousOccurrence(time, out begin, out end, out isDisabled);
     }
     public DateTime? GetNextOccurrenceBegin(DateTime time)
     {
@@ -578,21 +578,21 @@ namespace vsmPanel.Data
     }
     public DateTime? GetNextOccurrenceBegin(DateTime time, out ScheduledModifiedNode? modified)
     {
-      DateTime value;
-      DateTime dateTime;
-      if (CalculateNextOccurrence(time, out value, out dateTime, out modified))
+      DateTime begin;
+      DateTime end;
+      if (CalculateNextOccurrence(time, out begin, out end, out modified))
       {
-        return new DateTime?(value);
+        return new DateTime?(begin);
       }
       return null;
     }
     public DateTime? GetPreviousOccurrenceBegin(DateTime time, out ScheduledModifiedNode? modified)
     {
-      DateTime value;
-      DateTime dateTime;
-      if (CalculatePreviousOccurrence(time, out value, out dateTime, out modified))
+      DateTime begin;
+      DateTime end;
+      if (CalculatePreviousOccurrence(time, out begin, out end, out modified))
       {
-        return new DateTime?(value);
+        return new DateTime?(begin);
       }
       return null;
     }
@@ -604,19 +604,19 @@ namespace vsmPanel.Data
     public bool CheckForOccurrenceCollisions(DateTime start, int maxNodes, ref DateTime collisionTime)
     {
       var time = start.AddTicks(-1L);
-      var dateTime1 = DateTime.MinValue;
+      var previousEnd = DateTime.MinValue;
       ScheduledModifiedNode? modified;
       bool hasConflict;
       ScheduledOccurrence scheduledOccurrence;
-      for (var index = 0; index < maxNodes && CalculateNextOccurrence(time.AddTicks(1L), out time, out var dateTime2, out modified, out hasConflict, out scheduledOccurrence); ++index)
+      for (var index = 0; index < maxNodes && CalculateNextOccurrence(time.AddTicks(1L), out time, out var end, out modified, out hasConflict, out scheduledOccurrence); ++index)
       {
-        if (hasConflict || dateTime1 > time)
+        if (hasConflict || previousEnd > time)
         {
           collisionTime = time;
           return true;
         }
         // Holds the end of the previous node for the overlap test on the next pass.
-        dateTime1 = dateTime2;
+        previousEnd = end;
       }
       return false;
     }
@@ -627,37 +627,37 @@ namespace vsmPanel.Data
     /// </summary>
     public int FindNode(DateTime begin, out ScheduledOccurrence occurrence)
     {
-      var ticks1 = begin.Ticks;
+      var beginTicks = begin.Ticks;
       occurrence = null;
-      foreach (var occurrence1 in _occurrences)
+      foreach (var current in _occurrences)
       {
-        var ticks2 = occurrence1.Begin.Ticks;
-        var intervalTicks = occurrence1.GetIntervalTicks();
-        if (intervalTicks == 0L && ticks1 == ticks2)
+        var occurrenceTicks = current.Begin.Ticks;
+        var intervalTicks = current.GetIntervalTicks();
+        if (intervalTicks == 0L && beginTicks == occurrenceTicks)
         {
-          occurrence = occurrence1;
+          occurrence = current;
           return 0;
         }
-        if (intervalTicks != 0L && (ticks1 - ticks2) % intervalTicks == 0L)
+        if (intervalTicks != 0L && (beginTicks - occurrenceTicks) % intervalTicks == 0L)
         {
-          occurrence = occurrence1;
-          return (int)((ticks1 - ticks2) / intervalTicks);
+          occurrence = current;
+          return (int)((beginTicks - occurrenceTicks) / intervalTicks);
         }
       }
       return -1;
     }
     public ScheduledNodeDescriptor[] GetModifiedNodes()
     {
-      var array = new ScheduledNodeDescriptor[_modifiedNodes.Count];
-      var index1 = 0;
+      var descriptors = new ScheduledNodeDescriptor[_modifiedNodes.Count];
+      var position = 0;
       foreach (var modifiedNode in _modifiedNodes)
       {
         ScheduledOccurrence occurrence;
-        var index2 = FindNode(modifiedNode.Key, out occurrence);
-        array[index1] = new ScheduledNodeDescriptor(index2, occurrence, modifiedNode.Value, modifiedNode.Key);
-        ++index1;
+        var nodeIndex = FindNode(modifiedNode.Key, out occurrence);
+        descriptors[position] = new ScheduledNodeDescriptor(nodeIndex, occurrence, modifiedNode.Value, modifiedNode.Key);
+        ++position;
       }
-      return array;
+      return descriptors;
     }
     /// <summary>
     /// This is the inverse of GetModifiedNodes: the key is rebuilt as Begin + Index × interval. For
@@ -686,19 +686,19 @@ namespace vsmPanel.Data
     /// </summary>
     public bool CanModifyNode(ScheduledOccurrence occurrence, DateTime originalBegin, DateTime modifiedBegin, DateTime modifiedEnd)
     {
-      var nodeModificationTimeFrame = new DateTime();
-      var minimum1 = new DateTime();
-      var minimum2 = new DateTime();
-      var minimum3 = new DateTime();
-      var num = occurrence.GetIntervalTicks();
+      var beginMinimum = new DateTime();
+      var beginMaximum = new DateTime();
+      var endMinimum = new DateTime();
+      var endMaximum = new DateTime();
+      var intervalTicks = occurrence.GetIntervalTicks();
       var ticks = (modifiedEnd - modifiedBegin).Ticks;
-      if (ticks > num)
+      if (ticks > intervalTicks)
       {
         return false;
       }
-      GetNodeModificationTimeFrame(occurrence, originalBegin, true, out nodeModificationTimeFrame, out minimum1);
-      GetNodeModificationTimeFrame(occurrence, originalBegin, false, out minimum2, out minimum3);
-      return modifiedBegin >= nodeModificationTimeFrame && modifiedBegin < minimum1 && (modifiedEnd >= minimum2 && modifiedEnd <= minimum3);
+      GetNodeModificationTimeFrame(occurrence, originalBegin, true, out beginMinimum, out beginMaximum);
+      GetNodeModificationTimeFrame(occurrence, originalBegin, false, out endMinimum, out endMaximum);
+      return modifiedBegin >= beginMinimum && modifiedBegin < beginMaximum && (modifiedEnd >= endMinimum && modifiedEnd <= endMaximum);
     }
     /// <summary>
     /// For a daily begin, the window is the calendar day of originalBegin, from 00:00:00 to
@@ -743,23 +743,23 @@ namespace vsmPanel.Data
       collidedChannels = null;
       collisionStart = DateTime.Now;
       collisionEnd = DateTime.Now;
-      foreach (var scheduledEvent1 in schedule.Events.Values)
+      foreach (var scheduledEvent in schedule.Events.Values)
       {
-        collidedEvent = scheduledEvent1;
+        collidedEvent = scheduledEvent;
         if (collidedEvent.Rsn != Rsn)
         {
-          var begin1 = collidedEvent.First.Begin - collidedEvent.Preroll;
-          var end1 = collidedEvent.First.End + collidedEvent.Postroll;
+          var otherBegin = collidedEvent.First.Begin - collidedEvent.Preroll;
+          var otherEnd = collidedEvent.First.End + collidedEvent.Postroll;
           collidedChannels = new HashSet<ulong>(collidedEvent.ChannelRsns);
-          var begin2 = First.Begin - Preroll;
-          var end2 = First.End + Postroll;
-          var hashSet = new HashSet<ulong>(ChannelRsns);
-          collisionStart = begin1 > begin2 ? begin1 : begin2;
-          collisionEnd = end1 < end2 ? end1 : end2;
+          var ownBegin = First.Begin - Preroll;
+          var ownEnd = First.End + Postroll;
+          var ownChannels = new HashSet<ulong>(ChannelRsns);
+          collisionStart = otherBegin > ownBegin ? otherBegin : ownBegin;
+          collisionEnd = otherEnd < ownEnd ? otherEnd : ownEnd;
           // Clock time is read here, so the result depends on when this is called.
-          if (!(collisionEnd - collisionStart < new TimeSpan(0, 0, 1)) && !(end1 < DateTime.Now) && (!(end1 < collisionStart) && !(begin1 > collisionEnd)) && (string.IsNullOrEmpty(SeriesIdentifier) || !(collidedEvent.SeriesIdentifier == SeriesIdentifier)))
+          if (!(collisionEnd - collisionStart < new TimeSpan(0, 0, 1)) && !(otherEnd < DateTime.Now) && (!(otherEnd < collisionStart) && !(otherBegin > collisionEnd)) && (string.IsNullOrEmpty(SeriesIdentifier) || !(collidedEvent.SeriesIdentifier == SeriesIdentifier)))
           {
-            collidedChannels.IntersectWith(hashSet);
+            collidedChannels.IntersectWith(ownChannels);
             if (collidedChannels.Count != 0)
             {
               return true;
@@ -916,7 +916,7 @@ namespace vsmPanel.Data
       var instance = vsmPanel.Base.Random.Instance;
       Rsn = 0;
       CreationDisposition = CreationDisposition.New;
-      ulong num;
+      ulong creationId;
       var newEvents = Schedule.NewEvents;
       var attempts = 0;
       do
@@ -925,12 +925,12 @@ namespace vsmPanel.Data
         {
           throw new Exception("Error inserting new event - dictionary full!");
         }
-        num = (ulong)instance.Next() << 32 | (uint)instance.Next();
+        creationId = (ulong)instance.Next() << 32 | (uint)instance.Next();
         ++attempts;
       }
-      while (newEvents.ContainsKey(num));
-      CreationId = num;
-      Schedule.NewEvents.Add(num, this);
+      while (newEvents.ContainsKey(creationId));
+      CreationId = creationId;
+      Schedule.NewEvents.Add(creationId, this);
     }
     private void ReadModifiedNodes(ExpressNode node)
     {
