@@ -934,10 +934,10 @@ namespace vsmPanel.Data
     }
     private void ReadModifiedNodes(ExpressNode node)
     {
-      foreach (var node1 in node.Where(childNode => childNode.Id == EExpress.evt_modified_node))
+      foreach (var childNode in node.Where(childNode => childNode.Id == EExpress.evt_modified_node))
       {
         DateTime originalBegin;
-        var modifiedNode = ReadModifiedNode(node1, out originalBegin);
+        var modifiedNode = ReadModifiedNode(childNode, out originalBegin);
         SetModifiedNode(originalBegin, modifiedNode);
       }
     }
@@ -947,22 +947,22 @@ namespace vsmPanel.Data
       var end = DateTime.MinValue;
       var isDisabled = false;
       originalBegin = DateTime.MinValue;
-      foreach (var node1 in node)
+      foreach (var childNode in node)
       {
-        switch (node1.Id)
+        switch (childNode.Id)
         {
           case EExpress.evt_original_begin:
             // FILETIME values are converted to local time by FromFileTime.
-            originalBegin = DateTime.FromFileTime(node1.GetValue<long>());
+            originalBegin = DateTime.FromFileTime(childNode.GetValue<long>());
             break;
           case EExpress.evt_modified_begin:
-            begin = DateTime.FromFileTime(node1.GetValue<long>());
+            begin = DateTime.FromFileTime(childNode.GetValue<long>());
             break;
           case EExpress.evt_modified_end:
-            end = DateTime.FromFileTime(node1.GetValue<long>());
+            end = DateTime.FromFileTime(childNode.GetValue<long>());
             break;
           case EExpress.evt_is_disabled:
-            isDisabled = node1.GetValue<bool>();
+            isDisabled = childNode.GetValue<bool>();
             break;
         }
       }
@@ -972,17 +972,17 @@ namespace vsmPanel.Data
     private void ReadChannels(ExpressNode node, IRefreshableCollector collector)
     {
       _channels.Clear();
-      foreach (var node1 in node.Where(childNode => childNode.Id == EExpress.evt_channel))
+      foreach (var childNode in node.Where(childNode => childNode.Id == EExpress.evt_channel))
       {
-        _channels.Add(node1.GetValue<ulong>());
+        _channels.Add(childNode.GetValue<ulong>());
       }
     }
     private void ReadOccurrences(ExpressNode node, IRefreshableCollector collector)
     {
-      foreach (var node1 in node.Where(childNode => childNode.Id == EExpress.evt_occurrence))
+      foreach (var childNode in node.Where(childNode => childNode.Id == EExpress.evt_occurrence))
       {
         var scheduledOccurrence = new ScheduledOccurrence(this, OccurrenceType.Occurrence);
-        scheduledOccurrence.ReadExpress(node1, collector);
+        scheduledOccurrence.ReadExpress(childNode, collector);
         // AddOccurrence overwrites the read duration with that of the first occurrence. Invalid
         // entries are kept but marked, so the calculations skip them.
         AddOccurrence(scheduledOccurrence);
@@ -994,10 +994,10 @@ namespace vsmPanel.Data
     }
     private void ReadExclusions(ExpressNode node, IRefreshableCollector collector)
     {
-      foreach (var node1 in node.Where(childNode => childNode.Id == EExpress.evt_occurrence))
+      foreach (var childNode in node.Where(childNode => childNode.Id == EExpress.evt_occurrence))
       {
         var scheduledOccurrence = new ScheduledOccurrence(this, OccurrenceType.Exclusion);
-        scheduledOccurrence.ReadExpress(node1, collector);
+        scheduledOccurrence.ReadExpress(childNode, collector);
         AddExclusion(scheduledOccurrence);
         if (!scheduledOccurrence.IsValid)
         {
@@ -1007,30 +1007,30 @@ namespace vsmPanel.Data
     }
     private void ReadActions(ExpressNode node, IRefreshableCollector collector)
     {
-      foreach (var node1 in node.Where(childNode => childNode.Id == EExpress.evt_action))
+      foreach (var childNode in node.Where(childNode => childNode.Id == EExpress.evt_action))
       {
         var scheduledAction = new ScheduledAction();
-        scheduledAction.ReadExpress(node1, collector);
+        scheduledAction.ReadExpress(childNode, collector);
         _actions.Add(scheduledAction);
       }
     }
     private void ReadAnnotations(ExpressNode node, IRefreshableCollector collector)
     {
-      foreach (var node1 in node)
+      foreach (var childNode in node)
       {
-        var node2 = node1.FirstOrDefault();
-        if (node2 != null)
+        var valueNode = childNode.FirstOrDefault();
+        if (valueNode != null)
         {
-          var index = node1.Index;
-          var str = node2.GetValue(string.Empty);
+          var index = childNode.Index;
+          var text = valueNode.GetValue(string.Empty);
           // A repeated index overwrites the earlier text.
           if (_annotations.ContainsKey(index))
           {
-            _annotations[index] = str;
+            _annotations[index] = text;
           }
           else
           {
-            _annotations.Add(index, str);
+            _annotations.Add(index, text);
           }
         }
       }
