@@ -78,8 +78,7 @@ namespace vsmPanel.Data
 		public ScheduledEvent FindEvent(ulong identifier)
 		{
 			// Looked up in Events first, then in pending NewEvents; null if found in neither.
-			ScheduledEvent obj = Events[identifier] ?? NewEvents[identifier];
-			return obj;
+			return Events[identifier] ?? NewEvents[identifier];
 		}
 
 		public ScheduledSeries FindOrCreateSeries(string seriesId)
