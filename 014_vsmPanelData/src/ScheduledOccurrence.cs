@@ -304,15 +304,15 @@ namespace vsmPanel.Data
             {
                 // The exported span includes the event's preroll and postroll, so Start and End
                 // differ from Begin and End when the event has them.
-                DateTime dt1 = Begin;
-                DateTime dt2 = End;
+                DateTime start = Begin;
+                DateTime end = End;
                 if (Event != null)
                 {
-                    dt1 -= Event.Preroll;
-                    dt2 += Event.Postroll;
+                    start -= Event.Preroll;
+                    end += Event.Postroll;
                 }
-                oXml.NewElement("Start", dt1.ToFileTime().ToString("X16"));
-                oXml.NewElement("End", dt2.ToFileTime().ToString("X16"));
+                oXml.NewElement("Start", start.ToFileTime().ToString("X16"));
+                oXml.NewElement("End", end.ToFileTime().ToString("X16"));
                 oXml.NewElement("Repeats", MaxRepeats.ToString());
                 oXml.NewElement("Final", FinalTime == DateTime.MinValue ? 0.ToString("X16") : FinalTime.ToFileTime().ToString("X16"));
                 oXml.NewElement("RepeatMode", ((int)RepeatMode).ToString());
