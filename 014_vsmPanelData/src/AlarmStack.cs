@@ -46,7 +46,7 @@ namespace vsmPanel.Data
 
                 // Appends the member's name on a new line only when it is visible; otherwise the
                 // stack name is shown alone.
-                string StackNameWithAlarmName(string str1, string str2) => str2.IsVisible() ? str1 + System.Environment.NewLine + str2 : str1;
+                string StackNameWithAlarmName(string stackName, string alarmName) => alarmName.IsVisible() ? stackName + System.Environment.NewLine + alarmName : stackName;
 
                 if (alarm != null)
                 {
