@@ -328,19 +328,19 @@ namespace vsmPanel.Data
         private string GetLabel(int index, EExpress type)
         {
             // An unknown index, or an unknown type, gives null.
-            var array = _labels.TryGetValue(index);
+            var labels = _labels.TryGetValue(index);
             string value = null;
-            if (array.HasValue)
+            if (labels.HasValue)
                 switch (type)
                 {
                     case EExpress.SET_LABEL:
-                        value = array.Value[0];
+                        value = labels.Value[0];
                         break;
                     case EExpress.SET_USER_LABEL:
-                        value = array.Value[1];
+                        value = labels.Value[1];
                         break;
                     case EExpress.SET_DEFAULT_LABEL:
-                        value = array.Value[2];
+                        value = labels.Value[2];
                         break;
                 }
 
