@@ -117,9 +117,9 @@ namespace Lanrotor.Common.Logging.Collectors
         public void Flush()
         {
             _count = 0;
-            LogMessage[] array = _messages.Receive().ToArray();
-            if (array.Length != 0)
-                Flushed.Raise(this, new FlushedEventArgs(this, array));
+            LogMessage[] messages = _messages.Receive().ToArray();
+            if (messages.Length != 0)
+                Flushed.Raise(this, new FlushedEventArgs(this, messages));
         }
 
         protected override void WriteToTarget(Severity severity, string message)
