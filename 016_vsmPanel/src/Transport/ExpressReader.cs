@@ -178,13 +178,13 @@ namespace vsmPanel.Transport
       if (numOfBytes > 0)
       {
         CheckRange(DataPosition, numOfBytes);
-        fixed (byte* lParam = &_data[DataPosition])
+        fixed (byte* pData = &_data[DataPosition])
         {
           // The low two flag bits pick the encoding; 1 selects UTF-8 and every other value code
           // page 1252.
           System.Text.Encoding oEncoding = TransportParameters.GetEncoding((Flags & 3));
           var aData = new byte[numOfBytes];
-          Marshal.Copy((IntPtr)lParam, aData, 0, numOfBytes);
+          Marshal.Copy((IntPtr)pData, aData, 0, numOfBytes);
           return oEncoding.GetString(aData);
         }
       }
@@ -199,8 +199,8 @@ namespace vsmPanel.Transport
       if (HasData)
       {
         CheckRange(DataPosition, sizeof(sbyte));
-        fixed (byte* lParam = &_data[DataPosition])
-          return *(sbyte*)lParam;
+        fixed (byte* pData = &_data[DataPosition])
+          return *(sbyte*)pData;
       }
 
       return 0;
@@ -211,8 +211,8 @@ namespace vsmPanel.Transport
       if (HasData)
       {
         CheckRange(DataPosition, sizeof(byte));
-        fixed (byte* lParam = &_data[DataPosition])
-          return *lParam;
+        fixed (byte* pData = &_data[DataPosition])
+          return *pData;
       }
 
       return 0;
@@ -223,8 +223,8 @@ namespace vsmPanel.Transport
       if (HasData)
       {
         CheckRange(DataPosition, sizeof(short));
-        fixed (byte* lParam = &_data[DataPosition])
-          return *(short*)lParam;
+        fixed (byte* pData = &_data[DataPosition])
+          return *(short*)pData;
       }
 
       return 0;
@@ -235,8 +235,8 @@ namespace vsmPanel.Transport
       if (HasData)
       {
         CheckRange(DataPosition, sizeof(ushort));
-        fixed (byte* lParam = &_data[DataPosition])
-          return *(ushort*)lParam;
+        fixed (byte* pData = &_data[DataPosition])
+          return *(ushort*)pData;
       }
 
       return 0;
@@ -247,8 +247,8 @@ namespace vsmPanel.Transport
       if (HasData)
       {
         CheckRange(DataPosition, sizeof(int));
-        fixed (byte* lParam = &_data[DataPosition])
-          return *(int*)lParam;
+        fixed (byte* pData = &_data[DataPosition])
+          return *(int*)pData;
       }
 
       return 0;
@@ -259,8 +259,8 @@ namespace vsmPanel.Transport
       if (HasData)
       {
         CheckRange(DataPosition, sizeof(uint));
-        fixed (byte* lParam = &_data[DataPosition])
-          return *(uint*)lParam;
+        fixed (byte* pData = &_data[DataPosition])
+          return *(uint*)pData;
       }
 
       return 0;
@@ -271,8 +271,8 @@ namespace vsmPanel.Transport
       if (HasData)
       {
         CheckRange(DataPosition, sizeof(long));
-        fixed (byte* lParam = &_data[DataPosition])
-          return *(long*)lParam;
+        fixed (byte* pData = &_data[DataPosition])
+          return *(long*)pData;
       }
 
       return 0;
@@ -283,8 +283,8 @@ namespace vsmPanel.Transport
       if (HasData)
       {
         CheckRange(DataPosition, sizeof(long));
-        fixed (byte* lParam = &_data[DataPosition])
-          return (ulong)(*(long*)lParam);
+        fixed (byte* pData = &_data[DataPosition])
+          return (ulong)(*(long*)pData);
       }
 
       return 0;
@@ -295,8 +295,8 @@ namespace vsmPanel.Transport
       if (HasData)
       {
         CheckRange(DataPosition, sizeof(byte));
-        fixed (byte* lParam = &_data[DataPosition])
-          return !(lParam[0] == 0);
+        fixed (byte* pData = &_data[DataPosition])
+          return !(pData[0] == 0);
       }
 
       return false;
@@ -307,8 +307,8 @@ namespace vsmPanel.Transport
       if (HasData)
       {
         CheckRange(DataPosition, sizeof(long));
-        fixed (byte* lParam = &_data[DataPosition]) 
-          return (ulong)(*(long*)lParam);
+        fixed (byte* pData = &_data[DataPosition]) 
+          return (ulong)(*(long*)pData);
       }
 
       return 0;
@@ -319,10 +319,10 @@ namespace vsmPanel.Transport
       if (HasData)
       {
         CheckRange(DataPosition, 16);
-        fixed (byte* lParam = &_data[DataPosition])
+        fixed (byte* pData = &_data[DataPosition])
         {
           var b = new byte[16];
-          Marshal.Copy(new IntPtr(lParam), b, 0, 16);
+          Marshal.Copy(new IntPtr(pData), b, 0, 16);
           return new Guid(b);
         }
       }
@@ -339,10 +339,10 @@ namespace vsmPanel.Transport
         if (length > 0)
         {
           CheckRange(DataPosition, length);
-          fixed (byte* lParam = &_data[DataPosition])
+          fixed (byte* pData = &_data[DataPosition])
           {
             var b = new byte[length];
-            Marshal.Copy(new IntPtr(lParam), b, 0, length);
+            Marshal.Copy(new IntPtr(pData), b, 0, length);
             return b;
           }
         }
@@ -357,8 +357,8 @@ namespace vsmPanel.Transport
       if (HasData)
       {
         CheckRange(DataPosition, sizeof(double));
-        fixed (byte* lParam = &_data[DataPosition])
-          return *(double*)lParam;
+        fixed (byte* pData = &_data[DataPosition])
+          return *(double*)pData;
       }
 
       return 0;
@@ -373,8 +373,8 @@ namespace vsmPanel.Transport
       if (HasData)
       {
         CheckRange(DataPosition, sizeof(uint));
-        fixed (byte* lParam = &_data[DataPosition])
-          return ColorArgb.FromRgb(lParam[0], lParam[1], lParam[2]);
+        fixed (byte* pData = &_data[DataPosition])
+          return ColorArgb.FromRgb(pData[0], pData[1], pData[2]);
       }
 
       return default(ColorArgb);
@@ -388,8 +388,8 @@ namespace vsmPanel.Transport
       if (HasData)
       {
         CheckRange(DataPosition, 2 * sizeof(int));
-        fixed (byte* lParam = &_data[DataPosition])
-          return new IntegerPoint(((int*)lParam)[0], ((int*)lParam)[1]);
+        fixed (byte* pData = &_data[DataPosition])
+          return new IntegerPoint(((int*)pData)[0], ((int*)pData)[1]);
       }
 
       return IntegerPoint.Zero;
@@ -403,8 +403,8 @@ namespace vsmPanel.Transport
       if (HasData)
       {
         CheckRange(DataPosition, 2 * sizeof(int));
-        fixed (byte* lParam = &_data[DataPosition])
-          return new IntegerSize(((int*)lParam)[0], ((int*)lParam)[1]);
+        fixed (byte* pData = &_data[DataPosition])
+          return new IntegerSize(((int*)pData)[0], ((int*)pData)[1]);
       }
 
       return IntegerSize.Zero;
@@ -419,9 +419,9 @@ namespace vsmPanel.Transport
       if (HasData)
       {
         CheckRange(DataPosition, 4 * sizeof(int));
-        fixed (byte* lParam = &_data[DataPosition])
+        fixed (byte* pData = &_data[DataPosition])
         {
-          var p = (int*)lParam;
+          var p = (int*)pData;
           return IntegerRect.FromLTRB(p[0], p[1], p[2], p[3]);
         }
       }
