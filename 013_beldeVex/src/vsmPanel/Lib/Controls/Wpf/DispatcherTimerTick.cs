@@ -23,9 +23,9 @@ public class DispatcherTimerTick {
 		if (Host is FrameworkElement element) {
 			element.Unloaded += new RoutedEventHandler(Element_Unloaded);
 			element.Loaded += new RoutedEventHandler(Element_Loaded);
-		} else if (Host is FrameworkContentElement element2) {
-			element2.Unloaded += new RoutedEventHandler(Element_Unloaded);
-			element2.Loaded += new RoutedEventHandler(Element_Loaded);
+		} else if (Host is FrameworkContentElement contentElement) {
+			contentElement.Unloaded += new RoutedEventHandler(Element_Unloaded);
+			contentElement.Loaded += new RoutedEventHandler(Element_Loaded);
 		}
 
 		// The timer runs on the host's dispatcher, so the callback fires on the host's thread.
