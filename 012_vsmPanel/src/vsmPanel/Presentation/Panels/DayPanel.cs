@@ -60,10 +60,10 @@ public class DayPanel : Panel
         DateTime? date = Date;
         // With a Date, times on other days map outside 0..24h and are clamped by min/max. Without
         // one, only the time of day counts.
-        double num = date != null
+        double position = date != null
             ? TimeToLength(time - date.GetValueOrDefault())
             : TimeToLength(time.TimeOfDay);
-        return Math.Min(max, Math.Max(min, num));
+        return Math.Min(max, Math.Max(min, position));
     }
 
     public double TimeToLength(TimeSpan timeSpan)
@@ -84,19 +84,19 @@ public class DayPanel : Panel
         // The height is always 24 hours; at 60 DIP/h that is 1440.
         var size = new Size((double.IsInfinity(availableSize.Width) ? 400.0 : availableSize.Width), TimeToLength(TimeSpan.FromDays(1.0)));
         // 15 DIP are kept free on the right for the lanes.
-        var size2 = new Size(Math.Max(0.0, size.Width - 15.0), size.Height);
+        var lanesSize = new Size(Math.Max(0.0, size.Width - 15.0), size.Height);
         var i = 0;
         _laneIndices = [];
         _laneSpans = [];
-        bool flag;
+        bool movedAny;
         // Each pass walks the items in lane i and pushes an item to lane i+1 when it overlaps the
         // last item kept in lane i. This repeats until a pass moves nothing, so the number of
         // passes equals the lane count. Overlap is checked only against the last kept item, so
         // children are assumed to be ordered by begin time.
         do
         {
-            UIElement uiElement = null;
-            flag = false;
+            UIElement lastKept = null;
+            movedAny = false;
             foreach (UIElement item in Children)
             {
                 var begin = GetBegin(item);
@@ -107,46 +107,46 @@ public class DayPanel : Panel
                     continue;
                 }
 
-                if (uiElement != null && GetEnd(uiElement) > begin && GetLaneIndex(uiElement) == laneIndex)
+                if (lastKept != null && GetEnd(lastKept) > begin && GetLaneIndex(lastKept) == laneIndex)
                 {
                     SetLaneIndex(item, i + 1);
-                    flag = true;
+                    movedAny = true;
                 }
                 else
                 {
-                    uiElement = item;
+                    lastKept = item;
                 }
             }
 
             i++;
         }
-        while (flag);
+        while (movedAny);
         _laneCount = i;
         // Example: an available width of 315 with 3 lanes gives (315-15)/3 = 100 DIP per lane.
-        var num = size2.Width / _laneCount;
+        var laneWidth = lanesSize.Width / _laneCount;
         for (var j = 0; j < Children.Count; j++)
         {
-            var uiElement2 = Children[j];
-            var begin = GetBegin(uiElement2);
-            var end = GetEnd(uiElement2);
-            var num2 = TimeToPosition(begin, 0.0, size.Height);
+            var child = Children[j];
+            var begin = GetBegin(child);
+            var end = GetEnd(child);
+            var top = TimeToPosition(begin, 0.0, size.Height);
             // The +1 makes adjacent items' borders overlap by one pixel.
-            var height = TimeToPosition(end, 0.0, size.Height) - num2 + 1.0;
-            var laneIndex = GetLaneIndex(uiElement2);
+            var height = TimeToPosition(end, 0.0, size.Height) - top + 1.0;
+            var laneIndex = GetLaneIndex(child);
             // The span starts as all lanes to the right. It is then cut back to the nearest
             // overlapping item in a higher lane, so an item widens into free lanes.
-            var num3 = _laneCount - laneIndex;
+            var laneSpan = _laneCount - laneIndex;
             // The forward scan stops at the first later item that begins after this one ends,
             // which relies on ordering by begin time.
             for (var k = j + 1; k < Children.Count; k++)
             {
-                var uiElement3 = Children[k];
-                var laneIndex2 = GetLaneIndex(uiElement3);
-                if (GetBegin(uiElement3) < end)
+                var later = Children[k];
+                var laterLaneIndex = GetLaneIndex(later);
+                if (GetBegin(later) < end)
                 {
-                    if (laneIndex2 > laneIndex)
+                    if (laterLaneIndex > laneIndex)
                     {
-                        num3 = Math.Min(laneIndex2 - laneIndex, num3);
+                        laneSpan = Math.Min(laterLaneIndex - laneIndex, laneSpan);
                     }
 
                     continue;
@@ -157,17 +157,17 @@ public class DayPanel : Panel
 
             for (var l = j - 1; l >= 0; l--)
             {
-                var uiElement4 = Children[l];
-                var laneIndex3 = GetLaneIndex(uiElement4);
-                if (GetEnd(uiElement4) > begin && laneIndex3 > laneIndex)
+                var earlier = Children[l];
+                var earlierLaneIndex = GetLaneIndex(earlier);
+                if (GetEnd(earlier) > begin && earlierLaneIndex > laneIndex)
                 {
-                    num3 = Math.Min(laneIndex3 - laneIndex, num3);
+                    laneSpan = Math.Min(earlierLaneIndex - laneIndex, laneSpan);
                 }
             }
 
-            SetLaneSpan(uiElement2, num3);
+            SetLaneSpan(child, laneSpan);
 
-            uiElement2.Measure(new Size(num * num3, height));
+            child.Measure(new Size(laneWidth * laneSpan, height));
         }
 
         return size;
@@ -177,17 +177,17 @@ public class DayPanel : Panel
     {
         var source = Children.Cast<UIElement>();
         // Uses the lane count from the last measure; arrange must follow a measure.
-        var num = Math.Max(0.0, (finalSize.Width - 15.0) / _laneCount);
+        var laneWidth = Math.Max(0.0, (finalSize.Width - 15.0) / _laneCount);
         foreach (var item in source)
         {
             var begin = GetBegin(item);
             var end = GetEnd(item);
-            var num2 = TimeToPosition(begin, 0.0, finalSize.Height);
-            var num3 = TimeToPosition(end, 0.0, finalSize.Height) - num2 + 1.0;
+            var top = TimeToPosition(begin, 0.0, finalSize.Height);
+            var height = TimeToPosition(end, 0.0, finalSize.Height) - top + 1.0;
             var laneIndex = GetLaneIndex(item);
             var laneSpan = GetLaneSpan(item);
-            item.Arrange(new Rect(laneIndex * num, num2, num * laneSpan,
-                num3));
+            item.Arrange(new Rect(laneIndex * laneWidth, top, laneWidth * laneSpan,
+                height));
         }
 
         return finalSize;
@@ -201,23 +201,23 @@ public class DayPanel : Panel
             RenderOptions.SetEdgeMode(this, EdgeMode.Aliased);
         }
 
-        var pen = new Pen(new SolidColorBrush(Color.FromArgb(192, 0, 0, 0)), 1.0);
-        var pen2 = new Pen(new SolidColorBrush(Color.FromArgb(96, 0, 0, 0)), 1.0);
+        var hourPen = new Pen(new SolidColorBrush(Color.FromArgb(192, 0, 0, 0)), 1.0);
+        var halfHourPen = new Pen(new SolidColorBrush(Color.FromArgb(96, 0, 0, 0)), 1.0);
         var actualWidth = ActualWidth;
         var dipsPerHour = DipsPerHour;
-        var num = dipsPerHour / 2.0;
-        var num2 = 1.0;
+        var halfHour = dipsPerHour / 2.0;
+        var y = 1.0;
         // Draws 24 hour lines starting at y=1. Half-hour lines are added only when an hour is
         // taller than 40 DIP.
         for (var i = 0; i < 24; i++)
         {
-            dc.DrawLine(pen, new Point(0.0, num2), new Point(actualWidth, num2));
+            dc.DrawLine(hourPen, new Point(0.0, y), new Point(actualWidth, y));
             if (dipsPerHour > 40.0)
             {
-                dc.DrawLine(pen2, new Point(0.0, num2 + num), new Point(actualWidth, num2 + num));
+                dc.DrawLine(halfHourPen, new Point(0.0, y + halfHour), new Point(actualWidth, y + halfHour));
             }
 
-            num2 += dipsPerHour;
+            y += dipsPerHour;
         }
     }
 
@@ -239,8 +239,8 @@ public class DayPanel : Panel
     private int GetLaneIndex(DependencyObject obj)
     {
         // Items never moved stay in lane 0.
-        var unit = Unit.TryGetValue(_laneIndices, obj);
-        return !unit.HasValue ? 0 : unit.Value;
+        var laneIndex = Unit.TryGetValue(_laneIndices, obj);
+        return !laneIndex.HasValue ? 0 : laneIndex.Value;
     }
 
     private void SetLaneSpan(DependencyObject obj, int laneSpan)
@@ -250,7 +250,7 @@ public class DayPanel : Panel
 
     private int GetLaneSpan(DependencyObject obj)
     {
-        var unit = Unit.TryGetValue(_laneSpans, obj);
-        return !unit.HasValue ? 0 : unit.Value;
+        var laneSpan = Unit.TryGetValue(_laneSpans, obj);
+        return !laneSpan.HasValue ? 0 : laneSpan.Value;
     }
 }
