@@ -84,7 +84,7 @@ public class DayPanel : Panel
         // The height is always 24 hours; at 60 DIP/h that is 1440.
         var size = new Size((double.IsInfinity(availableSize.Width) ? 400.0 : availableSize.Width), TimeToLength(TimeSpan.FromDays(1.0)));
         // 15 DIP are kept free on the right for the lanes.
-        var lanesSize = new Size(Math.Max(0.0, size.Width - 15.0), size.Height);
+        var lanesSize = new Size(Math.Max(0.0, size.Width - RightContainerMargin), size.Height);
         var i = 0;
         _laneIndices = [];
         _laneSpans = [];
@@ -177,7 +177,7 @@ public class DayPanel : Panel
     {
         var source = Children.Cast<UIElement>();
         // Uses the lane count from the last measure; arrange must follow a measure.
-        var laneWidth = Math.Max(0.0, (finalSize.Width - 15.0) / _laneCount);
+        var laneWidth = Math.Max(0.0, (finalSize.Width - RightContainerMargin) / _laneCount);
         foreach (var item in source)
         {
             var begin = GetBegin(item);
