@@ -50,9 +50,9 @@ public class RowPanel : Panel
 
     private static object CoerceColumnsProperty(DependencyObject obj, object value)
     {
-        var num = (int)value;
+        var columns = (int)value;
         // Coercion keeps Columns at least 1, which guards the divisions and modulo below.
-        return Math.Max(1, num);
+        return Math.Max(1, columns);
     }
 
     public static double GetMagnificationRatio(DependencyObject obj)
@@ -135,16 +135,16 @@ public class RowPanel : Panel
         var count = Children.Count;
         RowInfo rowInfo = null;
         var columns = Columns;
-        var num = 0;
+        var rowIndex = 0;
         var point = new Point(0.0, 0.0);
         // The row lookup assumes _rowInfos comes from a measure done with the current child count
         // and Columns.
-        var num2 = finalSize.Width / columns;
+        var columnWidth = finalSize.Width / columns;
         for (var i = 0; i < count; i++)
         {
             if (i % columns == 0)
             {
-                rowInfo = _rowInfos[num];
+                rowInfo = _rowInfos[rowIndex];
             }
 
             var uiElement = Children[i];
@@ -153,7 +153,7 @@ public class RowPanel : Panel
             {
                 // With finite-width measure the width is the column share × magnification × row
                 // factor. Infinite-width rows keep their desired widths.
-                desiredSize.Width = num2 * GetMagnificationRatio(uiElement) * rowInfo.ChildWidthModifier;
+                desiredSize.Width = columnWidth * GetMagnificationRatio(uiElement) * rowInfo.ChildWidthModifier;
             }
 
             uiElement.Arrange(new Rect(point.X, point.Y, desiredSize.Width, rowInfo.Height));
@@ -164,7 +164,7 @@ public class RowPanel : Panel
             }
 
             point = new Point(0.0, point.Y + rowInfo.Height);
-            num++;
+            rowIndex++;
         }
 
         if (Adorner != null)
@@ -182,16 +182,16 @@ public class RowPanel : Panel
         var count = Children.Count;
         var columns = Columns;
         var rowInfo = new RowInfo();
-        var num = 0.0;
+        var rowWidth = 0.0;
         _rowInfos.Clear();
         int i;
         for (i = 0; i < count; i++)
         {
             var uiElement = Children[i];
             uiElement.Measure(availableSize);
-            var uiElement2Size = uiElement.DesiredSize;
-            num += uiElement2Size.Width;
-            rowInfo.Height = Math.Max(rowInfo.Height, uiElement2Size.Height);
+            var desiredSize = uiElement.DesiredSize;
+            rowWidth += desiredSize.Width;
+            rowInfo.Height = Math.Max(rowInfo.Height, desiredSize.Height);
             // A row closes at the last column or at the last child, so a partial final row is
             // still recorded.
             if (i % columns != columns - 1 && i != count - 1)
@@ -201,8 +201,8 @@ public class RowPanel : Panel
 
             rowInfo.ArrangeInDesiredSize = true;
             result.Height += rowInfo.Height;
-            result.Width = Math.Max(result.Width, num);
-            num = 0.0;
+            result.Width = Math.Max(result.Width, rowWidth);
+            rowWidth = 0.0;
             _rowInfos.Add(rowInfo);
             rowInfo = new RowInfo();
         }
@@ -213,13 +213,13 @@ public class RowPanel : Panel
     private Size MeasureWithFiniteWidth(Size availableSize)
     {
         var columns = Columns;
-        var availableSize2 = new Size(availableSize.Width / columns, double.PositiveInfinity);
+        var columnSize = new Size(availableSize.Width / columns, double.PositiveInfinity);
         var result = new Size(0.0, 0.0);
         var count = Children.Count;
         RowInfo rowInfo = null;
         _rowInfos.Clear();
         int i;
-        int num = 0;
+        int row = 0;
         for (i = 0; i < count; i++)
         {
             var uiElement = Children[i];
@@ -228,9 +228,9 @@ public class RowPanel : Panel
                 rowInfo = new RowInfo();
             }
 
-            rowInfo.RequestedRowWidth += availableSize2.Width * GetMagnificationRatio(uiElement);
+            rowInfo.RequestedRowWidth += columnSize.Width * GetMagnificationRatio(uiElement);
             rowInfo.ChildCount++;
-            SetRow(uiElement, num);
+            SetRow(uiElement, row);
             if (i % columns != columns - 1 && i != count - 1)
             {
                 continue;
@@ -240,30 +240,30 @@ public class RowPanel : Panel
             // shrink the same way as in full rows rather than stretching to fill.
             if (rowInfo.ChildCount < columns)
             {
-                rowInfo.RequestedRowWidth += (columns - rowInfo.ChildCount) * availableSize2.Width;
+                rowInfo.RequestedRowWidth += (columns - rowInfo.ChildCount) * columnSize.Width;
             }
 
             _rowInfos.Add(rowInfo);
-            num++;
+            row++;
         }
 
-        var num2 = 0.0;
-        var num4 = 0;
+        var rowWidth = 0.0;
+        var rowIndex = 0;
         for (int j = 0; j < count; j++)
         {
             if (j % columns == 0)
             {
-                rowInfo = _rowInfos[num4];
+                rowInfo = _rowInfos[rowIndex];
                 // Example: width 160, 4 columns, ratios 1,1,2,1 request 40+40+80+40=200, giving a
                 // factor of 0.8 and widths 32,32,64,32.
                 rowInfo.ChildWidthModifier = availableSize.Width / rowInfo.RequestedRowWidth;
             }
 
-            var uiElement2 = Children[j];
-            var width = availableSize2.Width * GetMagnificationRatio(uiElement2) * rowInfo.ChildWidthModifier;
-            uiElement2.Measure(new Size(width, availableSize2.Height));
-            var desiredSize = uiElement2.DesiredSize;
-            num2 += desiredSize.Width;
+            var uiElement = Children[j];
+            var width = columnSize.Width * GetMagnificationRatio(uiElement) * rowInfo.ChildWidthModifier;
+            uiElement.Measure(new Size(width, columnSize.Height));
+            var desiredSize = uiElement.DesiredSize;
+            rowWidth += desiredSize.Width;
             rowInfo.Height = Math.Max(rowInfo.Height, desiredSize.Height);
             if (j % columns != columns - 1 && j != count - 1)
             {
@@ -271,9 +271,9 @@ public class RowPanel : Panel
             }
 
             result.Height += rowInfo.Height;
-            result.Width = Math.Max(result.Width, num2);
-            num2 = 0.0;
-            num4++;
+            result.Width = Math.Max(result.Width, rowWidth);
+            rowWidth = 0.0;
+            rowIndex++;
         }
 
         return result;
