@@ -15,8 +15,8 @@ public class ChannelLabelPanel : Panel
         var size = new Size(20, 0.0);
         // The last-label test compares with Children.Count - 1. When some children are skipped, no
         // label may get IsLastLabel.
-        var num = Children.Count - 1;
-        var num2 = 0;
+        var lastIndex = Children.Count - 1;
+        var labelIndex = 0;
         foreach (UIElement uiElement in Children)
         {
             if (uiElement == null)
@@ -44,9 +44,9 @@ public class ChannelLabelPanel : Panel
                 continue;
             }
 
-            schedulingBarChannelLabelVisual.Index = num2;
-            schedulingBarChannelLabelVisual.IsLastLabel = num2 == num;
-            num2++;
+            schedulingBarChannelLabelVisual.Index = labelIndex;
+            schedulingBarChannelLabelVisual.IsLastLabel = labelIndex == lastIndex;
+            labelIndex++;
             if (channelDescription.IsCollapsed)
             {
                 // A collapsed channel takes a fixed 10 DIP. Arrange uses the same value, so both
@@ -67,7 +67,7 @@ public class ChannelLabelPanel : Panel
     /// </summary>
     protected override Size ArrangeOverride(Size finalSize)
     {
-        var num = 0.0;
+        var top = 0.0;
         foreach (UIElement uiElement in Children)
         {
             if (uiElement == null)
@@ -95,8 +95,8 @@ public class ChannelLabelPanel : Panel
                 channelHeight = channelDescription.ChannelHeight;
             }
 
-            uiElement.Arrange(new Rect(0.0, num, finalSize.Width, channelHeight));
-            num += channelHeight;
+            uiElement.Arrange(new Rect(0.0, top, finalSize.Width, channelHeight));
+            top += channelHeight;
         }
 
         return finalSize;
