@@ -13,7 +13,7 @@ namespace vsmPanel.PresentationBinding;
 
 public partial class ImagePageItemProxy : ImagePageItem, IResourceSink
 {
-    internal ImagePageItemProxy(ProxyFactory factory, PanelProxy panel) : base((DomObjectFactory)factory, (vsmPanel.Dom.Panel)panel)
+    internal ImagePageItemProxy(ProxyFactory factory, PanelProxy panel) : base(factory, panel)
     {
         _isStream = false;
     }

@@ -53,7 +53,7 @@ namespace vsmPanel.PresentationBinding
         private long _lastDisplayedTime = long.MinValue;
 
         internal PanelButtonProxy(ProxyFactory factory, PanelProxy panel, PanelScope scope)
-            : base((DomObjectFactory)factory, (Panel)panel, scope)
+            : base(factory, panel, scope)
         {
             
         }
