@@ -148,7 +148,7 @@ namespace vsmPanel.Presentation.XamlHelpers
             if (result >= 1.0)
                 return string.Format(format, result, "MB");
 
-            result = (double)length / 1024.0;
+            result = length / 1024.0;
             if (result >= 1.0)
                 return string.Format(format, result, "KB");
 
