@@ -57,7 +57,7 @@ public class Dialog_SchedulingListView : Form
         Text = _channels.Aggregate("", (acc, channel) => acc + (acc == "" ? "" : ", ") + channel.Name);
 
         //チャンネルコマンドを取り出して設定する
-        _schedulingListView.ChannelRsns = _channels.Select(channel => (ulong) channel.Rsn).ToArray();
+        _schedulingListView.ChannelRsns = _channels.Select(channel => channel.Rsn).ToArray();
         
         // Load comes after ChannelRsns is set, so the list is filled for exactly the channels
         // passed in; for channels "A" and "B" the title above reads "A, B".
