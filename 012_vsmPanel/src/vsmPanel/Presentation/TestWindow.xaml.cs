@@ -441,16 +441,16 @@ namespace vsmPanel.Presentation
             int y = 0;
             // int.TryParse sets the out value to 0 on failure, so text that is not a number gives
             // a zero size. The origin is always 0,0.
-            int сx = 0; int.TryParse(tbWidthPosition.Text, out сx);
+            int cx = 0; int.TryParse(tbWidthPosition.Text, out cx);
             int cy = 0; int.TryParse(tbHeightPosition.Text, out cy);
 
             switch (Choose)
             {
                 case ChooseView.Shuffle:
-                    ShuffleModel.Position = new IntegerRect(x, y, сx, cy);
+                    ShuffleModel.Position = new IntegerRect(x, y, cx, cy);
                     break;
                 case ChooseView.GenericList:
-                    Model.Position = new IntegerRect(x, y, сx, cy);
+                    Model.Position = new IntegerRect(x, y, cx, cy);
                     break;
                 default:
                     break;
