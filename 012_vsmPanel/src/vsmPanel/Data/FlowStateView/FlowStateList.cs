@@ -29,8 +29,7 @@ namespace vsmPanel.Data.FlowStateView
             get
             {
                 // Returns a copy, so callers cannot change the internal column list.
-                var columns = _columns.ToArray();
-                return columns;
+                return _columns.ToArray();
             }
         }
         public IGenericListContent Content { get; private set; }

@@ -69,8 +69,7 @@ namespace vsmPanel.Presentation.XamlHelpers
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			var arbgColor = ((Color)value).ToArgb();
-			return arbgColor;
+			return ((Color)value).ToArgb();
 		}
 	}
 }

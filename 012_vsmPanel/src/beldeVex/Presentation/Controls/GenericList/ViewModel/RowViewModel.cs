@@ -29,8 +29,7 @@ public class RowViewModel : IRowViewModel
     {
         get
         {
-            var arr = CellList.ToArray();
-            return arr;
+            return CellList.ToArray();
         }
     }
 
