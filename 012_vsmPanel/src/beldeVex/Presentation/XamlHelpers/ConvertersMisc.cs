@@ -71,15 +71,15 @@ namespace vsmPanel.Presentation.XamlHelpers
 
                 // Buffer size and count both equal Length, so the formatted text is capped at 1024
                 // characters.
-                StringBuilder s = new StringBuilder(ParameterValueWithFormatConverter.Length);
-                IntPtr z = new IntPtr(ParameterValueWithFormatConverter.Length);
+                StringBuilder buffer = new StringBuilder(ParameterValueWithFormatConverter.Length);
+                IntPtr bufferSize = new IntPtr(ParameterValueWithFormatConverter.Length);
                 try
                 {
                     // The format must take exactly one double argument, since only v is passed.
-                    _snwprintf_s(s, z, z, format, v);
+                    _snwprintf_s(buffer, bufferSize, bufferSize, format, v);
                     // Every degree sign in the output becomes the suffix; with no newline in the
                     // parameter it is removed.
-                    return s.ToString().Replace("°", suffix);
+                    return buffer.ToString().Replace("°", suffix);
                 }
                 catch (Exception)
                 {
