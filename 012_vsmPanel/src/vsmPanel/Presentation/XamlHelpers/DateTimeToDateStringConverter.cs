@@ -21,9 +21,9 @@ namespace vsmPanel.Presentation.XamlHelpers
 			{
 				var par = parameter as string;
 				// A non-empty format parameter overrides the user's date format.
-				string nt = par.IsVisible() ? par : UserSettings.Instance.DateFormat;
+				string format = par.IsVisible() ? par : UserSettings.Instance.DateFormat;
 				
-				return dt.Value.ToString(nt);
+				return dt.Value.ToString(format);
 			}
 
 			return Binding.DoNothing;

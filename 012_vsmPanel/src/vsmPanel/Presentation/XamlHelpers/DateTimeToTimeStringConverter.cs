@@ -34,11 +34,11 @@ namespace vsmPanel.Presentation.XamlHelpers
                 }
 
 				var par = parameter as string;
-				string nt = par.IsVisible() ? par : s_formatString;
+				string format = par.IsVisible() ? par : s_formatString;
 
 				try
 				{
-					return dt.Value.ToString(nt);
+					return dt.Value.ToString(format);
 				}
 				catch (FormatException)
 				{
