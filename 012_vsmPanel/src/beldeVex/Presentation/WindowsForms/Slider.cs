@@ -838,15 +838,15 @@ namespace vsmPanel.Presentation.WindowsForms
 				{
 					foreach( string sValue in m_aValues )
 					{
-						int x = (int) (g.MeasureString( sValue, Fonts.All[ 2 ] ).Width + 0.5f);
-						nMaxString = Math.Max( nMaxString, x );
+						int nWidth = (int) (g.MeasureString( sValue, Fonts.All[ 2 ] ).Width + 0.5f);
+						nMaxString = Math.Max( nMaxString, nWidth );
 					}
 				}
 				else
 				{
-					int x = (int) (g.MeasureString( m_nMax.ToString(), Fonts.All[ 2 ] ).Width + 0.5f);
-					int y = (int) (g.MeasureString( m_nMin.ToString(), Fonts.All[ 2 ] ).Width + 0.5f);
-					nMaxString = Math.Max( x, y );
+					int nMaxWidth = (int) (g.MeasureString( m_nMax.ToString(), Fonts.All[ 2 ] ).Width + 0.5f);
+					int nMinWidth = (int) (g.MeasureString( m_nMin.ToString(), Fonts.All[ 2 ] ).Width + 0.5f);
+					nMaxString = Math.Max( nMaxWidth, nMinWidth );
 				}
 			}
 
