@@ -215,11 +215,11 @@ namespace vsmPanel.Presentation.XamlHelpers
                         string s = values[i] as string;
                         if (s != null)
                         {
-                            double e = 0.0;
+                            double parsed = 0.0;
                             // Parses with the current culture, so the decimal separator depends on
                             // the thread settings.
-                            if (double.TryParse(s, out e))
-                                ds[i] = e;
+                            if (double.TryParse(s, out parsed))
+                                ds[i] = parsed;
                         }
                     }
                 }
