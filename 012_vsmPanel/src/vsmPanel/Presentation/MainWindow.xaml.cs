@@ -459,8 +459,8 @@ public partial class MainWindow
                 Typeface = new Typeface(FontFamily, FontStyles.Italic, FontWeights.Bold, FontStretch),
             };
             var vis = new BooleanToVisibilityConverter();
-            var b = new Binding { Source = UiState.Instance, Path = new PropertyPath("UpdatingInProgress"), Converter = vis };
-            adorner.SetBinding(VisibilityProperty, b);
+            var binding = new Binding { Source = UiState.Instance, Path = new PropertyPath("UpdatingInProgress"), Converter = vis };
+            adorner.SetBinding(VisibilityProperty, binding);
             // The window's template, whose decorator holds the adorner layer above the grid, is
             // applied only when the window is laid out, so the overlay is added once it has loaded.
             Loaded += (o, e) => AdornerLayer.GetAdornerLayer(mainWindow)?.Add(adorner);
@@ -508,7 +508,7 @@ public partial class MainWindow
             File.Copy(updateExe.Path, Path.Combine(_productUpdatePath, "vsmPanel.Update.exe"), true);
 
             var processId = System.Diagnostics.Process.GetCurrentProcess().Id;
-            var p = new System.Diagnostics.ProcessStartInfo();
+            var startInfo = new System.Diagnostics.ProcessStartInfo();
             string credStr = string.Empty;
             if (sm.CurrentCredential != null)
             {
@@ -522,23 +522,23 @@ public partial class MainWindow
                 string userName = nc.UserName?.Replace("\"", string.Empty);
                 credStr = $" -username=\"{userName}\" -password=\"{encPwd}\"";
             }
-            p.UseShellExecute = true; /* must run in this way for the console window to be hidden - weird...*/
-            p.WorkingDirectory = _productUpdatePath;
-            p.CreateNoWindow = true;
-            p.FileName = "vsmPanel.Update.exe";
+            startInfo.UseShellExecute = true; /* must run in this way for the console window to be hidden - weird...*/
+            startInfo.WorkingDirectory = _productUpdatePath;
+            startInfo.CreateNoWindow = true;
+            startInfo.FileName = "vsmPanel.Update.exe";
             // RunAs requires UseShellExecute true and asks for elevation.
-            p.Verb = "RunAs";
-            p.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+            startInfo.Verb = "RunAs";
+            startInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
             if (RuntimeSettings.Instance.IsTouchModeEnabled)
             {
                 // The current process id is passed along with the arguments.
-                p.Arguments = $"-source=\"{updatePflFullPath}\" -processid={processId}{credStr} /touchmode";
+                startInfo.Arguments = $"-source=\"{updatePflFullPath}\" -processid={processId}{credStr} /touchmode";
             }
             else
             {
-                p.Arguments = $"-source=\"{updatePflFullPath}\" -processid={processId}{credStr}";
+                startInfo.Arguments = $"-source=\"{updatePflFullPath}\" -processid={processId}{credStr}";
             }
-            System.Diagnostics.Process.Start(p);
+            System.Diagnostics.Process.Start(startInfo);
         }
 
     private SecureString MakeSecureString(string text)
