@@ -385,13 +385,13 @@ public partial class MainWindow
     private void FirmwareAvailableButton_Click(object sender,
                                                RoutedEventArgs e)
     {
-            var plr = Kernel.Instance;
+            var kernel = Kernel.Instance;
             // The user may be asked to authenticate first; the button is hidden only after
             // validation succeeds.
-            if (plr.SecurityManager.ValidateLocalCredentials(needsAdmin: true,
+            if (kernel.SecurityManager.ValidateLocalCredentials(needsAdmin: true,
                                                              hwndParent: new WindowInteropHelper(this).Handle))
             {
-                plr.OnOperationPermitted(sender, PermissonType.VsmInternal);
+                kernel.OnOperationPermitted(sender, PermissonType.VsmInternal);
                 firmwareAvailableButton.Visibility = Visibility.Collapsed;
             }
         }
