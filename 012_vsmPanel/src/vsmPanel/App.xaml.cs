@@ -79,10 +79,10 @@ namespace vsmPanel
 			//
 			//  Detect if we are on a lanrotor server LAN or not.  If so, enable manual host selection.
 			//
-			var env = System.Environment.UserDomainName.ToLower();
+			var domainName = System.Environment.UserDomainName.ToLower();
             // The domain name is lowercased first, so this matches the domain with or without
             // ".local" and with or without a trailing dot, in any case.
-            if ( env == "lanrotor" || env == "lanrotor.local" || env == "lanrotor.local." || env == "lanrotor." )
+            if ( domainName == "lanrotor" || domainName == "lanrotor.local" || domainName == "lanrotor.local." || domainName == "lanrotor." )
 				RuntimeSettings.Instance.IsManualHostSelectionEnabled = true;
 
 			//
