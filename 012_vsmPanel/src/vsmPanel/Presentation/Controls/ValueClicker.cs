@@ -300,7 +300,7 @@ public class ValueClicker : Control
 		double height = createText("8").Height;
 		// Cells that do not fit the client width are skipped, leaving room for the point and the
 		// left margin; those cells keep their last DrawPosition.
-		int num = Math.Min(_cells.Count, (int)((clientRect.Width - 7.0 - 4.0) / (double)(CellWidth + 2)));
+		int num = Math.Min(_cells.Count, (int)((clientRect.Width - 7.0 - 4.0) / (CellWidth + 2)));
 		double num2 = (clientRect.Height - height) / 2.0;
 		Pen pen = new Pen(Brushes.Black, 1.0);
 		Pen pen2 = new Pen(Brushes.DimGray, 1.0);
@@ -370,7 +370,7 @@ public class ValueClicker : Control
 		{
 			new Rect(_decimalPointX, num2 + (height - 7.0), 7.0, 7.0);
 			int num3 = 3;
-			dc.DrawEllipse(Brushes.Gainsboro, pen2, new Point(_decimalPointX + (double)num3, num2 + (height - (double)num3)), num3, num3);
+			dc.DrawEllipse(Brushes.Gainsboro, pen2, new Point(_decimalPointX + num3, num2 + (height - num3)), num3, num3);
 		}
 	}
 
