@@ -183,7 +183,7 @@ public partial class PanelVisual : UserControl
             // messages on the connector.
             vsmPanel.Dom.Panel panel = InternalPanelProxy;
 
-            if (panel != null) Kernel.Instance.Connector.WriteMessage((int) panel.S101Identifier, e.Messages);
+            if (panel != null) Kernel.Instance.Connector.WriteMessage(panel.S101Identifier, e.Messages);
         }
     }
 

@@ -372,7 +372,7 @@ namespace vsmPanel.Presentation.Controls
 					{
 						ulong rsn = entry.Primary.Rsn;
 						// 0 is sent as the view rsn when no view is set.
-						ulong viewRsn = (ulong)(_view != null ? _view.Rsn : 0);
+						ulong viewRsn = _view != null ? _view.Rsn : 0;
 
 						SignalClickMessage clickMessage = new SignalClickMessage(rsn, _pageItemRsn, viewRsn, entry.IsPrimaryTarget);
 						_panelContext.RaiseDispatchRemoteMessage(this, clickMessage);

@@ -16,7 +16,7 @@ public class AnalogStopwatch : Clock {
         = DependencyProperty.RegisterReadOnly("Timer1Label",
             typeof(string),
             typeof(AnalogStopwatch),
-            new FrameworkPropertyMetadata((PropertyChangedCallback)null));
+            new FrameworkPropertyMetadata(null));
 
     public static readonly DependencyProperty Timer1LabelProperty = Timer1LabelPropertyKey.DependencyProperty;
 
@@ -24,7 +24,7 @@ public class AnalogStopwatch : Clock {
         = DependencyProperty.RegisterReadOnly("Timer2Label",
             typeof(string),
             typeof(AnalogStopwatch),
-            new FrameworkPropertyMetadata((PropertyChangedCallback)null));
+            new FrameworkPropertyMetadata(null));
 
     public static readonly DependencyProperty Timer2LabelProperty = Timer2LabelPropertyKey.DependencyProperty;
 

@@ -20,7 +20,7 @@ namespace vsmPanel.Presentation.Controls.Clocks
                 typeof(DigitalClock), new FrameworkPropertyMetadata(false));
 
             DateLabelPropertyKey = DependencyProperty.RegisterReadOnly("DateLabel", typeof(string),
-                typeof(DigitalClock), new FrameworkPropertyMetadata((PropertyChangedCallback)null));
+                typeof(DigitalClock), new FrameworkPropertyMetadata(null));
             DateLabelProperty = DateLabelPropertyKey.DependencyProperty;
 
             // Points the default style lookup at this type and makes the label visible by default

@@ -113,7 +113,7 @@ namespace vsmPanel.Presentation.Controls.Media
                 captureGraph = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
                 sampleGrabber = (ISampleGrabber)new SampleGrabber();
 
-                DsError.ThrowExceptionForHR(captureGraph.SetFiltergraph((IGraphBuilder)_filterGraph));
+                DsError.ThrowExceptionForHR(captureGraph.SetFiltergraph(_filterGraph));
 
                 DsError.ThrowExceptionForHR(_filterGraph.AddSourceFilterForMoniker(device.Mon, null, "Video input", out capFilter));
 
