@@ -153,9 +153,9 @@ public class ValueClicker : Control
 	private static void ValuePropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
 	{
 		ValueClicker valueClicker = (ValueClicker)obj;
-		double num = (double)e.NewValue;
-		valueClicker.RaiseValueChangedEvent(num, isPending: false, num);
-		valueClicker._currentValue = num;
+		double newValue = (double)e.NewValue;
+		valueClicker.RaiseValueChangedEvent(newValue, isPending: false, newValue);
+		valueClicker._currentValue = newValue;
 		valueClicker.UpdateCells();
 		valueClicker.Render();
 	}
@@ -166,16 +166,16 @@ public class ValueClicker : Control
 	private static object CoerceValueProperty(DependencyObject obj, object value)
 	{
 		ValueClicker valueClicker = (ValueClicker)obj;
-		double num = (double)value;
-		if (num > valueClicker.Maximum)
+		double coercedValue = (double)value;
+		if (coercedValue > valueClicker.Maximum)
 		{
-			num = valueClicker.Maximum;
+			coercedValue = valueClicker.Maximum;
 		}
-		if (num < valueClicker.Minimum)
+		if (coercedValue < valueClicker.Minimum)
 		{
-			num = valueClicker.Minimum;
+			coercedValue = valueClicker.Minimum;
 		}
-		return num;
+		return coercedValue;
 	}
 
 	public double Minimum
@@ -197,11 +197,11 @@ public class ValueClicker : Control
 	private static void MinimumPropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
 	{
 		ValueClicker valueClicker = (ValueClicker)obj;
-		double num = (double)e.NewValue;
-		valueClicker.CalculateDigitCount(num);
-		if (valueClicker.Value < num)
+		double minimum = (double)e.NewValue;
+		valueClicker.CalculateDigitCount(minimum);
+		if (valueClicker.Value < minimum)
 		{
-			valueClicker.Value = num;
+			valueClicker.Value = minimum;
 		}
 		else
 		{
@@ -229,11 +229,11 @@ public class ValueClicker : Control
 	private static void MaximumPropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
 	{
 		ValueClicker valueClicker = (ValueClicker)obj;
-		double num = (double)e.NewValue;
-		valueClicker.CalculateDigitCount(num);
-		if (valueClicker.Value > num)
+		double maximum = (double)e.NewValue;
+		valueClicker.CalculateDigitCount(maximum);
+		if (valueClicker.Value > maximum)
 		{
-			valueClicker.Value = num;
+			valueClicker.Value = maximum;
 		}
 		else
 		{
@@ -300,32 +300,32 @@ public class ValueClicker : Control
 		double height = createText("8").Height;
 		// Cells that do not fit the client width are skipped, leaving room for the point and the
 		// left margin; those cells keep their last DrawPosition.
-		int num = Math.Min(_cells.Count, (int)((clientRect.Width - 7.0 - 4.0) / (CellWidth + 2)));
-		double num2 = (clientRect.Height - height) / 2.0;
+		int visibleCellCount = Math.Min(_cells.Count, (int)((clientRect.Width - 7.0 - 4.0) / (CellWidth + 2)));
+		double top = (clientRect.Height - height) / 2.0;
 		Pen pen = new Pen(Brushes.Black, 1.0);
-		Pen pen2 = new Pen(Brushes.DimGray, 1.0);
+		Pen dimGrayPen = new Pen(Brushes.DimGray, 1.0);
 		// Yellow marks a clicked value that has not yet been committed to Value.
 		SolidColorBrush brush = ((CurrentValue != Value) ? Brushes.Yellow : Brushes.White);
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < visibleCellCount; i++)
 		{
 			Cell cell = _cells[i];
-			Rect rect = new Rect(cell.Left, num2, CellWidth, height);
+			Rect rect = new Rect(cell.Left, top, CellWidth, height);
 			dc.PushGuidelineSet(new GuidelineSet(new double[2] { rect.Left + 0.5, rect.Right + 0.5 }, new double[2] { rect.Top + 0.5, rect.Bottom + 0.5 }));
 			if (cell.Type == CellType.DefaultZero)
 			{
 				// The reset cell is stretched by half a cell width so its upper half lines up with
 				// the arrow band of the other cells.
 				rect = new Rect(cell.Left, rect.Top - rect.Width / 2.0, rect.Width, rect.Height + rect.Width);
-				Rect rect2 = rect;
-				rect2.Height /= 2.0;
-				dc.DrawRectangle(Brushes.Gainsboro, null, rect2);
-				Rect rect3 = rect2;
-				rect3.Y = rect2.Bottom;
-				dc.DrawRectangle(Brushes.White, null, rect3);
-				DrawCenteredText(dc, createText("d"), rect2);
-				DrawCenteredText(dc, createText("0"), rect3);
-				dc.PushGuidelineSet(new GuidelineSet(null, new double[1] { rect3.Top + 0.5 }));
-				dc.DrawLine(pen, new Point(rect3.Left, rect3.Top), new Point(rect3.Right, rect3.Top));
+				Rect upperHalf = rect;
+				upperHalf.Height /= 2.0;
+				dc.DrawRectangle(Brushes.Gainsboro, null, upperHalf);
+				Rect lowerHalf = upperHalf;
+				lowerHalf.Y = upperHalf.Bottom;
+				dc.DrawRectangle(Brushes.White, null, lowerHalf);
+				DrawCenteredText(dc, createText("d"), upperHalf);
+				DrawCenteredText(dc, createText("0"), lowerHalf);
+				dc.PushGuidelineSet(new GuidelineSet(null, new double[1] { lowerHalf.Top + 0.5 }));
+				dc.DrawLine(pen, new Point(lowerHalf.Left, lowerHalf.Top), new Point(lowerHalf.Right, lowerHalf.Top));
 				dc.Pop();
 			}
 			else
@@ -349,7 +349,7 @@ public class ValueClicker : Control
 					streamGeometryContext.LineTo(new Point(rect.Right - 2.0, rect.Top - 3.0), isStroked: true, isSmoothJoin: true);
 					streamGeometryContext.LineTo(new Point(rect.Left + rect.Width / 2.0, rect.Top - height / 2.0 - 3.0), isStroked: true, isSmoothJoin: true);
 				}
-				dc.DrawGeometry(Brushes.Gainsboro, pen2, streamGeometry);
+				dc.DrawGeometry(Brushes.Gainsboro, dimGrayPen, streamGeometry);
 				StreamGeometry streamGeometry2 = new StreamGeometry();
 				using (StreamGeometryContext streamGeometryContext2 = streamGeometry2.Open())
 				{
@@ -357,7 +357,7 @@ public class ValueClicker : Control
 					streamGeometryContext2.LineTo(new Point(rect.Right - 2.0, rect.Bottom + 3.0), isStroked: true, isSmoothJoin: true);
 					streamGeometryContext2.LineTo(new Point(rect.Left + rect.Width / 2.0, rect.Bottom + height / 2.0 + 3.0), isStroked: true, isSmoothJoin: true);
 				}
-				dc.DrawGeometry(Brushes.Gainsboro, pen2, streamGeometry2);
+				dc.DrawGeometry(Brushes.Gainsboro, dimGrayPen, streamGeometry2);
 			}
 			dc.DrawRectangle(null, pen, rect);
 			// Hit testing uses this rectangle, so clicks only reach cells that were drawn at least
@@ -368,9 +368,9 @@ public class ValueClicker : Control
 		// The point is drawn only when the format has one and it fits inside the width.
 		if (_decimalPointIndex >= 0 && _decimalPointX + 7.0 < clientRect.Right)
 		{
-			new Rect(_decimalPointX, num2 + (height - 7.0), 7.0, 7.0);
-			int num3 = 3;
-			dc.DrawEllipse(Brushes.Gainsboro, pen2, new Point(_decimalPointX + num3, num2 + (height - num3)), num3, num3);
+			new Rect(_decimalPointX, top + (height - 7.0), 7.0, 7.0);
+			int radius = 3;
+			dc.DrawEllipse(Brushes.Gainsboro, dimGrayPen, new Point(_decimalPointX + radius, top + (height - radius)), radius, radius);
 		}
 	}
 
@@ -452,50 +452,50 @@ public class ValueClicker : Control
 	/// </summary>
 	private void UpdateCells()
 	{
-		double num = CellWidth + 2;
+		double cellStep = CellWidth + 2;
 		Rect clientRect = ClientRect;
 		// The absolute value is laid out so the sign lives only in the sign cell; the fixed en-US
 		// culture keeps '.' as the separator this method searches for.
 		string text = Math.Abs(_currentValue).ToString(_formatString, _culture);
-		double num2 = 4.0;
+		double left = 4.0;
 		// Digits before the point set each cell's place value: for "0012.50", the point is at
 		// index 4, so the first digit's factor is 10^3 = 1000 and each later digit divides it by
 		// ten.
-		int num3 = (_decimalPointIndex = text.IndexOf('.'));
-		if (num3 < 0)
+		int integerDigitCount = (_decimalPointIndex = text.IndexOf('.'));
+		if (integerDigitCount < 0)
 		{
-			num3 = text.Length;
+			integerDigitCount = text.Length;
 		}
-		double num4 = Math.Pow(10.0, num3 - 1);
+		double digitFactor = Math.Pow(10.0, integerDigitCount - 1);
 		_cells.Clear();
 		_cells.Add(new Cell
 		{
-			Left = num2,
+			Left = left,
 			Type = CellType.Sign
 		});
-		num2 += num;
+		left += cellStep;
 		for (int i = 0; i < text.Length; i++)
 		{
 			if (text[i] == '.')
 			{
 				// Only the last '.' position is kept; the format yields at most one.
-				_decimalPointX = num2;
-				num2 += 9.0;
+				_decimalPointX = left;
+				left += 9.0;
 				continue;
 			}
 			_cells.Add(new Cell
 			{
 				Digit = text[i],
 				DigitIndex = i,
-				Left = num2,
-				DigitFactor = num4
+				Left = left,
+				DigitFactor = digitFactor
 			});
-			num4 /= 10.0;
-			num2 += num;
+			digitFactor /= 10.0;
+			left += cellStep;
 		}
 		_cells.Add(new Cell
 		{
-			Left = num2 + 3.0,
+			Left = left + 3.0,
 			Type = CellType.DefaultZero
 		});
 	}
@@ -505,10 +505,10 @@ public class ValueClicker : Control
 		// With format "f" the point's index equals the count of integer digits, e.g. 12345.0 gives
 		// "12345.00" and 5. Only Minimum and Maximum feed this, so Value never widens the integer
 		// part.
-		int num = Math.Abs(number).ToString("f", _culture).IndexOf('.');
+		int integerDigitCount = Math.Abs(number).ToString("f", _culture).IndexOf('.');
 		// The leading count only grows, so narrowing a bound later keeps the wider layout already
 		// shown.
-		_leadingDigits = Math.Max(_leadingDigits, num);
+		_leadingDigits = Math.Max(_leadingDigits, integerDigitCount);
 		StringBuilder stringBuilder = new StringBuilder();
 		stringBuilder.Append('0', _leadingDigits);
 		stringBuilder.Append('.');
