@@ -300,7 +300,7 @@ public class ValueClicker : Control
 		double height = createText("8").Height;
 		// Cells that do not fit the client width are skipped, leaving room for the point and the
 		// left margin; those cells keep their last DrawPosition.
-		int visibleCellCount = Math.Min(_cells.Count, (int)((clientRect.Width - 7.0 - 4.0) / (CellWidth + 2)));
+		int visibleCellCount = Math.Min(_cells.Count, (int)((clientRect.Width - DecimalPointExtent - 4.0) / (CellWidth + 2)));
 		double top = (clientRect.Height - height) / 2.0;
 		Pen pen = new Pen(Brushes.Black, 1.0);
 		Pen dimGrayPen = new Pen(Brushes.DimGray, 1.0);
@@ -345,17 +345,17 @@ public class ValueClicker : Control
 				StreamGeometry streamGeometry = new StreamGeometry();
 				using (StreamGeometryContext streamGeometryContext = streamGeometry.Open())
 				{
-					streamGeometryContext.BeginFigure(new Point(rect.Left + 2.0, rect.Top - 3.0), isFilled: true, isClosed: true);
-					streamGeometryContext.LineTo(new Point(rect.Right - 2.0, rect.Top - 3.0), isStroked: true, isSmoothJoin: true);
-					streamGeometryContext.LineTo(new Point(rect.Left + rect.Width / 2.0, rect.Top - height / 2.0 - 3.0), isStroked: true, isSmoothJoin: true);
+					streamGeometryContext.BeginFigure(new Point(rect.Left + 2.0, rect.Top - OffsetY), isFilled: true, isClosed: true);
+					streamGeometryContext.LineTo(new Point(rect.Right - 2.0, rect.Top - OffsetY), isStroked: true, isSmoothJoin: true);
+					streamGeometryContext.LineTo(new Point(rect.Left + rect.Width / 2.0, rect.Top - height / 2.0 - OffsetY), isStroked: true, isSmoothJoin: true);
 				}
 				dc.DrawGeometry(Brushes.Gainsboro, dimGrayPen, streamGeometry);
 				StreamGeometry streamGeometry2 = new StreamGeometry();
 				using (StreamGeometryContext streamGeometryContext2 = streamGeometry2.Open())
 				{
-					streamGeometryContext2.BeginFigure(new Point(rect.Left + 2.0, rect.Bottom + 3.0), isFilled: true, isClosed: true);
-					streamGeometryContext2.LineTo(new Point(rect.Right - 2.0, rect.Bottom + 3.0), isStroked: true, isSmoothJoin: true);
-					streamGeometryContext2.LineTo(new Point(rect.Left + rect.Width / 2.0, rect.Bottom + height / 2.0 + 3.0), isStroked: true, isSmoothJoin: true);
+					streamGeometryContext2.BeginFigure(new Point(rect.Left + 2.0, rect.Bottom + OffsetY), isFilled: true, isClosed: true);
+					streamGeometryContext2.LineTo(new Point(rect.Right - 2.0, rect.Bottom + OffsetY), isStroked: true, isSmoothJoin: true);
+					streamGeometryContext2.LineTo(new Point(rect.Left + rect.Width / 2.0, rect.Bottom + height / 2.0 + OffsetY), isStroked: true, isSmoothJoin: true);
 				}
 				dc.DrawGeometry(Brushes.Gainsboro, dimGrayPen, streamGeometry2);
 			}
@@ -366,9 +366,9 @@ public class ValueClicker : Control
 			dc.Pop();
 		}
 		// The point is drawn only when the format has one and it fits inside the width.
-		if (_decimalPointIndex >= 0 && _decimalPointX + 7.0 < clientRect.Right)
+		if (_decimalPointIndex >= 0 && _decimalPointX + DecimalPointExtent < clientRect.Right)
 		{
-			new Rect(_decimalPointX, top + (height - 7.0), 7.0, 7.0);
+			new Rect(_decimalPointX, top + (height - DecimalPointExtent), DecimalPointExtent, DecimalPointExtent);
 			int radius = 3;
 			dc.DrawEllipse(Brushes.Gainsboro, dimGrayPen, new Point(_decimalPointX + radius, top + (height - radius)), radius, radius);
 		}
@@ -429,12 +429,12 @@ public class ValueClicker : Control
 				}
 				// The arrow bands extend half a cell width plus the gap beyond the body, a little
 				// wider than the drawn triangles.
-				if (y >= drawPosition.Top - drawPosition.Width / 2.0 - 3.0 && y <= drawPosition.Top)
+				if (y >= drawPosition.Top - drawPosition.Width / 2.0 - OffsetY && y <= drawPosition.Top)
 				{
 					region = CellRegion.UpArrow;
 					return i;
 				}
-				if (y >= drawPosition.Bottom && y <= drawPosition.Bottom + drawPosition.Width / 2.0 + 3.0)
+				if (y >= drawPosition.Bottom && y <= drawPosition.Bottom + drawPosition.Width / 2.0 + OffsetY)
 				{
 					region = CellRegion.DownArrow;
 					return i;
@@ -461,7 +461,7 @@ public class ValueClicker : Control
 		// Digits before the point set each cell's place value: for "0012.50", the point is at
 		// index 4, so the first digit's factor is 10^3 = 1000 and each later digit divides it by
 		// ten.
-		int integerDigitCount = (_decimalPointIndex = text.IndexOf('.'));
+		int integerDigitCount = (_decimalPointIndex = text.IndexOf(DecimalPointChar));
 		if (integerDigitCount < 0)
 		{
 			integerDigitCount = text.Length;
@@ -476,7 +476,7 @@ public class ValueClicker : Control
 		left += cellStep;
 		for (int i = 0; i < text.Length; i++)
 		{
-			if (text[i] == '.')
+			if (text[i] == DecimalPointChar)
 			{
 				// Only the last '.' position is kept; the format yields at most one.
 				_decimalPointX = left;
@@ -505,13 +505,13 @@ public class ValueClicker : Control
 		// With format "f" the point's index equals the count of integer digits, e.g. 12345.0 gives
 		// "12345.00" and 5. Only Minimum and Maximum feed this, so Value never widens the integer
 		// part.
-		int integerDigitCount = Math.Abs(number).ToString("f", _culture).IndexOf('.');
+		int integerDigitCount = Math.Abs(number).ToString("f", _culture).IndexOf(DecimalPointChar);
 		// The leading count only grows, so narrowing a bound later keeps the wider layout already
 		// shown.
 		_leadingDigits = Math.Max(_leadingDigits, integerDigitCount);
 		StringBuilder stringBuilder = new StringBuilder();
 		stringBuilder.Append('0', _leadingDigits);
-		stringBuilder.Append('.');
+		stringBuilder.Append(DecimalPointChar);
 		// The format string is rebuilt here whenever a bound or TrailingDigitCount changes.
 		stringBuilder.Append('0', TrailingDigitCount);
 		_formatString = stringBuilder.ToString();
