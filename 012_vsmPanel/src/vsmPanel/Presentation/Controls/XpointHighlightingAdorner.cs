@@ -57,10 +57,10 @@ internal class XpointHighlightingAdorner : System.Windows.Documents.Adorner
             return;
         }
         StreamGeometry streamGeometry = new();
-        // Far edges of the highlighted cell. With XpointSize 20 and _x 40, num3 is 60, so the
+        // Far edges of the highlighted cell. With XpointSize 20 and _x 40, columnRight is 60, so the
         // column band spans 40 to 60.
-        int num2 = _y + XpointSize;
-        int num3 = _x + XpointSize;
+        int rowBottom = _y + XpointSize;
+        int columnRight = _x + XpointSize;
         // One closed twelve-point outline forms a plus shape: the row band and the column band
         // joined around the cell at (_x, _y), so the crossing is filled once and never darker than
         // the arms.
@@ -69,15 +69,15 @@ internal class XpointHighlightingAdorner : System.Windows.Documents.Adorner
                 streamGeometryContext.BeginFigure(new Point(0.0, _y), true, true);
                 streamGeometryContext.LineTo(new Point(_x, _y), false, false);
                 streamGeometryContext.LineTo(new Point(_x, 0.0), false, false);
-                streamGeometryContext.LineTo(new Point(num3, 0.0), false, false);
-                streamGeometryContext.LineTo(new Point(num3, _y), false, false);
+                streamGeometryContext.LineTo(new Point(columnRight, 0.0), false, false);
+                streamGeometryContext.LineTo(new Point(columnRight, _y), false, false);
                 streamGeometryContext.LineTo(new Point(width, _y), false, false);
-                streamGeometryContext.LineTo(new Point(width, num2), false, false);
-                streamGeometryContext.LineTo(new Point(num3, num2), false, false);
-                streamGeometryContext.LineTo(new Point(num3, height), false, false);
+                streamGeometryContext.LineTo(new Point(width, rowBottom), false, false);
+                streamGeometryContext.LineTo(new Point(columnRight, rowBottom), false, false);
+                streamGeometryContext.LineTo(new Point(columnRight, height), false, false);
                 streamGeometryContext.LineTo(new Point(_x, height), false, false);
-                streamGeometryContext.LineTo(new Point(_x, num2), false, false);
-                streamGeometryContext.LineTo(new Point(0.0, num2), false, false);
+                streamGeometryContext.LineTo(new Point(_x, rowBottom), false, false);
+                streamGeometryContext.LineTo(new Point(0.0, rowBottom), false, false);
             }
             // Freezing lets WPF skip change tracking for a geometry rebuilt on every render.
             streamGeometry.Freeze();
@@ -89,8 +89,8 @@ internal class XpointHighlightingAdorner : System.Windows.Documents.Adorner
             using (StreamGeometryContext streamGeometryContext2 = streamGeometry.Open()) {
                 streamGeometryContext2.BeginFigure(new Point(0.0, _y), true, true);
                 streamGeometryContext2.LineTo(new Point(width, _y), false, false);
-                streamGeometryContext2.LineTo(new Point(width, num2), false, false);
-                streamGeometryContext2.LineTo(new Point(0.0, num2), false, false);
+                streamGeometryContext2.LineTo(new Point(width, rowBottom), false, false);
+                streamGeometryContext2.LineTo(new Point(0.0, rowBottom), false, false);
             }
             streamGeometry.Freeze();
             dc.DrawGeometry(HighlightBrush, null, streamGeometry);
@@ -102,8 +102,8 @@ internal class XpointHighlightingAdorner : System.Windows.Documents.Adorner
                 return;
             using (StreamGeometryContext streamGeometryContext3 = streamGeometry.Open()) {
                 streamGeometryContext3.BeginFigure(new Point(_x, 0.0), true, true);
-                streamGeometryContext3.LineTo(new Point(num3, 0.0), false, false);
-                streamGeometryContext3.LineTo(new Point(num3, height), false, false);
+                streamGeometryContext3.LineTo(new Point(columnRight, 0.0), false, false);
+                streamGeometryContext3.LineTo(new Point(columnRight, height), false, false);
                 streamGeometryContext3.LineTo(new Point(_x, height), false, false);
             }
             streamGeometry.Freeze();
