@@ -73,7 +73,7 @@ namespace vsmPanel.Presentation.Controls
 			solidColorBrush4.Freeze();
 			pen3.Freeze();
 			System.Windows.Media.Typeface typeface = new System.Windows.Media.Typeface(System.Windows.Documents.TextElement.GetFontFamily(this), System.Windows.Documents.TextElement.GetFontStyle(this), System.Windows.Documents.TextElement.GetFontWeight(this), System.Windows.Documents.TextElement.GetFontStretch(this));
-			System.Windows.Media.Typeface typeface2 = new System.Windows.Media.Typeface(System.Windows.Documents.TextElement.GetFontFamily(this), System.Windows.FontStyles.Italic, System.Windows.FontWeights.Normal, System.Windows.Documents.TextElement.GetFontStretch(this));
+			System.Windows.Media.Typeface italicTypeface = new System.Windows.Media.Typeface(System.Windows.Documents.TextElement.GetFontFamily(this), System.Windows.FontStyles.Italic, System.Windows.FontWeights.Normal, System.Windows.Documents.TextElement.GetFontStretch(this));
 			foreach (System.Windows.FrameworkElement child in this._panel.Children.Cast<System.Windows.FrameworkElement>())
 			{
 				System.Windows.Rect layoutSlot = System.Windows.Controls.Primitives.LayoutInformation.GetLayoutSlot(child);
@@ -87,7 +87,7 @@ namespace vsmPanel.Presentation.Controls
 						// on it.
 						System.Windows.Point point = new System.Windows.Point(layoutSlot.Right - 7.0, layoutSlot.Top + 7.0);
 						dc.DrawEllipse(solidColorBrush, pen, point, 8.0, 8.0);
-						System.Windows.Media.FormattedText formattedText = new System.Windows.Media.FormattedText("N", System.Globalization.CultureInfo.CurrentUICulture, System.Windows.FlowDirection.LeftToRight, typeface2, 10.0, solidColorBrush3, System.Windows.Media.VisualTreeHelper.GetDpi(this).PixelsPerDip);
+						System.Windows.Media.FormattedText formattedText = new System.Windows.Media.FormattedText("N", System.Globalization.CultureInfo.CurrentUICulture, System.Windows.FlowDirection.LeftToRight, italicTypeface, 10.0, solidColorBrush3, System.Windows.Media.VisualTreeHelper.GetDpi(this).PixelsPerDip);
 						dc.DrawText(formattedText, new System.Windows.Point(point.X - formattedText.Width / 2.0, point.Y - formattedText.Height / 2.0));
 					}
 					// An alarm in process gets the corner badge and label; every
@@ -99,16 +99,16 @@ namespace vsmPanel.Presentation.Controls
 						{
 							// Acknowledged: a circle of radius 10 centred 6 units in from the
 							// top-right corner, overlapping the nuisance badge if both apply.
-							System.Windows.Point point2 = new System.Windows.Point(layoutSlot.Right - 6.0, layoutSlot.Top + 6.0);
-							dc.DrawEllipse(solidColorBrush, pen, point2, 10.0, 10.0);
+							System.Windows.Point badgeCenter = new System.Windows.Point(layoutSlot.Right - 6.0, layoutSlot.Top + 6.0);
+							dc.DrawEllipse(solidColorBrush, pen, badgeCenter, 10.0, 10.0);
 							System.Windows.Media.Geometry geometry = System.Windows.Media.Geometry.Parse("F1 M 2.66667,61.7507C 2.14816,68.3965 11.7778,117.688 35.1111,102.355C 58.4444,87.0214 95.4815,7.06317 96,0.417419C 96.5185,-6.22833 60.5185,60.4383 37.1852,75.7716C 13.8519,91.1049 3.18519,55.1049 2.66667,61.7507 Z ");
-							double num = 14.0;
+							double checkMarkSize = 14.0;
 							// The path is about 120 units tall, so it is scaled by roughly 14/120
 							// to fit a 14-unit box. Scale comes before translate, so the offset
-							// stays in screen units and the box is centred on point2.
-							double num2 = num / geometry.Bounds.Height;
-							System.Windows.Media.ScaleTransform scaleTransform = new System.Windows.Media.ScaleTransform(num2, num2);
-							System.Windows.Media.TranslateTransform translateTransform = new System.Windows.Media.TranslateTransform(point2.X - num / 2.0, point2.Y - num / 2.0);
+							// stays in screen units and the box is centred on badgeCenter.
+							double scale = checkMarkSize / geometry.Bounds.Height;
+							System.Windows.Media.ScaleTransform scaleTransform = new System.Windows.Media.ScaleTransform(scale, scale);
+							System.Windows.Media.TranslateTransform translateTransform = new System.Windows.Media.TranslateTransform(badgeCenter.X - checkMarkSize / 2.0, badgeCenter.Y - checkMarkSize / 2.0);
 							System.Windows.Media.TransformGroup transformGroup = new System.Windows.Media.TransformGroup();
 							transformGroup.Children.Add(scaleTransform);
 							transformGroup.Children.Add(translateTransform);
@@ -125,11 +125,11 @@ namespace vsmPanel.Presentation.Controls
 						// as a plain argument.
 						if (this.IsUserInfoVisible && text.IsVisible())
 						{
-							System.Windows.Media.FormattedText formattedText2 = new System.Windows.Media.FormattedText(text, System.Globalization.CultureInfo.CurrentUICulture, System.Windows.FlowDirection.LeftToRight, typeface, 10.0, solidColorBrush3, System.Windows.Media.VisualTreeHelper.GetDpi(this).PixelsPerDip);
+							System.Windows.Media.FormattedText labelText = new System.Windows.Media.FormattedText(text, System.Globalization.CultureInfo.CurrentUICulture, System.Windows.FlowDirection.LeftToRight, typeface, 10.0, solidColorBrush3, System.Windows.Media.VisualTreeHelper.GetDpi(this).PixelsPerDip);
 							// Right-aligns the label at the slot's bottom edge, 7 units past the
 							// right edge. Example: a 40-wide text starts 33 units left of Right.
-							System.Windows.Point point3 = new System.Windows.Point(layoutSlot.Right - (formattedText2.Width - 7.0), layoutSlot.Bottom - formattedText2.Height);
-							System.Windows.Rect rect = new System.Windows.Rect(point3.X, point3.Y, formattedText2.Width, formattedText2.Height);
+							System.Windows.Point labelOrigin = new System.Windows.Point(layoutSlot.Right - (labelText.Width - 7.0), layoutSlot.Bottom - labelText.Height);
+							System.Windows.Rect rect = new System.Windows.Rect(labelOrigin.X, labelOrigin.Y, labelText.Width, labelText.Height);
 							// Guidelines offset by half a unit snap the 1-unit border to whole
 							// pixels so it stays sharp.
 							dc.PushGuidelineSet(new System.Windows.Media.GuidelineSet(new double[]
@@ -142,7 +142,7 @@ namespace vsmPanel.Presentation.Controls
 								rect.Bottom + 0.5
 							}));
 							dc.DrawRectangle(solidColorBrush4, pen3, System.Windows.Rect.Inflate(rect, 2.0, 1.0));
-							dc.DrawText(formattedText2, point3);
+							dc.DrawText(labelText, labelOrigin);
 							dc.Pop();
 						}
 					}
