@@ -160,18 +160,18 @@ public class PeakProgrammeMeter : Control
                                         // The gadget lookups run for the old and the new number,
                                         // including 0; OnLeftAlarmGadgetChanged handles null
                                         // gadgets.
-                                        Gadget gadget = Kernel.Instance.Gadgets[(ulong)e.OldValue];
-                                        Gadget gadget2 = Kernel.Instance.Gadgets[(ulong)e.NewValue];
-                                        ((PeakProgrammeMeter)sender).OnLeftAlarmGadgetChanged(gadget, gadget2);
+                                        Gadget oldGadget = Kernel.Instance.Gadgets[(ulong)e.OldValue];
+                                        Gadget newGadget = Kernel.Instance.Gadgets[(ulong)e.NewValue];
+                                        ((PeakProgrammeMeter)sender).OnLeftAlarmGadgetChanged(oldGadget, newGadget);
                                     }));
 
     public static readonly DependencyProperty RightAlarmGadgetRsnProperty =
         DependencyProperty.Register("RightAlarmGadgetRsn", typeof(ulong), typeof(PeakProgrammeMeter),
                                     new FrameworkPropertyMetadata(0UL, (sender, e) =>
                                     {
-                                        Gadget gadget = Kernel.Instance.Gadgets[(ulong)e.OldValue];
-                                        Gadget gadget2 = Kernel.Instance.Gadgets[(ulong)e.NewValue];
-                                        ((PeakProgrammeMeter)sender).OnRightAlarmGadgetChanged(gadget, gadget2);
+                                        Gadget oldGadget = Kernel.Instance.Gadgets[(ulong)e.OldValue];
+                                        Gadget newGadget = Kernel.Instance.Gadgets[(ulong)e.NewValue];
+                                        ((PeakProgrammeMeter)sender).OnRightAlarmGadgetChanged(oldGadget, newGadget);
                                     }));
 
     public static readonly DependencyProperty CorrelationGadgetRsnProperty =
@@ -182,9 +182,9 @@ public class PeakProgrammeMeter : Control
         DependencyProperty.Register("CorrelationAlarmGadgetRsn", typeof(ulong), typeof(PeakProgrammeMeter),
                                     new FrameworkPropertyMetadata(0UL, (sender, e) =>
                                     {
-                                        Gadget gadget = Kernel.Instance.Gadgets[(ulong)e.OldValue];
-                                        Gadget gadget2 = Kernel.Instance.Gadgets[(ulong)e.NewValue];
-                                        ((PeakProgrammeMeter)sender).OnCorrelationAlarmGadgetChanged(gadget, gadget2);
+                                        Gadget oldGadget = Kernel.Instance.Gadgets[(ulong)e.OldValue];
+                                        Gadget newGadget = Kernel.Instance.Gadgets[(ulong)e.NewValue];
+                                        ((PeakProgrammeMeter)sender).OnCorrelationAlarmGadgetChanged(oldGadget, newGadget);
                                     }));
 
     public static readonly DependencyProperty IsSmoothingProperty =
@@ -1215,13 +1215,13 @@ public class PeakProgrammeMeter : Control
                             // In mono layouts the label is drawn at both sides. Only the left copy
                             // is tested for overlap.
                             var point = new Point(labelRect.X - 20, labelRect.Y + (labelRect.Height - formattedText.Height) / 2);
-                            var point2 = new Point(labelRect.Right + 5, labelRect.Y + (labelRect.Height - formattedText.Height) / 2);
+                            var rightLabelPosition = new Point(labelRect.Right + 5, labelRect.Y + (labelRect.Height - formattedText.Height) / 2);
 
                             labelRect = new Rect(point.X, point.Y, formattedText.Width, Math.Max(formattedText.Height - 5, 0));
                             if (!labelRect.IntersectsWith(lastLabelRect))
                             {
                                 dc.DrawText(formattedText, point);
-                                dc.DrawText(formattedText, point2);
+                                dc.DrawText(formattedText, rightLabelPosition);
                                 lastLabelRect = labelRect;
                             }
                         }
@@ -1313,18 +1313,18 @@ public class PeakProgrammeMeter : Control
                 return;
             }
             double segmentHeight = meterRect.Height / segmentCount;
-            var index2 = 0;
+            var colorIndex = 0;
             for (var i = visualSegment; i < segmentCount - 1; i++)
             {
                 // Colour index: 0 (top) until the upper threshold segment, then 1, then 2 from the
                 // lower threshold segment on. The walk only moves forward because i only
                 // increases.
-                while (index2 < _colorThresholdSegments.Length && i >= _colorThresholdSegments[index2])
+                while (colorIndex < _colorThresholdSegments.Length && i >= _colorThresholdSegments[colorIndex])
                 {
-                    index2++;
+                    colorIndex++;
                 }
 
-                drawingContext.DrawRectangle(_colors[index2], null, new Rect(xPos, meterRect.Y + i * segmentHeight, DefaultBarWidth, segmentHeight - 1));
+                drawingContext.DrawRectangle(_colors[colorIndex], null, new Rect(xPos, meterRect.Y + i * segmentHeight, DefaultBarWidth, segmentHeight - 1));
             }
 
             var peakSegment = _ppmLogic.SegmentFromDb(peakDbValue);
@@ -1430,10 +1430,10 @@ public class PeakProgrammeMeter : Control
             // colour, and the lower threshold otherwise. A section crossing both thresholds
             // therefore only shows two of the three colours.
             var thresholdComparison = colorStart == TopBarBrush ? highThreshold : lowThreshold;
-            var colorDrawRectangle2 = new Rect(posX, posY, barWidth, thresholdComparison - posY);
-            Rect colorDrawRectangle3 = new Rect(posX, thresholdComparison, barWidth, posY + pixelsInBetween - thresholdComparison);
-            dc.DrawRectangle(colorStart, null, colorDrawRectangle2);
-            dc.DrawRectangle(colorEnd, null, colorDrawRectangle3);
+            var colorStartRectangle = new Rect(posX, posY, barWidth, thresholdComparison - posY);
+            Rect colorEndRectangle = new Rect(posX, thresholdComparison, barWidth, posY + pixelsInBetween - thresholdComparison);
+            dc.DrawRectangle(colorStart, null, colorStartRectangle);
+            dc.DrawRectangle(colorEnd, null, colorEndRectangle);
         }
     }
 
