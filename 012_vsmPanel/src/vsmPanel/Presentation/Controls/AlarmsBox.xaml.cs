@@ -1313,10 +1313,10 @@ namespace vsmPanel.Presentation.Controls
         {
             var resourceFolder = Kernel.Instance.Connector.ActiveHostResourceFolder;
             if (resourceFolder != null) {
-                var path1 = resourceFolder + "\\" + fileName;
+                var shadowCopyPath = resourceFolder + "\\" + fileName;
 
                 try {
-                    return new FileStream(path1, FileMode.Create, FileAccess.Write);
+                    return new FileStream(shadowCopyPath, FileMode.Create, FileAccess.Write);
                 } catch {
                 }
             }
@@ -1399,29 +1399,29 @@ namespace vsmPanel.Presentation.Controls
 
         private void findButton_Click(object sender, RoutedEventArgs e)
         {
-            var strings = reportingList.ItemsSource as IEnumerable<ReportingNode>;
+            var nodes = reportingList.ItemsSource as IEnumerable<ReportingNode>;
             var searchString = new SearchString(findTextBox.Text);
 
-            if (strings != null) {
-                IEnumerable<ReportingNode> enumerable;
+            if (nodes != null) {
+                IEnumerable<ReportingNode> searchedNodes;
 
                 if (searchForwardRadioButton.IsChecked == true) {
                     // A forward search starts after the selection; with no selection,
                     // SelectedIndex is -1 and the search starts at 0. A backward search covers the
                     // rows before the selection, nearest first.
                     var startIndex = reportingList.SelectedIndex + 1;
-                    enumerable = strings.Skip(startIndex);
+                    searchedNodes = nodes.Skip(startIndex);
                 } else if (searchBackRadioButton.IsChecked == true) {
                     var endIndex = reportingList.SelectedIndex;
-                    enumerable = strings.Take(endIndex).Reverse();
+                    searchedNodes = nodes.Take(endIndex).Reverse();
                 } else {
-                    enumerable = strings;
+                    searchedNodes = nodes;
                 }
 
                 var foundResult = false;
-                foreach (var node in enumerable) {
-                    var searchString2 = NodeToSearcheeString(node);
-                    if (searchString.FindIn(searchString2)) {
+                foreach (var node in searchedNodes) {
+                    var nodeText = NodeToSearcheeString(node);
+                    if (searchString.FindIn(nodeText)) {
                         reportingList.SelectedItem = node;
                         reportingList.ScrollIntoView(node);
                         if (!node.IsTopExpanded && node.TopNode != null) {
