@@ -1883,7 +1883,7 @@ public partial class SchedulingBar : UserControl, INotifyPropertyChanged
 
         if (newEvent is not null)
         {
-            DateTime time2 = DateTime.MinValue;
+            DateTime jumpTime = DateTime.MinValue;
             int index = 0;
 
             // One tick earlier, so that a node starting exactly at the end of the gap is included.
@@ -1892,7 +1892,7 @@ public partial class SchedulingBar : UserControl, INotifyPropertyChanged
 
             if (node is null || node.ModifiedPrerollBegin >= Maximum - new TimeSpan(1, 0, 0))
             {
-                time2 = newTime;
+                jumpTime = newTime;
             }
             else
                 ScrollToTime(node.ModifiedPrerollBegin);
@@ -1900,11 +1900,11 @@ public partial class SchedulingBar : UserControl, INotifyPropertyChanged
             if (nodeList.SelectedIndex > -1)
                 _lastSelectedNodeIndex = nodeList.SelectedIndex;
 
-            if (DateTime.MinValue != time2)
+            if (DateTime.MinValue != jumpTime)
             {
-                _selectedNodeTime = time2;
+                _selectedNodeTime = jumpTime;
                 _selectedEvent = newEvent;
-                JumpTo(time2, false);
+                JumpTo(jumpTime, false);
             }
 
             if (_selectedNode is not null)
