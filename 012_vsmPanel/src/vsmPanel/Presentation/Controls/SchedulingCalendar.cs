@@ -798,7 +798,7 @@ namespace vsmPanel.Presentation.Controls
             double left = 4;
             double top = 1.0;
             double fontSize = WpfUtility.GetFontSize("12pt");
-            double fontSize2 = WpfUtility.GetFontSize("8pt");
+            double minuteFontSize = WpfUtility.GetFontSize("8pt");
             var date = Time.Instance.Now.Date;
 
             Typeface typeface = GetTypeface();
@@ -827,7 +827,7 @@ namespace vsmPanel.Presentation.Controls
 
                 DateTime time = date.AddMinutes(minute);
                 FormattedText hourText = makeFormattedText(time.Hour.ToString("00"), fontSize);
-                FormattedText minuteText = makeFormattedText(time.Minute.ToString("00"), fontSize2);
+                FormattedText minuteText = makeFormattedText(time.Minute.ToString("00"), minuteFontSize);
                 dc.DrawText(hourText, new Point(left, y));
                 dc.DrawText(minuteText, new Point(left + hourText.Width + 1.0, y));
 
