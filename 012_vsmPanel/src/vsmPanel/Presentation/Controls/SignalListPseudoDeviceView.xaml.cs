@@ -278,8 +278,8 @@ namespace vsmPanel.Presentation.Controls
                 containerItem.UpdateTriggerItemLabel();
             }
             //Größte Spalten aller Bilder
-            var items2 = items.Where(containerItem => containerItem.BoundItems != null).SelectMany(containerItem => containerItem.BoundItems, (containerItem, boundItem) => boundItem);
-            foreach (var item in items2)
+            var boundItems = items.Where(containerItem => containerItem.BoundItems != null).SelectMany(containerItem => containerItem.BoundItems, (containerItem, boundItem) => boundItem);
+            foreach (var item in boundItems)
             {
                 var signal = item.Primary;
 
@@ -388,7 +388,7 @@ namespace vsmPanel.Presentation.Controls
                 SelectedSource = selectedSource
             };
 
-            UpdateCellFocus(currentSelection, items2);
+            UpdateCellFocus(currentSelection, boundItems);
         }
 
         private IEnumerable<String> LabelStrings(IEnumerable<PseudoDeviceSignalListLabel> labels)
@@ -1016,9 +1016,9 @@ namespace vsmPanel.Presentation.Controls
                 // does not.
                 if (!matched && item.BoundItemsCount > 0)
                 {
-                    foreach (var item2 in item.BoundItems)
+                    foreach (var boundItem in item.BoundItems)
                     {
-                        if (Filter(item2, stringFilter))
+                        if (Filter(boundItem, stringFilter))
                         {
                             matched = true;
                             break;
