@@ -103,7 +103,7 @@ namespace vsmPanel.Presentation.Controls
         /// </summary>
         protected void DrawText(DrawingContext drawContext, string text, double width, Brush foreground, Point topLeft)
         {
-            var formattedText = NewFormattedText(text, 12, TextAlignment.Center, width, foreground);
+            var formattedText = NewFormattedText(text, DEFAULT_FONT_SIZE, TextAlignment.Center, width, foreground);
             drawContext.DrawText(formattedText, new Point(topLeft.X, AlignAtCenter(topLeft.Y, RowHeight, formattedText.Height)));
         }
 

@@ -77,7 +77,7 @@ namespace vsmPanel.Presentation.Controls
                 var y = perRowHeight;
                 foreach (var name in labels)
                 {                   
-                    drawingContext.DrawText(NewFormattedText(name, 12, TextAlignment.Center, FirstColumnWidth), new Point(4, y));
+                    drawingContext.DrawText(NewFormattedText(name, DEFAULT_FONT_SIZE, TextAlignment.Center, FirstColumnWidth), new Point(4, y));
                     y += perRowHeight;
                 }
             }

@@ -123,7 +123,7 @@ namespace vsmPanel.Presentation.Controls
                         : offY;
 
                     drawingContext.DrawText(
-                        NewFormattedText(hi.Title, 12, TextAlignment.Center, hiWidth),
+                        NewFormattedText(hi.Title, DEFAULT_FONT_SIZE, TextAlignment.Center, hiWidth),
                         new Point(offX, offYTitle));
                 }
 
@@ -137,7 +137,7 @@ namespace vsmPanel.Presentation.Controls
                 {
                     if (st.IsVisible())
                     {
-                        var formattedText = NewFormattedText(st, 12, TextAlignment.Center, columnWdith);
+                        var formattedText = NewFormattedText(st, DEFAULT_FONT_SIZE, TextAlignment.Center, columnWdith);
 
                         drawingContext.DrawText(
                             formattedText,

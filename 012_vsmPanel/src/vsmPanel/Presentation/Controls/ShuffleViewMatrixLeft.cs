@@ -106,7 +106,7 @@ namespace vsmPanel.Presentation.Controls
 
             // draw label
             FormattedText formattedText = NewFormattedText ( label ,
-                                                             12 ,
+                                                             DEFAULT_FONT_SIZE ,
                                                              TextAlignment.Left ,
                                                              ActualWidth - 4 - 4 ,
                                                              null );

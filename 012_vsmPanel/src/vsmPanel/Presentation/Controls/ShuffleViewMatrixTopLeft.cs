@@ -144,7 +144,7 @@ namespace vsmPanel.Presentation.Controls
 
             // -4 left and right magin
             FormattedText formattedText = NewFormattedText ( text ,
-                                                             12 ,
+                                                             DEFAULT_FONT_SIZE ,
                                                              TextAlignment.Left ,
                                                              RenderWidth - 8 ,
                                                              null );
