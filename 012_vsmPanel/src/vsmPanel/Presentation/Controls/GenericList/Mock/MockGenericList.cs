@@ -36,8 +36,7 @@ public class MockGenericList : Mock, IGenericList, IGenericListColoredItem {
 
     public IGenericListColumn[] Columns {
         get {
-            var retVal = _columns.ToArray();
-            return retVal;
+            return _columns.ToArray();
         }
     }
 
