@@ -180,9 +180,9 @@ namespace vsmPanel.Presentation.Controls
 
             var titleWidthList = titleWidths.Select(hi =>
             {
-                var titleText = GetFormattedText(hi.Title, 12);
+                var titleText = GetFormattedText(hi.Title, DEFAULT_FONT_SIZE);
                 // A null SubtitleList makes ToList below throw.
-                var subTitleTextList = hi.SubtitleList?.Select(st => GetFormattedText(st, 12).Width);
+                var subTitleTextList = hi.SubtitleList?.Select(st => GetFormattedText(st, DEFAULT_FONT_SIZE).Width);
                 return new TitleWidth<double>
                 {
                     Title = titleText.Width,
