@@ -836,7 +836,7 @@ public class Dialog_ScheduleEvent : Form
 		// 
 		// buttonOK
 		// 
-		this.buttonOK.Anchor = ((AnchorStyles) ((AnchorStyles.Bottom | AnchorStyles.Right)));
+		this.buttonOK.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
 		this.buttonOK.DialogResult = DialogResult.OK;
 		this.buttonOK.FlatStyle = FlatStyle.System;
 		this.buttonOK.Location = new Point(602, 530);
@@ -848,7 +848,7 @@ public class Dialog_ScheduleEvent : Form
 		// 
 		// buttonCancel
 		// 
-		this.buttonCancel.Anchor = ((AnchorStyles) ((AnchorStyles.Bottom | AnchorStyles.Right)));
+		this.buttonCancel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
 		this.buttonCancel.DialogResult = DialogResult.Cancel;
 		this.buttonCancel.FlatStyle = FlatStyle.System;
 		this.buttonCancel.Location = new Point(688, 530);
@@ -859,7 +859,7 @@ public class Dialog_ScheduleEvent : Form
 		// 
 		// buttonRemoveAction
 		// 
-		this.buttonRemoveAction.Anchor = ((AnchorStyles) ((AnchorStyles.Bottom | AnchorStyles.Right)));
+		this.buttonRemoveAction.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
 		this.buttonRemoveAction.Enabled = false;
 		this.buttonRemoveAction.Location = new Point(575, 343);
 		this.buttonRemoveAction.Name = "buttonRemoveAction";
@@ -871,7 +871,7 @@ public class Dialog_ScheduleEvent : Form
 		// 
 		// tabControlRight
 		// 
-		this.tabControlRight.Anchor = ((AnchorStyles) ((AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right)));
+		this.tabControlRight.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 		this.tabControlRight.Controls.Add(this.tabPageOccurrence);
 		this.tabControlRight.Controls.Add(this.tabPageAction);
 		this.tabControlRight.Controls.Add(this.tabPageAnnotations);
@@ -922,7 +922,7 @@ public class Dialog_ScheduleEvent : Form
 		// 
 		// buttonRecord
 		// 
-		this.buttonRecord.Anchor = ((AnchorStyles) ((AnchorStyles.Bottom | AnchorStyles.Right)));
+		this.buttonRecord.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
 		this.buttonRecord.DialogResult = DialogResult.Ignore;
 		this.buttonRecord.Location = new Point(486, 343);
 		this.buttonRecord.Name = "buttonRecord";
@@ -934,7 +934,7 @@ public class Dialog_ScheduleEvent : Form
 		// 
 		// buttonMoveDown
 		// 
-		this.buttonMoveDown.Anchor = ((AnchorStyles) ((AnchorStyles.Top | AnchorStyles.Right)));
+		this.buttonMoveDown.Anchor = AnchorStyles.Top | AnchorStyles.Right;
 		this.buttonMoveDown.Enabled = false;
 		this.buttonMoveDown.Image = Images.Mini_Arrow_Down;
 		this.buttonMoveDown.Location = new Point(664, 45);
@@ -947,7 +947,7 @@ public class Dialog_ScheduleEvent : Form
 		// 
 		// buttonMoveUp
 		// 
-		this.buttonMoveUp.Anchor = ((AnchorStyles) ((AnchorStyles.Top | AnchorStyles.Right)));
+		this.buttonMoveUp.Anchor = AnchorStyles.Top | AnchorStyles.Right;
 		this.buttonMoveUp.Enabled = false;
 		this.buttonMoveUp.Image = Images.Mini_Arrow_Up;
 		this.buttonMoveUp.Location = new Point(664, 15);
@@ -959,9 +959,7 @@ public class Dialog_ScheduleEvent : Form
 		// 
 		// listViewActions
 		// 
-		this.listViewActions.Anchor = ((AnchorStyles) ((((AnchorStyles.Top | AnchorStyles.Bottom)
-		            | AnchorStyles.Left)
-		            | AnchorStyles.Right)));
+		this.listViewActions.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 		this.listViewActions.Location = new Point(6, 15);
 		this.listViewActions.Name = "listViewActions";
 		this.listViewActions.Size = new Size(652, 322);
@@ -988,7 +986,7 @@ public class Dialog_ScheduleEvent : Form
 		// 
 		// buttonSaveRecord
 		// 
-		this.buttonSaveRecord.Anchor = ((AnchorStyles) ((AnchorStyles.Bottom | AnchorStyles.Right)));
+		this.buttonSaveRecord.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
 		this.buttonSaveRecord.DialogResult = DialogResult.Retry;
 		this.buttonSaveRecord.FlatStyle = FlatStyle.System;
 		this.buttonSaveRecord.Location = new Point(479, 530);
@@ -1000,8 +998,7 @@ public class Dialog_ScheduleEvent : Form
 		// 
 		// label1
 		// 
-		this.label1.Anchor = ((AnchorStyles) (((AnchorStyles.Top | AnchorStyles.Left)
-		            | AnchorStyles.Right)));
+		this.label1.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 		this.label1.BorderStyle = BorderStyle.Fixed3D;
 		this.label1.Location = new Point(-2, 93);
 		this.label1.Name = "label1";
@@ -1010,8 +1007,7 @@ public class Dialog_ScheduleEvent : Form
 		// 
 		// panel2
 		// 
-		this.panel2.Anchor = ((AnchorStyles) (((AnchorStyles.Top | AnchorStyles.Left)
-		            | AnchorStyles.Right)));
+		this.panel2.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 		this.panel2.BackColor = SystemColors.ControlLight;
 		this.panel2.Controls.Add(this.label5);
 		this.panel2.Controls.Add(this.comboBoxReleaseAction);
@@ -1130,7 +1126,7 @@ public class Dialog_ScheduleEvent : Form
 		// label6
 		// 
 		this.label6.Font = new Font("Microsoft Sans Serif", 8.25F, FontStyle.Bold, GraphicsUnit.Point,
-			((byte) (0)));
+			0);
 		this.label6.Location = new Point(1, 10);
 		this.label6.Name = "label6";
 		this.label6.Size = new Size(79, 20);
@@ -1150,8 +1146,7 @@ public class Dialog_ScheduleEvent : Form
 		// 
 		// panel1
 		// 
-		this.panel1.Anchor = ((AnchorStyles) (((AnchorStyles.Top | AnchorStyles.Left)
-		            | AnchorStyles.Right)));
+		this.panel1.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 		this.panel1.BackColor = SystemColors.InactiveCaption;
 		this.panel1.Controls.Add(this.openTextFieldButton);
 		this.panel1.Controls.Add(this.label3);
@@ -1167,10 +1162,10 @@ public class Dialog_ScheduleEvent : Form
 		// 
 		// openTextFieldButton
 		// 
-		this.openTextFieldButton.Anchor = ((AnchorStyles) ((AnchorStyles.Right | AnchorStyles.Top)));
+		this.openTextFieldButton.Anchor = AnchorStyles.Right | AnchorStyles.Top;
 		this.openTextFieldButton.BackColor = SystemColors.Control;
 		this.openTextFieldButton.Font = new Font("Microsoft Sans Serif", 6F, FontStyle.Regular, GraphicsUnit.Point,
-			((byte) (0)));
+			0);
 		this.openTextFieldButton.Image = ((Image) (resources.GetObject("openTextFieldButton.Image")));
 		this.openTextFieldButton.Location = new Point(731, 3);
 		this.openTextFieldButton.Name = "openTextFieldButton";
@@ -1199,7 +1194,7 @@ public class Dialog_ScheduleEvent : Form
 		// label2
 		// 
 		this.label2.Font = new Font("Microsoft Sans Serif", 8.25F, FontStyle.Bold, GraphicsUnit.Point,
-			((byte) (0)));
+			0);
 		this.label2.Location = new Point(3, 2);
 		this.label2.Name = "label2";
 		this.label2.Size = new Size(76, 20);
@@ -1210,7 +1205,7 @@ public class Dialog_ScheduleEvent : Form
 		// textBoxComment
 		// 
 		this.textBoxComment.AcceptsReturn = true;
-		this.textBoxComment.Anchor = ((AnchorStyles) ((AnchorStyles.Right | AnchorStyles.Top)));
+		this.textBoxComment.Anchor = AnchorStyles.Right | AnchorStyles.Top;
 		this.textBoxComment.Location = new Point(528, 3);
 		this.textBoxComment.Multiline = true;
 		this.textBoxComment.Name = "textBoxComment";
@@ -1227,7 +1222,7 @@ public class Dialog_ScheduleEvent : Form
 		// 
 		// label7
 		// 
-		this.label7.Anchor = ((AnchorStyles) ((AnchorStyles.Right | AnchorStyles.Top)));
+		this.label7.Anchor = AnchorStyles.Right | AnchorStyles.Top;
 		this.label7.Location = new Point(441, 3);
 		this.label7.Name = "label7";
 		this.label7.Size = new Size(81, 20);
