@@ -3249,7 +3249,7 @@ namespace vsmPanel.Presentation.WindowsForms
             // 
             // buttonFindSource
             // 
-            this.buttonFindSource.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+            this.buttonFindSource.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left;
             this.buttonFindSource.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
             this.buttonFindSource.FlatStyle = System.Windows.Forms.FlatStyle.Popup;
             this.buttonFindSource.Image = global::vsmPanel.Presentation.WindowsForms.Images.FindDown;
@@ -3263,7 +3263,7 @@ namespace vsmPanel.Presentation.WindowsForms
             // 
             // buttonFindTarget
             // 
-            this.buttonFindTarget.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+            this.buttonFindTarget.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right;
             this.buttonFindTarget.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
             this.buttonFindTarget.FlatStyle = System.Windows.Forms.FlatStyle.Popup;
             this.buttonFindTarget.Image = global::vsmPanel.Presentation.WindowsForms.Images.FindRight;
@@ -3340,8 +3340,7 @@ namespace vsmPanel.Presentation.WindowsForms
             // 
             // scrollX
             // 
-            this.scrollX.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)
-                        | System.Windows.Forms.AnchorStyles.Right)));
+            this.scrollX.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
             this.scrollX.Location = new System.Drawing.Point(-1, 195);
             this.scrollX.Maximum = 1000;
             this.scrollX.Name = "scrollX";
@@ -3351,8 +3350,7 @@ namespace vsmPanel.Presentation.WindowsForms
             // 
             // scrollY
             // 
-            this.scrollY.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
-                        | System.Windows.Forms.AnchorStyles.Right)));
+            this.scrollY.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
             this.scrollY.Location = new System.Drawing.Point(308, -1);
             this.scrollY.Maximum = 1000;
             this.scrollY.Name = "scrollY";
@@ -3374,7 +3372,7 @@ namespace vsmPanel.Presentation.WindowsForms
             // labelsToolStripMenuItem
             // 
             this.labelsToolStripMenuItem.Enabled = false;
-            this.labelsToolStripMenuItem.Font = new System.Drawing.Font("Segoe UI", 9F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.labelsToolStripMenuItem.Font = new System.Drawing.Font("Segoe UI", 9F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
             this.labelsToolStripMenuItem.Name = "labelsToolStripMenuItem";
             this.labelsToolStripMenuItem.Size = new System.Drawing.Size(213, 22);
             this.labelsToolStripMenuItem.Text = "Labels";
@@ -3407,7 +3405,7 @@ namespace vsmPanel.Presentation.WindowsForms
             // 
             // touchButtonMatrixLock
             // 
-            this.touchButtonMatrixLock.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.touchButtonMatrixLock.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
             this.touchButtonMatrixLock.BackColor = System.Drawing.Color.Transparent;
             this.touchButtonMatrixLock.Image = global::vsmPanel.Presentation.WindowsForms.Images.MatrixLocked;
             this.touchButtonMatrixLock.Location = new System.Drawing.Point(74, 82);
@@ -3421,7 +3419,7 @@ namespace vsmPanel.Presentation.WindowsForms
             // 
             // buttonCollapseSources
             // 
-            this.buttonCollapseSources.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+            this.buttonCollapseSources.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left;
             this.buttonCollapseSources.BackColor = System.Drawing.Color.Transparent;
             this.buttonCollapseSources.Image = global::vsmPanel.Presentation.WindowsForms.Images.Minus;
             this.buttonCollapseSources.Location = new System.Drawing.Point(12, 82);
@@ -3435,7 +3433,7 @@ namespace vsmPanel.Presentation.WindowsForms
             // 
             // buttonExpandSources
             // 
-            this.buttonExpandSources.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+            this.buttonExpandSources.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left;
             this.buttonExpandSources.BackColor = System.Drawing.Color.Transparent;
             this.buttonExpandSources.Image = global::vsmPanel.Presentation.WindowsForms.Images.Plus;
             this.buttonExpandSources.Location = new System.Drawing.Point(40, 82);
@@ -3449,7 +3447,7 @@ namespace vsmPanel.Presentation.WindowsForms
             // 
             // buttonCollapseTargets
             // 
-            this.buttonCollapseTargets.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+            this.buttonCollapseTargets.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right;
             this.buttonCollapseTargets.BackColor = System.Drawing.Color.Transparent;
             this.buttonCollapseTargets.Image = global::vsmPanel.Presentation.WindowsForms.Images.Minus;
             this.buttonCollapseTargets.Location = new System.Drawing.Point(82, 40);
@@ -3463,7 +3461,7 @@ namespace vsmPanel.Presentation.WindowsForms
             // 
             // buttonExpandTargets
             // 
-            this.buttonExpandTargets.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+            this.buttonExpandTargets.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right;
             this.buttonExpandTargets.BackColor = System.Drawing.Color.Transparent;
             this.buttonExpandTargets.Image = global::vsmPanel.Presentation.WindowsForms.Images.Plus;
             this.buttonExpandTargets.Location = new System.Drawing.Point(82, 12);
