@@ -2334,9 +2334,9 @@ namespace vsmPanel.Presentation.WindowsForms
 			// Inverse of GetPositionFromTime, with rounding to the second. At zoom 5, x = 37 gives
 			// 7.4 min, that is 7 min and +24 s = 7:24. x = 38 gives 7.6 min, rounded to 8 with
 			// fraction -0.4, so -24 s and again 7:36. TimeSpan accepts the negative seconds.
-			double minutes = (double)nX / (double)m_nTimeZoom;
+			double minutes = (double)nX / m_nTimeZoom;
 			int wholeMinutes = (int)(minutes + 0.5);
-			double fraction = minutes - (double)wholeMinutes;
+			double fraction = minutes - wholeMinutes;
 			TimeSpan timeSpan = new TimeSpan(wholeMinutes / 60, wholeMinutes % 60, (int)(fraction * 60.0 + 0.5));
 			return m_dtBegin + timeSpan;
 		}
@@ -3810,7 +3810,7 @@ namespace vsmPanel.Presentation.WindowsForms
 			this.contextMenuStripEvent.Name = "contextMenuStripEvent";
 			this.contextMenuStripEvent.Size = new System.Drawing.Size(229, 308);
 			// toolStripMenuItemFixDstEvents
-			this.toolStripMenuItemFixDstEvents.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+			this.toolStripMenuItemFixDstEvents.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
 			this.toolStripMenuItemFixDstEvents.Name = "toolStripMenuItemFixDstEvents";
 			this.toolStripMenuItemFixDstEvents.Size = new System.Drawing.Size(228, 22);
 			this.toolStripMenuItemFixDstEvents.Text = "Fix Pre-TimeChange Events";
