@@ -72,22 +72,22 @@ namespace vsmPanel.Presentation.WindowsForms
 
             // The collapse button's widening is passed on to the neighbouring expand button so the
             // two stay next to each other after scaling.
-            var textWidth = buttonCollapseSources.Width;
-            var offset1 = TransformControl(buttonCollapseSources, dpiScale);
+            var collapseSourcesWidth = buttonCollapseSources.Width;
+            var collapseSourcesOffset = TransformControl(buttonCollapseSources, dpiScale);
 
             // The find buttons move by the same amount as the scaled expand and collapse buttons,
             // so they keep their layout relative to those buttons.
-            TransformControl(buttonExpandSources, dpiScale, new Point(buttonCollapseSources.Width - textWidth, 0));
+            TransformControl(buttonExpandSources, dpiScale, new Point(buttonCollapseSources.Width - collapseSourcesWidth, 0));
 
-            var textHeight = buttonExpandTargets.Height;
-            var offset2 = TransformControl(buttonExpandTargets, dpiScale);
+            var expandTargetsHeight = buttonExpandTargets.Height;
+            var expandTargetsOffset = TransformControl(buttonExpandTargets, dpiScale);
 
-            TransformControl(buttonCollapseTargets, dpiScale, new Point(0, buttonExpandTargets.Height - textHeight));
+            TransformControl(buttonCollapseTargets, dpiScale, new Point(0, buttonExpandTargets.Height - expandTargetsHeight));
 
             TransformControl(touchButtonMatrixLock, dpiScale);
 
-            TransformControl(buttonFindTarget, dpiScale, offset2);
-            TransformControl(buttonFindSource, dpiScale, offset1);
+            TransformControl(buttonFindTarget, dpiScale, expandTargetsOffset);
+            TransformControl(buttonFindSource, dpiScale, collapseSourcesOffset);
 
 
             CreateSignalLabelToolStripMenuItems();
@@ -425,7 +425,7 @@ namespace vsmPanel.Presentation.WindowsForms
             if (_reloadHeaders) LoadHeaders();
 
             Graphics g = e.Graphics;
-            int x = 0, nTarget, i1;
+            int x = 0, nTarget, nSlot;
             Rectangle rcClip = e.ClipRectangle;
             Size szBounds = panelTargets.ClientSize;
             Font font = Fonts.All[0];
@@ -466,7 +466,7 @@ namespace vsmPanel.Presentation.WindowsForms
             Image imageCheckedInverted = Images.MatrixXpoint_TielineUsed_Inverted;
             Image imageLockedInverted = Images.MatrixLocked_Tilted_Inverted;
 
-            for (i1 = 0; i1 < m_oView.TargetCount; i1++)
+            for (nSlot = 0; nSlot < m_oView.TargetCount; nSlot++)
             {
                 Brush backgroundBrush = null;
                 Brush foregroundBrush = Brushes.Black;
@@ -477,7 +477,7 @@ namespace vsmPanel.Presentation.WindowsForms
 
                 Signal oSignal = null;
 
-                nTarget = GetTargetAt(i1);
+                nTarget = GetTargetAt(nSlot);
 
                 if (x >= rcClip.Left && x <= rcClip.Right)
                 {
@@ -542,9 +542,9 @@ namespace vsmPanel.Presentation.WindowsForms
                         foregroundBrush = customFgBrush;
                     }
 
-                    if (IsTargetSlotSelected(i1))
+                    if (IsTargetSlotSelected(nSlot))
                     {
-                        if (m_ptHilightedXpoint.X == i1)
+                        if (m_ptHilightedXpoint.X == nSlot)
                         {
                             backgroundBrush = invertedSelectBrush;
                             foregroundBrush = invertedSelectTextBrush;
@@ -559,7 +559,7 @@ namespace vsmPanel.Presentation.WindowsForms
                     }
                     else
                     {
-                        if (m_ptHilightedXpoint.X == i1)
+                        if (m_ptHilightedXpoint.X == nSlot)
                         {
                             if (oSignal != null && oSignal.IsTieline)
                             {
@@ -700,7 +700,7 @@ namespace vsmPanel.Presentation.WindowsForms
             if (_reloadHeaders) LoadHeaders();
 
             Graphics g = e.Graphics;
-            int y = 0, nSource, i1;
+            int y = 0, nSource, nSlot;
             Rectangle rcClip = e.ClipRectangle;
             Size szBounds = panelSources.ClientSize;
 
@@ -736,7 +736,7 @@ namespace vsmPanel.Presentation.WindowsForms
             sr.LineAlignment = StringAlignment.Center;
             sr.FormatFlags |= StringFormatFlags.NoWrap;
 
-            for (i1 = 0; i1 < m_oView.SourceCount; i1++)
+            for (nSlot = 0; nSlot < m_oView.SourceCount; nSlot++)
             {
                 Rectangle rc = new Rectangle(0, y, szBounds.Width, SIZE_Xpoint);
                 Brush foregroundBrush = Brushes.Black;
@@ -746,7 +746,7 @@ namespace vsmPanel.Presentation.WindowsForms
                 Signal oSignal = null;
 
 
-                nSource = GetSourceAt(i1);
+                nSource = GetSourceAt(nSlot);
 
                 if (y >= rcClip.Top && y <= rcClip.Bottom)
                 {
@@ -795,9 +795,9 @@ namespace vsmPanel.Presentation.WindowsForms
                         foregroundBrush = customFgBrush;
                     }
 
-                    if (IsSourceSlotSelected(i1))
+                    if (IsSourceSlotSelected(nSlot))
                     {
-                        if (m_ptHilightedXpoint.Y == i1)
+                        if (m_ptHilightedXpoint.Y == nSlot)
                         {
                             backgroundBrush = invertedSelectBrush;
                             foregroundBrush = invertedSelectTextBrush;
@@ -810,7 +810,7 @@ namespace vsmPanel.Presentation.WindowsForms
                     }
                     else
                     {
-                        if (m_ptHilightedXpoint.Y == i1)
+                        if (m_ptHilightedXpoint.Y == nSlot)
                         {
                             if (oSignal != null && oSignal.IsTieline)
                             {
@@ -907,7 +907,7 @@ namespace vsmPanel.Presentation.WindowsForms
         /// </summary>
         private void panelMatrix_Paint_Original(object sender, PaintEventArgs e)
         {
-            int x, y, nSource, nSourceSlot, i1, i2;
+            int x, y, nSource, nSourceSlot, nTargetSlot;
             Graphics g = e.Graphics;
             bool isOutOfScope;
             GraphicsContainer graphicsState1, graphicsState2;
@@ -973,14 +973,14 @@ namespace vsmPanel.Presentation.WindowsForms
             // every cell below.
             var blindSources = FindBlindSources();
 
-            for (i2 = nLastSlotX, i1 = nFirstSlotX; i1 < i2; i1++)
+            for (nTargetSlot = nFirstSlotX; nTargetSlot < nLastSlotX; nTargetSlot++)
             {
-                var targetIndex = GetTargetAt(i1);
+                var targetIndex = GetTargetAt(nTargetSlot);
                 var targetSignal = m_oView.GetTarget(targetIndex);
 
                 y = nFirstSlotY * SIZE_Xpoint;
 
-                if (targetSignal != null && GetCollapsedTargets(i1) == 0)
+                if (targetSignal != null && GetCollapsedTargets(nTargetSlot) == 0)
                 {
                     graphicsState2 = g.BeginContainer();
 
@@ -1025,29 +1025,29 @@ namespace vsmPanel.Presentation.WindowsForms
                                     // Etched cell outlines mark routable pairs: the same layer, a
                                     // physical multi-layer source, or a virtual side that is not
                                     // paired with a tieline.
-                                    bool b1 = targetSignal.TargetLayer == sourceSignal.SourceLayer;
-                                    bool b2 = sourceSignal.SourceLayers.Contains(targetSignal.TargetLayer)
+                                    bool isSameLayer = targetSignal.TargetLayer == sourceSignal.SourceLayer;
+                                    bool isMultiLayerSource = sourceSignal.SourceLayers.Contains(targetSignal.TargetLayer)
                                               && !sourceSignal.IsVirtual
                                               && !targetSignal.IsVirtual;
-                                    bool b3 = targetSignal.IsVirtual && !sourceSignal.IsTieline
+                                    bool isVirtualUnpaired = targetSignal.IsVirtual && !sourceSignal.IsTieline
                                               || sourceSignal.IsVirtual && !targetSignal.IsTieline;
-                                    if (b1 || b2 || b3)
+                                    if (isSameLayer || isMultiLayerSource || isVirtualUnpaired)
                                     {
-                                        int size = SIZE_Xpoint - 2, i3 = SIZE_Xpoint - 1;
-                                        Point[] pt1 =
+                                        int size = SIZE_Xpoint - 2, farEdge = SIZE_Xpoint - 1;
+                                        Point[] highlightLine =
                                                 {
                                             new Point(x, size + nSource),
                                             new Point(x, nSource),
                                             new Point(size + x, nSource)
                                         };
-                                        Point[] pt2 =
+                                        Point[] shadowLine =
                                                 {
-                                            new Point(x, i3 + nSource),
-                                            new Point(i3 + x, i3 + nSource),
-                                            new Point(i3 + x, nSource)
+                                            new Point(x, farEdge + nSource),
+                                            new Point(farEdge + x, farEdge + nSource),
+                                            new Point(farEdge + x, nSource)
                                         };
-                                        g.DrawLines(darkPen, pt2);
-                                        g.DrawLines(Pens.White, pt1);
+                                        g.DrawLines(darkPen, shadowLine);
+                                        g.DrawLines(Pens.White, highlightLine);
                                     }
                                     else if (isTielineLink
                                              && !sourceSignal.IsTieline
@@ -1057,21 +1057,21 @@ namespace vsmPanel.Presentation.WindowsForms
                                     {
                                         int size = SIZE_Xpoint / 2;
 
-                                        Point[] pt1 =
+                                        Point[] highlightLine =
                                                 {
                                             new Point(x + 2, size + nSource),
                                             new Point(x + size, nSource + 2),
                                             new Point(SIZE_Xpoint + x - 4, nSource + size - 1)
                                         };
-                                        Point[] pt2 =
+                                        Point[] shadowLine =
                                                 {
                                             new Point(x + 3, size + nSource + 1),
                                             new Point(x + size, SIZE_Xpoint + nSource - 3),
                                             new Point(SIZE_Xpoint + x - 3, nSource + size)
                                         };
 
-                                        g.DrawLines(Pens.White, pt1);
-                                        g.DrawLines(darkPen, pt2);
+                                        g.DrawLines(Pens.White, highlightLine);
+                                        g.DrawLines(darkPen, shadowLine);
 
                                         if (targetSignal.IsLockedTarget)
                                         {
@@ -1260,7 +1260,7 @@ namespace vsmPanel.Presentation.WindowsForms
                     // A full paint records which columns show no active crosspoint, and partial
                     // repaints reuse that record. This way a single-column invalidate still shows
                     // the effective source name over an empty column.
-                    if ((m_bStoreDrawnSourceNames && isOutOfScope) || (!m_bStoreDrawnSourceNames && m_aDrawnSourceNames[i1]))
+                    if ((m_bStoreDrawnSourceNames && isOutOfScope) || (!m_bStoreDrawnSourceNames && m_aDrawnSourceNames[nTargetSlot]))
                     {
                         var effectiveSourceSignal = oSignals[targetSignal.SourceEffective];
                         if (effectiveSourceSignal != null)
@@ -1281,11 +1281,11 @@ namespace vsmPanel.Presentation.WindowsForms
                             g.EndContainer(gs);
                         }
 
-                        m_aDrawnSourceNames[i1] = true;
+                        m_aDrawnSourceNames[nTargetSlot] = true;
                     }
                     else if (m_bStoreDrawnSourceNames && !isOutOfScope)
                     {
-                        m_aDrawnSourceNames[i1] = false;
+                        m_aDrawnSourceNames[nTargetSlot] = false;
                     }
                 }
 
@@ -2132,14 +2132,15 @@ namespace vsmPanel.Presentation.WindowsForms
         /// <summary>
         /// Finds the visible slot of a target by its Rsn and expands any collapsed region that
         /// hides it. It then scrolls the slot into view when needed and selects it. The variable i
-        /// walks visible slots and i1 walks underlying signal indexes, and both advance together.
+        /// walks visible slots and nSignalIndex walks underlying signal indexes, and both advance
+        /// together.
         /// </summary>
         private void ScrollToTarget(ulong uTargetRsn)
         {
             Signal oTargetSignal = null;
             var nIndex = 0;
             var bFound = false;
-            int i, j, i1 = 0;
+            int i, j, nSignalIndex = 0;
 
             for (i = 0; i < m_oView.TargetCount; i++)
             {
@@ -2150,7 +2151,7 @@ namespace vsmPanel.Presentation.WindowsForms
                     // steps through the underlying indexes.
                     for (j = 0; j < m_aCollapsedTargets[nIndex].Count; j++)
                     {
-                        oTargetSignal = m_oView.GetTarget(i1);
+                        oTargetSignal = m_oView.GetTarget(nSignalIndex);
                         if (oTargetSignal != null && oTargetSignal.Rsn == uTargetRsn)
                         {
                             RemoveCollapsedTargets(i);
@@ -2160,21 +2161,21 @@ namespace vsmPanel.Presentation.WindowsForms
                             bFound = true;
                             break;
                         }
-                        i1++;
+                        nSignalIndex++;
                     }
                 }
                 else
                 {
-                    oTargetSignal = m_oView.GetTarget(i1);
+                    oTargetSignal = m_oView.GetTarget(nSignalIndex);
                     if (oTargetSignal != null && oTargetSignal.Rsn == uTargetRsn)
                     {
                         bFound = true;
                     }
                     else
                     {
-                        // i1 is left unchanged on a match because the loop breaks before the next
-                        // increment.
-                        i1++;
+                        // nSignalIndex is left unchanged on a match because the loop breaks before
+                        // the next increment.
+                        nSignalIndex++;
                     }
                 }
 
@@ -2204,7 +2205,7 @@ namespace vsmPanel.Presentation.WindowsForms
         {
             var nIndex = 0;
             Signal oSourceSignal = null;
-            var i1 = 0;
+            var nSignalIndex = 0;
             var bFound = false;
             int i;
 
@@ -2215,7 +2216,7 @@ namespace vsmPanel.Presentation.WindowsForms
                 {
                     for (int j = 0; j < m_aCollapsedSources[nIndex].Count; j++)
                     {
-                        oSourceSignal = m_oView.GetSource(i1);
+                        oSourceSignal = m_oView.GetSource(nSignalIndex);
                         if (oSourceSignal != null && oSourceSignal.Rsn == uSourceRsn)
                         {
                             RemoveCollapsedSources(i);
@@ -2223,19 +2224,19 @@ namespace vsmPanel.Presentation.WindowsForms
                             bFound = true;
                             break;
                         }
-                        i1++;
+                        nSignalIndex++;
                     }
                 }
                 else
                 {
-                    oSourceSignal = m_oView.GetSource(i1);
+                    oSourceSignal = m_oView.GetSource(nSignalIndex);
                     if (oSourceSignal != null && oSourceSignal.Rsn == uSourceRsn)
                     {
                         bFound = true;
                     }
                     else
                     {
-                        i1++;
+                        nSignalIndex++;
                     }
                 }
 
@@ -2498,16 +2499,16 @@ namespace vsmPanel.Presentation.WindowsForms
 
         private void buttonCollapseTargets_Click(object sender, EventArgs e)
         {
-            for (int i1 = 0; i1 < m_oView.TargetCount; i1++)
+            for (int i = 0; i < m_oView.TargetCount; i++)
             {
-                var nTargetIndex = GetTargetAt(i1);
+                var nTargetIndex = GetTargetAt(i);
                 var nBeforeLen = 0;
                 if (nTargetIndex >= 0 && GetTargetFamily(nTargetIndex) != 0)
                 {
-                    var nLen2 = GetFamilyRegion_Target(nTargetIndex, ref nBeforeLen);
-                    if (nLen2 > 0)
+                    var nFamilyLen = GetFamilyRegion_Target(nTargetIndex, ref nBeforeLen);
+                    if (nFamilyLen > 0)
                     {
-                        AddCollapsedTargets(i1 - nBeforeLen, nLen2);
+                        AddCollapsedTargets(i - nBeforeLen, nFamilyLen);
                     }
                 }
             }
@@ -2532,10 +2533,10 @@ namespace vsmPanel.Presentation.WindowsForms
                 var nBeforeLen = 0;
                 if (nSourceIndex >= 0 && GetSourceFamily(nSourceIndex) != 0)
                 {
-                    var nLen2 = GetFamilyRegion_Source(nSourceIndex, ref nBeforeLen);
-                    if (nLen2 > 0)
+                    var nFamilyLen = GetFamilyRegion_Source(nSourceIndex, ref nBeforeLen);
+                    if (nFamilyLen > 0)
                     {
-                        AddCollapsedSources(i - nBeforeLen, nLen2);
+                        AddCollapsedSources(i - nBeforeLen, nFamilyLen);
                     }
                 }
             }
@@ -2572,7 +2573,7 @@ namespace vsmPanel.Presentation.WindowsForms
         private void FindNextTarget()
         {
             bool bFind = true;
-            int i1;
+            int nIndex;
 
             if (m_nFoundTarget < 0)
             {
@@ -2602,16 +2603,16 @@ namespace vsmPanel.Presentation.WindowsForms
 
             // The loop walks underlying indexes, not slots, so members of collapsed families are
             // searched as well. ScrollToTarget expands their region when one of them is found.
-            for (i1 = m_nFoundTarget; i1 < m_oView.TargetCount; i1++)
+            for (nIndex = m_nFoundTarget; nIndex < m_oView.TargetCount; nIndex++)
             {
-                Signal oTarget = m_oView.GetTarget(i1);
+                Signal oTarget = m_oView.GetTarget(nIndex);
                 if (oTarget != null)
                 {
                     var strTarget = GetSignalLabel(oTarget);
                     if (strTarget.IndexOf(m_sFindTarget, StringComparison.InvariantCultureIgnoreCase) >= 0)
                     {
                         ScrollToTarget(oTarget.Rsn);
-                        m_nFoundTarget = i1;
+                        m_nFoundTarget = nIndex;
                         bFind = false;
                         break;
                     }
@@ -2622,16 +2623,16 @@ namespace vsmPanel.Presentation.WindowsForms
 
             // The second pass wraps from index 0 up to the starting point. If neither pass finds
             // anything, m_nFoundTarget stays at the incremented value.
-            for (i1 = 0; i1 < m_nFoundTarget; i1++)
+            for (nIndex = 0; nIndex < m_nFoundTarget; nIndex++)
             {
-                Signal oTarget = m_oView.GetTarget(i1);
+                Signal oTarget = m_oView.GetTarget(nIndex);
                 if (oTarget != null)
                 {
                     var strTarget = GetSignalLabel(oTarget);
                     if (strTarget.IndexOf(m_sFindTarget, StringComparison.InvariantCultureIgnoreCase) >= 0)
                     {
                         ScrollToTarget(oTarget.Rsn);
-                        m_nFoundTarget = i1;
+                        m_nFoundTarget = nIndex;
                         return;
                     }
                 }
@@ -2653,7 +2654,7 @@ namespace vsmPanel.Presentation.WindowsForms
         private void FindNextSource()
         {
             bool bFind = true;
-            int i1;
+            int nIndex;
 
             if (m_nFoundSource < 0)
             {
@@ -2683,16 +2684,16 @@ namespace vsmPanel.Presentation.WindowsForms
                 m_nFoundSource++;
             }
 
-            for (i1 = m_nFoundSource; i1 < m_oView.SourceCount; i1++)
+            for (nIndex = m_nFoundSource; nIndex < m_oView.SourceCount; nIndex++)
             {
-                Signal oSource = m_oView.GetSource(i1);
+                Signal oSource = m_oView.GetSource(nIndex);
                 if (oSource != null)
                 {
                     var strSource = GetSignalLabel(oSource);
                     if (strSource.IndexOf(m_sFindSource, StringComparison.InvariantCultureIgnoreCase) >= 0)
                     {
                         ScrollToSource(oSource.Rsn);
-                        m_nFoundSource = i1;
+                        m_nFoundSource = nIndex;
                         bFind = false;
                         break;
                     }
@@ -2701,16 +2702,16 @@ namespace vsmPanel.Presentation.WindowsForms
             if (!bFind)
                 return;
 
-            for (i1 = 0; i1 < m_nFoundSource; i1++)
+            for (nIndex = 0; nIndex < m_nFoundSource; nIndex++)
             {
-                Signal oSource = m_oView.GetSource(i1);
+                Signal oSource = m_oView.GetSource(nIndex);
                 if (oSource != null)
                 {
                     var strSource = GetSignalLabel(oSource);
                     if (strSource.IndexOf(m_sFindSource, StringComparison.InvariantCultureIgnoreCase) >= 0)
                     {
                         ScrollToSource(oSource.Rsn);
-                        m_nFoundSource = i1;
+                        m_nFoundSource = nIndex;
                         return;
                     }
                 }
