@@ -226,10 +226,10 @@ namespace vsmPanel.Presentation.WindowsForms
 
 						description.AppendLine($"{Properties.Resources.Annotations}:");
 						// Only annotations defined on this node's channel are listed.
-						var anott = scheduledEvent.Channels.Where(channel => channel.Name == Channel.Name).SelectMany(ch => ch.Annotations.Select(anno => anno.Index)).ToList();
+						var channelAnnotationIndexes = scheduledEvent.Channels.Where(channel => channel.Name == Channel.Name).SelectMany(ch => ch.Annotations.Select(anno => anno.Index)).ToList();
 						foreach (var annotation in scheduledEvent.Annotations)
 						{
-							if (anott.Any(x => x == annotation.Key))
+							if (channelAnnotationIndexes.Any(x => x == annotation.Key))
 							{
 								var strValue = annotation.Value.ToString().ReplaceeControlCharacters("\\ ", true, true);
 								if (strValue.Length > 80)
@@ -1182,7 +1182,7 @@ namespace vsmPanel.Presentation.WindowsForms
 
 		private void DrawCurrentTime(Graphics g, Rectangle rcCanvas)
 		{
-			int l = m_cNowButton.Right;
+			int clockTextLeft = m_cNowButton.Right;
 			string dttmString = m_dtNow.ToString(UserSettings.Instance.TimeFormat);
 			Size dttmStringSize = Size.Ceiling(g.MeasureString(dttmString, Fonts.All[6]));
 
@@ -1191,15 +1191,15 @@ namespace vsmPanel.Presentation.WindowsForms
 
 			// The clock is drawn only if it fits before the Goto button. The range text is drawn
 			// only if it fits after the clock, and drops the eye icon first.
-			if (l + dttmStringSize.Width <= m_cGotoButton.Left) {
+			if (clockTextLeft + dttmStringSize.Width <= m_cGotoButton.Left) {
 				Rectangle dttmRc = new Rectangle(m_cNowButton.Left - 2, m_cNowButton.Top - 2,
 						m_cNowButton.Width + 10 + dttmStringSize.Width, m_cNowButton.Height + 3);
 				g.FillRectangle(textBrush, dttmRc);
 
 				using (StringFormat format = new StringFormat(StringFormat.GenericDefault)) {
-					Rectangle tmpClr = new Rectangle(m_cNowButton.Right + 1, m_cNowButton.Top, dttmRc.Width - m_cNowButton.Width, dttmRc.Height);
+					Rectangle clockTextRect = new Rectangle(m_cNowButton.Right + 1, m_cNowButton.Top, dttmRc.Width - m_cNowButton.Width, dttmRc.Height);
 					format.Alignment = StringAlignment.Center;
-					g.DrawString(dttmString, Fonts.All[6], Brushes.White, tmpClr, format);
+					g.DrawString(dttmString, Fonts.All[6], Brushes.White, clockTextRect, format);
 				}
 
 				g.DrawRectangle(Pens.White, dttmRc);
@@ -1209,10 +1209,10 @@ namespace vsmPanel.Presentation.WindowsForms
 				using (Font italicFont = new Font(Fonts.All[2], FontStyle.Italic)) {
 					DateTime beginTime = GetTimeFromPosition(ViewToChannelsX(rcCanvas.Left));
 					DateTime endTime = GetTimeFromPosition(ViewToChannelsX(rcCanvas.Right));
-					string strMinMaxrange1 = beginTime.ToString(UserSettings.Instance.DateTimeFormat);
-					string strMinMaxrange2 = endTime.ToString(UserSettings.Instance.DateTimeFormat);
+					string beginString = beginTime.ToString(UserSettings.Instance.DateTimeFormat);
+					string endString = endTime.ToString(UserSettings.Instance.DateTimeFormat);
 
-					dttmString = strMinMaxrange1 + " - " + strMinMaxrange2;
+					dttmString = beginString + " - " + endString;
 					dttmStringSize = Size.Ceiling(g.MeasureString(dttmString, italicFont));
 					int xpos = m_cPinPositionButton.Left - dttmStringSize.Width - img.Width;
 					var drawPin = true;
@@ -1238,11 +1238,11 @@ namespace vsmPanel.Presentation.WindowsForms
 						if (endTime.Date == m_dtNow.Date)
 							endFont = italicFont;
 
-						g.DrawString(strMinMaxrange1, beginFont, fillGradient, xpos, 5);
-						xpos += Size.Ceiling(g.MeasureString(strMinMaxrange1, beginFont)).Width - 10;
+						g.DrawString(beginString, beginFont, fillGradient, xpos, 5);
+						xpos += Size.Ceiling(g.MeasureString(beginString, beginFont)).Width - 10;
 						g.DrawString(" - ", Fonts.All[2], fillGradient, xpos, 5);
 						xpos += Size.Ceiling(g.MeasureString(" - ", beginFont)).Width;
-						g.DrawString(strMinMaxrange2, endFont, fillGradient, xpos, 5);
+						g.DrawString(endString, endFont, fillGradient, xpos, 5);
 					}
 				}
 			}
@@ -1357,23 +1357,23 @@ namespace vsmPanel.Presentation.WindowsForms
 		{
 			Rectangle clipRect = new Rectangle(Point.Empty, sizeDocument);
 			int n = 0;
-			Color c1 = GetLineColor(BackColor);
-			Pen p2 = CreateSolidPen(c1);
+			Color lineColor = GetLineColor(BackColor);
+			Pen linePen = CreateSolidPen(lineColor);
 			foreach (var currentChannel in Channels) {
 				clipRect.Height = GetChannelHeight(n);
 				if (clipRect.IntersectsWith(rcClip)) {
 					DrawChannel(g, currentChannel, clipRect, n, rcClip);
-					g.DrawLine(p2, clipRect.Left, clipRect.Top, clipRect.Right, clipRect.Top);
+					g.DrawLine(linePen, clipRect.Left, clipRect.Top, clipRect.Right, clipRect.Top);
 				}
 				clipRect.Y += clipRect.Height;
 				n++;
 			}
-			g.DrawLine(p2, clipRect.Left, clipRect.Top, clipRect.Right, clipRect.Top);
+			g.DrawLine(linePen, clipRect.Left, clipRect.Top, clipRect.Right, clipRect.Top);
 		}
 
 		private void DrawChannel(Graphics g, SchedulingChannel oChannel, Rectangle rcChannel, int nChannelIndex, Rectangle rcClip)
 		{
-			Pen pen3;
+			Pen linePen;
 			Rectangle documentRect = GetCanvasRect();
 			DateTime time = Base.Time.Instance.Now.Date;
 			int nowPosition = GetPositionFromTime(time);
@@ -1408,33 +1408,33 @@ namespace vsmPanel.Presentation.WindowsForms
 			}
 
 			// timebar
-			Brush beforeBrush = CreateSolidBrush(Color.FromArgb(48, Color.CadetBlue));
-			Brush afterBrush = CreateSolidBrush(Color.FromArgb(48, Color.Olive));
+			Brush futureBrush = CreateSolidBrush(Color.FromArgb(48, Color.CadetBlue));
+			Brush pastBrush = CreateSolidBrush(Color.FromArgb(48, Color.Olive));
 			// Past is shaded from the start of today, and future from the start of tomorrow. The
 			// positions are clamped to the document.
 			nowPosition = Math.Max(nowPosition, 0);
 			reportingPosition = Math.Min(reportingPosition, rcChannel.Right);
 
 			if (documentLeft < nowPosition) {
-				g.FillRectangle(afterBrush, new Rectangle(documentLeft, rcChannel.Top, nowPosition - documentLeft, rcChannel.Height));
+				g.FillRectangle(pastBrush, new Rectangle(documentLeft, rcChannel.Top, nowPosition - documentLeft, rcChannel.Height));
 			}
 
 			if (documentRight > reportingPosition) {
-				g.FillRectangle(beforeBrush, new Rectangle(reportingPosition, rcChannel.Top, documentRight - reportingPosition, rcChannel.Height));
+				g.FillRectangle(futureBrush, new Rectangle(reportingPosition, rcChannel.Top, documentRight - reportingPosition, rcChannel.Height));
 			}
 
-			pen3 = CreateDottedPen(lineColor);
+			linePen = CreateDottedPen(lineColor);
 			for (int i = m_nChannelHeight; i < rcChannel.Height; i += m_nChannelHeight) {
 				// Dotted lines separate the stacked rows inside a channel that grew beyond one
 				// row.
-				g.DrawLine(pen3, documentLeft, rcChannel.Top + i, documentRight, rcChannel.Top + i);
+				g.DrawLine(linePen, documentLeft, rcChannel.Top + i, documentRight, rcChannel.Top + i);
 			}
 
-			pen3 = CreateSolidPen(lineColor);
+			linePen = CreateSolidPen(lineColor);
 			foreach (var timeLine in m_aTimeLine) {
 				// draw time-zone line
 				if (timeLine.X >= rcClip.Left && timeLine.X <= rcClip.Right) {
-					g.DrawLine(pen3, timeLine.X, rcChannel.Top, timeLine.X, rcChannel.Bottom);
+					g.DrawLine(linePen, timeLine.X, rcChannel.Top, timeLine.X, rcChannel.Bottom);
 				}
 			}
 		}
@@ -1478,7 +1478,7 @@ namespace vsmPanel.Presentation.WindowsForms
 			var pen = UiTools.IsLightColor(ReportingChannelBackColor) ? Pens.Black : Pens.White;
 			var isCollapsed = IsChannelCollapsed(visualNode.Channel);
 			var infinite = visualNode.IsInfinite;
-			var borderColor2 = CreateSolidBrush(borderColor);
+			var borderBrush = CreateSolidBrush(borderColor);
 
 			GraphicsPath graphicsPath = null;
 			GraphicsContainer gc = g.BeginContainer();
@@ -1487,7 +1487,7 @@ namespace vsmPanel.Presentation.WindowsForms
 				g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
 			}
 			if (isCollapsed)
-				g.FillRectangle(borderColor2, nodeRect);
+				g.FillRectangle(borderBrush, nodeRect);
 			else {
 				Rectangle testRc;
 				Rectangle textRc = nodeRect;
@@ -1502,7 +1502,7 @@ namespace vsmPanel.Presentation.WindowsForms
 				Size nodeStrSize = Size.Ceiling(g.MeasureString(scheduledEvent.Name, nodeFont));
 				testRc.Height = nodeStrSize.Height;
 
-				g.FillPath(borderColor2, graphicsPath);
+				g.FillPath(borderBrush, graphicsPath);
 				g.DrawPath(pen, graphicsPath);
 
 				int channelsRectLeft = ViewToChannelsX(channelsRect.Left);
@@ -2772,19 +2772,19 @@ namespace vsmPanel.Presentation.WindowsForms
 			// otherwise it takes the later transition of the previous year.
 			if (currentTime.AddDays(1) < DaylightSavingTimeThreshold1) {
 				m_bDoFixingDaylightSavingTimeOffsetsManuel = true;
-				var daylight2 = timeZone.GetDaylightChanges(currentTime.Year - 1);
+				var previousYearDaylight = timeZone.GetDaylightChanges(currentTime.Year - 1);
 
 				if (DaylightSavingTimeThreshold1 == daylight.Start) {
 					if (daylight.Start > daylight.End) {
 						DaylightSavingTimeThreshold1 = daylight.End;
 					} else if (daylight.Start < daylight.End) {
-						DaylightSavingTimeThreshold1 = daylight2.Start > daylight2.End ? daylight2.Start : daylight2.End;
+						DaylightSavingTimeThreshold1 = previousYearDaylight.Start > previousYearDaylight.End ? previousYearDaylight.Start : previousYearDaylight.End;
 					}
 				} else {
 					if (daylight.End > daylight.Start) {
 						DaylightSavingTimeThreshold1 = daylight.Start;
 					} else if (daylight.End < daylight.Start) {
-						DaylightSavingTimeThreshold1 = daylight2.Start > daylight2.End ? daylight2.Start : daylight2.End;
+						DaylightSavingTimeThreshold1 = previousYearDaylight.Start > previousYearDaylight.End ? previousYearDaylight.Start : previousYearDaylight.End;
 					}
 				}
 			} else {
@@ -3213,15 +3213,15 @@ namespace vsmPanel.Presentation.WindowsForms
 				if (channel != null) {
 					if (MessageBox.Show(string.Format(Properties.Resources.ConfirmPurgeChannel, channel.Name), Properties.Resources.Confirmation, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes) {
 						StringBuilder deletedEvents = new StringBuilder();
-						var it = channel.PastEvents(m_dtNow);
+						var pastEvents = channel.PastEvents(m_dtNow);
 						var msgList = new List<Remote.Messages.Message>();
-						foreach (var current in it) {
-							current.CreationDisposition = CreationDisposition.Replace;
-							msgList.Add(new Remote.Messages.ScheduledEventMessage(current));
+						foreach (var pastEvent in pastEvents) {
+							pastEvent.CreationDisposition = CreationDisposition.Replace;
+							msgList.Add(new Remote.Messages.ScheduledEventMessage(pastEvent));
 							if (deletedEvents.Length > 0) {
 								deletedEvents.Append(", ");
 							}
-							deletedEvents.Append(current.ToString());
+							deletedEvents.Append(pastEvent.ToString());
 						}
 						// Deletions go out as one batch, and only when the channel has past
 						// events.
@@ -3362,9 +3362,9 @@ namespace vsmPanel.Presentation.WindowsForms
 			var channelAssignmentMenuItems = Channels.Select(channel =>
 			{
 				var tag = channel;
-				var mi = new ToolStripMenuItem(channel.Name, null, channelAssignmentMenuItem_Clicked) { Tag = channel };
-				return new { tag, mi };
-			}).Select(a => a.mi).ToArray();
+				var menuItem = new ToolStripMenuItem(channel.Name, null, channelAssignmentMenuItem_Clicked) { Tag = channel };
+				return new { tag, menuItem };
+			}).Select(a => a.menuItem).ToArray();
 			toolStripMenuItemChannelAssignment.DropDownItems.Clear();
 			toolStripMenuItemChannelAssignment.DropDownItems.AddRange(channelAssignmentMenuItems);
 		}
