@@ -73,20 +73,20 @@ public class ActionListView : UserControl
             // Up to three non-empty fields fill the Action, Target and Source columns in that
             // order. Any further fields are dropped, and missing ones leave the trailing columns
             // empty.
-            string[] array = action.Text.Split(new[]
+            string[] fields = action.Text.Split(new[]
             {
                 "\t",
                 "«",
                 "�"
             }, StringSplitOptions.RemoveEmptyEntries);
-            if (array.Length != 0)
-                items[i].SubItems.Add(FormatElementString(array[0]));
+            if (fields.Length != 0)
+                items[i].SubItems.Add(FormatElementString(fields[0]));
 
-            if (array.Length > 1)
-                items[i].SubItems.Add(FormatElementString(array[1]));
+            if (fields.Length > 1)
+                items[i].SubItems.Add(FormatElementString(fields[1]));
 
-            if (array.Length > 2)
-                items[i].SubItems.Add(FormatElementString(array[2]));
+            if (fields.Length > 2)
+                items[i].SubItems.Add(FormatElementString(fields[2]));
         }
 
         listViewActions.BeginUpdate();
