@@ -425,19 +425,19 @@ public class Dialog_ScheduleEvent : Form
 
 			if (isKeepingEventWithoutWarning)
 			{
-				var result1 = MessageBox.Show(this,
+				var keepNodesAnswer = MessageBox.Show(this,
 					Resources.KeepModifiedNodesQuestion,
 					Resources.Question,
 					MessageBoxButtons.YesNoCancel,
 					MessageBoxIcon.Question
 					);
 
-				if (result1 == DialogResult.No)
+				if (keepNodesAnswer == DialogResult.No)
 				{
 					_loseModifiedNodesFlag = true;
 				}
 
-				if (result1 == DialogResult.Cancel)
+				if (keepNodesAnswer == DialogResult.Cancel)
 				{
 					result = DialogResult.Cancel;
 				}
