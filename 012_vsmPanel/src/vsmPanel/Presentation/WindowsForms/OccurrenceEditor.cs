@@ -317,12 +317,12 @@ namespace vsmPanel.Presentation.WindowsForms
             if (item != null)
             {
                 var tagStr = item.Tag as string;
-                int num;
+                int minutes;
                 // Each menu item's Tag holds its offset in whole minutes as text ("0", "1", "2",
                 // "5", "10", "15"); a missing or non-numeric Tag leaves the occurrence unchanged.
-                if (tagStr != null && int.TryParse(tagStr, out num))
+                if (tagStr != null && int.TryParse(tagStr, out minutes))
                 {
-                    var offset = new TimeSpan(0, num, 0);
+                    var offset = new TimeSpan(0, minutes, 0);
                     var oldDurLen = _occurence.Duration;
 
                     // With no preroll the new Begin is now plus the chosen minutes, rounded up to
