@@ -328,9 +328,9 @@ public class SchedulingListView : Control, IDocumentView
                 // actions at one second show a single time.
                 if ((time != prevDateTime) && node.HasTimeLabel)
                 {
-                    var s = time.ToString(UserSettings.Instance.TimeFormat);
-                    var f = Fonts.FindFittingLargeFont(g, s, nodeRect.Size);
-                    g.DrawString(s, f, brush, nodeRect, timeStringFormat);
+                    var timeText = time.ToString(UserSettings.Instance.TimeFormat);
+                    var timeFont = Fonts.FindFittingLargeFont(g, timeText, nodeRect.Size);
+                    g.DrawString(timeText, timeFont, brush, nodeRect, timeStringFormat);
                 }
                 
                 nodeRect.X += nodeRect.Width;
