@@ -593,7 +593,7 @@ namespace vsmPanel.Presentation.WindowsForms
 					m_nTimeBarWidth = TimeBarWidth_Large;
 				}
 				else {
-					m_nChannelHeight = 50;
+					m_nChannelHeight = RowHeight_Normal;
 					m_nTimeBarWidth = TimeBarWidth_Normal;
 				}
 				foreach (Control control in Controls) {
@@ -667,11 +667,10 @@ namespace vsmPanel.Presentation.WindowsForms
 				if (!m_bShowHeader) {
 					return m_nRows * RowHeight_Large;
 				}
-				// Height for the rows plus header margin, time bar and 5 px padding. 50 is the
-				// normal row height.
+				// Height for the rows plus header margin, time bar and 5 px padding.
 				return (m_nRows * RowHeight_Large) + MARGIN.Y + TimeBarWidth_Large + 5;
 			}
-			return (m_nRows * 50) + MARGIN.Y + TimeBarWidth_Normal + 5;
+			return (m_nRows * RowHeight_Normal) + MARGIN.Y + TimeBarWidth_Normal + 5;
 		}
 
 		public ulong[] OrderChannels(ulong[] channelRsns, ulong[] channelOrder)
@@ -1102,9 +1101,9 @@ namespace vsmPanel.Presentation.WindowsForms
 				graphics.DrawString(dstThresholdString, Font, Brushes.Red, dstThresholdStringRc.Location);
 			}
 
-			// 5000 is the per-event occurrence cap from BuildVisualNodeList, compared here against
-			// the total node count.
-			if (m_aVisualNodes.Count >= 5000) {
+			// MaxNodes is the per-event occurrence cap from BuildVisualNodeList, compared here
+			// against the total node count.
+			if (m_aVisualNodes.Count >= MaxNodes) {
 				var limitString = "Maximum number of events has been reached";
 				var limitStringSize = Size.Ceiling(graphics.MeasureString(limitString, Font));
 				// When the DST message is shown too, this label is drawn one line above it.
@@ -1275,7 +1274,7 @@ namespace vsmPanel.Presentation.WindowsForms
 					if (IsChannelCollapsed(c)) {
 						rect.Height = m_nChannelHeight_Collapsed;
 						rect.Y = GetChannelY(c);
-						rect.Width = 24;
+						rect.Width = ChannelHeaderWidth;
 						fBlack = Fonts.All[0];
 
 						if (rect.IntersectsWith(rcClip)) {
@@ -1288,7 +1287,7 @@ namespace vsmPanel.Presentation.WindowsForms
 						int nChannelHeight = GetChannelHeight(ch);
 						rect.Y = y;
 						rect.Height = nChannelHeight;
-						rect.Width = 24;
+						rect.Width = ChannelHeaderWidth;
 						if (rect.IntersectsWith(rcClip)) {
 							g.FillRectangle(bkgndColor, rect);
 
@@ -2059,7 +2058,7 @@ namespace vsmPanel.Presentation.WindowsForms
 		private Rectangle GetChannelsRect()
 		{
 			var rect = GetCanvasRect();
-			rect.X = 24;
+			rect.X = ChannelHeaderWidth;
 			rect.Width -= rect.X;
 
 			if (m_bShowHeader) {
@@ -2194,7 +2193,7 @@ namespace vsmPanel.Presentation.WindowsForms
 
 						foreach (ScheduledEvent.Node node in scheduledEvent.OccurrencesAfter(m_dtBeginNodes.AddTicks(1))) {
 							if (node.ModifiedPrerollBegin >= m_dtEndNodes || node.ModifiedPostrollEnd <= m_dtBeginNodes
-									|| count >= 5000) {
+									|| count >= MaxNodes) {
 								break;
 							}
 							// Unless the event shows collisions, an occurrence that starts before
@@ -3401,7 +3400,7 @@ namespace vsmPanel.Presentation.WindowsForms
 		{
 			m_oSelectedChannel = oChannel;
 			var channelsRect = GetChannelsRect();
-			Rectangle rect = new Rectangle(0, channelsRect.Y, 24, channelsRect.Height);
+			Rectangle rect = new Rectangle(0, channelsRect.Y, ChannelHeaderWidth, channelsRect.Height);
 			Invalidate(rect, false);
 		}
 
@@ -3423,7 +3422,7 @@ namespace vsmPanel.Presentation.WindowsForms
 				SchedulingChannel channel = GetChannelFromPosition(channelAtMousePos);
 				SelectChannel(channel);
 				if (channel != null && channel.ChannelType == ChannelType.Normal && e.Button == MouseButtons.Left) {
-					if (e.Location.X > 24) {
+					if (e.Location.X > ChannelHeaderWidth) {
 						// The drag only starts once the mouse leaves a box twice the system drag
 						// size around the press point. Small jitters then still count as clicks.
 						var dragSize = new Size(SystemInformation.DragSize.Width * 2, SystemInformation.DragSize.Height * 2);
@@ -3471,7 +3470,7 @@ namespace vsmPanel.Presentation.WindowsForms
 					VisualNode visualNode = null;
 					var newPos = ViewToChannels(e.Location);
 					SchedulingChannel channel = GetChannelFromPosition(newPos.Y);
-					if (e.Location.X > 24) {
+					if (e.Location.X > ChannelHeaderWidth) {
 						visualNode = GetNodeFromPosition(newPos);
 						m_oSelectedNode = visualNode;
 						Invalidate(false);
@@ -3559,7 +3558,7 @@ namespace vsmPanel.Presentation.WindowsForms
 				int channelIndex = GetChannelIndexFromPosition(point.Y);
 				m_cToolTip.Hide(this);
 				if (channelIndex >= 0) {
-					if (e.Location.X < 24) {
+					if (e.Location.X < ChannelHeaderWidth) {
 						CollapseChannel(channelIndex);
 					}
 					else {
@@ -3600,7 +3599,7 @@ namespace vsmPanel.Presentation.WindowsForms
 		private void timerMouseHover_Tick(object sender, EventArgs e)
 		{
 			Point pos = PointToClient(Cursor.Position);
-			if (pos.X > 24) {
+			if (pos.X > ChannelHeaderWidth) {
 				Point documentPos = ViewToChannels(pos);
 				VisualNode visualNode = GetNodeFromPosition(documentPos);
 				if (visualNode != null) {
@@ -3699,7 +3698,7 @@ namespace vsmPanel.Presentation.WindowsForms
 				return;
 
 			Point newPos = ViewToChannels(ptPosition);
-			if (ptPosition.X > 24) {
+			if (ptPosition.X > ChannelHeaderWidth) {
 				VisualNode visualNode = GetNodeFromPosition(newPos);
 				if (visualNode != null) {
 					m_oSelectedNode = visualNode;
