@@ -200,7 +200,7 @@ public class AnnotationEditor : UserControl
             if (annotationDataGridView.Rows.Count > (rowIndex + 1))
             { 
                 currentCell = (annotationDataGridView.Rows[rowIndex + 1].Cells[CommentColumnIndex].Tag as string)!.Contains('\r') ? 
-                    annotationDataGridView.Rows[rowIndex + 1].Cells[0] : 
+                    annotationDataGridView.Rows[rowIndex + 1].Cells[TitleColumnIndex] : 
                     annotationDataGridView.Rows[rowIndex + 1].Cells[CommentColumnIndex];
             }
             else
@@ -264,7 +264,7 @@ public class AnnotationEditor : UserControl
         annotationDataGridView.Rows[rowIndex].Cells[CommentColumnIndex].Value = value.ReplaceMultiline("...");
         annotationDataGridView.Rows[rowIndex].Cells[CommentColumnIndex].Tag = value;
 
-        string title = annotationDataGridView.Rows[rowIndex].Cells[0].Value as string;
+        string title = annotationDataGridView.Rows[rowIndex].Cells[TitleColumnIndex].Value as string;
         _annotationCache[title] = value;
 
         if ((rowIndex == 0) &&
