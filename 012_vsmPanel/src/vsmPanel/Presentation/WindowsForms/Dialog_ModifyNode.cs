@@ -311,9 +311,9 @@ namespace vsmPanel.Presentation.WindowsForms
       {
          DateTime timeBegin = Tools.CombineDateAndTime(this.dateTimePickerBeginDate.Value, this.dateTimePickerBeginTime.Value);
          DateTime timeEnd = Tools.CombineDateAndTime(this.dateTimePickerEndDate.Value, this.dateTimePickerEndTime.Value);
-         bool flag_disable = this.checkBoxDisable.Checked;
+         bool isDisabled = this.checkBoxDisable.Checked;
          bool result = true;
-         if (timeBegin != this._node.Begin || timeEnd != this._node.End || flag_disable != this._node.IsDisabled)
+         if (timeBegin != this._node.Begin || timeEnd != this._node.End || isDisabled != this._node.IsDisabled)
          {
             result = (MessageBox.Show(this, Resources.LoseModificationsAndEditEvent, Resources.Warning, MessageBoxButtons.YesNo) == DialogResult.Yes);
          }
