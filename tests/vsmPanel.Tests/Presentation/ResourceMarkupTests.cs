@@ -17,7 +17,7 @@ public class ResourceMarkupTests
         while (!File.Exists(Path.Combine(root.FullName, "vsmPanel.sln")))
             root = root.Parent!;
 
-        var names = Directory.EnumerateFiles(Path.Combine(root.FullName, "012_vsmPanel"), "*.xaml", SearchOption.AllDirectories)
+        var names = Directory.EnumerateFiles(Path.Combine(root.FullName, "vsmPanel"), "*.xaml", SearchOption.AllDirectories)
             .SelectMany(f => Regex.Matches(File.ReadAllText(f), @"\{x:Static properties:Resources\.(\w+)\}"))
             .Select(m => m.Groups[1].Value)
             .ToList();
