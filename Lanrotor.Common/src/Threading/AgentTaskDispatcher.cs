@@ -114,7 +114,8 @@ namespace Lanrotor.Common.Threading
         private int _references;
         /// <summary>
         /// The array is never changed in place: registration swaps in a new copy, so readers of the
-        /// volatile field get a consistent snapshot without locking.
+        /// volatile field get a consistent snapshot without locking. Writers run one at a time
+        /// (MethodImplOptions.Synchronized), so no copy is built from a stale array.
         /// </summary>
         private volatile TimerLogic[] _timers = new TimerLogic[0];
 
@@ -130,7 +131,7 @@ namespace Lanrotor.Common.Threading
         /// </summary>
         public bool IsRunning => Interlocked.CompareExchange(ref _references, 0, 0) != 0;
 
-        public int ReferenceCount => Interlocked.Exchange(ref _references, _references);
+        public int ReferenceCount => Interlocked.CompareExchange(ref _references, 0, 0);
 
         public int Index => _index ?? -1;
 
@@ -175,32 +176,26 @@ namespace Lanrotor.Common.Threading
                     var length = chunk._length;
                     var buffer = chunk._buffer;
 
-                    var i = 0;
-
-                    try
+                    for (var i = 0; i < length; i++)
                     {
-                        for (; i < length; i++)
+                        try
                         {
                             buffer[i]();
-                            // Clears the slot so recycled buffers do not keep delegates or their
-                            // captures alive.
-                            buffer[i] = default;
                         }
-                    }
-                    catch (Exception exception)
-                    {
-                        // After a throw, the rest of the chunk is cleared without running, but
-                        // later chunks still run. Only the last exception is kept.
-                        for (; i < length; i++)
+                        catch (Exception exception)
                         {
-                            buffer[i] = default;
+                            // A throwing task does not stop the tasks after it. Only the last
+                            // exception is kept.
+                            lastException = exception;
                         }
 
-                        lastException = exception;
+                        // Clears the slot so recycled buffers do not keep delegates or their
+                        // captures alive.
+                        buffer[i] = default;
                     }
 
                     chunk = chunk._next;
-                    // Counts every received task, including the ones skipped after an exception.
+                    // Counts every received task, including the ones that threw.
                     count += length;
                 }
 
@@ -318,6 +313,7 @@ namespace Lanrotor.Common.Threading
             return count;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal void RegisterTimer(AgentTimer timer, AgentTimerDelegate timerDelegate)
         {
             AssertNotDisposed();
@@ -335,6 +331,7 @@ namespace Lanrotor.Common.Threading
             _timers = updatedTimers;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal void UnregisterTimer(AgentTimer timer)
         {
             var existingTimers = _timers;

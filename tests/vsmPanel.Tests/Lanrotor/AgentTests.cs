@@ -47,6 +47,16 @@ public class AgentTests
 
         Assert.True(ranAfter);
         Assert.Equal("task failed", Assert.Single(reported).Message);
+
+        // A task queued behind a throwing one in the same batch still runs.
+        agent = Agent.CreateThreadBasedAgent(TaskExecutionStrategy.ContinueOnUnhandledExceptions);
+        var gate = new ManualResetEventSlim();
+        agent.InvokeAsync(() => gate.Wait(TimeSpan.FromSeconds(10)));
+        agent.InvokeAsync(() => throw new InvalidOperationException("task failed"));
+        var behind = agent.InvokeAsyncWithWaitHandle(() => { });
+        gate.Set();
+        Assert.True(behind.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(10)));
+        agent.Join();
     }
 
     [Fact]
