@@ -86,9 +86,9 @@ public sealed class GenericListColumn : ObservableObject
                     IsReadOnly = element.GetValue<bool>();
                     break;
                 case EExpress.eeExpress_Type:
-                    // Only the wire value 2 means image identifiers; any other number, 0 or 5
-                    // alike, falls back to String.
-                    ValueType = element.GetValue<int>() == 2
+                    // Only the wire value of ImageId (0) means image identifiers; any other
+                    // number falls back to String.
+                    ValueType = element.GetValue<int>() == (int)GenericListColumnValueType.ImageId
                         ? GenericListColumnValueType.ImageId
                         : GenericListColumnValueType.String;
                     break;

@@ -35,7 +35,7 @@ public class GenericListFromServerTests
         var panel = new TestDomFactory().CreatePanel(1, 7);
         panel.ReadExpress(Tree(Frame(
             Int((EExpress)8523, 24),
-            Container((EExpress)8545, Column(1, 0, "Signal", false, 1), Column(2, 1, "State", true, 2)),
+            Container((EExpress)8545, Column(1, 0, "Signal", false, 1), Column(2, 1, "State", true, 0)),
             Content(GenericListContentAction.Absolute,
                 Cell(1, 10, Str(EExpress.Text, "tx 1")), Cell(2, 10, Int(EExpress.Icon, 5)),
                 Cell(1, 11, Str(EExpress.Text, "tx 2"))))).Single(), TestDomFactory.Context());
