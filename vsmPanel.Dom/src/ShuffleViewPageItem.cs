@@ -795,6 +795,9 @@ namespace vsmPanel.Dom
 
             _cycle = true;
             int generation = ++_periodicGeneration;
+            // The collections are changed on the thread that started the generator, where the
+            // views bound to them read them.
+            var context = SynchronizationContext.Current ?? new SynchronizationContext();
             Thread th = new Thread(() =>
             {
                 // The loop runs inside the lock, so StopPeriodic blocks until the current sleep
@@ -818,12 +821,7 @@ namespace vsmPanel.Dom
                             new Signal(s1, 5) { Label = $"In{n_str}" },
                         });
 
-                        // The collections change on this background thread, not on the thread that
-                        // created them.
-                        _source.Clear();
-                        _source.Add(s1);
-
-                        _target.GenerateDebugData(1000, "Stream (A)" + n_str, new[]
+                        var targets = new[]
                         {
                             new Signal(_target, 0)
                             {
@@ -861,8 +859,16 @@ namespace vsmPanel.Dom
                                 Source = new SignalSource(1, n, SignalState.Error)
                             },
                             
-                        });
-                        OnPropertyChanged(nameof(PageItem));
+                        };
+                        // A post that arrives after a stop or a newer start changes nothing.
+                        context.Post(_ =>
+                        {
+                            if (!_cycle || generation != _periodicGeneration) return;
+                            _source.Clear();
+                            _source.Add(s1);
+                            _target.GenerateDebugData(1000, "Stream (A)" + n_str, targets);
+                            OnPropertyChanged(nameof(PageItem));
+                        }, null);
                         Thread.Sleep(period);
                         n++;
                         // n cycles through 0 to 5. This matches the six source signals, whose

@@ -1,3 +1,5 @@
+using System.Collections.Concurrent;
+using System.Collections.Specialized;
 using vsmPanel.Dom;
 using vsmPanel.Presentation.Controls;
 using vsmPanel.Tests.Dom;
@@ -34,5 +36,31 @@ public class ShuffleTakeTests
             new[] { (source0.Parent.Rsn, (long)source0.Identifier), (source1.Parent.Rsn, (long)source1.Identifier) },
             connections[0].Value.Select(s => (s.Rsn, s.Identifier)));
         Assert.Single(connections[1].Value);
+    }
+
+    private sealed class QueueContext(BlockingCollection<Action> posts) : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback d, object state) => posts.Add(() => d(state));
+    }
+
+    [Fact]
+    public void PeriodicDebugData_ChangesTheSourcesOnTheThreadThatStartedIt()
+    {
+        var factory = new TestDomFactory();
+        var shuffle = factory.CreateShuffleViewPageItem(factory.CreatePanel(1, 7));
+        var threads = new ConcurrentQueue<int>();
+        ((INotifyCollectionChanged)shuffle.Sources).CollectionChanged += (_, _) => threads.Enqueue(Environment.CurrentManagedThreadId);
+        var posts = new BlockingCollection<Action>();
+        var previous = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(new QueueContext(posts));
+        shuffle.GenerateDebugData_period(100);
+        SynchronizationContext.SetSynchronizationContext(previous);
+
+        Assert.True(posts.TryTake(out var post, TimeSpan.FromSeconds(5)));
+        post();
+        shuffle.StopPeriodic();
+
+        Assert.Equal("In_0", shuffle.Sources.Single().Signals[0].Label);
+        Assert.All(threads, thread => Assert.Equal(Environment.CurrentManagedThreadId, thread));
     }
 }
