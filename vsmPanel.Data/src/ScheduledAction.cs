@@ -7,8 +7,8 @@ namespace vsmPanel.Data
 	{
 		public ScheduledAction()
 		{
-			// Default for an action that has no State attribute.
-			EventStage = EventStage.Preroll | EventStage.Release;
+			// No stage until a State attribute is read; without one, reading falls back to Begin|End.
+			EventStage = EventStage.Invalid;
 			AllowedStage = EventStage.All;
 		}
 
@@ -51,7 +51,7 @@ namespace vsmPanel.Data
 		{
 			base.ReadExpressOverride(node, collector);
 
-			// A decoded stage of Invalid (no stage letters) falls back to Begin|End after all
+			// No State attribute, or one without stage letters, falls back to Begin|End after all
 			// attributes are read.
 			if (EventStage == EventStage.Invalid)
 			{

@@ -112,6 +112,19 @@ public class ScheduleTests
         Assert.Equal(new[] { 0xC1UL }, schedule.Events[0xE1].ChannelRsns);
     }
 
+    [Fact]
+    public void An_action_without_a_state_runs_at_begin_and_end()
+    {
+        var schedule = new Schedule();
+        schedule.ReadExpress(Tree(ChannelRecord(0xC1, "Studio 1"),
+            EventRecord(0xE1, "News", TimeSpan.Zero, Repeat(RepeatMode.Once, 0), new ulong[] { 0xC1 }, List(EExpress.evt_actions,
+                List(EExpress.evt_action, Str(EExpress.Text, "Mic on")),
+                List(EExpress.evt_action, Str(EExpress.Text, "Roll"), Str(EExpress.State, "pr;e"))))), new Collector());
+
+        Assert.Equal(new[] { (EventStage.Begin | EventStage.End, EventStage.All), (EventStage.Preroll | EventStage.Release, EventStage.All & ~EventStage.Begin) },
+            schedule.Events[0xE1].Actions.Select(a => (a.EventStage, a.AllowedStage)));
+    }
+
     [Theory]
     [InlineData("MMSS", 75, "01:15")]
     [InlineData("MMSS", -75, "-01:15")]
