@@ -157,7 +157,9 @@ namespace vsmPanel.Services
                 }
             }
 
-            return s;
+            // When the cached copy can be neither opened nor written (it is locked by another
+            // reader's Add stream), the source file is read instead.
+            return s ?? info.OpenRead();
         }
 
         /// <summary>
@@ -255,7 +257,7 @@ namespace vsmPanel.Services
                     try
                     {
                         // An entry whose file cannot be opened yields null, the same as a miss, so
-                        // CacheFile will recopy it.
+                        // CacheFile reads the source file instead.
                         stream = new FileStream(sPath, FileMode.Open, FileAccess.Read);
                     }
                     catch (Exception)

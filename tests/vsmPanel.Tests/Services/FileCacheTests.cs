@@ -58,4 +58,20 @@ public class FileCacheTests : IDisposable
         Assert.Null(FileCache.Get(_id, first));
         Assert.Equal(new byte[] { 2, 2 }, ReadAll(FileCache.Get(_id, second)));
     }
+
+    [Fact]
+    public void CacheFile_WhileTheCachedCopyIsOpenReadsTheSourceFile()
+    {
+        var source = Path.Combine(Dir, "source", _id);
+        Directory.CreateDirectory(Path.GetDirectoryName(source));
+        File.WriteAllBytes(source, new byte[] { 7, 8, 9 });
+
+        using (var first = FileCache.CacheFile(source))
+        {
+            Assert.Equal(new byte[] { 7, 8, 9 }, ReadAll(FileCache.CacheFile(source)));
+        }
+
+        Assert.Equal(new byte[] { 7, 8, 9 }, ReadAll(FileCache.CacheFile(source)));
+        File.Delete(source);
+    }
 }
