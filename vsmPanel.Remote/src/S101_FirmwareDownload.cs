@@ -336,7 +336,7 @@ namespace vsmPanel.Remote
 
                 DirectoryInfo directoryInfo = new DirectoryInfo(this._productUpdatePath);
                 DirectorySecurity dSecurity = new DirectorySecurity();
-                FileSystemAccessRule fsRule = new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null),
+                FileSystemAccessRule fsRule = new FileSystemAccessRule(WindowsIdentity.GetCurrent().User,
                                                                         FileSystemRights.FullControl, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
                                                                         PropagationFlags.InheritOnly, AccessControlType.Allow);
                 dSecurity.SetAccessRule(fsRule);

@@ -139,6 +139,7 @@ namespace vsmPanel.Remote
 							}
 
 							firmware.GoNext();
+							mutex.ReleaseMutex();
 						}
 
 						return true;
