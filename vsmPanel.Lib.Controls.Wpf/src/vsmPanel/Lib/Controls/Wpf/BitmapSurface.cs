@@ -272,8 +272,8 @@ namespace vsmPanel.Lib.Controls.Wpf
 
         /// <summary>
         /// Wraps the locked back buffer so Paint handlers draw straight into it, then marks the
-        /// clip rectangle dirty so WPF presents it. The background clear runs from the origin to
-        /// the clip's right and bottom edges, not only over the clip itself.
+        /// clip rectangle dirty so WPF presents it. The background clear covers only the clip, the
+        /// area the Paint handlers redraw.
         /// </summary>
         void Invalidate(IntegerRect clipRect, RedrawHint hint)
         {
@@ -287,7 +287,7 @@ namespace vsmPanel.Lib.Controls.Wpf
                     {
                         if (IsClearBackgroundEnabled)
                         {
-                            bitmap.FillRectangle(0, 0, clipRect.Right, clipRect.Bottom, ColorArgb.Transparent);
+                            bitmap.FillRectangle(clipRect.Left, clipRect.Top, clipRect.Right, clipRect.Bottom, ColorArgb.Transparent);
                         }
                         RaisePaintEvent(bitmap, clipRect, hint);
                     }

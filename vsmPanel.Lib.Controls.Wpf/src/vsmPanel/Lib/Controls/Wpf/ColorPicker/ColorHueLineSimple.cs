@@ -22,6 +22,11 @@ namespace vsmPanel.Lib.Controls.Wpf.ColorPicker
 		{
 			var height = ActualHeight;
 			var width = ActualWidth;
+			// Below two pixels the swatches would get a negative size, which Rect refuses.
+			if (width < 2 || height < 2)
+			{
+				return;
+			}
 			var clr = ColorHsv.FromHsv(0.0, 1.0, 1.0);
 			double cur = 0.0;
 			double shift = DeltaHue;

@@ -81,6 +81,11 @@ namespace vsmPanel.Lib.Controls.Wpf.ColorPicker
 		{
 			double width = ActualWidth;
 			double height = ActualHeight;
+			// Below one pixel the cells would get a negative size, which Rect refuses.
+			if (width < 1 || height < 1)
+			{
+				return;
+			}
 			vsmPanel.Lib.Drawing.ColorHsv hsv = vsmPanel.Lib.Drawing.ColorHsv.FromHsv(Hue, 0.0, 1.0);
 			int xSteps = SaturationSteps;
 			int ySteps = ValueSteps;
