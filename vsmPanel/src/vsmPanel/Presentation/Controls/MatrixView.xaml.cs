@@ -1285,12 +1285,12 @@ namespace vsmPanel.Presentation.Controls
 							range = range.Reverse();
 						}
 
-						if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
+						if ((Keyboard.Modifiers & ModifierKeys.Control) != ModifierKeys.Control)
 						{
 							_selectedTargetSlots.Clear();
 						}
 
-						// Without Ctrl the range is appended to the existing selection, and
+						// With Ctrl the range is appended to the existing selection, and
 						// duplicates can appear. Consumers call Distinct before use.
 						_selectedTargetSlots.AddRange(range);
 					}
@@ -2273,13 +2273,13 @@ namespace vsmPanel.Presentation.Controls
 		}
 
 		/// <summary>
-		/// 0.0625 is 1 / XpointSize. This adds the sources surface's vertical offset and the target
-		/// horizontal offset to the x position.
+		/// 0.0625 is 1 / XpointSize. The horizontal offset is added twice: once here and once in the
+		/// multiplication, as GetSourceSlotFromY does with the vertical one.
 		/// </summary>
 		private int GetTargetSlotFromX(double x)
 		{
 			var ret = targetsSurface.WorldToViewX((int)x);
-			ret += sourcesSurface.VerticalOffset;
+			ret += targetsSurface.HorizontalOffset;
 			return (int)(0.0625 * (ret + targetsSurface.HorizontalOffset));
 		}
 

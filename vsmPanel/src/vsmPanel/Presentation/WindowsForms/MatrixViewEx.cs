@@ -1556,7 +1556,12 @@ namespace vsmPanel.Presentation.WindowsForms
             }
 
             // This relies on "Jump to..." being item 3, after the Lock, Unlock and separator items
-            // added in OnLoad. An update arriving before OnLoad would fail at this point.
+            // added in OnLoad. Before OnLoad there is no menu yet, and OnLoad fills it.
+            if (contextMenuStripFamilies.Items.Count < 4)
+            {
+                return;
+            }
+
             ToolStripMenuItem itemJumpTo = (ToolStripMenuItem)contextMenuStripFamilies.Items[3];
             itemJumpTo.DropDownItems.Clear();
             PopulateFamilyDropDownItems(itemJumpTo);
