@@ -14,8 +14,8 @@ namespace vsmPanel.PresentationBinding
         internal EditControlPageItemProxy(ProxyFactory factory, PanelProxy panel)
             : base(factory, panel)
         {
-            // Subscribes to a kernel-wide event, so the kernel keeps this proxy reachable while it
-            // is subscribed.
+            // The kernel's gadget holder keeps its handlers weakly, so this subscription does not
+            // keep a discarded proxy alive.
             Kernel.Instance.Gadgets.EntriesUpdate += Gadgets_EntriesUpdate;
         }
 

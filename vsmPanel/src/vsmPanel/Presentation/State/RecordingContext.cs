@@ -51,7 +51,7 @@ namespace vsmPanel.Presentation.State
             VisibleChannels = visibleChannels;
             PanelContext = panelContext;
             var panelProxy = PanelContext.PanelProxy;
-            // The holders keep these subscriptions weakly and Dispose never removes them; while a
+            // The holders keep these subscriptions weakly and Dispose removes them; while a
             // recording runs, the panel keeps this context (PanelContext.BeginRecord).
             panelProxy.RecordedActions.Refresh += RecordedActions_Refresh;
             panelProxy.RecordingState.Refresh += RecordingState_Refresh;
@@ -109,6 +109,12 @@ namespace vsmPanel.Presentation.State
                 IEnumerable<ScheduledAction> actions = null;
                 // The handler unsubscribes before editing, so it fires once for each modal edit.
                 panelProxy.Commands.DialogOpen.Refresh -= CommandDialogOpen_Refresh;
+                // The context may have been disposed when the recording stopped; the editor can
+                // record again, so the recording handlers are attached once more.
+                panelProxy.RecordedActions.Refresh -= RecordedActions_Refresh;
+                panelProxy.RecordingState.Refresh -= RecordingState_Refresh;
+                panelProxy.RecordedActions.Refresh += RecordedActions_Refresh;
+                panelProxy.RecordingState.Refresh += RecordingState_Refresh;
                 // Recorded actions are skipped after an abort, so the editor then opens with the
                 // event's own actions.
                 if (panelProxy.RecordedActions != null &&
@@ -229,7 +235,10 @@ namespace vsmPanel.Presentation.State
 
         public virtual void Dispose()
         {
-            // no unmanaged code
+            // A disposed context gets no more recording callbacks. A modal edit still waiting for
+            // the server's dialog keeps its DialogOpen handler.
+            PanelContext.PanelProxy.RecordedActions.Refresh -= RecordedActions_Refresh;
+            PanelContext.PanelProxy.RecordingState.Refresh -= RecordingState_Refresh;
         }
         #endregion
     }
