@@ -287,7 +287,7 @@ namespace vsmPanel.Lib.Controls.Wpf
                     {
                         if (IsClearBackgroundEnabled)
                         {
-                            bitmap.FillRectangle(clipRect.Left, clipRect.Top, clipRect.Right, clipRect.Bottom, ColorArgb.Transparent);
+                            bitmap.FillRectangle(clipRect, ColorArgb.Transparent);
                         }
                         RaisePaintEvent(bitmap, clipRect, hint);
                     }

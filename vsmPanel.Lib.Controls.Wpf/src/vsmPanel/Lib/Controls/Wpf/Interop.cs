@@ -1,5 +1,4 @@
 using System.Windows;
-using System.Windows.Interop;
 using vsmPanel.Lib.Interop;
 namespace vsmPanel.Lib.Controls.Wpf
 {
